@@ -1,0 +1,7 @@
+namespace UnionAssets.FLE
+{
+    /// <summary>
+    /// Handler form that receives the event object with its data.
+    /// </summary>
+    public delegate void DataEventHandlerFunction(CEvent e);
+}

@@ -1,0 +1,30 @@
+namespace solritor
+{
+	/// <summary>
+	/// Same 24-byte layout as the NNS key.
+	/// </summary>
+	public struct UAS_UCE_ANIM_KEY
+	{
+		public ushort CellIndex; 
+		public ushort WaitFrames; 
+		public float CellAffineParamRot; 
+		public float CellAffineParamScaleX; 
+		public float CellAffineParamScaleY; 
+		public int CellTranslocateX; 
+		public int CellTranslocateY; 
+
+		public UAS_UCE_ANIM_KEY( byte[] bytes, int startPos = 0 )
+		{
+			int len = 0; // 使わないので
+			CellIndex = Converter.GetUShort( bytes, startPos, ref len );
+			WaitFrames = Converter.GetUShort( bytes, startPos, ref len );
+			CellAffineParamRot = Converter.GetFloat( bytes, startPos, ref len );
+			CellAffineParamScaleX = Converter.GetFloat( bytes, startPos, ref len );
+			CellAffineParamScaleY = Converter.GetFloat( bytes, startPos, ref len );
+			CellTranslocateX = Converter.GetInt( bytes, startPos, ref len );
+			CellTranslocateY = Converter.GetInt( bytes, startPos, ref len );
+		}
+
+		public static int SizeOf { get { return 		24; } }
+	}
+}
