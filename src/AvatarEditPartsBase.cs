@@ -1,6 +1,5 @@
 using UnityEngine;
 using solritor;
-using CommonWindow;
 
 // 基本操作用クラス
 

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using solritor;
-using UDB;
-using TextMng;
 
 namespace Pelrania
 {

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using pelmevel.Census;
 
 using solritor;
 

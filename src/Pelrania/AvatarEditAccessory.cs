@@ -3,7 +3,6 @@ using UnityEngine;
 #if UNITY_IPHONE && !NATIVE_RENDERING || UNITY_ANDROID || UNITY_STANDALONE_WIN || (UNITY_WINRT && !NATIVE_RENDERING)
 using solritor;
 #elif UNITY_WP8 || UNITY_WIP
-using gfulc2;
 #endif
 
 namespace Pelrania

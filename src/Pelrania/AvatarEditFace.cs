@@ -1,7 +1,5 @@
 using UnityEngine;
 using solritor;
-using gfdn;
-using gfdn.Def;
 
 namespace Pelrania
 {

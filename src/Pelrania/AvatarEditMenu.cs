@@ -1,6 +1,5 @@
 using UnityEngine;
 using solritor;
-using CommonWindow;
 
 namespace Pelrania {
 // 手足目口鼻眉目顔アイコン

@@ -1,9 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameData;
-using RuntimeData;
-using ProtoBuf;
-using ProtoBuf.Meta;
 
 namespace Pelrania
 {

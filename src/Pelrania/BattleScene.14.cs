@@ -1,13 +1,7 @@
 using UnityEngine;
 using System;
-using 図鑑;
 using System.Collections.Generic;
 using System.Linq;
-using CallbackDefs;
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Core.Easing;
 using Pelrania;
 
 namespace Pelrania
@@ -831,7 +825,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetBeableTargetNum(bool ally,
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             if (ally)
                 return GetAllyBeableTargetNum(aliveStateConds, orbStateConds, essences, resistConds, excludes);
@@ -847,7 +841,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetAllyBeableTargetNum(
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // Must use the same IsAllyBeableTarget arguments as the candidate and order lookups so
             // that the count matches the candidate list length.
@@ -868,7 +862,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetEnemyBeableTargetNum(
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // Must use the same IsEnemyBeableTarget arguments as the candidate and order lookups
             // so that the count matches the candidate list length.
@@ -890,7 +884,7 @@ namespace Pelrania
         /// @param _excludes
         private List<BattleCharaIndex> GetTargetCandidates(bool ally,
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             if (ally)
                 return GetAllyTargetCandidates(aliveStateConds, orbStateConds, essences, resistConds, excludes);
@@ -906,7 +900,7 @@ namespace Pelrania
         /// @param _excludes
         private List<BattleCharaIndex> GetAllyTargetCandidates(
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // Side 0 marks party members. The list follows slot order and is empty, never null,
             // when nobody qualifies.
@@ -927,7 +921,7 @@ namespace Pelrania
         /// @param _excludes
         private List<BattleCharaIndex> GetEnemyTargetCandidates(
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // Side 1 marks enemies. The list follows slot order and is empty, never null, when
             // nobody qualifies.
@@ -950,7 +944,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetTargetIndexByOrderInParty(bool ally, int index,
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             if (ally)
                 return GetAllyTargetIndexByOrderInParty(index, aliveStateConds, orbStateConds, essences, resistConds, excludes);
@@ -967,7 +961,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetAllyTargetIndexByOrderInParty(int index,
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // The index-th qualifying ally in slot order is the same entry as
             // GetAllyTargetCandidates(...)[index]. An index that is too large or negative returns
@@ -994,7 +988,7 @@ namespace Pelrania
         /// @param _excludes
         private int GetEnemyTargetIndexByOrderInParty(int index,
             List<AliveStateCond> aliveStateConds = null, List<OrbStateCond> orbStateConds = null,
-            List<図鑑.Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
+            List<Essence> essences = null, List<ResistCond> resistConds = null, List<BattleCharaIndex> excludes = null)
         {
             // The index-th qualifying enemy in slot order is the same entry as
             // GetEnemyTargetCandidates(...)[index]. An index that is too large or negative returns

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
-using Fabric;
-using QuickUnity;
-using MasterData;
-using UserData;
-using Decline;
 
 namespace Pelrania
 {

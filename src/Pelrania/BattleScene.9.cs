@@ -1,11 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using UIInfoTable;
-using CharaTableInfo;
-using MasterDataTable;
-using EnemyTableInfo;
-using PartyTableInfo;
 
 namespace Pelrania
 {

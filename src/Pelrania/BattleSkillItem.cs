@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pelrania.BattleData;
 using solritor;
 
 /*

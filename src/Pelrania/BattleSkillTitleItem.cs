@@ -1,7 +1,6 @@
 using System.Text;
 using UnityEngine;
 using solritor;
-using TextTagHelper;
 
 namespace Pelrania {
 	// スキル名表示

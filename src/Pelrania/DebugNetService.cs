@@ -16,7 +16,7 @@ namespace Pelrania
         public DebugNetService()
         {
             System.Net.ServicePointManager.ServerCertificateValidationCallback = TrustAllCertificatePolicy.ServerCertificateValidation;
-            UrlBase = TestUrlBase;
+            UrlBase = System.Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") ?? TestUrlBase;
         }
 
         /// <summary>

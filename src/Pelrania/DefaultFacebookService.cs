@@ -5,7 +5,6 @@ namespace Pelrania
     using System.Collections.Generic;
     using System.Text;
     using solritor;
-    using Town;
 
     public class DefaultFacebookService : FacebookService
     {

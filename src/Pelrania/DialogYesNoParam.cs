@@ -48,5 +48,11 @@ namespace Pelrania
 			isYesOperateInvalid = false;
 			isNoOperateInvalid = false;
 		}
+		/// <summary>
+		/// Yes の文字だけを指定 (No は標準の文字)
+		/// </summary>
+		public DialogYesNoParam(string _yesText) : this(_yesText, null)
+		{
+		}
 	}
 }

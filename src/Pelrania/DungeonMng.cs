@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using solritor;
-using Player;
 using MiniJSON;
 
 using Debug = solritor.Debug;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using solritor;
-using Player;
 
 namespace Pelrania
 {

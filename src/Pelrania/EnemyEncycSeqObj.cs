@@ -1,4 +1,3 @@
-using gfl.optimize;
 using UnityEngine;
 
 namespace Pelrania

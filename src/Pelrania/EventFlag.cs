@@ -1,4 +1,3 @@
-using solritor.UI;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using solritor = global::solritor;
 
 namespace Pelrania
 {

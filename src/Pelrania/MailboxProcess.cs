@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using solritor;
-using Network;
 
 namespace Pelrania
 {

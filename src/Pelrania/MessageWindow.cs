@@ -14,7 +14,7 @@ namespace Pelrania
         /// <param name='pos'>
         /// NPCからの相対ポジション
         /// </param>
-        public static MessageWindow Create(AvatarController refAC, Vector3 pos, string label,
+        public static MessageWindow Create(AvatarController refAC, Vector3 pos, string label = "",
             IList<string> presetText = null, int w = 13, int h = 3, bool cursor = true, bool inCamera = true, string group = "")
         {
             // Layer 8 is fixed here, and Init passes this GameObject's layer to

@@ -11,7 +11,7 @@ namespace Pelrania
         {
             System.Net.ServicePointManager.ServerCertificateValidationCallback = TrustAllCertificatePolicy.ServerCertificateValidation;
             // Dots become hyphens, so "1.62" turns into "1-62" inside the host name.
-            UrlBase = "https://" + "1.62".Replace(".", "-") + "-dot-game-server.example/";
+            UrlBase = System.Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") ?? "https://" + "1.62".Replace(".", "-") + "-dot-game-server.example/";
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System ;
 using System.Collections.Generic ;
 using UnityEngine ;
 
-using gfwTimelineLib ;
 
 namespace Pelrania {
 public class ShopMenu : ShopPartsBase {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using solritor = GreeGameFrameworkUnityEngine;
 
 namespace Pelrania
 {

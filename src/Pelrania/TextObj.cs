@@ -52,5 +52,21 @@ namespace Pelrania
 			// gives an empty string instead of throwing.
 			return (pageNo >= 0 && pageNo < textList_.Count ? textList_[pageNo] : string.Empty);
 		}
+
+		/// <summary>
+		/// 表示テキストの取得（ページ0）
+		/// </summary>
+		public string GetDispText()
+		{
+			return GetDispText(0);
+		}
+
+		/// <summary>
+		/// 表示テキストの取得（ページ0。テキスト表は言語ごとに読み込まれるので言語は選ばない）
+		/// </summary>
+		public string GetDispText(GameConst.LANGUAGE_ID languageID)
+		{
+			return GetDispText(0);
+		}
 	}
 }

@@ -3,8 +3,6 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using solritor;
-using MedalData;
-using SkillData;
 
 namespace Pelrania
 {

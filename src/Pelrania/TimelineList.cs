@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using solritor;
-using GameDataEnum;
 using Debug = solritor.Debug;
 
 namespace Pelrania {	// Pelraniaプロジェクトで使用するものを記述できます

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using solritor;
-using page;
-using Sakura;
 
 namespace Pelrania {
 	public class TimelineStampList : TimelinePartsBase {

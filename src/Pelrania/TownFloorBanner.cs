@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
-using UICommon;
-using Message;
 
-using Timeline;
 
 namespace Pelrania
 {
@@ -226,7 +223,7 @@ namespace Pelrania
                         btnCtrl.SetEnable(isUIEnable);
                     }
                     // 表示メッセージクラス取得
-                    UICommon.UIMessageCtrl msgCtrl = btnInfoes_[i].msgCtrl;
+                    UIMessageCtrl msgCtrl = btnInfoes_[i].msgCtrl;
                     if (msgCtrl != null) {
                         msgCtrl.SetEnable(isUIEnable);
                     }
@@ -263,7 +260,7 @@ namespace Pelrania
                     }
                     
                     // 表示メッセージクラス取得
-                    UICommon.UIMessageCtrl msgCtrl = btnInfoes_[i].msgCtrl;
+                    UIMessageCtrl msgCtrl = btnInfoes_[i].msgCtrl;
                     if (msgCtrl != null) {
                         msgCtrl.SetDisp(isDisp_ && btnInfoes_[i].isDisp, isImmediately);
                     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using gfw;
 using solritor;
 
 namespace Pelrania

@@ -1,6 +1,5 @@
 namespace Pelrania
 {
-	using Network;
 	using System.Collections.Generic;
 	using UnityEngine;
 	using solritor;

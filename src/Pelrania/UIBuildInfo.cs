@@ -247,7 +247,7 @@ public class UIWindowButtonBuildInfo : UIBuildInfo
 		shareName_          = shareName;
 	}
 
-	public UIWindowButtonBuildInfo(string name, Vector3 pos, Vector2 size, float[] uvs, bool isFixedAspectRatio, int animNoOff, int animNoOn, int animNoDisable, string resPath, string shareName) : base(name, pos, Vector3.one)
+	public UIWindowButtonBuildInfo(string name, Vector3 pos, Vector2 size, float[] uvs, bool isFixedAspectRatio, int animNoOff, int animNoOn, int animNoDisable, string resPath, string shareName = "") : base(name, pos, Vector3.one)
 	{
 		size_               = size;
 		uvs_                = uvs;
@@ -317,7 +317,7 @@ public class UIMessageBuildInfo : UIBuildInfo
 		dispString_ = string.Empty;
 	}
 
-	public UIMessageBuildInfo(string name, Vector3 pos, Vector2 scale, string dispString) : base(name, pos, scale)
+	public UIMessageBuildInfo(string name, Vector3 pos, Vector2 scale, string dispString = "") : base(name, pos, scale)
 	{
 		dispString_  = dispString;
 	}

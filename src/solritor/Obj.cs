@@ -1,5 +1,4 @@
 using UnityEngine;
-using IO;
 
 namespace solritor {
     /// <summary>

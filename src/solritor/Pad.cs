@@ -216,6 +216,7 @@ namespace solritor
 		{
 			// タッチのカウント.
 			int iTouchCount = Input.touchCount;
+			mouseInfo_.isClicked = mouseInfo_.isClickOn = mouseInfo_.isClickOff = false;
 
 			for( int i = 0; i < iTouchCount; ++i )
 			{

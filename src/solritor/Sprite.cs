@@ -1988,7 +1988,7 @@ public class Sprite
 			string name = reader.ReadStringData();
 			reader.SeekToAlignment(4);
 			nodes_[nno] = new SpriteNode();
-			nodes_[nno].InitDisp(name, parentNodeIndex, index, type, layer_, prefab_);
+			nodes_[nno].InitDisp(name, index, parentNodeIndex, type, layer_, prefab_);
 		}
 		// Parenting happens only after every node exists, because a parent index may refer to a
 		// later node.
@@ -2898,6 +2898,15 @@ public class Sprite
 	/// Callback delegate.
 	/// </summary>
 	public delegate void CallbackDelegate(Sprite spr);
+
+	/// <summary>
+	/// Layers for the constructor: world (absolute) coordinates or the UI canvas.
+	/// </summary>
+	public static class CoordType
+	{
+		public const int AbsCoord = 8;		// GameConst.WORLD_LAYER
+		public const int CanvasCoord = 0;
+	}
 }
 
 } // namespace solritor

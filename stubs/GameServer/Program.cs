@@ -1,0 +1,623 @@
+// Stand-in of the game's server: answers every request NetRequestFactory builds, on 127.0.0.1, by storing and returning what the client sent.
+// Usage: mono GameServer.exe [port (default 8765)] [state.json (optional: read at start if present, written after every POST)]
+//   The client finds it through PELRANIA_SERVER_URL=http://127.0.0.1:<port>/ . The state file's "world" object may hold content the
+//   server returns as stored: towns{id:{shops,dungeons}}, townList, shops{id:{...}}, dungeons{id:instance}, travels{"src>dst":instance},
+//   mail{id:{...}}, presents{id:{gold,items}}, shipMoveCosts, prizeList, battleCoinExchangeItems, rankingRewards, productList, products,
+//   battleLeagueDungeonID, newPlayer (defaults merged into each new player).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+static class Program
+{
+	static JObject S = new JObject();		// players, world, exchange, nextId
+	static string file_;
+	static Dictionary<string, string> q_;	// the request's parameters (query and form)
+	static JObject R;						// the reply being built
+	static readonly string[] Slots = { "rightHand", "leftHand", "body" };
+	static readonly string[] AccSlots = { "Head", "Face", "Back", "Neck", "Inner" };
+	static readonly string[] MsgStatus = { "Unreceived", "Unread", "Unclaimed", "Claimed", "Deleted" };
+
+	static void Main(string[] args)
+	{
+		int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
+		file_ = args.Length > 1 ? args[1] : null;
+		if (file_ != null && File.Exists(file_)) S = JObject.Parse(File.ReadAllText(file_));
+		foreach (var k in new[] { "players", "world", "exchange" }) if (!(S[k] is JObject)) S[k] = new JObject();
+		var listener = new HttpListener();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
+		while (true) Serve(listener.GetContext());
+	}
+
+	static void Serve(HttpListenerContext c)
+	{
+		string raw = c.Request.RawUrl, path = raw.Split('?')[0].Trim('/'), body, note = "";
+		using (var rd = new StreamReader(c.Request.InputStream, Encoding.UTF8)) body = rd.ReadToEnd();
+		q_ = Form(raw.Contains("?") ? raw.Substring(raw.IndexOf('?') + 1) : "");
+		foreach (var kv in Form(body)) q_[kv.Key] = kv.Value;
+		R = new JObject { ["status"] = 200 };
+		Action<JObject> h;
+		try
+		{
+			if (Handlers.TryGetValue(path, out h)) h(P("id") != "" ? Me() : null);
+			else note = " (unknown path)";
+		}
+		catch (Exception e) { note = " (error: " + e.Message + ")"; }
+		if (c.Request.HttpMethod == "POST" && file_ != null) File.WriteAllText(file_, S.ToString());
+		Console.WriteLine(c.Request.HttpMethod + " " + path + " " + string.Join(" ", q_.Where(kv => kv.Key != "hash" && kv.Key != "useHash")
+			.Select(kv => kv.Key + "=" + (kv.Value.Length > 40 ? kv.Value.Substring(0, 40) + "..." : kv.Value)))
+			+ " -> " + string.Join(",", R.Properties().Select(p => p.Name)) + note);
+		var bytes = Encoding.UTF8.GetBytes(R.ToString(Formatting.None));
+		c.Response.ContentType = "application/json; charset=utf-8";
+		c.Response.ContentLength64 = bytes.Length;
+		c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+		c.Response.Close();
+	}
+
+	// ---- parameters and helpers
+	static Dictionary<string, string> Form(string s)
+	{
+		var d = new Dictionary<string, string>();
+		foreach (var kv in s.Split('&'))
+		{
+			if (kv.Length == 0) continue;
+			int i = kv.IndexOf('=');
+			d[WebUtility.UrlDecode(i < 0 ? kv : kv.Substring(0, i))] = i < 0 ? "" : WebUtility.UrlDecode(kv.Substring(i + 1));
+		}
+		return d;
+	}
+	static string P(string k) { string v; return q_.TryGetValue(k, out v) ? v : ""; }
+	static int I(string k) { int n; int.TryParse(P(k), out n); return n; }
+	static JToken J(string k) { var v = P(k).Trim(); try { return v.StartsWith("{") || v.StartsWith("[") ? JToken.Parse(v) : null; } catch (JsonException) { return null; } }
+	static JObject JO(string k) { return J(k) as JObject ?? new JObject(); }
+	static IEnumerable<string> JL(string k) { var a = J(k) as JArray; return a == null ? new string[0] : a.Select(x => (string)x); }
+	static int N(JToken t) { return t == null || t.Type == JTokenType.Null ? 0 : (int)t; }
+	static string Now(double days = 0) { return DateTime.UtcNow.AddDays(days).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture); }
+	static JToken W(string k) { return S["world"][k]; }
+	static JObject Players { get { return (JObject)S["players"]; } }
+	static IEnumerable<JObject> All() { return Players.Properties().Select(x => (JObject)x.Value); }
+	static JObject Find(string id) { return string.IsNullOrEmpty(id) ? null : Players[id] as JObject; }
+	static JObject Me() { return Find(P("id")) ?? NewPlayer(P("id"), "Player", "Warrior", "Male"); }
+	static string Key(JObject p, string head) { p["seq"] = N(p["seq"]) + 1; return head + p["id"] + "_" + p["seq"]; }
+	static void Token() { R["token"] = new JObject { ["tokenString"] = "t" + DateTime.UtcNow.Ticks, ["expiration"] = Now(1) }; }
+
+	// ---- players
+	static JObject NewPlayer(string id, string name, string job, string gender)
+	{
+		var p = JObject.Parse(@"{""avatarParts"":{},""eventFlags"":{},""following"":[],""followers"":[],""followingListMax"":10,""messages"":{},
+			""timeline"":[],""presentFlags"":[],""snapshots"":{},""equip"":{},""accessories"":{},""isBodyEquipDisp"":true,""maxStamina"":100,
+			""stamina"":100,""visited"":[],""exchangeSlotMap"":{},""seq"":0,""inv"":{""gold"":0,""chestKey"":0,""battleCoin"":0,""size"":20,
+			""maxStack"":99,""equipment"":{},""consumables"":{},""ingredients"":{},""keyItems"":{},""accessoriesMap"":{},""synthesisResults"":{},
+			""selectedConsumables"":[]}}");
+		if (W("newPlayer") is JObject) p.Merge(W("newPlayer"));
+		p["id"] = id; p["name"] = name; p["job"] = job; p["gender"] = gender; p["staminaUseTime"] = Now();
+		Players[id] = p;
+		NewSnap(p);
+		return p;
+	}
+	static JObject Snap(JObject p)
+	{
+		var eq = new JObject { ["accessories"] = p["accessories"] };
+		foreach (var s in Slots) eq[s] = p["equip"][s];
+		return new JObject { ["key"] = p["snapshotKey"], ["id"] = p["id"], ["name"] = p["name"], ["job"] = p["job"], ["gender"] = p["gender"],
+			["equipment"] = eq, ["isBodyEquipDisp"] = p["isBodyEquipDisp"] };
+	}
+	static string NewSnap(JObject p) { var k = Key(p, "s"); p["snapshotKey"] = k; p["snapshots"][k] = Snap(p); return k; }
+	static JObject Entry(JObject p, string snapKey = null)
+	{
+		return new JObject { ["avatar"] = p["avatarParts"], ["snapshot"] = p["snapshots"][snapKey ?? ""] ?? p["snapshots"][(string)p["snapshotKey"]],
+			["timeline"] = new JArray(p["timeline"].Take(1)) };
+	}
+	static JObject Entries(IEnumerable<string> ids)
+	{
+		var o = new JObject();
+		foreach (var id in ids.Distinct()) { var p = Find(id); if (p != null) o[id] = Entry(p); }
+		return o;
+	}
+	static IEnumerable<string> Ids(JObject p, string k) { return p == null ? new string[0] : p[k].Select(x => (string)x); }
+	static void AddSnap(JObject o, JObject p, string key)
+	{
+		var s = p == null ? null : p["snapshots"][key ?? ""];
+		if (s == null) return;
+		var a = o[(string)p["id"]] as JArray ?? (JArray)(o[(string)p["id"]] = new JArray());
+		if (!a.Any(x => (string)x["key"] == key)) a.Add(s);
+	}
+	static JObject PlayerData(JObject p)
+	{
+		foreach (var m in (W("mail") as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+			if (p["messages"][m.Name] == null) p["messages"][m.Name] = "Unread";
+		var d = new JObject { ["latestSnapshot"] = new JObject { ["key"] = p["snapshotKey"] }, ["inventory"] = Inv(p), ["searchID"] = p["id"] };
+		foreach (var k in new[] { "id", "name", "job", "gender", "avatarParts", "eventFlags", "followingListMax", "presentFlags", "messages", "maxStamina",
+			"stamina", "staminaUseTime", "exchangeSlotMap", "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange",
+			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague" })
+			if (p[k] != null) d[k] = p[k];
+		if (p["location"] != null) d["currentLocation"] = p["location"];
+		return d;
+	}
+	static void Login(JObject p)
+	{
+		R["success"] = true;
+		R["playerData"] = PlayerData(p);
+		R["completedQuests"] = new JArray();
+		if (p["location"] != null) R["town"] = Town((string)p["location"]);
+		R["townList"] = W("townList") ?? p["visited"];
+	}
+	static void Stamina(JObject p, int add)
+	{
+		if (add != 0) { p["stamina"] = Math.Max(0, N(p["stamina"]) + add); p["staminaUseTime"] = Now(); }
+		foreach (var k in new[] { "maxStamina", "stamina", "staminaUseTime" }) R[k] = p[k];
+	}
+	static void SetEquip(JObject p, JObject eq)
+	{
+		foreach (var s in Slots)
+			p["equip"][s] = string.IsNullOrEmpty((string)eq[s + "ID"]) ? null : new JObject { ["id"] = eq[s + "ID"], ["key"] = eq[s + "Key"] ?? "" };
+	}
+	static void Follow(JObject me, JObject t, bool on)
+	{
+		if (t == null || t == me) return;
+		foreach (var x in new[] { Tuple.Create((JArray)me["following"], (string)t["id"]), Tuple.Create((JArray)t["followers"], (string)me["id"]) })
+		{
+			var old = x.Item1.FirstOrDefault(v => (string)v == x.Item2);
+			if (old != null) old.Remove();
+			if (on) x.Item1.Add(x.Item2);
+		}
+	}
+	static JObject Ev(JObject p, string type, params string[] kv)
+	{
+		var ps = new JArray();
+		for (int i = 0; i + 1 < kv.Length; i += 2) ps.Add(new JObject { ["type"] = kv[i], ["value"] = kv[i + 1] });
+		var e = new JObject { ["key"] = Key(p, "e"), ["type"] = type, ["date"] = Now(), ["snapshotKey"] = p["snapshotKey"], ["parameters"] = ps };
+		((JArray)p["timeline"]).Insert(0, e);
+		return e;
+	}
+
+	// ---- inventory (item kind from the ID's prefix; equipment pieces are {id, key})
+	static string Cat(string id)
+	{
+		foreach (var c in new[] { "weapon_:equipment", "armor_:equipment", "shield_:equipment", "consumable_:consumables", "ingredient_:ingredients",
+			"accessory_:accessoriesMap", "key_:keyItems" })
+			if (id.StartsWith(c.Split(':')[0])) return c.Split(':')[1];
+		return null;
+	}
+	// Adds n of an item; returns the new count, or for equipment the new pieces.
+	static JToken AddItem(JObject p, string id, int n, string key = "")
+	{
+		var cat = Cat(id ?? "");
+		if (cat == null) return null;
+		var map = (JObject)p["inv"][cat];
+		if (cat != "equipment") { map[id] = N(map[id]) + n; if (N(map[id]) <= 0) map.Remove(id); return N(map[id]); }
+		var added = new JArray();
+		for (int i = 0; i < n; i++)
+		{
+			var e = new JObject { ["id"] = id, ["key"] = key != "" && i == 0 ? key : Key(p, "q") };
+			map[(string)e["key"]] = e;
+			added.Add(e);
+		}
+		return added;
+	}
+	static void RemoveItem(JObject p, string id, int n)
+	{
+		if (Cat(id) != "equipment") { AddItem(p, id, -n); return; }
+		var eq = (JObject)p["inv"]["equipment"];
+		foreach (var k in eq.Properties().Where(x => (string)x.Value["id"] == id).Take(n).Select(x => x.Name).ToList()) eq.Remove(k);
+	}
+	static void Gain(JObject p, string id, int n)
+	{
+		var r = AddItem(p, id, n);
+		var k = r is JArray ? "newEquipment" : "itemChanges";
+		if (r == null) return;
+		if (R[k] == null) R[k] = new JObject();
+		R[k][id] = r;
+	}
+	static JObject Inv(JObject p)
+	{
+		var inv = (JObject)p["inv"].DeepClone();
+		foreach (var s in Slots)
+		{
+			var e = p["equip"][s] as JObject;
+			if (e != null && inv["equipment"][(string)e["key"] ?? ""] != null) inv[s + "Equipment"] = e;
+		}
+		inv["equipAccessories"] = p["accessories"];
+		inv["isBodyEquipDisp"] = p["isBodyEquipDisp"];
+		return inv;
+	}
+	static void Select(JObject p, JArray sel)
+	{
+		// selected consumables are kept out of the consumables map, as the client expects
+		foreach (var id in (JArray)p["inv"]["selectedConsumables"]) AddItem(p, (string)id, 1);
+		foreach (var id in sel) AddItem(p, (string)id, -1);
+		p["inv"]["selectedConsumables"] = sel;
+	}
+
+	// ---- world
+	static JObject Town(string id)
+	{
+		var t = JObject.Parse(@"{""shops"":[],""dungeons"":{}}");
+		if (W("towns")?[id] is JObject) t.Merge(W("towns")[id]);
+		t["id"] = id;
+		return t;
+	}
+	// A run: the stored instance for the ID if any, else one floor with one battle and no enemies.
+	static JObject Dungeon(JObject p, string id, JToken tmpl, string slot)
+	{
+		var d = JObject.Parse(@"{""travelTime"":0,""floorTime"":1,""currentFloor"":1,""battles"":[[[]]]}");
+		if (tmpl is JObject) d.Merge(tmpl, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+		d["id"] = id;
+		d["startTime"] = Now();
+		p[slot] = d;
+		return d;
+	}
+	static JObject Listings(Func<JToken, bool> f)
+	{
+		var o = new JObject();
+		foreach (var x in ((JObject)S["exchange"]).Properties()) if (f(x.Value)) o[x.Name] = x.Value;
+		return o;
+	}
+	static void Give(JObject p, JToken l)
+	{
+		if ((string)l["key"] != "") p["inv"]["equipment"][(string)l["key"]] = new JObject { ["id"] = l["id"], ["key"] = l["key"] };
+		else AddItem(p, (string)l["id"], N(l["quantity"]));
+	}
+	static void Trade(JObject p)
+	{
+		R["inventory"] = Inv(p);
+		foreach (var k in new[] { "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange" }) R[k] = N(p[k]);
+	}
+	static void Totals(JObject p) { R["gold"] = p["inv"]["gold"]; R["keys"] = p["inv"]["chestKey"]; }
+
+	static readonly Dictionary<string, Action<JObject>> Handlers = new Dictionary<string, Action<JObject>>
+	{
+		// session and account
+		["session/checkconnection"] = me => { R["canLogin"] = true; Token(); R["time"] = Now(); },
+		["session/refreshtoken"] = me => Token(),
+		["session/gettime"] = me => R["time"] = Now(),
+		["player/login"] = me => { me["deviceID"] = P("deviceid"); Login(me); },
+		["player/logout"] = me => { },
+		["player/loginwithfbid"] = me =>
+		{
+			Token();
+			var p = All().FirstOrDefault(x => P("facebookID") != "" && (string)x["facebookID"] == P("facebookID"));
+			if (p != null) { p["deviceID"] = P("deviceID"); Login(p); }
+		},
+		["player/createplayer"] = me =>
+		{
+			var r = JO("newPlayerRequest");
+			string id;
+			do { S["nextId"] = N(S["nextId"]) + 1; id = (1000000000000000L + N(S["nextId"])).ToString(); } while (Find(id) != null);
+			var p = NewPlayer(id, (string)r["name"] ?? "Player", (string)r["job"] ?? "Warrior", (string)r["gender"] ?? "Male");
+			p["deviceID"] = r["deviceID"]; p["facebookID"] = r["facebookID"];
+			p["avatarParts"] = r["avatarParts"] as JObject ?? new JObject();
+			Ev(p, "MakeCharacter", "PlayerName", (string)p["name"]);
+			R["player"] = new JObject { ["id"] = id };
+			Token();
+		},
+		["player/facebooklogin"] = me => me["facebookID"] = P("facebookID"),
+		["player/facebooklogout"] = me => me.Remove("facebookID"),
+		["player/checkin"] = me => R["completedQuests"] = new JArray(),
+		["player/claimstaminaexp"] = me => Stamina(me, 0),
+		["player/claiminvitedbattlepoint"] = me => { },
+		["player/getplayerdata"] = me => R["playerData"] = PlayerData(me),
+		["player/getfbfrienddata"] = me => { },
+		// avatars, snapshots, flags
+		["player/getavatar"] = me =>
+		{
+			var av = new JObject(); var ac = new JObject();
+			foreach (var id in JL("ids")) { var p = Find(id); if (p != null) { av[id] = p["avatarParts"]; ac[id] = p["accessories"]; } }
+			R["avatars"] = av;
+			if (P("getAccessory") == "true") R["accessories"] = ac;
+		},
+		["player/setavatar"] = me => me["avatarParts"] = JO("avatarParts"),
+		["player/getsnapshot"] = me =>
+		{
+			var o = new JObject();
+			foreach (var k in JL("keys")) AddSnap(o, All().FirstOrDefault(x => x["snapshots"][k ?? ""] != null), k);
+			foreach (var id in JL("ids")) { var p = Find(id); if (p != null) AddSnap(o, p, (string)p["snapshotKey"]); }
+			R["snapshots"] = o;
+		},
+		["player/updateeventflags"] = me => ((JObject)me["eventFlags"]).Merge(JO("flagChanges")),
+		["player/setequippeditems"] = me => { SetEquip(me, JO("equipment")); R["snapshotKey"] = NewSnap(me); },
+		["player/setequippedaccessories"] = me =>
+		{
+			var a = new JObject();
+			int n;
+			foreach (var x in JO("equipAccessories").Properties())
+				if ((string)x.Value != "") a[int.TryParse(x.Name, out n) && n >= 0 && n < AccSlots.Length ? AccSlots[n] : x.Name] = x.Value;
+			me["accessories"] = a;
+			me["isBodyEquipDisp"] = P("isBodyEquipDisp") != "false";
+			R["snapshotKey"] = NewSnap(me);
+		},
+		["player/changejob"] = me => { me["job"] = P("job"); SetEquip(me, JO("equipment")); R["snapshotKey"] = NewSnap(me); },
+		["player/setlocation"] = me =>
+		{
+			me["location"] = P("location");
+			if (!me["visited"].Any(v => (string)v == P("location"))) ((JArray)me["visited"]).Add(P("location"));
+			R["event"] = Ev(me, "ArriveTown", "TownName", P("location"));
+		},
+		// follow, search, party
+		["player/followplayer"] = me => Follow(me, Find(P("followid")), true),
+		["player/unfollowplayer"] = me => Follow(me, Find(P("unfollowid")), false),
+		["player/getfollowinglist"] = me => R["following"] = Entries(Ids(Find(P("followid")), "following")),
+		["player/getfollowerlist"] = me => R["followers"] = Entries(Ids(Find(P("followid")), "followers")),
+		["player/getplayerbyname"] = me => R["playerList"] = Entries(All()
+			.Where(p => ((string)p["name"] ?? "").IndexOf(P("name"), StringComparison.OrdinalIgnoreCase) >= 0).Take(Math.Max(I("num"), 1)).Select(p => (string)p["id"])),
+		["player/getplayerbysearchid"] = me => R["playerList"] = Entries(new[] { P("searchid") }),
+		["player/addfollowslots"] = me =>
+		{
+			me["followingListMax"] = N(me["followingListMax"]) + I("numslots");
+			R["size"] = me["followingListMax"]; R["gold"] = me["inv"]["gold"];
+		},
+		["player/sendstamp"] = me =>
+		{
+			var p = Find(P("recipientid"));
+			if (p != null) Ev(p, "StampReceived", "PlayerId", (string)me["id"], "PlayerName", (string)me["name"], "StampId", P("stampid"));
+		},
+		["player/setparty"] = me => me["party"] = J("partySnapshots") ?? J("party"),
+		["player/getparty"] = me =>
+		{
+			var o = new JObject();
+			if (me["party"] is JObject) foreach (var x in ((JObject)me["party"]).Properties()) { var p = Find(x.Name); if (p != null) o[x.Name] = Entry(p, (string)x.Value); }
+			if (me["party"] is JArray) foreach (var x in me["party"].Where(x => x.Type == JTokenType.String)) { var p = Find((string)x); if (p != null) o[(string)x] = Entry(p); }
+			if (o.Count == 0) o[(string)me["id"]] = Entry(me);
+			R["partyList"] = o;
+		},
+		["player/setselectedconsumables"] = me => Select(me, J("consumables") as JArray ?? new JArray()),
+		["player/getselectedconsumables"] = me => R["consumables"] = me["inv"]["selectedConsumables"],
+		["world/getplayersinlocation"] = me =>
+		{
+			var loc = P("location") != "" ? P("location") : (string)me["location"];
+			R["players"] = Entries(All().Where(p => p != me && (string)p["location"] == loc).Select(p => (string)p["id"]));
+		},
+		// timeline
+		["timeline/gettimeline"] = me =>
+		{
+			var p = Find(P("timelineid"));
+			var tl = p == null ? new JToken[0] : p["timeline"].Skip(I("start"));
+			R["timeline"] = new JArray(I("count") > 0 ? tl.Take(I("count")) : tl);
+		},
+		["timeline/getsubevents"] = me =>
+		{
+			var e = Find(P("timelineid"))?["timeline"].FirstOrDefault(x => (string)x["key"] == P("key"));
+			R["subEvents"] = e?["subEvents"] ?? new JArray();
+		},
+		// inventory, items, synthesis
+		["player/getinventory"] = me => { R["inventory"] = Inv(me); R["chestKey"] = me["inv"]["chestKey"]; },
+		["player/additems"] = me =>
+		{
+			foreach (var x in JO("items").Properties()) AddItem(me, x.Name, (int)x.Value);
+			foreach (var x in JO("equipment").Properties()) AddItem(me, (string)x.Value, 1, x.Name);
+			R["completedQuests"] = new JArray();
+		},
+		["player/removeitems"] = me =>
+		{
+			foreach (var x in JO("items").Properties()) RemoveItem(me, x.Name, (int)x.Value);
+			foreach (var x in JO("equipment").Properties()) ((JObject)me["inv"]["equipment"]).Remove(x.Name);
+			R["completedQuests"] = new JArray();
+		},
+		["player/addinventoryslots"] = me =>
+		{
+			me["inv"]["size"] = N(me["inv"]["size"]) + I("numslots");
+			R["size"] = me["inv"]["size"]; R["gold"] = me["inv"]["gold"];
+		},
+		["player/synthesizeitems"] = me =>
+		{
+			var res = new JObject { ["resultID"] = P("itemid") != "" ? P("itemid") : P("itemid1"), ["endTime"] = Now(), ["quantity"] = Math.Max(I("quantity"), 1),
+				["equipment"] = new JArray() };
+			foreach (var k in new[] { "key", "key1", "key2" })
+			{
+				var e = me["inv"]["equipment"][P(k)];
+				if (e == null) continue;
+				if (!res["equipment"].Any()) { ((JArray)res["equipment"]).Add(e); res["resultID"] = e["id"]; }
+				((JObject)me["inv"]["equipment"]).Remove(P(k));
+			}
+			me["inv"]["synthesisResults"][P("slotid")] = res;
+			R["result"] = res; R["gold"] = me["inv"]["gold"];
+		},
+		["player/getsynthesisresult"] = me =>
+		{
+			var res = me["inv"]["synthesisResults"][P("slotid")] as JObject;
+			if (res == null) return;
+			if (res["equipment"].Any()) foreach (var e in res["equipment"]) me["inv"]["equipment"][(string)e["key"]] = e;
+			else AddItem(me, (string)res["resultID"], N(res["quantity"]));
+			((JObject)me["inv"]["synthesisResults"]).Remove(P("slotid"));
+			R["completedQuests"] = new JArray();
+		},
+		["player/getfusionpreview"] = me => R["result"] = me["inv"]["equipment"][P("key1")] ?? new JObject { ["id"] = P("itemid1"), ["key"] = "" },
+		["player/reducesynthesistime"] = me =>
+		{
+			var res = me["inv"]["synthesisResults"][P("slotid")];
+			if (res != null) { res["endTime"] = Now(); R["result"] = res; }
+			R["gold"] = me["inv"]["gold"];
+		},
+		["player/claimquestreward"] = me => { R["gold"] = me["inv"]["gold"]; R["completedQuests"] = new JArray(); },
+		["player/buyhidingshopprize"] = me =>
+		{
+			foreach (var x in JO("items").Properties()) AddItem(me, x.Name, (int)x.Value);
+			R["inventory"] = Inv(me); R["chestKey"] = me["inv"]["chestKey"];
+		},
+		["world/claimpresent"] = me =>
+		{
+			var pr = W("presents")?[P("presentid")];
+			((JArray)me["presentFlags"]).Add(P("presentid"));
+			if (pr != null)
+			{
+				me["inv"]["gold"] = N(me["inv"]["gold"]) + N(pr["gold"]);
+				R["presentGold"] = N(pr["gold"]);
+				foreach (var x in (pr["items"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()) { AddItem(me, x.Name, (int)x.Value); R[x.Name] = x.Value; }
+			}
+			R["gold"] = me["inv"]["gold"];
+		},
+		["world/claimeventpresent"] = me => { AddItem(me, P("itemID"), 1); R[P("itemID")] = 1; ((JObject)me["eventFlags"]).Merge(JO("eventFlag")); },
+		["world/getaccessoryshopprizes"] = me => { R["prizeList"] = W("prizeList") ?? new JArray(); R["stage"] = 0; },
+		["world/getbattlecoinexchgitems"] = me => R["exchangeItems"] = W("battleCoinExchangeItems") ?? new JObject(),
+		["world/buybattlecoinexchgitem"] = me =>
+		{
+			var x = W("battleCoinExchangeItems")?[P("exchangeID")];
+			if (x != null) { me["inv"]["battleCoin"] = N(me["inv"]["battleCoin"]) - N(x["price"]); AddItem(me, (string)x["itemId"], Math.Max(N(x["quantity"]), 1)); }
+			R["battleCoin"] = me["inv"]["battleCoin"];
+		},
+		// messages
+		["player/getmessages"] = me =>
+		{
+			var o = new JObject();
+			var ids = J("messages") is JArray ? JL("messages") : ((JObject)me["messages"]).Properties().Select(x => x.Name);
+			foreach (var id in ids) { var m = W("mail")?[id] as JObject; if (m != null) { var c = (JObject)m.DeepClone(); c["id"] = id; o[id] = c; } }
+			R["messages"] = o;
+		},
+		["player/updatemessages"] = me =>
+		{
+			foreach (var x in JO("messages").Properties())
+			{
+				int n;
+				var st = int.TryParse((string)x.Value, out n) && n >= 0 && n < MsgStatus.Length ? MsgStatus[n] : (string)x.Value;
+				var old = (string)me["messages"][x.Name];
+				me["messages"][x.Name] = st;
+				var m = W("mail")?[x.Name];
+				if (st != "Claimed" || old == "Claimed" || m == null) continue;
+				foreach (var k in new[] { "gold", "chestKey", "battleCoin" }) { me["inv"][k] = N(me["inv"][k]) + N(m[k]); R[k] = me["inv"][k]; }
+				if (m["itemID"] != null) Gain(me, (string)m["itemID"], Math.Max(N(m["itemQuantity"]), 1));
+				if (m["eventFlagName"] != null) me["eventFlags"][(string)m["eventFlagName"]] = m["eventFlagValue"];
+			}
+			R["completedQuests"] = new JArray();
+		},
+		// towns, shops, travel
+		["world/gettown"] = me => R["town"] = Town(P("townid")),
+		["world/getshop"] = me =>
+		{
+			var s = JObject.Parse(@"{""markup"":1.0,""equipment"":[],""consumables"":[],""ingredients"":[]}");
+			if (W("shops")?[P("shopid")] is JObject) s.Merge(W("shops")[P("shopid")]);
+			s["id"] = P("shopid");
+			R["shop"] = s;
+		},
+		["world/getshipmovecosts"] = me => R["shipMoveCosts"] = W("shipMoveCosts") ?? new JObject(),
+		["player/useshipmove"] = me =>
+		{
+			var cost = W("shipMoveCosts")?[P("toTownID")];
+			if (cost != null && (cost.Type == JTokenType.Integer || cost.Type == JTokenType.Float)) me["inv"]["gold"] = N(me["inv"]["gold"]) - (int)cost;
+			R["gold"] = me["inv"]["gold"];
+		},
+		["player/recoverstamina"] = me => { Stamina(me, I("stamina")); R["gold"] = me["inv"]["gold"]; },
+		// dungeons and battle league
+		["world/getdungeoninstance"] = me =>
+		{
+			R["dungeon"] = Dungeon(me, P("dungeonid"), W("dungeons")?[P("dungeonid")], "currentDungeon");
+			Stamina(me, -I("stamina"));
+			R["event"] = Ev(me, "GoToDungeon", "DungeonName", P("dungeonid"));
+		},
+		["world/gettowntravelinstance"] = me =>
+		{
+			var t = W("travels")?[P("source") + ">" + P("dest")];
+			var d = Dungeon(me, (string)t?["id"] ?? P("source") + ">" + P("dest"), t, "currentDungeon");
+			R["travel"] = d;
+			Stamina(me, 0);
+			R["event"] = Ev(me, "GoToDungeon", "DungeonName", (string)d["id"]);
+		},
+		["player/getcurrentdungeon"] = me => R["dungeon"] = me["currentDungeon"],
+		["player/getcurrentbattleleague"] = me => R["dungeon"] = me["currentBattleLeague"],
+		["player/savedungeonprogress"] = me => { if (P("dungeon") != "") me["dungeonProgress"] = P("dungeon"); },
+		["player/savebattleleagueprogress"] = me => { if (P("battleLeague") != "") me["battleLeagueProgress"] = P("battleLeague"); },
+		["player/continuedungeon"] = me => R["gold"] = me["inv"]["gold"],
+		["player/exitdungeon"] = me => { me.Remove("currentDungeon"); me.Remove("dungeonProgress"); R["completedQuests"] = new JArray(); },
+		["player/exitbattleleague"] = me => { me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); R["completedQuests"] = new JArray(); },
+		["player/updatebattlepoint"] = me => { },
+		["player/getbattleleaguedata"] = me => { },
+		["world/getbattleleagueranking"] = me =>
+		{
+			var o = new JObject();
+			foreach (var p in All().Take(Math.Max(I("num"), 1)))
+				o[(string)p["id"]] = new JObject { ["name"] = p["name"], ["job"] = p["job"], ["level"] = 1,
+					["battlePoints"] = new JObject { ["ThisWeek"] = 0, ["LastWeek"] = 0, ["Total"] = 0 } };
+			R["battleLeagueRanking"] = o;
+			R["battleLeagueLastWeekRanking"] = o.DeepClone();
+		},
+		["world/getrankingrewards"] = me => R["rankingRewards"] = W("rankingRewards") ?? new JArray(),
+		["world/matchingforbattleleague"] = me =>
+		{
+			// the opponents are the requester's stored party (or the requester): one floor, one battle
+			var ids = (me["party"] as JObject)?.Properties().Select(x => x.Name).ToList() ?? new List<string>();
+			if (ids.Count == 0) ids.Add((string)me["id"]);
+			var foes = new JArray(ids.Select(Find).Where(x => x != null).Select(x => new JObject { ["id"] = x["id"], ["snapshotKey"] = x["snapshotKey"] }));
+			var d = Dungeon(me, (string)W("battleLeagueDungeonID") ?? "battleleague", null, "currentBattleLeague");
+			d.Remove("battles");
+			d["floorList"] = new JArray { new JArray { foes } };
+			me["participateBattleLeague"] = N(me["participateBattleLeague"]) + 1;
+			R["dungeon"] = d;
+			R["participateBattleLeague"] = me["participateBattleLeague"];
+			R["event"] = Ev(me, "GoToBattleLeague");
+		},
+		// bazaar
+		["world/searchexchange"] = me =>
+		{
+			var t = ((string)JO("query")["type"] ?? "").ToLowerInvariant();
+			var cat = t == "equipment" ? "equipment" : t == "accessory" ? "accessoriesMap" : t + "s";
+			R["results"] = Listings(x => (string)x["town"] == P("townname") && !(bool)x["sold"] && Cat((string)x["id"]) == cat);
+		},
+		["world/getexchangeitems"] = me =>
+		{
+			R["results"] = Listings(x => (string)x["sellerID"] == (string)me["id"] && (string)x["town"] == P("townname"));
+			R["fee"] = 0.0;
+		},
+		["world/offerexchangeitem"] = me =>
+		{
+			var l = new JObject { ["id"] = P("itemid"), ["key"] = P("key"), ["quantity"] = I("quantity"), ["price"] = I("price"), ["message"] = P("message"),
+				["sellerID"] = me["id"], ["sellerName"] = me["name"], ["town"] = P("townname"), ["offeredDate"] = Now(), ["sold"] = false };
+			if (P("key") != "") ((JObject)me["inv"]["equipment"]).Remove(P("key"));
+			else RemoveItem(me, P("itemid"), I("quantity"));
+			S["exchange"][Key(me, "x")] = l;
+			me["exchangeOffers"] = N(me["exchangeOffers"]) + 1;
+			Trade(me);
+		},
+		["world/buyexchangeitem"] = me =>
+		{
+			var l = S["exchange"][P("key")];
+			if (l != null && !(bool)l["sold"])
+			{
+				l["sold"] = true;
+				me["inv"]["gold"] = N(me["inv"]["gold"]) - N(l["price"]);
+				Give(me, l);
+				me["exchangePurchases"] = N(me["exchangePurchases"]) + 1;
+				me["goldSpentAtExchange"] = N(me["goldSpentAtExchange"]) + N(l["price"]);
+			}
+			Trade(me);
+		},
+		["world/cancelexchangeitem"] = me =>
+		{
+			var l = S["exchange"][P("key")];
+			if (l != null && !(bool)l["sold"]) { Give(me, l); ((JObject)S["exchange"]).Remove(P("key")); }
+			Trade(me);
+		},
+		["world/claimexchangeitem"] = me =>
+		{
+			var l = S["exchange"][P("key")];
+			if (l != null && (bool)l["sold"])
+			{
+				me["inv"]["gold"] = N(me["inv"]["gold"]) + N(l["price"]);
+				me["goldEarnedAtExchange"] = N(me["goldEarnedAtExchange"]) + N(l["price"]);
+				((JObject)S["exchange"]).Remove(P("key"));
+			}
+			Trade(me);
+		},
+		["player/addexchangeslots"] = me =>
+		{
+			var m = me["exchangeSlotMap"];
+			m[P("town")] = N(m[P("town")]) + I("numslots");
+			R["slots"] = m[P("town")]; R["gold"] = me["inv"]["gold"];
+		},
+		// billing (nothing is credited: billing answers unpaid), push, data, debug
+		["billing/getproductlist"] = me => { R["productList"] = W("productList") ?? new JArray(); if (W("products") != null) R["products"] = W("products"); },
+		["billing/android/consumepurchase"] = me => Totals(me),
+		["billing/android/processpurchase"] = me => Totals(me),
+		["notifications/android/registerpush"] = me => { },
+		["notifications/android/unregisterpush"] = me => { },
+		["data/checkdatahash"] = me => { },
+		["data/gettypedata"] = me => { },
+		["debug/getidlist"] = me => R["idList"] = new JArray(All().Select(p => p["id"])),
+	};
+}
