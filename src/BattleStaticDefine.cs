@@ -45,6 +45,7 @@ public enum BattleAliveState
 /// </summary>
 public enum BattleBgType
 {
+	Dungeon = -1,	// ダンジョンの背景を使う（デバッグ設定の既定値）
 	None = 0,
 	/// ナッパー
 	Nappar_SeasideGrotto,
@@ -110,4 +111,11 @@ public enum BattleDropType
     Normal,       // 通常　ゴールドのみ
     Rare,         // レア　装備品も入手
     Num,
+}
+
+// パーティ番号
+public static class BattleDefine
+{
+	public const int PARTY_AVATAR = 0;	// 味方
+	public const int PARTY_ENEMY = 1;	// 敵
 }

@@ -34,8 +34,8 @@ namespace Pelrania {
             }
             solritor.Debug.Print( ("AnalyticsManager.StartTracking") );
             analytics_.StartTracking();
-            // The header-prefixed START view is sent right after tracking starts.
-            SendViewWithHeader("START");
+            // The header-prefixed START view is sent right after tracking starts (instance_ is not set yet).
+            analytics_.SendViewWithHeader("START");
         }
 
         // ヘッダつきでトラッキング

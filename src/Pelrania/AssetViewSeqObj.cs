@@ -99,7 +99,7 @@ namespace Pelrania
           isBackspaceKeyDown = true;
       }
       // ホームナビボタン
-      for (int btnId = ((int)HomeNaviBar.BTN_ID.HOME); btnId < ((int)HomeNaviBar.BTN_ID.MAX); btnId++)
+      for (int btnId = ((int)HomeNaviBar.BTN_ID.HOME); btnId < ((int)HomeNaviBar.BTN_ID.NUM); btnId++)
       {
         bool isInputDown = false;
         isInputDown |= homeScene_.GetHomeNaviBar().IsButtonDecide((HomeNaviBar.BTN_ID)btnId);

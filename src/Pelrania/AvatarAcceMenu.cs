@@ -19,7 +19,8 @@ namespace Pelrania
             MODE_BACK,
             MODE_NECK,
             MODE_INNER,
-            NUM
+            NUM,
+            BTN_MAX = NUM   // AvatarEditScene での呼び名
         }
 
         public enum EQUIP_BTN_ID
@@ -27,7 +28,8 @@ namespace Pelrania
             RIGHT_HAND = 0,
             LEFT_HAND,
             BODY,
-            NUM
+            NUM,
+            MAX = NUM   // AvatarEditScene での呼び名
         }
 
         /// <summary>

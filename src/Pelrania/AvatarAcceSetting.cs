@@ -41,7 +41,8 @@ namespace Pelrania
 
 			PAGE_TOP = PAGE_PREV,
 			PAGE_BTM = PAGE_NEXT,
-			PAGE_NUM = ( PAGE_BTM - PAGE_TOP + 1 )
+			PAGE_NUM = ( PAGE_BTM - PAGE_TOP + 1 ),
+			PART_1 = SELECT_00, PART_8 = SELECT_07	// AvatarEditScene での呼び名
 		}
 
 		/**
@@ -341,7 +342,7 @@ namespace Pelrania
 					this.btnInfoes_[i].btnCtrl = btnCtrl;
 					this.btnInfoes_[i].btnCtrl.GetSprite().SetPosZIntervalPerPriority( BTN_INTV_PER_PRIO );
 					this.btnInfoes_[i].btnCtrl.GetSprite().SetEvalAttributeFlags(
-						solritor.Sprite.AttrFlag.OreBody | solritor.Sprite.AttrFlag.ColorConstant );
+						solritor.Sprite.AttrFlag.Cell );
 				}
 			}
 

@@ -294,7 +294,7 @@ namespace Pelrania {
 			// The gender-suffixed name in sbMF is built here, but for head parts only sbPath feeds
 			// into the load path.
 			if(!DataLoader.GetData<AccessoryItemData>(headRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)GenderKindEnum.Male ? "_Male" : "_Female");
+				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -365,7 +365,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(faceRes);
 			if(!DataLoader.GetData<AccessoryItemData>(faceRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)GenderKindEnum.Male ? "_Male" : "_Female");
+				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -425,7 +425,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(backRes);
 			if(!DataLoader.GetData<AccessoryItemData>(backRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)GenderKindEnum.Male ? "_Male" : "_Female");
+				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -467,7 +467,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(neckRes);
 			if(!DataLoader.GetData<AccessoryItemData>(neckRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)GenderKindEnum.Male ? "_Male" : "_Female");
+				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -508,7 +508,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(innerRes);
 			if(!DataLoader.GetData<AccessoryItemData>(innerRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)GenderKindEnum.Male ? "_Male" : "_Female");
+				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 

@@ -345,6 +345,7 @@ public class AvatarConfirmScene
 					PlayerMng.GetInstance().PartyPlayers.DeletePlayerAll();
 					// The party is filled with only the new player just long enough to save the
 					// replica party, then emptied again.
+					player_.PlayerID = GameSave.PlayerID;		// 登録で決まった ID (リプレイスの保存キー)
 					PlayerMng.GetInstance().PartyPlayers.AddPlayer( player_, false );
 					PlayerDataHelper.SaveAndSetupReplicaParty();
 					PlayerMng.GetInstance().PartyPlayers.DeletePlayerAll();

@@ -65,6 +65,7 @@ namespace Pelrania
 			SELECT_TOP	= SELECT_00,	SELECT_BTM	= SELECT_07,	SELECT_NUM	= 8,
 			CHKBOX_TOP	= CHKBOX_00,	CHKBOX_BTM	= CHKBOX_07,	CHKBOX_NUM	= 8,
 			PAGE_TOP	= PAGE_PREV,	PAGE_BTM	= PAGE_NEXT,	PAGE_NUM	= 2,
+			ACCE_1 = SELECT_00,	ACCE_8 = SELECT_07,	// AvatarEditScene での呼び名
 		};
 		private struct BtnInfo
 		{
@@ -288,8 +289,7 @@ namespace Pelrania
 				if (btn != null) {
 					btnInfoes_[i].btnCtrl = btn;
 					btn.GetSprite().SetPosZIntervalPerPriority(BTN_INTV_PER_PRIO);
-					btn.GetSprite().SetEvalAttributeFlags(solritor.Sprite.AttrFlag.COLOR
-													+ (int)solritor.Sprite.AttrFlag.GLOW_COLOR);
+					btn.GetSprite().SetEvalAttributeFlags(solritor.Sprite.AttrFlag.Cell);
 				}
 			}
 

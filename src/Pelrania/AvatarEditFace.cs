@@ -133,6 +133,7 @@ namespace Pelrania
 			PAGE_TOP = PAGE_PREV,
 			PAGE_BTM = PAGE_NEXT,
 			PAGE_NUM = PAGE_NEXT + 1 - PAGE_PREV, // ボタン2
+			PART_1 = SELECT_00, PART_8 = SELECT_07, COLOR_1 = COLOR_00, COLOR_8 = COLOR_07,	// AvatarEditScene での呼び名
 		}// ボタンのID.
 
 		//-----
@@ -384,10 +385,10 @@ namespace Pelrania
 					if (btn != null)
 					{
 						btnInfoes_[i].btnCtrl = btn;
-						// The priority z-step and reversed attribute evaluation are applied once,
+						// The priority z-step and attribute evaluation are applied once,
 						// when the control is found; buttons not found keep a null btnCtrl.
 						btn.GetSprite().SetPosZIntervalPerPriority(BTN_INTV_PER_PRIO);
-						btn.GetSprite().SetEvalAttributeFlags(solritor.Sprite.AttrFlag.PTD_REV | solritor.Sprite.AttrFlag.BUTTON_REV);
+						btn.GetSprite().SetEvalAttributeFlags(solritor.Sprite.AttrFlag.Cell);
 					}
 				}
 			}

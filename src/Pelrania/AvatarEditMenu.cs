@@ -34,6 +34,7 @@ public class AvatarEditMenu : AvatarEditPartsBase {
 		/// this range and the left-to-right position of each button.
 		/// </summary>
 		MODE_FACE_NUM = (MODE_FACE_BTM - MODE_FACE_TOP + 1),
+		BTN_MAX = NUM,	// AvatarEditScene での呼び名
 	};
 	public enum BAR_ID {
 		BAR    = 0,

@@ -1414,7 +1414,7 @@ namespace Pelrania {
 				// used if not.
 				if (face != string.Empty) {
 				}
-				else if (player_.Gender == Gender.MALE) {
+				else if (player_.Gender == PlayerGender.Male) {
 					if (faceNo < 0 || faceNo >= maleFaceDefault_.Length) {
 						// The int overload of Random.Range excludes the maximum, so the result is
 						// always a valid index.
@@ -1709,7 +1709,7 @@ namespace Pelrania {
 			}
 
 			//パーツ調整メニュー　ボタン決定処理.
-			for (int ii = (int)AvatarEditFace.BTN_ID.TRS_Y_PREV; ii <= (int)AvatarEditFace.BTN_ID.TRS_WIDTH_NEXT; ii++)
+			for (int ii = (int)AvatarEditFace.BTN_ID.TRS_TOP; ii <= (int)AvatarEditFace.BTN_ID.TRS_WIDTH_NEXT; ii++)
 			{
 				//ボタンが決定したか.
 				if (face_.IsButtonDecide((AvatarEditFace.BTN_ID)ii))

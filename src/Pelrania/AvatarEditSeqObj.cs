@@ -28,6 +28,16 @@ namespace Pelrania
       NUM,
     };
 
+    /// <summary>
+    /// OnInit の param (MiscScene から指定)
+    /// </summary>
+    public enum JUMP_MODE
+    {
+      NEW = 0, // 新規作成
+      REEDIT, // 再編集
+      EQUIP_ACCESSORY, // 再編集・装飾品の設定
+    };
+
     MODE mode_;
     MODE nextMode_;
     bool isReedit_;
@@ -144,11 +154,11 @@ namespace Pelrania
           player_.Name = myPlayer.Name;
           player_.Job = myPlayer.Job;
           player_.Gender = myPlayer.Gender;
-          for (int i = 0; i < (int)PlayerEquipSlot.NUM; ++i)
+          for (int i = 0; i < (int)PlayerEquipSlot.Num; ++i)
           {
             player_.SetEquip((PlayerEquipSlot)i, myPlayer.GetEquip((PlayerEquipSlot)i));
           }
-          for (int i = 0; i < (int)PlayerAccessorySlot.NUM; ++i)
+          for (int i = 0; i < (int)PlayerAccessorySlot.Num; ++i)
           {
             player_.SetAccessory((PlayerAccessorySlot)i, myPlayer.GetAccessory((PlayerAccessorySlot)i));
           }
@@ -259,7 +269,7 @@ namespace Pelrania
       // 職業に必要なデータのロード
       foreach (PlayerJob job in System.Enum.GetValues(typeof(PlayerJob)))
       {
-        for (int i = 0; i < (int)PlayerEquipSlot.NUM; ++i)
+        for (int i = 0; i < (int)PlayerEquipSlot.Num; ++i)
         {
           // 装備IDの取得
           string equipmentID = PlayerDataHelper.GetInitialEquipmentIDByJob(job, (PlayerEquipSlot)i);
@@ -297,7 +307,7 @@ namespace Pelrania
       }
       // フェードの調整
       FadeMng.GetInstance().SetFadeRatio(-1f);
-      FadeMng.GetInstance().StartFade(0f, SimpleMovie.CameraEffectKind.FadeIn);
+      FadeMng.GetInstance().StartFade(0f, 16);
       
       nextMode_ = MODE.PROFILE;
     }
@@ -335,7 +345,7 @@ namespace Pelrania
 
       // フェードの調整
       FadeMng.GetInstance().SetFadeRatio(-1f);
-      FadeMng.GetInstance().StartFade(0f, SimpleMovie.CameraEffectKind.FadeIn);
+      FadeMng.GetInstance().StartFade(0f, 16);
       
       nextMode_ = MODE.EDIT;
     }
@@ -364,7 +374,7 @@ namespace Pelrania
 
       // フェードの調整
       FadeMng.GetInstance().SetFadeRatio(-1f);
-      FadeMng.GetInstance().StartFade(0f, SimpleMovie.CameraEffectKind.FadeIn);
+      FadeMng.GetInstance().StartFade(0f, 16);
       
       nextMode_ = MODE.CONFIRM;
     }

@@ -778,7 +778,7 @@ namespace Pelrania
 				Vector3		scale = hairTrf.localScale;
 
 				hairTrf.parent			= faceTransform_;
-				pos.z					= intervalPerPrio_ * AvatarFacePrefab.g_partsTypePrioOfsList[(int)AvatarFaceParts.PARTS_TYPE.BACK_HAIR];
+				pos.z					= intervalPerPrio_ * AvatarFacePrefab.g_partsTypePrioOfsList[(int)AvatarFaceParts.PARTS_TYPE.HAIR_B];
 				hairTrf.localPosition	= pos;
 				hairTrf.localRotation	= rot;
 				hairTrf.localScale		= scale;

@@ -61,7 +61,7 @@ namespace Pelrania
 		public bool IsAnimStop { get; set; }
 
 		/*--------------------------------------------------------------------------------------------*/
-		public AvatarModel(PlayerData player, AvatarModel shareAvatar, int layer = 0)
+		public AvatarModel(PlayerData player, AvatarModel shareAvatar = null, int layer = 0)
 		{
 			Init(player, shareAvatar, layer);
 		}

@@ -121,7 +121,7 @@ public class BattleActor : IBattleActor {
 		CharacterBattleStatus battle_status = GetBattleStatus();
 		if (battle_status != null) {
 			// 一時打撃耐性UP/DOWN
-			int down_percent = battle_status.GetCombinedPercent((isMagic) ? StatusEffect.MagicResistDown : StatusEffect.AttackResistDown);
+			int down_percent = battle_status.GetCombinedPercent((isMagic) ? StatusEffect.MagicProtectionUp : StatusEffect.PhysicalProtectionUp);
             if (down_percent > 0) {
                 if (down_percent >= 100) {
                     magnify_ratio = 0;
@@ -130,7 +130,7 @@ public class BattleActor : IBattleActor {
                     magnify_ratio *= (100-down_percent) / 100f;
                 }
             }
-			int up_percent = battle_status.GetCombinedPercent((isMagic) ? StatusEffect.MagicResistUp : StatusEffect.AttackResistUp);
+			int up_percent = battle_status.GetCombinedPercent((isMagic) ? StatusEffect.MagicProtectionDown : StatusEffect.PhysicalProtectionDown);
             if (up_percent > 0) {
                 if (up_percent <= -100) {
                     magnify_ratio = 0;

@@ -306,6 +306,30 @@ namespace Pelrania
         }
 
         /// <summary>
+        /// 基準日時から timeToAddTickets_ 分ごとに1枚ずつ最大値までチケットを加算し、次の加算までの時間を返す
+        /// (基準日時が未設定なら false)
+        /// </summary>
+        public static bool UpdateBattleTickets(out TimeSpan timeLeft)
+        {
+            timeLeft = TimeSpan.Zero;
+            if (!IsValidDate() || BattleLeague.timeToAddTickets_ <= 0)
+                return false;
+
+            long period = TimeSpan.FromMinutes(BattleLeague.timeToAddTickets_).Ticks;
+            DateTime now = DateTimeManager.GetNowDateTime();
+            long count = (now - BattleLeague.referenceDate_).Ticks / period;
+            if (count > 0)
+            {
+                if (BattleLeague.BattleTicketsNum < BattleLeague.BattleTicketsMax)
+                    BattleLeague.BattleTicketsNum = (int)Math.Min(BattleLeague.BattleTicketsMax, BattleLeague.BattleTicketsNum + count);
+                BattleLeague.referenceDate_ = BattleLeague.referenceDate_.AddTicks(count * period);
+            }
+            if (BattleLeague.BattleTicketsNum < BattleLeague.BattleTicketsMax)
+                timeLeft = BattleLeague.referenceDate_.AddTicks(period) - now;
+            return true;
+        }
+
+        /// <summary>
         /// 基準リソースデータと基準日時をセットアップ
         /// </summary>
         public static void SetupReferenceTickets(int referenceTickets, DateTime referenceDate)

@@ -899,10 +899,10 @@ namespace Pelrania
                             long valtotal = 0L;
 
                             level = (int)(mypdat != null ? mypdat.GetRank() : BattleLeagueData.Rank.Commoner);
-                            // A rank at or beyond TotalNumRank counts as the top rank. The
+                            // A rank at or beyond Emperor counts as the top rank. The
                             // distance becomes int.MaxValue, and the !isMax guard below keeps a
                             // rank-up from ever being chosen there.
-                            bool isMax = (level >= ((int)BattleLeagueData.Rank.TotalNumRank));
+                            bool isMax = (level >= ((int)BattleLeagueData.Rank.Emperor));
                             valacq = BattleAcquisitionData.Acquisition.GetTotalBattlePoint();
                             // The shown total is this week's BP, while the gain is the battle's
                             // total BP from the acquisition data.
@@ -916,7 +916,7 @@ namespace Pelrania
                                 int total = mypdat != null ? mypdat.GetBattlePoint(BattleLeagueData.BPKind.Total) : 0;
                                 // The threshold is looked up by the enum name of the next rank,
                                 // and the player's Total BP is subtracted from it. Every rank
-                                // below TotalNumRank needs an entry in BattlePointTNR. The
+                                // below Emperor needs an entry in BattlePointTNR. The
                                 // difference is cast down to int.
                                 valnext = (int)(BattleLeagueData.BattleLeague.BattlePointTNR[((BattleLeagueData.Rank)(level + 1)).ToString()] - total);
                             }
@@ -1961,7 +1961,7 @@ namespace Pelrania
                         if (moveSubCount_ >= 30)
                         {
                             int level = msgInfoes_[(int)MSG_ID.RANK].level;
-                            bool isMax = (level >= ((int)BattleLeagueData.Rank.TotalNumRank));
+                            bool isMax = (level >= ((int)BattleLeagueData.Rank.Emperor));
                             int valnext = 0;
                             int valacq = msgInfoes_[(int)MSG_ID.RANK].acquiredValue;
                             long valtotal = msgInfoes_[(int)MSG_ID.RANK].totalValue;
@@ -2763,7 +2763,7 @@ namespace Pelrania
                             {
                                 // At the top rank, the "BP to next rank" label and its value are
                                 // left out, so the int.MaxValue distance is never printed.
-                                bool isMax = (msgInfoes_[index].level >= ((int)BattleLeagueData.Rank.TotalNumRank));
+                                bool isMax = (msgInfoes_[index].level >= ((int)BattleLeagueData.Rank.Emperor));
 
                                 // 「ランク」
                                 builder.Length = 0;

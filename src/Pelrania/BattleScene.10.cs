@@ -21,14 +21,14 @@ public partial class BattleScene {
             if (isEvade)
                 log.EventType   = TimelineEventType.AllyDelayEvade;
             else
-                log.EventType = (turnNum <= 255) ? TimelineEventType.AllyDelay : TimelineEventType.AllyDelayLong;
+                log.EventType = (turnNum <= 255) ? TimelineEventType.AllyDelay : TimelineEventType.AllyDelayFull;
         }
         else
         {
             if (isEvade)
                 log.EventType   = TimelineEventType.OpponentDelayEvade;
             else
-                log.EventType = (turnNum <= 255) ? TimelineEventType.OpponentDelay : TimelineEventType.OpponentDelayLong;
+                log.EventType = (turnNum <= 255) ? TimelineEventType.OpponentDelay : TimelineEventType.OpponentDelayFull;
         }
         log.Date            = DateTime.UtcNow;
         
@@ -37,10 +37,10 @@ public partial class BattleScene {
         log.ParamNum        = 3;
         log.Params[0].ParamType = TimelineParamType.Num;
         log.Params[0].Value = turnNum.ToString();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         // Party 0 is shown as the player, and every other party index is shown as a party member.
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         if (!string.IsNullOrEmpty(skillID))
         {
@@ -66,7 +66,7 @@ public partial class BattleScene {
         if (isEvade)
             log.EventType   = TimelineEventType.EnemyDelayEvade;
         else
-            log.EventType = (turnNum <= 255) ? TimelineEventType.EnemyDelay : TimelineEventType.EnemyDelayLong;
+            log.EventType = (turnNum <= 255) ? TimelineEventType.EnemyDelay : TimelineEventType.EnemyDelayFull;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 3;
@@ -120,15 +120,15 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyDecStatusDuration : TimelineEventType.PartyMemberDecStatusDuration;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyDecStatusDuration : TimelineEventType.OpponentDecStatusDuration;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 3;
         log.Params[0].ParamType = TimelineParamType.Num;
         log.Params[0].Value = turnNum.ToString();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         // A status parameter is logged only when a status ID is also given, so that slot 4 never
         // appears without slot 3.
@@ -202,15 +202,15 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyIncStatusDuration : TimelineEventType.PartyMemberIncStatusDuration;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyIncStatusDuration : TimelineEventType.OpponentIncStatusDuration;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 3;
         log.Params[0].ParamType = TimelineParamType.Num;
         log.Params[0].Value = turnNum.ToString();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         if (statusID != null)
         {
@@ -280,17 +280,17 @@ public partial class BattleScene {
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
         if (partyIndex == 0)
-            log.EventType   = additional ? TimelineEventType.AllyCollectExpAdd : TimelineEventType.AllyCollectExp;
+            log.EventType   = additional ? TimelineEventType.AllyCollectAddExp : TimelineEventType.AllyCollectExp;
         else
-            log.EventType   = additional ? TimelineEventType.PartyMemberCollectExpAdd : TimelineEventType.PartyMemberCollectExp;
+            log.EventType   = additional ? TimelineEventType.OpponentCollectAddExp : TimelineEventType.OpponentCollectExp;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 3;
         log.Params[0].ParamType = TimelineParamType.Num;
         log.Params[0].Value = experience.ToString();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -303,7 +303,7 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = additional ? TimelineEventType.EnemyCollectExpAdd : TimelineEventType.EnemyCollectExp;
+        log.EventType       = additional ? TimelineEventType.EnemyCollectAddExp : TimelineEventType.EnemyCollectExp;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 3;
@@ -336,7 +336,7 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCollect : TimelineEventType.PartyMemberCollect;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCollect : TimelineEventType.OpponentCollect;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 4;
@@ -344,9 +344,9 @@ public partial class BattleScene {
         log.Params[0].Value = itemID;
         log.Params[1].ParamType = TimelineParamType.ResourceName;
         log.Params[1].Value = EquipmentData.GetStandardResourceName(itemID);
-        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[2].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[3].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[3].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[3].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -395,15 +395,15 @@ public partial class BattleScene {
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
         if (partyIndex == 0)
-            log.EventType   = dropNone ? TimelineEventType.AllyCollectMissNone : TimelineEventType.AllyCollectMiss;
+            log.EventType   = dropNone ? TimelineEventType.AllyCollectNone : TimelineEventType.AllyCollectMiss;
         else
-            log.EventType   = dropNone ? TimelineEventType.PartyMemberCollectMissNone : TimelineEventType.PartyMemberCollectMiss;
+            log.EventType   = dropNone ? TimelineEventType.OpponentCollectNone : TimelineEventType.OpponentCollectMiss;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -416,7 +416,7 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = dropNone ? TimelineEventType.EnemyCollectMissNone : TimelineEventType.EnemyCollectMiss;
+        log.EventType       = dropNone ? TimelineEventType.EnemyCollectNone : TimelineEventType.EnemyCollectMiss;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
@@ -446,13 +446,13 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCollectOrb : TimelineEventType.PartyMemberCollectOrb;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCollectOrb : TimelineEventType.OpponentCollectOrb;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -489,20 +489,20 @@ public partial class BattleScene {
     }
 
     /// <summary>
-    /// Party 0 logs AllyFlee, and every other party logs PartyMemberFlee.
+    /// Party 0 logs AllyFlee, and every other party logs OpponentFlee.
     /// </summary>
     private void SetupAllyFleeLog(int partyIndex, int charaIndex)
     {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyFlee : TimelineEventType.PartyMemberFlee;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyFlee : TimelineEventType.OpponentFlee;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -545,13 +545,13 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyFleeMiss : TimelineEventType.PartyMemberFleeMiss;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyFleeMiss : TimelineEventType.OpponentFleeMiss;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -594,13 +594,13 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCutOff : TimelineEventType.PartyMemberCutOff;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyCutOff : TimelineEventType.OpponentCutOff;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }
@@ -643,13 +643,13 @@ public partial class BattleScene {
         if (log_ == null) return;
         TimelineData log = log_.GetLogTimelineData();
         log.PlayerID        = GameSave.PlayerID;
-        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyDefeat : TimelineEventType.PartyMemberDefeat;
+        log.EventType       = (partyIndex == 0) ? TimelineEventType.AllyDefeat : TimelineEventType.OpponentDefeat;
         log.Date            = DateTime.UtcNow;
         
         log.ParamNum        = 2;
-        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.PartyMemberName;
+        log.Params[0].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerName : TimelineParamType.OpponentName;
         log.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
-        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.PartyMemberId;
+        log.Params[1].ParamType = (partyIndex == 0) ? TimelineParamType.PlayerId : TimelineParamType.OpponentId;
         log.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
         RegisterLog();
     }

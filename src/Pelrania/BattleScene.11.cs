@@ -10,7 +10,7 @@ namespace Pelrania {
 		#region ダメージ回復・強化弱体付与
 		// 対象行動
 		// 行動対象者に、ダメージを適用する
-		private void ApplyDamageOrHeal(IBattleActor actor, int value, bool isHeal, bool isConceal = false)
+		private void ApplyDamageOrHeal(IBattleActor actor, int value, bool isHeal = false, bool isConceal = false)
 		{
 			// A null actor changes nothing and records nothing.
 			if (actor == null)
@@ -226,7 +226,7 @@ namespace Pelrania {
 			// 成功の場合に状態異常付与
 			if (useEffectSuccessRate) {
 				// 状態異常のシミュレーションでは、スキル発動率ではなく効果発動率を使用する
-				int seccessRate = STEP_ESCAPE;
+				int seccessRate = 100;
 				if (skillData.HasParameter(SkillParameter.EffectSuccessRate)) {
 					seccessRate = skillData.GetStatusEffectSuccessRate();
 				}
@@ -563,7 +563,7 @@ namespace Pelrania {
 				// 成功の場合に状態異常付与
 				if (info.CalcSuccessRate) {
 					// 状態異常のシミュレーションでは、スキル発動率ではなく効果発動率を使用する
-					int effectSuccessRate = STEP_ESCAPE;
+					int effectSuccessRate = 100;
 					if (info.HasParameter(SkillParameter.EffectSuccessRate)) {
 						effectSuccessRate = info.GetEffectSuccessRate();
 					}

@@ -228,7 +228,7 @@ namespace Pelrania {
 				int partyNum = i == 0 ? avatarNum_ : enemyNum_;
 				for(int j = 0; j < partyNum; j++) {
 					IBattleActor actor = GetActorByIndex(i, j);
-					ActionStatus actionStatus = actor.GetActionStatus();
+					CharacterActionStatus actionStatus = actor.GetActionStatus();
 					foreach(ActionInfo actionInfo in actionStatus.ActionInfos.Values) {
 						if(!BattleUty.IsInductionEffectSkillID(actionInfo.SkillID)) {
 							// 誘発効果スキルのIDではない
@@ -528,7 +528,7 @@ namespace Pelrania {
 					IBattleActor excludedActor = null;
 					IBattleActor priorActor = null;
 					switch(subject) {
-					case InductionSubject.Source:
+					case InductionSubject.Possessor:
 						excludedActor = info.SourceActor;
 						break;
 					case InductionSubject.Actor:
@@ -596,7 +596,7 @@ namespace Pelrania {
 
 							IBattleActor quantityActor = null;
 							switch(quantitySubject) {
-							case InductionSubject.Source:
+							case InductionSubject.Possessor:
 								quantityActor = info.SourceActor;
 								break;
 							case InductionSubject.Actor:

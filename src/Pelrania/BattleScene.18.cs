@@ -93,7 +93,7 @@ namespace Pelrania
                 for (var i = 0; i < executableNum; i++)
                 {
                     // パーティ順行使可能インデックス
-                    var myIndex = this.GetExecutableAttackIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                    var myIndex = this.GetExecutableAttackIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
 
                     if (!myActionCandidates.Contains(myIndex)) { continue; }
                     if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
@@ -221,7 +221,7 @@ namespace Pelrania
                 for (var i = 0; i < executableNum; i++)
                 {
                     // パーティ順行使可能インデックス
-                    var myIndex = this.GetExecutableMagicAttackIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                    var myIndex = this.GetExecutableMagicAttackIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
 
                     if (!myActionCandidates.Contains(myIndex)) { continue; }
                     if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
@@ -380,7 +380,7 @@ namespace Pelrania
             for (var i = 0; i < executableNum; i++)
             {
                 // パーティ順行使可能インデックス
-                var myIndex = this.GetExecutableReviveIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs,
+                var myIndex = this.GetExecutableReviveIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs,
                     skillGroups);
                 if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
@@ -455,7 +455,7 @@ namespace Pelrania
             var index = (this.isAiAlly_) ? 0 : 1;
 
             // パーティ順先頭の行使可能インデックス
-            var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, 0, out var myEnableNumIndex, skillGroups);
+            var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, 0, out int myEnableNumIndex, skillGroups);
 
             // 行動設定
             this.SetupActionStatus(this.isAiAlly_, myIndex, myEnableNumIndex);
@@ -511,7 +511,7 @@ namespace Pelrania
             for (var i = 0; i < executableNum; i++)
             {
                 // パーティ順行使可能インデックス
-                var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
                 if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
                 foreach (var myEnableNumIndex2 in myEnableNumIndexs)
@@ -612,7 +612,7 @@ namespace Pelrania
             for (var i = 0; i < executableNum; i++)
             {
                 // パーティ順行使可能インデックス
-                var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
                 if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
                 foreach (var myEnableNumIndex2 in myEnableNumIndexs)
@@ -724,7 +724,7 @@ namespace Pelrania
                 for (var i = 0; i < executableNum; i++)
                 {
                     // パーティ順行使可能インデックス
-                    var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                    var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
                     if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
                     foreach (var myEnableNumIndex2 in myEnableNumIndexs)
@@ -816,7 +816,7 @@ namespace Pelrania
             for (var i = 0; i < executableNum; i++)
             {
                 // パーティ順行使可能インデックス
-                var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
                 if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
                 foreach (var myEnableNumIndex2 in myEnableNumIndexs)
@@ -935,7 +935,7 @@ namespace Pelrania
             for (var i = 0; i < executableNum; i++)
             {
                 // パーティ順行使可能インデックス
-                var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out var myEnableNumIndexs, skillGroups);
+                var myIndex = this.GetExecutableEnfeebleIndexByOrderInParty(this.isAiAlly_, i, out List<int> myEnableNumIndexs, skillGroups);
                 if (myEnableNumIndexs == null || myEnableNumIndexs.Count <= 0) { continue; }
 
                 foreach (var myEnableNumIndex2 in myEnableNumIndexs)
@@ -1062,7 +1062,7 @@ namespace Pelrania
             var index = (this.isAiAlly_) ? 0 : 1;
 
             // パーティ順先頭の行使可能インデックス
-            var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, 0, out var myEnableNumIndex, skillGroups);
+            var myIndex = this.GetExecutableEnhanceIndexByOrderInParty(this.isAiAlly_, 0, out int myEnableNumIndex, skillGroups);
 
             // 味方の良い効果・悪い効果数取得
             var allyGoodStatusCount = 0;

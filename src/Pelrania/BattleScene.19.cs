@@ -232,7 +232,7 @@ namespace Pelrania
 			// In the arena, targets are counted by orb state instead of by knockouts.
 			if( IsArena() )
 			{
-				return GetBeableTargetNum( ally, orbStateConds_:g_collectTargetOrbConds );
+				return GetBeableTargetNum( ally, orbStateConds:g_collectTargetOrbConds );
 			}
 			else
 			{

@@ -62,7 +62,7 @@ namespace Pelrania
 						// Scale
 						targetMarkers_[i].SetScale(new Vector3(0.625f, 0.625f, 1.0f));
 						if (isMatchedCharaCandidatesChanged) {
-							animType = (party == 0) ? BattleTargetMarker.AnimType.AllyTarget : BattleTargetMarker.AnimType.EnemyTarget;
+							animType = (party == 0) ? BattleTargetMarker.AnimType.Left : BattleTargetMarker.AnimType.Right;
 							targetMarkers_[i].StartAnim(animType);
 						}
 					}
@@ -982,7 +982,7 @@ namespace Pelrania
 					if (DungeonMng.GetInstance().IsFinish()) {
 						SetBattleResult(DungeonMng.GetInstance().IsWin() ? BattleResult.Win : BattleResult.Lose);
 						if (GetBattleResult() == BattleResult.Win) {
-							SetBattleWinType(GetAllyFleeNum() > 0 ? BattleWinType.Flee : BattleWinType.Kill);
+							SetBattleWinType(GetAllyFleeNum() > 0 ? BattleWinType.Flee : BattleWinType.Normal);
 						}
 						if (IsArena()) {
 							ChangeState(State.ArenaFinalResult);

@@ -84,7 +84,7 @@ namespace Pelrania
                         {
                             if (bonusActor_ != null)
                             {
-                                BattleStatus bonusStatus = bonusActor_.GetBattleStatus();
+                                CharacterBattleStatus bonusStatus = bonusActor_.GetBattleStatus();
                                 // Clears the statuses first so the actor shows only the one effect
                                 // being drawn.
                                 bonusStatus.ClearStatuses(null);
@@ -194,7 +194,7 @@ namespace Pelrania
                     }
                     if (bonusActor_ != null)
                     {
-                        BattleStatus bonusStatus = bonusActor_.GetBattleStatus();
+                        CharacterBattleStatus bonusStatus = bonusActor_.GetBattleStatus();
                         bonusStatus.ClearStatuses(null);
                     }
                     // Goes back to step 11, so each remaining bonus gets its own roulette and log.

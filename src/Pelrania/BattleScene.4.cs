@@ -138,7 +138,7 @@ namespace Pelrania
 			// parser_ must be non-null here; ProcEndForAutoBattle sets it to null, so this dialog
 			// cannot open after auto battle has ended.
 			parser_.SetPresetText(0, 5.ToString());
-			parser_.SetPresetText(1, STEP_ESCAPE.ToString());
+			parser_.SetPresetText(1, 100.ToString());
 			string dispText = TextMng.GetTextObj("MES_Inventory_Item_AddSlot").GetDispText(0);
 			string descText = TextMng.GetTextObj("MES_Inventory_Item_ToGoodsShop").GetDispText(0);
 			DialogYesNoParam param = new DialogYesNoParam(parser_.ParseText(dispText), descText);

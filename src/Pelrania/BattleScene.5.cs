@@ -677,8 +677,8 @@ namespace Pelrania
                             atari.ResetButton();
 
                             // Taps on characters outside the matched candidates are consumed but
-                            // ignored, so only valid targets can be marked.
-                            if (!actionInfo_.IsContainedInMatchedCharaCandidates(0, i))
+                            // ignored, as are taps the decidingTarget hook vetoes, so only valid targets can be marked.
+                            if (!actionInfo_.IsContainedInMatchedCharaCandidates(0, i) || (decidingTarget != null && !decidingTarget(0, i, true)))
                             {
                                 continue;
                             }
@@ -726,7 +726,7 @@ namespace Pelrania
                             {
                                 atari.ResetButton();
 
-                                if (!actionInfo_.IsContainedInMatchedCharaCandidates(1, i))
+                                if (!actionInfo_.IsContainedInMatchedCharaCandidates(1, i) || (decidingTarget != null && !decidingTarget(1, i, true)))
                                 {
                                     continue;
                                 }

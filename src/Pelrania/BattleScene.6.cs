@@ -2942,7 +2942,7 @@ namespace Pelrania {
 								}
 
 								// オーブが通常状態なら戦闘不能状態に, それ以外は消滅させる
-								if (target.GetBattleStatus().OrbState == BattleOrbState.Normal) {
+								if (target.GetBattleStatus().OrbState == BattleOrbState.Alive) {
 									target.GetBattleStatus().ChangeOrbState(BattleOrbState.Knockout);
 								} else {
 									if (target.GetBattleStatus().OrbState != BattleOrbState.Vanish && IsArena() == true && player_or_not == true) {

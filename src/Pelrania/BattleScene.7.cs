@@ -283,7 +283,7 @@ namespace Pelrania
                             // 生存中又は逃亡状態ならばスキルを進行
                             if (aliveState == BattleAliveState.Alive || aliveState == BattleAliveState.Flee)
                             {
-                                actor.GetActionStatus().TickActionAll();
+                                actor.GetActionStatus().TickActionAll(1);
                             }
 
 							// 逃亡なら状態カウント増加処理は行わない
@@ -305,8 +305,8 @@ namespace Pelrania
 							}
 
 							// 無効カウント
-							actor.GetBattleStatus().TickAliveStateTurn();
-                            actor.GetBattleStatus().TickOrbStateTurn();
+							actor.GetBattleStatus().TickAliveStateTurn(1);
+                            actor.GetBattleStatus().TickOrbStateTurn(1);
 						}
 					}
 

@@ -8,17 +8,6 @@ namespace Pelrania
 	///   戦闘シーンの進行
 	/// </summary>
 	public partial class BattleScene {
-		private const int STEP_PRE = 40;
-		private const int STEP_PHYSICAL = 50;
-		private const int STEP_TURN = 130;
-
-		private ActorInfo[] avatarInfoes_;
-		private ActorInfo[] enemyInfoes_;
-		private int enemyNum_;
-		// 戦闘ログ
-		private ActionLog log_;
-		// 戦闘結果
-		private BattleActionData actionInfo_;
 
 		///////////////////////////////////////////////////////////////////////
 		#region ターゲットの絞り込み処理
@@ -425,7 +414,7 @@ namespace Pelrania
 				logItem.PlayerID = GameSave.PlayerID;
 				// A count of 2 or more is logged as a pack encounter, and a count of 1 as a single
 				// encounter.
-				logItem.EventType = encountNum >= 2 ? TimelineEventType.MeetPackEnemy : TimelineEventType.MeetEnemy;
+				logItem.EventType = encountNum >= 2 ? TimelineEventType.MeetEnemyMulti : TimelineEventType.MeetEnemy;
 				logItem.Date = DateTime.UtcNow;
 				logItem.ParamNum = 2;
 				logItem.Params[0].ParamType = TimelineParamType.EnemyName;
@@ -484,10 +473,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.SkillName;
 			logItem.Params[0].Value = skillData.ID;
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			// In ally style, the name slot holds the actor name and the index slot holds the actor
 			// ID.
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
@@ -553,10 +542,10 @@ namespace Pelrania
 			logItem.Date = DateTime.UtcNow;
 			logItem.ParamNum = 2;
 			logItem.Params[0].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -616,10 +605,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.Damage;
 			logItem.Params[0].Value = damage.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -679,10 +668,10 @@ namespace Pelrania
 			logItem.Date =  DateTime.UtcNow;
 			logItem.ParamNum = 2;
 			logItem.Params[0].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -742,10 +731,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.Life;
 			logItem.Params[0].Value = heal.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -809,10 +798,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.Life;
 			logItem.Params[0].Value = heal.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -876,10 +865,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.Life;
 			logItem.Params[0].Value = heal.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -941,10 +930,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.StatusName;
 			logItem.Params[0].Value = statusID.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 
 			// The status parameter goes in a fourth slot after the three fixed ones. ParamNum is 3
@@ -1052,10 +1041,10 @@ namespace Pelrania
 			logItem.Date = DateTime.UtcNow;
 			logItem.ParamNum = 2;
 			logItem.Params[0].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[0].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			RegisterLog(false);
 		}
@@ -1117,16 +1106,16 @@ namespace Pelrania
 					logItem.EventType = TimelineEventType.AllyHasteEvade;
 				} else {
 					
-					// The event kind is chosen by the value alone: a turnNum above 255 is logged
-					// as haste, and 255 or below is logged as speed down, while an evade overrides
+					// As with delay, a turnNum of 255 or below is logged as haste and above it as full
+					// haste, while an evade overrides
 					// both.
-					logItem.EventType = turnNum > 255 ? TimelineEventType.AllyHaste : TimelineEventType.AllySpeedDown;
+					logItem.EventType = turnNum <= 255 ? TimelineEventType.AllyHaste : TimelineEventType.AllyHasteFull;
 				}
 			} else {
 				if (isEvade) {
 					logItem.EventType = TimelineEventType.OpponentHasteEvade;
 				} else {
-					logItem.EventType = turnNum > 255 ? TimelineEventType.OpponentHaste : TimelineEventType.OpponentSpeedDown;
+					logItem.EventType = turnNum <= 255 ? TimelineEventType.OpponentHaste : TimelineEventType.OpponentHasteFull;
 				}
 			}
 			logItem.Date = DateTime.UtcNow;
@@ -1134,10 +1123,10 @@ namespace Pelrania
 			logItem.Params[0].ParamType = TimelineParamType.Num;
 			logItem.Params[0].Value = turnNum.ToString();
 			logItem.Params[1].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyName : TimelineParamType.OpponentName;
+				TimelineParamType.PlayerName : TimelineParamType.OpponentName;
 			logItem.Params[1].Value = GetActorByIndex(partyIndex, charaIndex).GetActorName();
 			logItem.Params[2].ParamType = partyIndex == BattleDefine.PARTY_AVATAR ?
-				TimelineParamType.AllyIndex : TimelineParamType.OpponentIndex;
+				TimelineParamType.PlayerId : TimelineParamType.OpponentId;
 			logItem.Params[2].Value = GetActorByIndex(partyIndex, charaIndex).GetActorID();
 			// The skill name is an optional fourth parameter. A null or empty skillID leaves
 			// ParamNum at 3.
@@ -1167,9 +1156,9 @@ namespace Pelrania
 			if (isEvade) {
 				logItem.EventType = TimelineEventType.EnemyHasteEvade;
 			} else {
-				// The enemy side uses the same split as allies: above 255 is EnemyHaste, 255 or
-				// below is EnemySpeedDown.
-				logItem.EventType = turnNum > 255 ? TimelineEventType.EnemyHaste : TimelineEventType.EnemySpeedDown;
+				// The enemy side uses the same split as allies: 255 or below is EnemyHaste, above
+				// it is EnemyHasteFull.
+				logItem.EventType = turnNum <= 255 ? TimelineEventType.EnemyHaste : TimelineEventType.EnemyHasteFull;
 			}
 			logItem.Date = DateTime.UtcNow;
 			logItem.ParamNum = 3;

@@ -285,9 +285,9 @@ namespace Pelrania
 		public void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
 		{
 			switch (id) {
-			// The item button only clears the item-view flag, and only in State.Result. In any
+			// The return button (closing the item view) only clears the item-view flag, and only in State.Result. In any
 			// other state it does nothing.
-			case HomeNaviBar.BTN_ID.ITEM:
+			case HomeNaviBar.BTN_ID.RETURN:
 				if ((state_ == State.Result)) {
 					isItemDisplayUse_ = false;
 				}

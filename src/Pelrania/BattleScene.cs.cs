@@ -71,9 +71,9 @@ namespace Pelrania
             // does not leave two backgrounds alive.
             DestroyBg();
 
-            // A debug config value other than 自動 overrides the background chosen for the dungeon.
+            // A debug config value other than Dungeon overrides the background chosen for the dungeon.
             var bgType = DebugConfigService.GetConfig().BattleBgType;
-            if ( bgType == BattleBgType.自動 ) {
+            if ( bgType == BattleBgType.Dungeon ) {
                 var bgInfo = BattleDataHelper.SearchBattleBgInfoByDungeonID( dungeonID_ );
                 bgType = bgInfo.bgType;
             }

@@ -3,6 +3,7 @@ using solritor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using String = System.String;
 
 namespace Pelrania
 {
@@ -754,8 +755,8 @@ public partial class BattleScene {
 			break;
 
 		case 12:
-			// This is timed with stepCount_, not secStepCount_, unlike step 0 of this sub-machine.
-			if( stepCount_ >= 90.0f ) {
+			// Wait 90 counts of secStepCount_ after the move starts, as step 0 does.
+			if( secStepCount_ >= 90.0f ) {
 				((TownSeqObj) SequenceMng.GetInstance().GetCurrentSequence()).PlayBGM( true );
 				ChangeSecondaryStep( 13 );
 			}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Pelrania
 {
-	public partial class BattleScene : MonoBehaviour
+	public partial class BattleScene
 	{
 		/// <summary>
 		/// Picks at most one action per call: every Setup call below returns true once it has set

@@ -725,7 +725,7 @@ namespace Pelrania
                 return true;
             }
             // Mug skills also count as physical, whatever their own type.
-            if (IsMugSkillID(skillID) && skillType == SkillType.Physical)
+            if (IsMugSkillID(skillID) && skillType == SkillType.Attack)
             {
                 return true;
             }
@@ -1608,7 +1608,7 @@ namespace Pelrania
                     continue;
                 }
                 //発動者は上昇、対象は低下
-                info.Effect = onActor ? StatusEffect.StatUp : StatusEffect.StatDown;
+                info.Effect = onActor ? StatusEffect.ParamUp : StatusEffect.ParamDown;
                 info.SourceSkillID = skillID;
                 if (effect.ContainsKey("effectTurns"))
                 {

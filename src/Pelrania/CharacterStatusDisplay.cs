@@ -221,6 +221,17 @@ namespace Pelrania
 			SpritePool2D.Enqueue ( sprite );
 		}
 
+		/** ステータスアイコンを行に並べる（悪い状態と良い状態が両方あれば別の行、rowDirは良い行の向き） */
+		protected void SetupStatusRows ( bool badStatus, bool goodStatus, float ofsY, float rowDir, ref Vector3 iconBaseOfs, ref Vector3 cursorBad, ref Vector3 cursorGood, ref Vector3 cursorMove, ref bool separate )
+		{
+			float w = STICON_DISP_SIZE_X * iconScale_, h = STICON_DISP_SIZE_Y * iconScale_;
+			iconBaseOfs = new Vector3 ( baseDispSize_.x * -0.5f + w * 0.5f, ofsY, STICON_OFS_RATIO_Z );
+			separate = badStatus && goodStatus;
+			cursorBad = Vector3.zero;
+			cursorGood = separate ? new Vector3 ( 0.0f, h * rowDir, 0.0f ) : Vector3.zero;
+			cursorMove = new Vector3 ( w, 0.0f, 0.0f );
+		}
+
 		// ------------------------------------------------------------------------
 		/** 再初期化（現状データをクリアする） */
 		// ------------------------------------------------------------------------
@@ -1263,6 +1274,12 @@ namespace Pelrania
 					}
 				}
 			}
+		}
+
+		/** ステータスアイコン配置実装：メッセージの上に並べる */
+		protected override void SetupStatusDispImpl ( bool badStatus, bool goodStatus, ref Vector3 iconBaseOfs, ref Vector3 cursorBad, ref Vector3 cursorGood, ref Vector3 cursorMove, ref bool separate )
+		{
+			SetupStatusRows ( badStatus, goodStatus, ( baseDispSize_.y + STICON_DISP_SIZE_Y * iconScale_ ) * 0.5f, 1.0f, ref iconBaseOfs, ref cursorBad, ref cursorGood, ref cursorMove, ref separate );
 		}
 
 		/** メッセージのステータス表示実装 */

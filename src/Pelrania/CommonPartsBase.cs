@@ -25,6 +25,8 @@ namespace Pelrania
 			isDisp_ = isDisp;
 		}
 
+		public bool IsDisp() { return isDisp_; }
+
 		public virtual void SetOperate(bool isOperate)
 		{
 			isOperate_ = isOperate;

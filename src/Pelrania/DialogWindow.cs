@@ -31,7 +31,7 @@ namespace Pelrania
 		private const float MARGIN = 24f;
 		private const float BTN_H = 56f;
 		private const float BTN_GAP = 12f;
-		private const float BTN_MIN_W = 200f;
+		private const float BTN_MIN_W = 160f;
 		private const float WIN_MIN_W = 240f;
 		private const float TAIL_SIZE = 32f;
 		private const float ENTER_OFS_Y = 64f;		// Upward で入る距離
@@ -83,8 +83,8 @@ namespace Pelrania
 			layer_ = layer;
 			root_.layer = layer;
 			parser_ = new TextTagParser();
-			win_ = AddButton("Win" + name_, GameConst.CommonDialogWinUvs, GameConst.CommonButtonType.Affirmative, string.Empty);
-			tail_ = AddButton("Tail" + name_, GameConst.CommonDialogTailLRUvs, GameConst.CommonButtonType.Affirmative, "Win" + name_);
+			win_ = AddButton("Win" + name_, GameConst.CommonDialogWinUvs, false, string.Empty);
+			tail_ = AddButton("Tail" + name_, GameConst.CommonDialogTailLRUvs, false, "Win" + name_);
 			title_ = new DialogTitleItem(null);
 			title_.SetAlign(Message.AlignH.Center, Message.AlignV.Center);
 			title_.SetParentGameObject(root_);
@@ -130,6 +130,7 @@ namespace Pelrania
 			fixOfs_ = Vector2.zero;
 			win_.Reset();
 			BuildButtons(choices ?? string.Empty, isUseMsgID);
+			SetLayer(layer_);	// 文字・ボタンも同じレイヤーへ
 			UpdateText(0, 0);
 		}
 
@@ -479,7 +480,7 @@ namespace Pelrania
 			b.alignH = Message.AlignH.Center;
 			float[] uvs = (btnType == GameConst.CommonButtonType.Important) ? GameConst.CommonImportantButtonUvs
 				: (btnType == GameConst.CommonButtonType.Negative) ? GameConst.CommonNegativeButtonUvs : GameConst.CommonAffirmativeButtonUvs;
-			b.ctrl = AddButton("Btn" + name_ + "_" + btns_.Count, uvs, btnType, "Win" + name_);
+			b.ctrl = AddButton("Btn" + name_ + "_" + btns_.Count, uvs, true, "Win" + name_);
 			b.caption = new DialogTitleItem(title_);
 			b.caption.SetParentGameObject(root_);
 			b.caption.SetTitleName(b.text);
@@ -487,9 +488,9 @@ namespace Pelrania
 			return b;
 		}
 
-		private UIWindowButtonCtrl AddButton(string name, float[] uvs, GameConst.CommonButtonType btnType, string shareName)
+		private UIWindowButtonCtrl AddButton(string name, float[] uvs, bool isFixedAspectRatio, string shareName)
 		{
-			UIMng.GetInstance().AddWindowButton(new UIWindowButtonBuildInfo(name, Vector3.zero, Vector2.zero, uvs, uvs != GameConst.CommonDialogWinUvs, 0, 1, 2, RES_PATH, shareName));
+			UIMng.GetInstance().AddWindowButton(new UIWindowButtonBuildInfo(name, Vector3.zero, Vector2.zero, uvs, isFixedAspectRatio, 0, 1, 2, RES_PATH, shareName));
 			UIWindowButtonCtrl ctrl = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName(name);
 			ctrl.SetParentGameObject(root_);
 			ctrl.SetDisp(false, true);

@@ -289,8 +289,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-					(ally ? TimelineEventType.AllyPlayerUseSkill : TimelineEventType.EnemyPlayerUseSkill) :
-					TimelineEventType.AllyEnemyUseSkill);
+					(ally ? TimelineEventType.AllyUseSkill : TimelineEventType.OpponentUseSkill) :
+					TimelineEventType.EnemyUseSkill);
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.SkillName.ToString(), skillID);
@@ -315,8 +315,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerDamage : TimelineEventType.EnemyPlayerDamage) :
-				TimelineEventType.AllyEnemyDamage);
+				(ally ? TimelineEventType.AllyDamage : TimelineEventType.OpponentDamage) :
+				TimelineEventType.EnemyDamage);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -337,8 +337,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerHeal : TimelineEventType.EnemyPlayerHeal) :
-				TimelineEventType.AllyEnemyHeal);
+				(ally ? TimelineEventType.AllyHeal : TimelineEventType.OpponentHeal) :
+				TimelineEventType.EnemyHeal);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -359,8 +359,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerSacrifice : TimelineEventType.EnemyPlayerSacrifice) :
-				TimelineEventType.AllyEnemySacrifice);
+				(ally ? TimelineEventType.AllySacrifice : TimelineEventType.OpponentSacrifice) :
+				TimelineEventType.EnemySacrifice);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -381,8 +381,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerStatus : TimelineEventType.EnemyPlayerStatus) :
-				TimelineEventType.AllyEnemyStatus);
+				(ally ? TimelineEventType.AllyStatus : TimelineEventType.OpponentStatus) :
+				TimelineEventType.EnemyStatus);
 			
 			var prm = new Dictionary<string, object>();
 			prm.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -408,8 +408,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerRecover : TimelineEventType.EnemyPlayerRecover) :
-				TimelineEventType.AllyEnemyRecover);
+				(ally ? TimelineEventType.AllyRecover : TimelineEventType.OpponentRecover) :
+				TimelineEventType.EnemyRecover);
 
 			var prm = new Dictionary<string, object>();
 			prm.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -430,8 +430,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerMiss : TimelineEventType.EnemyPlayerMiss) :
-				TimelineEventType.AllyEnemyMiss);
+				(ally ? TimelineEventType.AllyMiss : TimelineEventType.OpponentMiss) :
+				TimelineEventType.EnemyMiss);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -451,8 +451,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerDefeat : TimelineEventType.EnemyPlayerDefeat) :
-				TimelineEventType.AllyEnemyDefeat);
+				(ally ? TimelineEventType.AllyDefeat : TimelineEventType.OpponentDefeat) :
+				TimelineEventType.EnemyDefeat);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -473,8 +473,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerRevive : TimelineEventType.EnemyPlayerRevive) :
-				TimelineEventType.AllyEnemyRevive);
+				(ally ? TimelineEventType.AllyRevive : TimelineEventType.OpponentRevive) :
+				TimelineEventType.EnemyRevive);
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -511,8 +511,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerFlee : TimelineEventType.EnemyPlayerFlee) :
-				TimelineEventType.AllyEnemyFlee);			
+				(ally ? TimelineEventType.AllyFlee : TimelineEventType.OpponentFlee) :
+				TimelineEventType.EnemyFlee);			
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -532,8 +532,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerFleeMiss : TimelineEventType.EnemyPlayerFleeMiss) :
-				TimelineEventType.AllyEnemyFleeMiss);			
+				(ally ? TimelineEventType.AllyFleeMiss : TimelineEventType.OpponentFleeMiss) :
+				TimelineEventType.EnemyFleeMiss);			
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -553,8 +553,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerCutOff : TimelineEventType.EnemyPlayerCutOff) :
-				TimelineEventType.AllyEnemyCutOff);			
+				(ally ? TimelineEventType.AllyCutOff : TimelineEventType.OpponentCutOff) :
+				TimelineEventType.EnemyCutOff);			
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -596,7 +596,7 @@ namespace Pelrania
 			var record = NewRecord(
 				ally ?
 				TimelineEventType.AllyStealOrb : 
-				TimelineEventType.EnemyStealOrb);
+				TimelineEventType.OpponentStealOrb);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.SkillName.ToString(), skillID);
@@ -619,7 +619,7 @@ namespace Pelrania
 			var record = NewRecord(
 				ally ?
 				TimelineEventType.AllyGetOrb :
-				TimelineEventType.EnemyGetOrb);
+				TimelineEventType.OpponentGetOrb);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.SkillName.ToString(), skillID);
@@ -650,8 +650,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ? 
-				(ally ? TimelineEventType.AllyPlayerInvalidSkill : TimelineEventType.EnemyPlayerInvalidSkill) :
-				TimelineEventType.AllyEnemyInvalidSkill);
+				(ally ? TimelineEventType.AllyInvalidSkill : TimelineEventType.OpponentInvalidSkill) :
+				TimelineEventType.EnemyInvalidSkill);
 			
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -670,14 +670,14 @@ namespace Pelrania
 		public void Haste(bool ally, bool player, IBattleActor actor, int turns, string skillID = null, bool evade = false)
 		{
 			// The event type changes when turns exceed 255. For example, 255 gives the plain type
-			// and 256 gives the Over2 type. Evade takes precedence over both.
+			// and 256 gives the Full type. Evade takes precedence over both.
 			bool more255 = turns > 255;
 			TimelineEventType type = 
 				player ? 
 					ally ?
-						evade ? TimelineEventType.AllyPlayerHasteEvade : more255 ? TimelineEventType.AllyPlayerHasteOver2 : TimelineEventType.AllyPlayerHaste :
-						evade ? TimelineEventType.EnemyPlayerHasteEvade : more255 ? TimelineEventType.EnemyPlayerHasteOver2 : TimelineEventType.EnemyPlayerHaste
-				: evade ? TimelineEventType.AllyEnemyHasteEvade : more255 ? TimelineEventType.AllyEnemyHasteOver2 : TimelineEventType.AllyEnemyHaste;
+						evade ? TimelineEventType.AllyHasteEvade : more255 ? TimelineEventType.AllyHasteFull : TimelineEventType.AllyHaste :
+						evade ? TimelineEventType.OpponentHasteEvade : more255 ? TimelineEventType.OpponentHasteFull : TimelineEventType.OpponentHaste
+				: evade ? TimelineEventType.EnemyHasteEvade : more255 ? TimelineEventType.EnemyHasteFull : TimelineEventType.EnemyHaste;
 
 			var record = NewRecord(type);
 			
@@ -705,9 +705,9 @@ namespace Pelrania
 			TimelineEventType type = 
 				player ?
 					ally ?
-						evade ? TimelineEventType.AllyPlayerDelayEvade : more255 ? TimelineEventType.AllyPlayerDelayOver2 : TimelineEventType.AllyPlayerDelay :
-						evade ? TimelineEventType.EnemyPlayerDelayEvade : more255 ? TimelineEventType.EnemyPlayerDelayOver2 : TimelineEventType.EnemyPlayerDelay
-					: evade ? TimelineEventType.AllyEnemyDelayEvade : more255 ? TimelineEventType.AllyEnemyDelayOver2 : TimelineEventType.AllyEnemyDelay;
+						evade ? TimelineEventType.AllyDelayEvade : more255 ? TimelineEventType.AllyDelayFull : TimelineEventType.AllyDelay :
+						evade ? TimelineEventType.OpponentDelayEvade : more255 ? TimelineEventType.OpponentDelayFull : TimelineEventType.OpponentDelay
+					: evade ? TimelineEventType.EnemyDelayEvade : more255 ? TimelineEventType.EnemyDelayFull : TimelineEventType.EnemyDelay;
 
 			var record = NewRecord(type);
 			
@@ -745,8 +745,8 @@ namespace Pelrania
 		{
 			TimelineEventType type = 
 				player ?
-					(ally ? TimelineEventType.AllyPlayerDecStatusDurattion : TimelineEventType.EnemyPlayerDecStatusDurattion)
-					: TimelineEventType.AllyEnemyDecStatusDurattion;
+					(ally ? TimelineEventType.AllyDecStatusDuration : TimelineEventType.OpponentDecStatusDuration)
+					: TimelineEventType.EnemyDecStatusDuration;
 
 			var record = NewRecord(type);
 			
@@ -775,8 +775,8 @@ namespace Pelrania
 		{
 			TimelineEventType type = 
 				player ?
-					(ally ? TimelineEventType.AllyPlayerIncStatusDurattion : TimelineEventType.EnemyPlayerIncStatusDurattion)
-					: TimelineEventType.AllyEnemyIncStatusDurattion;
+					(ally ? TimelineEventType.AllyIncStatusDuration : TimelineEventType.OpponentIncStatusDuration)
+					: TimelineEventType.EnemyIncStatusDuration;
 
 			var record = NewRecord(type);
 			
@@ -806,9 +806,9 @@ namespace Pelrania
 			TimelineEventType type = 
 				player ?
 					(ally ? 
-						additional ? TimelineEventType.AllyPlayerCollectAdditionalExp : TimelineEventType.AllyPlayerCollectExp
-						: additional ? TimelineEventType.EnemyPlayerCollectAdditionalExp : TimelineEventType.EnemyPlayerCollectExp)
-					: additional ? TimelineEventType.AllyEnemyCollectAdditionalExp : TimelineEventType.AllyEnemyCollectExp;
+						additional ? TimelineEventType.AllyCollectAddExp : TimelineEventType.AllyCollectExp
+						: additional ? TimelineEventType.OpponentCollectAddExp : TimelineEventType.OpponentCollectExp)
+					: additional ? TimelineEventType.EnemyCollectAddExp : TimelineEventType.EnemyCollectExp;
 
 			var record = NewRecord(type);
 			
@@ -831,8 +831,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerCollect : TimelineEventType.EnemyPlayerCollect) :
-				TimelineEventType.AllyEnemyCollect);
+				(ally ? TimelineEventType.AllyCollect : TimelineEventType.OpponentCollect) :
+				TimelineEventType.EnemyCollect);
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -855,14 +855,14 @@ namespace Pelrania
 				player ?
 				(ally ? 
 					dropNone ? 
-						TimelineEventType.AllyPlayerCollectMissDropNone : 
-						TimelineEventType.AllyPlayerCollectMiss
+						TimelineEventType.AllyCollectNone : 
+						TimelineEventType.AllyCollectMiss
 					: dropNone ?
-						TimelineEventType.EnemyPlayerCollectMissDropNone :
-						TimelineEventType.EnemyPlayerCollectMiss) :
+						TimelineEventType.OpponentCollectNone :
+						TimelineEventType.OpponentCollectMiss) :
 				dropNone ?
-					TimelineEventType.AllyEnemyCollectMissDropNone :
-					TimelineEventType.AllyEnemyCollectMiss);
+					TimelineEventType.EnemyCollectNone :
+					TimelineEventType.EnemyCollectMiss);
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
@@ -882,8 +882,8 @@ namespace Pelrania
 		{
 			var record = NewRecord(
 				player ?
-				(ally ? TimelineEventType.AllyPlayerCollectOrb : TimelineEventType.EnemyPlayerCollectOrb) :
-				TimelineEventType.AllyEnemyCollectOrb);
+				(ally ? TimelineEventType.AllyCollectOrb : TimelineEventType.OpponentCollectOrb) :
+				TimelineEventType.EnemyCollectOrb);
 
 			var param = new Dictionary<string, object>();
 			param.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());

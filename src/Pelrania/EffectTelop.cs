@@ -37,7 +37,7 @@ namespace Pelrania
 		}
 		static IEnumerator TelopDungeonClear_coroutine ()
 		{
-			sprite_.LoadShare ("result/clear.uss");
+			sprite_.Load ("result/clear.uss");
 			sprite_.SetAnimNo ("clear_01");
 			sprite_.SetAnimLoop (false);				
 			sprite_.SetPosZIntervalPerIndex (-0.002f);				
@@ -123,7 +123,7 @@ namespace Pelrania
 		}
 		static IEnumerator TelopQuestClear_coroutine ()
 		{
-			sprite_.LoadShare ("result/guild_clear.uss");
+			sprite_.Load ("result/guild_clear.uss");
 			sprite_.SetAnimNo ("clear_01");
 			sprite_.SetAnimLoop (false);				
 			sprite_.SetPosZIntervalPerIndex (-0.002f);				
@@ -192,7 +192,7 @@ namespace Pelrania
 						, () => {
 							Object obj = DataLoader.GetAsset<Object> (resourceName);
 							if (obj == null) {
-								Debug.Log ("<color=red>EffectTelop: No Prefab " + resourceName + "</color>");
+								UnityEngine.Debug.Log ("<color=red>EffectTelop: No Prefab " + resourceName + "</color>");
 							} else {
 								managerObject.GetComponent<EffectManager> ().StartCoroutine 
 									(

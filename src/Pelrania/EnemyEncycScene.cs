@@ -310,7 +310,7 @@ namespace Pelrania
 					//----------------------------
 					// ★フェード.
 					//----------------------------
-					FadeMng.GetInstance().StartFade(-0.5f, FadeMng.FADE_PRIO.SYSTEM);
+					FadeMng.GetInstance().StartFade(-0.5f, 16);
 					ChangeStep(1);
 
 					DataLoader.LoadAssetBundleIntoMemory(loadEnemyID_,
@@ -330,7 +330,7 @@ namespace Pelrania
 				break;
 			case 10:
 				// Fades back in and enters the detail view.
-				FadeMng.GetInstance().StartFade(0.0f, FadeMng.FADE_PRIO.SYSTEM);
+				FadeMng.GetInstance().StartFade(0.0f, 16);
 				ChangeState(State.EnemyDetail);
 				break;
 			}

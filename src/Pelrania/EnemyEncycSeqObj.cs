@@ -53,9 +53,9 @@ namespace Pelrania
 			// The navigation bar switches to detail mode only during the detail view, and stays in
 			// list mode during preparation.
 			if(scene_.IsEnemyDetailViewing()) {
-				mode = HomeNaviBar.Mode.ENCYC_ENEMY_DETAIL_VIEW;
+				mode = HomeNaviBar.Mode.EnemyEncycEnemyDetail;
 			}else{
-				mode = HomeNaviBar.Mode.ENCYC_ENEMY_CHANGE_VIEW;
+				mode = HomeNaviBar.Mode.EnemyEncyc;
 			}
 			
 			homeScene_.GetHomeNaviBar().SetMode( mode );

@@ -17,6 +17,11 @@ namespace Pelrania {
 			PlayerMng.GetInstance().MyPlayer.eventFlag.SetFlag(flagKey, flagValue);
 		}
 
+		public static void Set(string flagKey)
+		{
+			Set(flagKey, true);
+		}
+
 		public static bool Get(string flagKey)
 		{
 			return PlayerMng.GetInstance().MyPlayer.eventFlag.GetFlag(flagKey);

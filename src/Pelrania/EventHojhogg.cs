@@ -57,7 +57,7 @@ namespace Pelrania
 			if (myAvatar_ != null)
 			{
 				myAvatar_.ChangeFootstep(AvatarController.FootstepType.Snow);
-				if (StartPosition.enterSpotType == StartPosition.EnterSpotType.Player)
+				if (StartPosition.enterSpotType == SpotType.Player)
 				{
 					myAvatar_.SetDir(new Vector2(-1.0f, 0.0f));
 				}

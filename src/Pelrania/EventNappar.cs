@@ -830,7 +830,7 @@ public class EventNappar : EventTown {
 		}
 
 		// 好感度
-		if (!EventFlag.Get("TutoFriendship") && EventFlag.Get("ClearSouthernShoreline") && (int)EventUty.GetHighestFriendshipInFollow() >= (int)FriendshipLevel.Normal) {
+		if (!EventFlag.Get("TutoFriendship") && EventFlag.Get("ClearSouthernShoreline") && (int)EventUty.GetHighestFriendshipInFollow() >= (int)FriendshipLevel.Bronze) {
 			scenarioState_ = "TutoFriendship start";
 			EventManager.scenario.StartCoroutine(Scenario_TutoFriendship());
 			return;
@@ -2085,7 +2085,7 @@ public class EventNappar : EventTown {
 		}
 		
 		// 絆メニューの操作完了を待つ
-		while (townSeqObj_.GetHomeMode() != HomeScene.MODE.NONE) {
+		while (townSeqObj_.GetHomeMode() == HomeScene.MODE.FOLLOW) {
 			yield return null;
 		}
 

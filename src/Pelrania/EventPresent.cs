@@ -21,7 +21,7 @@ namespace Pelrania
 		{
 			// The dialog is opened before the request so the response handler has a window to show
 			// its result in.
-			dialog_ = EventUty.OKDialogStart();
+			dialog_ = EventUty.OKDialogStart(string.Empty);
 			Request(presentID);
 		}
 		public static bool Already(string presentID)

@@ -549,7 +549,7 @@ namespace Pelrania
 					// cannot enter and cannot act.
 					seq.ChangeToTown(TownDataHelper.SearchTownInfoByTownType(shipToTown_).townID);	// 街変更した後でないとisEnterが当然出来ず行動不能
 
-					StartPosition.EnterSpot (SpotType.Ship);
+					StartPosition.EnterSpot (SpotType.Ship, string.Empty);
 
                     TownData.Town.SetupTown(response["town"] as IDictionary<string, object>);
 					EventManager.SetTownOperate(true);

@@ -1424,21 +1424,21 @@ namespace Pelrania
 			if (banner_ != null)
 			{
 				// Three banner buttons are checked and only the first one pressed is handled. Only
-				// FOLLOW_LIST and FOLLOWER_LIST have actions here.
+				// FOLLOW and FOLLOWER have actions here.
 				for (int i = 0; i < 3; i++)
 				{
 					if (banner_.IsButtonDecide((FollowBanner.BTN_ID)i))
 					{
 						banner_.ResetAllButton();
 
-						if (i == (int)FollowBanner.BTN_ID.FOLLOW_LIST)
+						if (i == (int)FollowBanner.BTN_ID.FOLLOW)
 						{
 							SoundManager.Play("KET01", null, 0);
 
 							GetCurrentContext().SetSubListViewing(false);
 							SetNextState(State.FollowList, true);
 						}
-						else if (i == (int)FollowBanner.BTN_ID.FOLLOWER_LIST)
+						else if (i == (int)FollowBanner.BTN_ID.FOLLOWER)
 						{
 							SoundManager.Play("KET01", null, 0);
 
@@ -1470,11 +1470,11 @@ namespace Pelrania
 					bool isPress = true;
 
 					// Buttons other than the two list tabs are always drawn pressed.
-					if (i == (int)FollowBanner.BTN_ID.FOLLOW_LIST)
+					if (i == (int)FollowBanner.BTN_ID.FOLLOW)
 					{
 						isPress = IsFollowListViewing();
 					}
-					else if (i == (int)FollowBanner.BTN_ID.FOLLOWER_LIST)
+					else if (i == (int)FollowBanner.BTN_ID.FOLLOWER)
 					{
 						isPress = IsFollowerListViewing();
 					}
@@ -2316,7 +2316,7 @@ namespace Pelrania
 					{
 						search_.ResetAllButton();
 
-						if (i == (int)FollowSearch.BTN_ID.SEARCH)
+						if (i == (int)FollowSearch.BTN_ID.FORM)
 						{
 							SoundManager.Play("KET02", null, 0);
 

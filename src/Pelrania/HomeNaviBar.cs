@@ -302,6 +302,8 @@ namespace Pelrania
 
 			/// <summary>総数</summary>
 			Num,
+
+			ShopGoodsShopBundleSellChecked = ShopGoodsShopBundleSellable,	// 呼び出し側の名前
 		};
 
 		/// <summary>ボタンID定義</summary>
@@ -353,6 +355,9 @@ namespace Pelrania
 
 			/// <summary>総数</summary>
 			NUM,
+
+			BACK = RETURN,					//もどる (呼び出し側の名前)
+			HOME = RETURN,					//もどる (呼び出し側の名前)
 		}
 
 		/// <summary>ボタンフラグ定義</summary>

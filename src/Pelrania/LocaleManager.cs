@@ -1,16 +1,16 @@
-using System.Globalization;
+using UnityEngine;
 
 namespace Pelrania
 {
 /// <summary>
-/// The locale used for text tables, locale folders and server requests: "ja" on a Japanese
-/// system, "en" otherwise.
+/// The locale of text tables, locale folders and server requests: "ja" on a Japanese system,
+/// "en" otherwise (as MiscMenu picks its pages).
 /// </summary>
 public static class LocaleManager
 {
 	public static string GetLocale()
 	{
-		return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ja" ? "ja" : "en";
+		return Application.systemLanguage == SystemLanguage.Japanese ? "ja" : "en";
 	}
 }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using solritor;
 using UnityEngine;
 using Debug = solritor.Debug;
+using String = System.String;
 
 namespace Pelrania
 {
@@ -691,10 +692,10 @@ namespace Pelrania
 
 				if ((selectMail_ != null) && !String.IsNullOrEmpty(selectMail_.ID)) {
 					MessageStatus msgStatus = GetSelectMailStatus();
-					// Opening a message at Read or below sends a status update: Unclaimed if it
+					// Opening a message at Unread or below sends a status update: Unclaimed if it
 					// has a reward, otherwise Claimed. Local status, event flag and the dirty mark
 					// change only in the reply callback.
-					if (msgStatus <= MessageStatus.Read) {
+					if (msgStatus <= MessageStatus.Unread) {
 						MessageStatus newMsgStatus = IsSelectMailRewardExist() ? MessageStatus.Unclaimed : MessageStatus.Claimed;
 						IDictionary<string, MessageStatus> messages = new Dictionary<string, MessageStatus>();
 						messages.Add(selectMail_.ID, newMsgStatus);

@@ -89,7 +89,7 @@ namespace Pelrania {
 
         public void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id) {
             // TOP only acts when a sub-menu is open. On the top menu it is ignored.
-            if (menu_ != menuTop_ && id == HomeNaviBar.BTN_ID.TOP) {
+            if (menu_ != menuTop_ && id == HomeNaviBar.BTN_ID.RETURN) {
                 // Assumes the current sequence is a TownSeqObj. Any other sequence throws
                 // InvalidCastException here.
                 TownSeqObj townSeqObj = (TownSeqObj)(SequenceMng.GetInstance().GetCurrentSequence());
@@ -160,7 +160,7 @@ namespace Pelrania {
                                     SequenceMng.GetInstance().JumpSequence(
                                         SequenceMng.GetInstance().GetCurrentSequence(),
                                         SEQID.AVATAR_EDIT,
-                                        (int)AvatarEditSeqObj.JUMP_MODE.REEDIT);
+                                        1);		// 再編集
                                     break;
                                 }
 
@@ -168,7 +168,7 @@ namespace Pelrania {
                                     SequenceMng.GetInstance().JumpSequence(
                                         SequenceMng.GetInstance().GetCurrentSequence(),
                                         SEQID.AVATAR_EDIT,
-                                        (int)AvatarEditSeqObj.JUMP_MODE.EQUIP_ACCESSORY);
+                                        2);		// 再編集・装飾品の設定
                                     break;
                                 }
 

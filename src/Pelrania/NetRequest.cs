@@ -90,7 +90,8 @@ namespace Pelrania {
         private DialogWindow.DlgCallback FailCallback() {
             return (result, window) => {
                 DialogWindowMng.GetInstance().DestroyDialogWindow(window);
-                // Only Decide returns to the title; ShowingErrorMessage is not cleared here.
+                // Only Decide returns to the title.
+                ShowingErrorMessage = false;
                 if (result == DialogWindow.DlgResult.Decide) {
                     GameMain.SetOperate(true);
                     SequenceMng.GetInstance().JumpSequence(SequenceMng.GetInstance().GetCurrentSequence(), SEQID.TITLE);
@@ -178,7 +179,7 @@ namespace Pelrania {
                         // disposed on this path.
                         yield break;
 					}else{
-	                    if(ResendPolicy != NetRequestResendPolicy.NEVER)
+	                    if(ResendPolicy != NetRequestResendPolicy.IGNORE)
 	                    {
 		                    if (status == (int) NetRequestStatus.INTERNAL_SERVER_ERROR) {
 		                        Retry();
@@ -211,7 +212,7 @@ namespace Pelrania {
                     ErrorCallback(Data);
                 }
 
-                if (ResendPolicy != NetRequestResendPolicy.NEVER) {
+                if (ResendPolicy != NetRequestResendPolicy.IGNORE) {
                     // A transport failure is retried only when a 500 appears in a STATUS or NULL
                     // header or in the error text; other failures show no dialog.
                     if (request.responseHeaders.ContainsKey("STATUS") && request.responseHeaders["STATUS"].Contains("500") ||

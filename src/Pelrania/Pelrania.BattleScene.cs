@@ -15,9 +15,9 @@ namespace Pelrania
 		private float CalcAssassinateAttackAccuracy()
 		{
 			float accuracy;
-			// STEP_ESCAPE is used as the base percentage when the skill has no success rate of its
+			// 100 percent is used as the base when the skill has no success rate of its
 			// own.
-			int assassinateSuccessRate = STEP_ESCAPE;
+			int assassinateSuccessRate = 100;
 			SkillData skill = BattleUty.GetSkillData(actionInfo_.skillID);
 			if (skill.HasParameter(SkillParameter.SuccessRate))
 			{
@@ -54,7 +54,7 @@ namespace Pelrania
 		private int CalcAttackDamage(bool isCollect = false, bool isByDefense = false)
 		{
 			int attackDamage;
-			int attackPhysicalAttack = GetActor().GetParameterValue(isByDefense ? Parameter.Defense : Parameter.PhysicalAttack);
+			int attackPhysicalAttack = GetActor().GetParameterValue(isByDefense ? Parameter.Defense : Parameter.Attack);
 			int receivePhysicalDefense = GetTargetActor().GetParameterValue(Parameter.Defense);
 			float skillPower = 100.0f;
 
@@ -927,9 +927,9 @@ namespace Pelrania
 			if (actor.GetBattleStatus().HasStatus(StatusEffect.Rob))
 			{
 				int robPowerUpPercent = actor.GetBattleStatus().GetCombinedPercent(StatusEffect.Rob);
-				// STEP_ESCAPE is the 100-based base, and Rob adds to it. For example, a base of
+				// 100 percent is the base, and Rob adds to it. For example, a base of
 				// 100 with 50 from Rob multiplies the rate by 1.5.
-				mugActorRatio = (STEP_ESCAPE + robPowerUpPercent) / 100.0f;
+				mugActorRatio = (100 + robPowerUpPercent) / 100.0f;
 			}
 
 			// 合計した成功率
@@ -1118,7 +1118,7 @@ namespace Pelrania
 				return BattleUty.GetBattleLeagueRegulation().inferiorEssenceDamageRate_;
 			}
 
-			return WHOLE_EFFECT_SCALE_STD;
+			return 0.75f;
 		}
 
 		/// <summary>
@@ -1265,7 +1265,7 @@ namespace Pelrania
 		/// <returns>自分の物攻撃力用倍率</returns>
 		private float GetActorStatusPhysicalAttackMagnifyRatio(bool isByDefense = false)
 		{
-			return GetActorStatusParameterMagnifyRatio(GetActor(), isByDefense ? Parameter.Defense : Parameter.PhysicalAttack);
+			return GetActorStatusParameterMagnifyRatio(GetActor(), isByDefense ? Parameter.Defense : Parameter.Attack);
 		}
 
 		/// <summary>
@@ -1275,7 +1275,7 @@ namespace Pelrania
 		/// <returns>自分の物攻撃力用加算値</returns>
 		private int GetActorStatusPhysicalAttackBonus(bool isByDefense = false)
 		{
-			return GetActorStatusParameterBonus(GetActor(), isByDefense ? Parameter.Defense : Parameter.PhysicalAttack);
+			return GetActorStatusParameterBonus(GetActor(), isByDefense ? Parameter.Defense : Parameter.Attack);
 		}
 
 		/// <summary>

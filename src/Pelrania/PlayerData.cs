@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using solritor;
+using String = System.String;
 
 namespace Pelrania {
 // プレイヤーデータクラス

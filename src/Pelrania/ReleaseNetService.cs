@@ -29,9 +29,7 @@ namespace Pelrania
                 messageDialog = DialogWindowMng.GetInstance().CreateDialogWindow(0, "NetService");
                 messageDialog.Async = true;
                 messageDialog.SetFullWidth(false);
-                // Unlike DebugNetService, this passes NetErrorMessage.NoNetConnection itself
-                // rather than its TextName.
-                messageDialog.StartDialog(DialogWindow.DlgType.OK, NetErrorMessage.NoNetConnection, null, null, null, string.Empty);
+                messageDialog.StartDialog(DialogWindow.DlgType.OK, NetErrorMessage.NoNetConnection.TextName, null, null, null, string.Empty);
                 messageDialog.Callback += (DialogWindow.DlgResult result, DialogWindow window) =>
                 {
                     DialogWindowMng.GetInstance().DestroyDialogWindow(messageDialog);

@@ -116,7 +116,7 @@ public class ShopSceneBank : ShopSceneBase
 	public override void DoHomeNaviBarButtonCommand( HomeNaviBar.BTN_ID id )
 	{
 		// Only the back button is handled here; other buttons go straight to the base class.
-		if( id != HomeNaviBar.BTN_ID.BTN_ID_BACK )
+		if( id != HomeNaviBar.BTN_ID.RETURN )
 		{
 			return;
 		}

@@ -87,7 +87,7 @@ namespace Pelrania
       // Init assumes a fresh or terminated scene. The widgets are created later in ProcLoadCreate,
       // so the SetUIEnable, SetDisp and SetOperate calls here affect only widgets that already
       // exist.
-      solritor.Debug.Assert(!(this.scrollInfo_ == null), null);
+      solritor.Debug.AssertMsg(!(this.scrollInfo_ == null), null);
       this.ChangeState(ShopSceneBase.State.None);
       this.ChangeStep(ShopSceneBase.Step.TopMenu);
       this.prevStepsForSnapshot_ = new System.Collections.Generic.Stack<ShopSceneBase.Step>();
@@ -328,9 +328,8 @@ namespace Pelrania
     }
     /// <summary>
     /// Called on the current scene with a ref to it. When the spot type differs, the old scene is
-    /// terminated and replaced by the subclass for that spot. A spot type not listed leaves
-    /// shopScene null, and the calls after the if block would then throw. When the spot type is the
-    /// same, the existing instance is reused and re-initialised.
+    /// terminated and replaced by the subclass for that spot (a plain ShopSceneBase for a spot type
+    /// not listed). When the spot type is the same, the existing instance is reused and re-initialised.
     /// </summary>
     public void Start(ref ShopSceneBase shopScene, TownType townType, SpotType spotType)
     {
@@ -367,6 +366,9 @@ namespace Pelrania
             break;
           case SpotType.BattleCoinShop:
             shopScene = new ShopSceneBattleCoin();
+            break;
+          default:
+            shopScene = new ShopSceneBase();
             break;
         }
       }
@@ -1014,7 +1016,7 @@ namespace Pelrania
                         {
                           // When a key was requested, the returned key must match it. A different
                           // player ID only warns, because the key may belong to older data.
-                          solritor.Debug.Assert(text == this.selectSnapshotKey_, null);
+                          solritor.Debug.AssertMsg(text == this.selectSnapshotKey_, null);
                           if (key != this.selectPlayerForDetail_.PlayerID)
                           {
                             solritor.Debug.Warning(string.Concat(new string[]
@@ -1230,7 +1232,7 @@ namespace Pelrania
     }
     public virtual void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
     {
-      if (id != HomeNaviBar.BTN_ID.Back)
+      if (id != HomeNaviBar.BTN_ID.RETURN)
       {
         return;
       }
@@ -1673,89 +1675,89 @@ namespace Pelrania
     {
       this.DestroyLog();
       this.log_ = new ActionLog();
-      solritor.Debug.Assert(!(this.log_ == null), null);
+      solritor.Debug.AssertMsg(!(this.log_ == null), null);
     }
     private void CreateBanner()
     {
       this.DestroyBanner();
       this.banner_ = new ShopBanner(this.spotType_);
-      solritor.Debug.Assert(!(this.banner_ == null), null);
+      solritor.Debug.AssertMsg(!(this.banner_ == null), null);
     }
     private void CreateInventoryBanner()
     {
       this.DestroyInventoryBanner();
       this.invBanner_ = new InventoryBanner();
-      solritor.Debug.Assert(!(this.invBanner_ == null), null);
+      solritor.Debug.AssertMsg(!(this.invBanner_ == null), null);
       this.invBanner_.SetBannerMessageMode(InventoryBanner.BannerMessageMode.InventoryShop);
     }
     private void CreateMenu()
     {
       this.DestroyMenu();
       this.menu_ = new ShopMenu();
-      solritor.Debug.Assert(!(this.menu_ == null), null);
+      solritor.Debug.AssertMsg(!(this.menu_ == null), null);
       this.menu_.SetupShopInfo(this.townType_, this.spotType_);
     }
     private void CreateStockList()
     {
       this.DestroyStockList();
       this.stockList_ = new ShopStockList(null);
-      solritor.Debug.Assert(!(this.stockList_ == null), null);
+      solritor.Debug.AssertMsg(!(this.stockList_ == null), null);
       this.stockList_.SetShop(true);
     }
     private void CreateSubMenu()
     {
       this.DestroySubMenu();
       this.subMenu_ = new ShopSubMenu();
-      solritor.Debug.Assert(!(this.subMenu_ == null), null);
+      solritor.Debug.AssertMsg(!(this.subMenu_ == null), null);
     }
     private void CreateBidRange()
     {
       this.DestroyBidRange();
       this.bidRange_ = ShopBidRange.Create();
-      solritor.Debug.Assert(this.bidRange_ != null, null);
+      solritor.Debug.AssertMsg(this.bidRange_ != null, null);
     }
     private void CreateOfferProperty()
     {
       this.DestroyOfferProperty();
       this.offerProp_ = ShopOfferProperty.Create();
-      solritor.Debug.Assert(this.offerProp_ != null, null);
+      solritor.Debug.AssertMsg(this.offerProp_ != null, null);
     }
     private void CreateSnapshotDisplay()
     {
       this.DestroySnapshotDisplay();
       this.snapshot_ = new TimelineSnapshotDisplay();
-      solritor.Debug.Assert(!(this.snapshot_ == null), null);
+      solritor.Debug.AssertMsg(!(this.snapshot_ == null), null);
     }
     private void CreateItemDisplay()
     {
       this.DestroyItemDisplay();
       this.itemDisp_ = new TimelineItemDisplay();
-      solritor.Debug.Assert(!(this.itemDisp_ == null), null);
+      solritor.Debug.AssertMsg(!(this.itemDisp_ == null), null);
     }
     private void CreateQuestDisplay()
     {
       this.DestroyQuestDisplay();
       this.questDisp_ = new TimelineQuestDisplay();
-      solritor.Debug.Assert(!(this.questDisp_ == null), null);
+      solritor.Debug.AssertMsg(!(this.questDisp_ == null), null);
       this.questDisp_.SetMode(TimelineQuestDisplay.Mode.Guild);
     }
     private void CreateBg()
     {
       this.DestroyBg();
       this.bg_ = new CommonBg();
-      solritor.Debug.Assert(!(this.bg_ == null), null);
+      solritor.Debug.AssertMsg(!(this.bg_ == null), null);
     }
     private void CreateDialogWindow()
     {
       this.DestroyDialogWindow();
       this.dlgWin_ = DialogWindowMng.GetInstance().CreateDialogWindow(0, string.Empty);
-      solritor.Debug.Assert(!(this.dlgWin_ == null), null);
+      solritor.Debug.AssertMsg(!(this.dlgWin_ == null), null);
     }
     private void CreateFollowProcess()
     {
       this.DestroyFollowProcess();
       this.followProc_ = new FollowProcess();
-      solritor.Debug.Assert(!(this.followProc_ == null), null);
+      solritor.Debug.AssertMsg(!(this.followProc_ == null), null);
     }
     /// <summary>
     /// Unlike the other Create methods, this one does not destroy a previous parser first.
@@ -1763,7 +1765,7 @@ namespace Pelrania
     private void CreateTagParser()
     {
       this.parser_ = new TextTagParser();
-      solritor.Debug.Assert(!(this.parser_ == null), null);
+      solritor.Debug.AssertMsg(!(this.parser_ == null), null);
     }
     private void DestroyTagParser()
     {

@@ -378,7 +378,7 @@ namespace Pelrania {
 		public override void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id){
 			// Only the Cancel button is handled. Other buttons return early without reaching the
 			// base handler.
-			if(id != HomeNaviBar.BTN_ID.Cancel){
+			if(id != HomeNaviBar.BTN_ID.RETURN){
 				return;
 			}
 

@@ -59,6 +59,9 @@ namespace Pelrania
 			DestroyBg();
 		}
 
+		// 背景 (壁紙) の表示切替。枠・罫線はそのまま
+		public void SetIsBackBGDisp(bool isDisp) { SetButtonDisp(BTN_ID.BG, isDisp); }
+
 		// レイアウトタイプを変更する
 		public void ChangeLayoutType(LayoutType layoutType)
 		{

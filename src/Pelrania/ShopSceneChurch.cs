@@ -389,7 +389,7 @@ namespace Pelrania
 		public override void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
 		{
 			switch(id) {
-			case HomeNaviBar.BTN_ID.Back:
+			case HomeNaviBar.BTN_ID.RETURN:
 				switch (step_) {
 				case Step.Church_JobSelect:
 					ChangeState(State.Leave);

@@ -206,10 +206,10 @@ namespace Pelrania
 						if(menu_.IsButtonDecide((ShopMenu.BTN_ID)i)) {
 							menu_.ResetAllButton();
 							SoundManager.Play("KET02");
-							if (i == (int)ShopMenu.BTN_ID.GOODS_SHOP_BUY) {
+							if (i == (int)ShopMenu.BTN_ID.SELECT_00) {
 								selectGoodsShopActionType_ = GoodsShopActionType.Buy;
 								SetupStep( Step.GoodsShop_Prepare );
-							} else if (i == (int)ShopMenu.BTN_ID.GOODS_SHOP_SELL) {
+							} else if (i == (int)ShopMenu.BTN_ID.SELECT_01) {
 								scrollInfo_.Clear();
 								selectGoodsShopActionType_ = GoodsShopActionType.Sell;
 								SetupStep(Step.GoodsShop_ItemSellSelect);
@@ -268,7 +268,7 @@ namespace Pelrania
 							}
 							else
 							{
-								if(InventoryData.Inventory.IsUsedSlotOverWithItems(resultItemID))
+								if(InventoryData.Inventory.IsUsedSlotOverWithItems(resultItemID, 1))
 								{
 									// アイテム申請バック満杯.
 									addSlotFlag = true;

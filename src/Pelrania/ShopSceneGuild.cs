@@ -87,13 +87,9 @@ namespace Pelrania
                             stockList_.ResetDecide();
                             SoundManager.Play("KET01", null, 0f);
 
-                            // The quest is pushed here and pushed again by
-                            // SetupAndChangeStepToQuestDetail, so a single decide leaves two
-                            // entries on the detail stack.
                             QuestData data = BattleUty.GetQuestData(stockList_.GetResultItemID());
                             if (data != null)
                             {
-                                this.selectItemQuestsForDetail_.Push(data);
                                 this.SetupAndChangeStepToQuestDetail();
                             }
                         }
@@ -302,7 +298,7 @@ namespace Pelrania
         {
             switch (id)
             {
-                case HomeNaviBar.BTN_ID.TOP:
+                case HomeNaviBar.BTN_ID.RETURN:
                     {
                         switch (step_)
                         {
@@ -495,7 +491,7 @@ namespace Pelrania
                 questDisp_.Update();
 
                 // ボタン押下チェック.
-                for (int i = 0; i < (int)TimelineQuestDisplay.BTN_ID.MAX; i++)
+                for (int i = 0; i < (int)TimelineQuestDisplay.BTN_ID.NUM; i++)
                 {
                     if (questDisp_.IsButtonDecide((TimelineQuestDisplay.BTN_ID)i))
                     {

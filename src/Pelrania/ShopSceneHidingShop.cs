@@ -432,6 +432,7 @@ namespace Pelrania {
         protected override void ProcLoadCreate() {
             base.ProcLoadCreate();
             this.banner_.ChangeEnterStep(2);
+            this.bg_.PreDestroy();
             this.bg_ = new HidingShopBg();
             solritor.Debug.Assert(this.bg_ != null);
             this.bg_.SetButtonOperate(BackdropBg.BTN_ID.BG, false);

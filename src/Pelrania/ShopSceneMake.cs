@@ -5,6 +5,13 @@ using System.Collections.Generic;
 namespace Pelrania {
 public class ShopSceneMake : ShopSceneBase {
 
+  // サブステップ (case ラベルの値)
+  enum SubStep {
+    Prepare_Fetch = 1, Prepare_Done = 2,
+    Execute_Fetch = 1, ClaimExecute_Fetch = 2,
+    Execute_Done = 10, Execute_FadeOut = 11, Execute_LogWait = 12, Execute_FadeIn = 13,
+  }
+
   //----------------------------------------------------------------------------
   //  関数
   //----------------------------------------------------------------------------
@@ -331,12 +338,12 @@ public class ShopSceneMake : ShopSceneBase {
                   InventoryData.Inventory.SynthesisResults.Add(ShopDataHelper.GetSlotID(shopID_, selectSynthType_, selectSlotIndex_), response["result"] as Dictionary<string, object>);
 
                   // ローカル通知をオンにして時間経過時に通知されるようにする
-                  string town = TownData.Town.CurrentLocation;
+                  string townID = TownData.Town.CurrentLocation;
                   // Only the "result" entry is null-checked; its "endTime" and "resultID" keys are
                   // read directly and a missing key throws inside the callback before the step
                   // advances.
                   System.DateTime endTime = TimelineDataHelper.GetDateTimeByNetString((response["result"] as Dictionary<string, object>)["endTime"].ToString());
-                  NotificationServiceLocator.GetService().SynthesisComplete(town, selectSynthType_, (response["result"] as Dictionary<string, object>)["resultID"].ToString(), endTime);
+                  NotificationServiceLocator.GetService().SynthesisComplete(townID, selectSynthType_, (response["result"] as Dictionary<string, object>)["resultID"].ToString(), endTime);
                 }
 
                 // Local inventory is trimmed to match what the server consumed, so the list is
@@ -1139,14 +1146,14 @@ public class ShopSceneMake : ShopSceneBase {
       case Step.Make_Processing: {
         // Alchemy uses its own sub view; every other type uses the synthesis view, which also
         // shows the second piece.
-        stockList_.SetupMode((selectSynthType_ == SynthesisType.Alchemy) ? ShopStockList.Mode.Make_Sub : ShopStockList.Mode.Make_SubAsSynthesis, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_, 0, 0);
+        stockList_.SetupMode((selectSynthType_ == SynthesisType.Alchemy) ? ShopStockList.Mode.Make_ProgressAlchemy : ShopStockList.Mode.Make_Progress, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_, 0, 0);
         subMenu_.SetupShopInfo(townType_, spotType_, selectSynthType_, selectSlotIndex_, SynthesisState.Processing);
         break;
       }
 
       // メイク（オート生成）処理後
       case Step.Make_Processed: {
-        stockList_.SetupMode((selectSynthType_ == SynthesisType.Alchemy) ? ShopStockList.Mode.Make_Sub : ShopStockList.Mode.Make_SubAsSynthesis, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_, 0, 0);
+        stockList_.SetupMode((selectSynthType_ == SynthesisType.Alchemy) ? ShopStockList.Mode.Make_ProgressAlchemy : ShopStockList.Mode.Make_Progress, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_, 0, 0);
         subMenu_.SetupShopInfo(townType_, spotType_, selectSynthType_, selectSlotIndex_, SynthesisState.Processed);
         break;
       }
@@ -1354,27 +1361,27 @@ public class ShopSceneMake : ShopSceneBase {
       // Types not listed here are logged as Alchemy.
       default:
       case SynthesisType.Alchemy: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.AlchemyClaim : TimelineEventType.AlchemyStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.AlchemyItem : TimelineEventType.StartAlchemyItem;
         break;
       }
       case SynthesisType.Synthesis: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.SynthesisClaim : TimelineEventType.SynthesisStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.SynthesizeItem : TimelineEventType.StartSynthesizeItem;
         break;
       }
       case SynthesisType.Strengthen: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.StrengthenClaim : TimelineEventType.StrengthenStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.StrengthenItem : TimelineEventType.StartStrengthenItem;
         break;
       }
       case SynthesisType.Downgrade: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.DowngradeClaim : TimelineEventType.DowngradeStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.DowngradeItem : TimelineEventType.StartDowngradeItem;
         break;
       }
       case SynthesisType.Fusion: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.FusionClaim : TimelineEventType.FusionStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.FuseItem : TimelineEventType.StartFuseItem;
         break;
       }
       case SynthesisType.Polish: {
-        data.EventType = (isForClaim == true) ? TimelineEventType.PolishClaim : TimelineEventType.PolishStart;
+        data.EventType = (isForClaim == true) ? TimelineEventType.PolishItem : TimelineEventType.StartPolishItem;
         break;
       }
     }

@@ -60,6 +60,8 @@ namespace Pelrania {
 			Timeline,
 			Mail,
 			Note,
+			Locked,
+			MakableEquip,
 			Num
 		}
 

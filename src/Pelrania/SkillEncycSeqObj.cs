@@ -43,7 +43,7 @@ namespace Pelrania
 		{
 			// UIマネージャの更新よりも前に必ず更新する必要がある
 			// （このあと、遷移しない確証があればもっと後ろで更新できる）
-			HomeNaviBar.Mode mode = scene_.IsSkillDetailViewing() ? HomeNaviBar.Mode.SkillEncyc_Detail : HomeNaviBar.Mode.SkillEncyc;
+			HomeNaviBar.Mode mode = scene_.IsSkillDetailViewing() ? HomeNaviBar.Mode.SkillEncycSkillDetail : HomeNaviBar.Mode.SkillEncyc;
 			// Set the bar's mode before homeScene_.Update so that this frame's update already uses
 			// the detail or list mode matching the scene's current state.
 			homeScene_.GetHomeNaviBar().SetMode( mode );

@@ -507,7 +507,7 @@ public class TimelineScene {
 								
 								// Dungeon events stored locally are merged from the save data and
 								// need no request. This applies only to a single battle sub-event.
-								if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == EventData.TYPE.BATTLE) {
+								if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.None) {
 									// マージしておく
 									System.Collections.IDictionary subEventData = GameSave.SearchDungeonEventByKey(tlData.Key);
 									if (subEventData != null) {
@@ -519,7 +519,7 @@ public class TimelineScene {
 							}
 							else {
 								// サブが一つで、戦闘のとき
-								if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == EventData.TYPE.BATTLE) {
+								if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.None) {
 									
 									// get_sub_events 要求
 									var getSubEventsRequest = NetRequestFactory.BuildGetSubEventsRequest(GameSave.PlayerID, tlData.Key, true);		// 同期する

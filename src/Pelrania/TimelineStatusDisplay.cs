@@ -36,6 +36,13 @@ namespace Pelrania {
         }
 
         /// <summary>
+        /// ステータスアイコンの配置。中央の行に並べる.
+        /// </summary>
+        protected override void SetupStatusDispImpl(bool badStatus, bool goodStatus, ref Vector3 iconBaseOfs, ref Vector3 cursorBad, ref Vector3 cursorGood, ref Vector3 cursorMove, ref bool separate) {
+            SetupStatusRows(badStatus, goodStatus, 0.0f, -1.0f, ref iconBaseOfs, ref cursorBad, ref cursorGood, ref cursorMove, ref separate);
+        }
+
+        /// <summary>
         /// ステータス表示メッセージの設定。実装部.
         /// </summary>
         /// <param name="font">フォント.</param>

@@ -530,7 +530,7 @@ namespace Pelrania
 				{
 					PlayerData pd = PlayerMng.GetInstance().ReplicaPlayers.GetPlayerByIndex(i);
 
-					models_[i] = new AvatarModel( pd );
+					models_[i] = new AvatarModel( pd, null );
 					models_[i].SetFaceData( pd.FaceData );		// 顔データだけは保存してあるので、再度設定しておく
 					models_[i].StartAnim( BattleModel.AnimType.Wait );
 

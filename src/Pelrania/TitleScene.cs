@@ -1722,7 +1722,7 @@ namespace Pelrania
 			// プレイヤーが持っている装備
 			foreach(PlayerData player in playerList)
 			{
-				for(int j=0; j < (int)PlayerEquipSlot.NUM; j++)
+				for(int j=0; j < (int)PlayerEquipSlot.Num; j++)
 				{
 					EquipmentData equip = player.GetEquip((PlayerEquipSlot)j);
 					if(equip != null)

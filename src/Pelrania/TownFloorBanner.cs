@@ -73,6 +73,9 @@ namespace Pelrania
         // バー出現時間
         private const int BAR_ENTER_TIME = 30;
 
+        // 出現ステップ
+        private enum EnterStep { NONE, DISP }
+
         // ボタンID
         public enum BTN_ID
         {

@@ -240,7 +240,7 @@ namespace Pelrania
 			for (;;) {
 				// X goes in the low half and Y in the high half, each cut to 16 bits; (48, 32) is
 				// stored as 2097200.
-				pathList_.Add(((short)node2.PosX) + (((short)node2.PosY) << 16));
+				pathList_.Add((node2.PosX & 0xffff) | (node2.PosY << 16));
 				node2 = node2.Parent;
 				if (node2 == null) {
 					break;

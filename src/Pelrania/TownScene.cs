@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using solritor;
+using String = System.String;
 
 namespace Pelrania {
   public class TownScene {
@@ -2280,7 +2281,7 @@ namespace Pelrania {
           // Block is set so nothing else can be sent while the server settles the gold and stamina
           // change.
           req.Block = true;
-          req.Callback = delegate (IDictionary<string, object> response) {
+          req.Callback += delegate (IDictionary<string, object> response) {
             // Each field is applied only when present and non-null, so a partial response leaves
             // the other local values unchanged.
             if (response.ContainsKey("gold") && response["gold"] != null) {
@@ -2308,7 +2309,7 @@ namespace Pelrania {
             // callback or the error callback runs.
             ChangeStep(STEP_DNGCFG_AUTO_STAMINA_SPEND);
           };
-          req.ErrorCallback = delegate (IDictionary<string, object> response) {
+          req.ErrorCallback += delegate (IDictionary<string, object> response) {
             // On error the flow goes back to the recovery choices rather than spending stamina the
             // server never granted.
             ChangeSubStep(0);
@@ -2359,7 +2360,7 @@ namespace Pelrania {
           else {
             NetRequest partyReq = NetRequestFactory.BuildSetPartyRequest(PlayerDataHelper.MakePartySnapshots());
             partyReq.Block = true;
-            partyReq.Callback = delegate (IDictionary<string, object> obj) {
+            partyReq.Callback += delegate (IDictionary<string, object> obj) {
               PlayerDataHelper.SetupAndSetupReplicaParty();
 
               List<string> consumableItemList = new List<string>();
@@ -2375,7 +2376,7 @@ namespace Pelrania {
 
               NetRequest consReq = NetRequestFactory.BuildSetSelectedConsumablesRequest(GameSave.PlayerID, consumableItemList);
               consReq.Block = true;
-              consReq.Callback = delegate (IDictionary<string, object> consObj) {
+              consReq.Callback += delegate (IDictionary<string, object> consObj) {
                 // The consumables request is sent only after the party request succeeds. Its
                 // callback jumps to step 10 (STEP_DNGCFG_END), which saves the initial progress.
                 ChangeStep(STEP_DNGCFG_END);
@@ -2401,7 +2402,7 @@ namespace Pelrania {
 
         NetRequest dprgReq = NetRequestFactory.BuildSaveDungeonProgressRequest(true);
         dprgReq.Block = true;
-        dprgReq.Callback = delegate (IDictionary<string, object> response) {
+        dprgReq.Callback += delegate (IDictionary<string, object> response) {
           ChangeStep(20);
         };
         NetServiceLocator.GetService().SendRequest(dprgReq);
@@ -2413,7 +2414,7 @@ namespace Pelrania {
       case 20:
         int spentStamina = DungeonMng.GetInstance().GetSpentStamina();
         NetRequest req = NetRequestFactory.BuildGetDungeonInstanceRequest(GameSave.PlayerID, selectDungeonID_, spentStamina);
-        req.Callback = delegate (IDictionary<string, object> response) {
+        req.Callback += delegate (IDictionary<string, object> response) {
           DungeonMng.GetInstance().SetupBattleData(
               response["dungeon"] as IDictionary);
           string dungeonID = DungeonMng.GetInstance().GetDungeonID();
@@ -2439,7 +2440,7 @@ namespace Pelrania {
               TimelineDataHelper.GetDateTimeByNetString(response["staminaUseTime"].ToString()));
           }
           // Stamina recovery is deferred until the dungeon's end time.
-          StaminaData.SetupRecoverDeferment(DungeonMng.GetInstance().GetEndDateTime());
+          StaminaData.SetupRecoverDeferment(DungeonMng.GetInstance().GetEndDateTime(false));
 
           string settlementEventKey = "";
           if (response.ContainsKey("event") && response["event"] != null) {
@@ -2462,7 +2463,7 @@ namespace Pelrania {
 
           NetRequest drprgReq = NetRequestFactory.BuildSaveDungeonProgressRequest(false);
           drprgReq.Block = true;
-          drprgReq.Callback = delegate (IDictionary<string, object> response2) {
+          drprgReq.Callback += delegate (IDictionary<string, object> response2) {
             // The town is left only after the initial progress has been saved, so the entry point
             // is set inside this nested callback.
             StartPosition.EnterSpot(SpotType.Dungeon, selectDungeonID_);
@@ -2470,13 +2471,13 @@ namespace Pelrania {
           };
           NetServiceLocator.GetService().SendRequest(drprgReq);
         };
-        req.ErrorCallback = delegate (IDictionary<string, object> response) {
+        req.ErrorCallback += delegate (IDictionary<string, object> response) {
           // Only a 400 status is examined. If the error says the player is already in a dungeon,
           // the current dungeon is fetched and entered instead of starting a new one.
           if (response.ContainsKey("status") && int.Parse(response["status"].ToString()) == 400) {
             if (NetErrorMessage.GetError(response["error"].ToString()) == NetErrorMessage.AlreadyInDungeon) {
               NetRequest currentDungeonReq = NetRequestFactory.BuildGetCurrentDungeonRequest(GameSave.PlayerID);
-              currentDungeonReq.Callback = delegate (IDictionary<string, object> currentDungeonResponse) {
+              currentDungeonReq.Callback += delegate (IDictionary<string, object> currentDungeonResponse) {
                 DungeonMng.GetInstance().SetupBattleData(
                     currentDungeonResponse["dungeon"] as IDictionary);
 

@@ -848,7 +848,7 @@ namespace Pelrania
 			if (pd == null) {
 				return true;
 			}
-			if (pd.Gender == PlayerData.eGender.Male) {
+			if (pd.Gender == PlayerGender.Male) {
 				return true;
 			}
 			return false;

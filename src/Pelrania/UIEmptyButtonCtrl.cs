@@ -24,7 +24,7 @@ public class UIEmptyButtonCtrl : UICtrl
 		scale_    = buildInfo.scale_;
 		size_     = buildInfo.size_;
 
-		obj_ = new GameObject("UIEmptyButton_" + name_);
+		obj_ = new GameObject(name_);
 		collider_ = obj_.AddComponent<BoxCollider>();
 		Update();
 	}

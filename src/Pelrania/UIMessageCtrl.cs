@@ -27,6 +27,7 @@ public class UIMessageCtrl : UICtrl
 		scale_    = buildInfo.scale_;
 
 		msg_ = MessageMng.GetInstance().CreateMessage();
+		msg_.GetFont().GetGameObject().name = name_;
 		msg_.SetPos(pos_);
 		msg_.SetScale(scale_);
 		if (!string.IsNullOrEmpty(buildInfo.dispString_))

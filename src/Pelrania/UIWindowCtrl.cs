@@ -17,7 +17,6 @@ public class UIWindowCtrl : UICtrl
 	private MeshRenderer renderer_;
 	private BoxCollider  collider_;
 	private Texture      tex_;
-	private bool         isByShare_;
 	private string       resPath_;
 	private float[]      uvs_;
 	private bool         isFixedAspectRatio_;
@@ -51,50 +50,33 @@ public class UIWindowCtrl : UICtrl
 		scale_    = buildInfo.scale_;
 		size_     = size;
 
-		obj_ = new GameObject("UIWindow_" + name_);
+		obj_ = new GameObject(name_);
 		mesh_ = new Mesh();
 		obj_.AddComponent<MeshFilter>().mesh = mesh_;
 		renderer_ = obj_.AddComponent<MeshRenderer>();
 		collider_ = obj_.AddComponent<BoxCollider>();
 	}
 
-	// Takes the texture (and material) of the window control named shareName when there is one.
+	// Takes the texture of the window control named shareName when there is one, else loads it.
 	protected void Load(float[] uvs, bool isFixedAspectRatio, string resPath, string shareName)
 	{
-		FreeMaterial();
 		uvs_ = uvs;
 		isFixedAspectRatio_ = isFixedAspectRatio;
 		resPath_ = resPath;
 
 		UIWindowCtrl share = UIMng.GetInstance().SearchControlByName(shareName) as UIWindowCtrl;
-		isByShare_ = share != null && share != this && share.renderer_ != null;
-		if (isByShare_)
-		{
-			renderer_.sharedMaterial = share.renderer_.sharedMaterial;
-			tex_ = share.tex_;
-		}
-		else
-		{
-			tex_ = string.IsNullOrEmpty(resPath) ? null : DataLoader.GetAsset<Texture2D>(resPath);
-			renderer_.sharedMaterial = new Material(Shader.Find("Custom/TransTex_VtxColor"));
-			renderer_.sharedMaterial.mainTexture = tex_;
-		}
-	}
-
-	private void FreeMaterial()
-	{
-		if (renderer_ != null && renderer_.sharedMaterial != null && !isByShare_)
-		{
-			UnityEngine.Object.Destroy(renderer_.sharedMaterial);
-		}
+		if (share != null && share != this) tex_ = share.tex_;
+		else tex_ = string.IsNullOrEmpty(resPath) ? null : DataLoader.GetAsset<Texture2D>(resPath);
+		if (renderer_.sharedMaterial == null) renderer_.sharedMaterial = new Material(Shader.Find("Custom/TransTex_VtxColor"));
+		renderer_.sharedMaterial.mainTexture = tex_;
 	}
 
 	public override void PreDestroy()
 	{
 		SetFocus(false);
-		FreeMaterial();
 		if (obj_ != null)
 		{
+			UnityEngine.Object.Destroy(renderer_.sharedMaterial);
 			UnityEngine.Object.Destroy(mesh_);
 			UnityEngine.Object.Destroy(obj_);
 			obj_ = null;
@@ -167,7 +149,13 @@ public class UIWindowCtrl : UICtrl
 	{
 		if (cornerColors_ == null) return color_;
 		Color[] c = cornerColors_;
-		return Color.Lerp(Color.Lerp(c[0], c[1], ty), Color.Lerp(c[2], c[3], ty), tx);
+		return Lerp(Lerp(c[0], c[1], ty), Lerp(c[2], c[3], ty), tx);
+	}
+
+	private static Color Lerp(Color a, Color b, float t)
+	{
+		t = Mathf.Clamp01(t);
+		return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 	}
 
 	protected override bool IsHit(Vector2 screenPos)

@@ -541,7 +541,7 @@ namespace Pelrania
 
 		private void CreateSingleAvatar(PlayerData player, bool isApplyFaceDataToModel)
 		{
-			model_ = new AvatarModel(player);
+			model_ = new AvatarModel(player, null);
 			solritor.Debug.Assert(model_ != null);
 			if(isApplyFaceDataToModel)
 				model_.SetFaceData(player.FaceData);
@@ -1290,7 +1290,7 @@ namespace Pelrania
 					ChangeState(State.Leave);
 					break;
 				}
-				List<PlayerData.Snapshot> snapshots = PlayerDataHelper.MakePartySnapshots();
+				IDictionary<string, string> snapshots = PlayerDataHelper.MakePartySnapshots();
 				NetRequest req = NetRequestFactory.BuildSetPartyRequest(snapshots);
 				req.Block = true;
 				req.Callback += (IDictionary<string, object> obj) => {

@@ -70,6 +70,12 @@ namespace UnityEngine
 			return c;
 		}
 
+		public Coroutine StartCoroutine(string methodName)
+		{
+			MethodInfo m = Find(GetType(), methodName);
+			return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
+		}
+
 		public void StopAllCoroutines() { Coroutine.StopAll(this); }
 
 		public static void print(object message) { Debug.Log(message); }

@@ -42,6 +42,11 @@ namespace UnityEngine
 		void Run(byte[] postData, Dictionary<string, string> headers)
 		{
 			try {
+				if (url_.StartsWith("file://", StringComparison.Ordinal)) {
+					bytes_ = File.ReadAllBytes(new Uri(url_).LocalPath);
+					done_ = true;
+					return;
+				}
 				HttpWebRequest r = (HttpWebRequest)WebRequest.Create(url_);
 				req_ = r;
 				r.ServicePoint.Expect100Continue = false;

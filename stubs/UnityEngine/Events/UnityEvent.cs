@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> listeners_ = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { listeners_.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners_.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners_.ToArray()) a(arg0); }
 	}
 }

@@ -1,0 +1,233 @@
+// Stand-in for the Unity player: builds the scene's objects that the game looks up, runs the frame loop and feeds input from a script.
+// Usage: mono Player.exe [--resources DIR (src/Resources)] [--data DIR (~/.game_player)] [--server URL] [--script FILE]
+//                        [--frames N] [--lang en|ja (the system's)] [--fast (no 60 fps pacing)]
+// Script, one command a line ('#' starts a comment; points are screen pixels, y from the top):
+//   wait N | tap X Y | tap NAME | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
+// The game's types are looked up by name in the Game assembly, so the Player builds while parts of the game do not.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	static Assembly game_;
+	static int frames_, maxFrames_ = -1;
+	static bool fast_;
+	static readonly Stopwatch clock_ = Stopwatch.StartNew();
+	const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	static int Main(string[] args)
+	{
+		Dictionary<string, string> o = new Dictionary<string, string>();
+		for (int i = 0; i < args.Length; i++) {
+			if (args[i] == "--fast") fast_ = true;
+			else if (args[i].StartsWith("--") && i + 1 < args.Length) o[args[i].Substring(2)] = args[++i];
+			else { Console.Error.WriteLine("Player: unknown argument " + args[i] + " (see the head of stubs/Player/Program.cs)"); return 2; }
+		}
+		string res = Path.GetFullPath(Opt(o, "resources", Directory.Exists("src/Resources") ? "src/Resources" : "Resources"));
+		string data = Path.GetFullPath(Opt(o, "data", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game_player")));
+		if (o.ContainsKey("server") && Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", o["server"]);
+		if (Environment.GetEnvironmentVariable("ASSET_BUNDLE_URL") == null) Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", new Uri(Path.Combine(res, "bundles") + "/").AbsoluteUri);
+		maxFrames_ = int.Parse(Opt(o, "frames", "-1"));
+
+		game_ = Assembly.Load("Game");
+		Type main = T("GameMain");
+		if (main == null) {
+			Console.Error.WriteLine("Player: the Game assembly has no type Pelrania.GameMain (it does not compile yet); nothing to run.");
+			return 1;
+		}
+		EngineHost.Init(res, data);
+		EngineHost.Language = Opt(o, "lang", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
+		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
+
+		// The scene: World, the scene behaviours, EventManager with its (inactive) event scenes, and GameMain.
+		Add(new GameObject("World"), "WorldController");
+		Add(new GameObject("DateTimeManager"), "DateTimeManager");
+		Add(new GameObject("Sleep"), "solritor.Sleep");
+		Add(new GameObject("EventScenario"), "EventScenario");
+		GameObject em = new GameObject("EventManager");
+		em.SetActive(false);
+		foreach (string s in new[] { "Nappar", "Canah", "Darban", "Appeldam", "Hojhogg", "WorldMap", "Battle" }) {
+			GameObject c = new GameObject(s);
+			c.SetActive(false);
+			c.transform.parent = em.transform;
+			Add(c, s == "Battle" ? "EventDungeon" : "Event" + s);
+		}
+		Add(em, "EventManager");
+		em.SetActive(true);
+		new GameObject("GameMain").AddComponent(main);
+
+		IEnumerator<string> script = o.ContainsKey("script") ? File.ReadLines(o["script"]).GetEnumerator() : null;
+		while (!Stop()) {
+			if (script == null) Frame();
+			else if (!script.MoveNext() || !Run(script.Current.Trim())) break;
+		}
+		EngineHost.Shutdown();
+		Console.WriteLine("Player: stopped after " + frames_ + " frames");
+		return 0;
+	}
+
+	static string Opt(Dictionary<string, string> o, string k, string d) { return o.ContainsKey(k) ? o[k] : d; }
+
+	static Type T(string name) { return game_.GetType(name) ?? game_.GetType("Pelrania." + name); }
+
+	static void Add(GameObject go, string type)
+	{
+		Type t = T(type);
+		if (t == null) Console.WriteLine("Player: no type " + type + " in the Game assembly; " + go.name + " goes without it");
+		else go.AddComponent(t);
+	}
+
+	static bool Stop() { return EngineHost.QuitRequested || (maxFrames_ >= 0 && frames_ >= maxFrames_); }
+
+	// One frame, paced to 60 a second unless --fast.
+	static void Frame()
+	{
+		EngineHost.RunFrame();
+		frames_++;
+		long wait = frames_ * 1000L / 60 - clock_.ElapsedMilliseconds;
+		if (!fast_ && wait > 0) Thread.Sleep((int)wait);
+	}
+
+	static void Wait(int n) { for (int i = 0; i < n && !Stop(); i++) Frame(); }
+
+	static bool Run(string line)
+	{
+		if (line.Length == 0 || line[0] == '#') return true;
+		string[] a = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		string rest = line.Substring(a[0].Length).Trim();
+		float[] n = a.Skip(1).Select(s => { float f; return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : float.NaN; }).ToArray();
+		switch (a[0]) {
+		case "wait": Wait((int)n[0]); break;
+		case "tap": {
+			Vector2 p;
+			if (n.Length == 2 && !float.IsNaN(n[0] + n[1])) p = Flip(n[0], n[1]);
+			else if (!Find(rest, out p)) { Console.WriteLine("Player: tap: no active object " + rest + " with a collider"); break; }
+			EngineHost.PointerDown(p.x, p.y); Wait(1);
+			EngineHost.PointerUp(p.x, p.y); Wait(1);
+			break;
+		}
+		case "drag": {
+			Vector2 s = Flip(n[0], n[1]), e = Flip(n[2], n[3]);
+			int k = Math.Max(1, (int)n[4]);
+			EngineHost.PointerDown(s.x, s.y); Wait(1);
+			for (int i = 1; i <= k; i++) { Vector2 q = Vector2.Lerp(s, e, (float)i / k); EngineHost.PointerMove(q.x, q.y); Wait(1); }
+			EngineHost.PointerUp(e.x, e.y); Wait(1);
+			break;
+		}
+		case "type": EngineHost.Type(rest); Wait(1); break;
+		case "key": {
+			KeyCode k;
+			if (Enum.TryParse(rest, true, out k)) { EngineHost.Key(k); Wait(1); }
+			else Console.WriteLine("Player: unknown key " + rest);
+			break;
+		}
+		case "dump": Dump(); break;
+		case "quit": return false;
+		default: Console.WriteLine("Player: unknown command: " + line); break;
+		}
+		return true;
+	}
+
+	static Vector2 Flip(float x, float y) { return new Vector2(x, Screen.height - y); }
+
+	// The engine keeps its scene list to itself; the host reads it.
+	static List<GameObject> Scene()
+	{
+		return ((IEnumerable)typeof(GameObject).GetField("scene_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Cast<GameObject>().ToList();
+	}
+
+	// The enabled camera of the highest depth that draws the layer.
+	static Camera Cam(int layer)
+	{
+		return Scene().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>())
+			.Where(c => c != null && c.enabled && (c.cullingMask & (1 << layer)) != 0).OrderByDescending(c => c.depth).FirstOrDefault();
+	}
+
+	// A collider's bounds on screen (Unity's points: y up); false when no camera draws it.
+	static bool OnScreen(Collider c, out Vector2 min, out Vector2 max)
+	{
+		min = new Vector2(float.MaxValue, float.MaxValue);
+		max = -min;
+		Camera cam = Cam(c.gameObject.layer);
+		if (cam == null) return false;
+		Bounds b = c.bounds;
+		for (int i = 0; i < 8; i++) {
+			Vector3 p = cam.WorldToScreenPoint(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) != 0 ? 1 : -1, (i & 2) != 0 ? 1 : -1, (i & 4) != 0 ? 1 : -1)));
+			min = new Vector2(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y));
+			max = new Vector2(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y));
+		}
+		return true;
+	}
+
+	static bool Find(string name, out Vector2 p)
+	{
+		p = Vector2.zero;
+		foreach (GameObject g in Scene()) {
+			Collider c = g.name == name && g.activeInHierarchy ? g.GetComponent<Collider>() : null;
+			Vector2 min, max;
+			if (c != null && c.enabled && OnScreen(c, out min, out max)) { p = (min + max) * 0.5f; return true; }
+		}
+		return false;
+	}
+
+	static object Call(object o, string name)
+	{
+		MethodInfo m = o == null ? null : o.GetType().GetMethod(name, All, null, Type.EmptyTypes, null);
+		return m == null ? null : m.Invoke(o, null);
+	}
+
+	// The strings of the messages that MessageMng holds, by their font's object.
+	static Dictionary<GameObject, string> Texts()
+	{
+		Dictionary<GameObject, string> d = new Dictionary<GameObject, string>();
+		Type mm = T("MessageMng");
+		object inst = mm == null ? null : mm.GetMethod("GetInstance").Invoke(null, null);
+		if (inst == null) return d;
+		foreach (FieldInfo f in mm.GetFields(All)) {
+			IEnumerable l = f.GetValue(inst) as IEnumerable;
+			if (l == null || l is string) continue;
+			foreach (object m in l) {
+				GameObject go = Call(Call(m, "GetFont"), "GetGameObject") as GameObject;
+				string s = Call(m, "GetMessageString") as string;
+				if (go != null && !string.IsNullOrEmpty(s)) d[go] = s;
+			}
+		}
+		return d;
+	}
+
+	// The active objects as a tree: name, the collider's screen rectangle [x y w h] (y from the top), "text".
+	static void Dump()
+	{
+		Dictionary<GameObject, string> texts = Texts();
+		Console.WriteLine("--- dump at frame " + frames_);
+		foreach (GameObject g in Scene()) {
+			if (g.transform.parent == null && g.activeInHierarchy) Dump(g, "", texts);
+		}
+		Console.WriteLine("---");
+	}
+
+	static void Dump(GameObject g, string indent, Dictionary<GameObject, string> texts)
+	{
+		StringBuilder sb = new StringBuilder(indent + g.name);
+		Collider c = g.GetComponent<Collider>();
+		Vector2 min, max;
+		string t;
+		if (c != null && c.enabled && OnScreen(c, out min, out max)) {
+			sb.AppendFormat(CultureInfo.InvariantCulture, " [{0:0} {1:0} {2:0} {3:0}]", min.x, Screen.height - max.y, max.x - min.x, max.y - min.y);
+		}
+		if (texts.TryGetValue(g, out t)) sb.Append(" \"" + t.Replace("\n", "\\n") + "\"");
+		Console.WriteLine(sb);
+		foreach (Transform ch in g.transform) {
+			if (ch.gameObject.activeInHierarchy) Dump(ch.gameObject, indent + "  ", texts);
+		}
+	}
+}
