@@ -2010,7 +2010,7 @@ namespace Pelrania
 
                         int index = timelineList.GetResultItemIndex();
 
-                        if (tlData.EventType != TimelineEventType.NORMAL)
+                        if (tlData.EventType != TimelineEventType.None)
                         {
                             timelineList.SetHighlightItemIndex(index);
                         }
@@ -2044,7 +2044,7 @@ namespace Pelrania
                                     // A single NORMAL sub-event is treated as a placeholder. The
                                     // real sub-events are loaded from saved dungeon data, or
                                     // fetched from the server, and parsed in.
-                                    if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.NORMAL)
+                                    if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.None)
                                     {
                                         IDictionary subTlData = GameSave.SearchDungeonEventByKey(tlData.Key);
                                         if (subTlData != null)
@@ -2054,7 +2054,7 @@ namespace Pelrania
                                         }
                                     }
                                 }
-                                else if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.NORMAL)
+                                else if (tlData.SubEventNum == 1 && tlData.SubEvents[0].EventType == TimelineEventType.None)
                                 {
                                     NetRequest request = NetRequestFactory.BuildGetSubEventsRequest(playerID, tlData.Key, true);
                                     request.Block = true;
@@ -3293,7 +3293,7 @@ namespace Pelrania
 
 						TimelineData tlData = timelineList.GetResultItemTimeline();
 						// Stamps can only be sent on NORMAL events.
-						if (tlData != null && tlData.EventType == TimelineEventType.NORMAL)
+						if (tlData != null && tlData.EventType == TimelineEventType.None)
 						{
 							stampList_.ResetHighlightItemIndex();
 							ChangeStep(STEP_TIMELINE_SELECT_STAMP);

@@ -89,6 +89,21 @@ namespace Pelrania
 			parts_.Clear();
 		}
 
+		public bool IsPartsOperating()
+		{
+			foreach (Parts parts in parts_) {
+				if (parts.ctrl != null && parts.ctrl.IsOperating()) { return true; }
+			}
+			return false;
+		}
+
+		public void SetPartsInputPriority(int inputPriority)
+		{
+			foreach (Parts parts in parts_) {
+				if (parts.ctrl != null) { parts.ctrl.SetInputPriority(inputPriority); }
+			}
+		}
+
 		public override void Update()
 		{
 			base.Update();

@@ -80,7 +80,7 @@ namespace Pelrania {
 		//------------------------------------------------
 		// sharePartsは、引いておいて、PartsAについてくるものを渡す。複数する場合、2,3,4を対象に渡す
 		//------------------------------------------------
-		public ShopStockTitle(int index, GameObject parentObj, ShopStockTitle shareTitle)
+		public ShopStockTitle(int index, GameObject parentObj, ShopStockTitle shareTitle = null)
 		{
 			Init(index, parentObj, shareTitle);
 		}

@@ -803,7 +803,7 @@ namespace Pelrania {	// Pelraniaプロジェクトで使用するものを記述
 					TimelineData timeline = extTimelines_.GetTimeline(i);
 					// Empty entries are filtered out here so that Empty can act purely as the
 					// marker for the send-message row.
-					if ((timeline != null) && (timeline.EventType != TimelineEventType.Empty)) {
+					if ((timeline != null) && (timeline.EventType != TimelineEventType.None)) {
 						workTimelines_.Add(timeline);
 					}
 				}
@@ -867,7 +867,7 @@ namespace Pelrania {	// Pelraniaプロジェクトで使用するものを記述
 						if (i >= timeline.SubEvents.Length) {
 							break;
 						}
-						if ((timeline.SubEvents[i] != null) && (timeline.SubEvents[i].EventType != TimelineEventType.Empty)) {
+						if ((timeline.SubEvents[i] != null) && (timeline.SubEvents[i].EventType != TimelineEventType.None)) {
 							workTimelines_.Add(timeline.SubEvents[i]);
 						}
 					}
@@ -887,7 +887,7 @@ namespace Pelrania {	// Pelraniaプロジェクトで使用するものを記述
 				itemTimelines_.Clear();
 				workTimelines_.Clear();
 				for (int i = 0; i < timelineNum; i++) {
-					if ((timelines.GetTimeline(i) != null) && (timelines.GetTimeline(i).EventType != TimelineEventType.Empty)) {
+					if ((timelines.GetTimeline(i) != null) && (timelines.GetTimeline(i).EventType != TimelineEventType.None)) {
 						workTimelines_.Add(timelines.GetTimeline(i));
 					}
 				}
@@ -1100,7 +1100,7 @@ namespace Pelrania {	// Pelraniaプロジェクトで使用するものを記述
 						items_[i].SetPlayerMedalUse(isPlayerMedalUse_);
 
 						// ボタンセットアップ.
-						if ((timelineData != null) && (timelineData.EventType == TimelineEventType.Empty)) {
+						if ((timelineData != null) && (timelineData.EventType == TimelineEventType.None)) {
 							items_[i].SetButtonUse(true);
 							// 「つぶやき」送信ボタンだけはリスト独自で表示.
 							items_[i].SetButtonOperate(isSendableStamp);

@@ -12,7 +12,10 @@ namespace UnityEngine
 			Transform t = transform;
 			Quaternion inv = Quaternion.Inverse(t.rotation);
 			Vector3 s = t.lossyScale;
-			if (s.x == 0f || s.y == 0f || s.z == 0f) return false;
+			// a flat (zero) axis is kept thin rather than dropped, as a flat collider still takes rays
+			if (s.x == 0f) s.x = 1e-4f;
+			if (s.y == 0f) s.y = 1e-4f;
+			if (s.z == 0f) s.z = 1e-4f;
 			Vector3 o = Div(inv * (ray.origin - t.position), s);
 			Vector3 d = Div(inv * ray.direction, s);
 			float k;
