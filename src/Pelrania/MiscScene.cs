@@ -160,7 +160,7 @@ namespace Pelrania {
                                     SequenceMng.GetInstance().JumpSequence(
                                         SequenceMng.GetInstance().GetCurrentSequence(),
                                         SEQID.AVATAR_EDIT,
-                                        1);		// 再編集
+                                        (int)AvatarEditSeqObj.JUMP_MODE.REEDIT);
                                     break;
                                 }
 
@@ -168,7 +168,7 @@ namespace Pelrania {
                                     SequenceMng.GetInstance().JumpSequence(
                                         SequenceMng.GetInstance().GetCurrentSequence(),
                                         SEQID.AVATAR_EDIT,
-                                        2);		// 再編集・装飾品の設定
+                                        (int)AvatarEditSeqObj.JUMP_MODE.EQUIP_ACCESSORY);
                                     break;
                                 }
 

@@ -48,11 +48,12 @@ static class Program
 		EngineHost.Language = Opt(o, "lang", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
-		// The scene: World, the scene behaviours, EventManager with its (inactive) event scenes, and GameMain.
+		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes, and GameMain.
 		Add(new GameObject("World"), "WorldController");
 		Add(new GameObject("DateTimeManager"), "DateTimeManager");
 		Add(new GameObject("Sleep"), "solritor.Sleep");
 		Add(new GameObject("EventScenario"), "EventScenario");
+		Add(new GameObject("EffectManager"), "EffectManager");
 		GameObject em = new GameObject("EventManager");
 		em.SetActive(false);
 		foreach (string s in new[] { "Nappar", "Canah", "Darban", "Appeldam", "Hojhogg", "WorldMap", "Battle" }) {
@@ -92,7 +93,7 @@ static class Program
 	static void Frame()
 	{
 		EngineHost.RunFrame();
-		frames_++;
+		if (++frames_ == 1) EngineHost.Focus(true);	// as a player does once it has started
 		long wait = frames_ * 1000L / 60 - clock_.ElapsedMilliseconds;
 		if (!fast_ && wait > 0) Thread.Sleep((int)wait);
 	}

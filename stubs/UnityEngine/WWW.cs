@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -43,7 +44,8 @@ namespace UnityEngine
 		{
 			try {
 				if (url_.StartsWith("file://", StringComparison.Ordinal)) {
-					bytes_ = File.ReadAllBytes(new Uri(url_).LocalPath);
+					string path = new Uri(url_).LocalPath;
+					bytes_ = Directory.Exists(path) ? Pack(path) : File.ReadAllBytes(path);
 					done_ = true;
 					return;
 				}
@@ -93,6 +95,26 @@ namespace UnityEngine
 				error_ = e.Message;
 			}
 			done_ = true;
+		}
+
+		// A local folder is served packed as a bundle (a ustar archive of its files), as the CDN would serve it.
+		static byte[] Pack(string dir)
+		{
+			MemoryStream ms = new MemoryStream();
+			foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)) {
+				byte[] data = File.ReadAllBytes(f), h = new byte[512];
+				Encoding.UTF8.GetBytes(f.Substring(dir.Length).TrimStart('/')).CopyTo(h, 0);
+				Encoding.ASCII.GetBytes("0000644\0" + "0000000\0" + "0000000\0" + Convert.ToString(data.Length, 8).PadLeft(11, '0') + "\0" + "00000000000\0" + "        0").CopyTo(h, 100);
+				Encoding.ASCII.GetBytes("ustar\000").CopyTo(h, 257);
+				int sum = 0;
+				foreach (byte x in h) sum += x;
+				Encoding.ASCII.GetBytes(Convert.ToString(sum, 8).PadLeft(6, '0') + "\0 ").CopyTo(h, 148);
+				ms.Write(h, 0, 512);
+				ms.Write(data, 0, data.Length);
+				ms.Write(new byte[(512 - data.Length % 512) % 512], 0, (512 - data.Length % 512) % 512);
+			}
+			ms.Write(new byte[1024], 0, 1024);
+			return ms.ToArray();
 		}
 
 		public string url { get { return url_; } }
