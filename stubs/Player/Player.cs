@@ -16,11 +16,11 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 
-static class Program
+public static class Player
 {
 	static Assembly game_;
 	static int frames_, maxFrames_ = -1;
-	static bool fast_;
+	public static bool fast_;
 	static readonly Stopwatch clock_ = Stopwatch.StartNew();
 	const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
@@ -30,7 +30,7 @@ static class Program
 		for (int i = 0; i < args.Length; i++) {
 			if (args[i] == "--fast") fast_ = true;
 			else if (args[i].StartsWith("--") && i + 1 < args.Length) o[args[i].Substring(2)] = args[++i];
-			else { Console.Error.WriteLine("Player: unknown argument " + args[i] + " (see the head of stubs/Player/Program.cs)"); return 2; }
+			else { Console.Error.WriteLine("Player: unknown argument " + args[i] + " (see the head of stubs/Player/Player.cs)"); return 2; }
 		}
 		string res = Path.GetFullPath(Opt(o, "resources", Directory.Exists("src/Resources") ? "src/Resources" : "Resources"));
 		string data = Path.GetFullPath(Opt(o, "data", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game_player")));
@@ -38,14 +38,30 @@ static class Program
 		if (Environment.GetEnvironmentVariable("ASSET_BUNDLE_URL") == null) Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", new Uri(Path.Combine(res, "bundles") + "/").AbsoluteUri);
 		maxFrames_ = int.Parse(Opt(o, "frames", "-1"));
 
+		if (!Setup(res, data, Opt(o, "lang", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName))) return 1;
+
+		IEnumerator<string> script = o.ContainsKey("script") ? File.ReadLines(o["script"]).GetEnumerator() : null;
+		while (!Stop()) {
+			if (script == null) Frame();
+			else if (!script.MoveNext() || !Run(script.Current.Trim())) break;
+		}
+		EngineHost.Shutdown();
+		Console.WriteLine("Player: stopped after " + frames_ + " frames");
+		return 0;
+	}
+
+	// A fresh engine and the scene's objects (the tests call it too).
+	public static bool Setup(string res, string data, string lang)
+	{
 		game_ = Assembly.Load("Game");
 		Type main = T("GameMain");
 		if (main == null) {
 			Console.Error.WriteLine("Player: the Game assembly has no type Pelrania.GameMain (it does not compile yet); nothing to run.");
-			return 1;
+			return false;
 		}
+		frames_ = 0;
 		EngineHost.Init(res, data);
-		EngineHost.Language = Opt(o, "lang", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
+		EngineHost.Language = lang == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
 		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes, and GameMain.
@@ -65,15 +81,7 @@ static class Program
 		Add(em, "EventManager");
 		em.SetActive(true);
 		new GameObject("GameMain").AddComponent(main);
-
-		IEnumerator<string> script = o.ContainsKey("script") ? File.ReadLines(o["script"]).GetEnumerator() : null;
-		while (!Stop()) {
-			if (script == null) Frame();
-			else if (!script.MoveNext() || !Run(script.Current.Trim())) break;
-		}
-		EngineHost.Shutdown();
-		Console.WriteLine("Player: stopped after " + frames_ + " frames");
-		return 0;
+		return true;
 	}
 
 	static string Opt(Dictionary<string, string> o, string k, string d) { return o.ContainsKey(k) ? o[k] : d; }
@@ -100,7 +108,7 @@ static class Program
 
 	static void Wait(int n) { for (int i = 0; i < n && !Stop(); i++) Frame(); }
 
-	static bool Run(string line)
+	public static bool Run(string line)
 	{
 		if (line.Length == 0 || line[0] == '#') return true;
 		string[] a = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -206,7 +214,7 @@ static class Program
 	}
 
 	// The active objects as a tree: name, the collider's screen rectangle [x y w h] (y from the top), "text".
-	static void Dump()
+	public static void Dump()
 	{
 		Dictionary<GameObject, string> texts = Texts();
 		Console.WriteLine("--- dump at frame " + frames_);

@@ -14,7 +14,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-static class Program
+public static class GameServer
 {
 	static JObject S = new JObject();		// players, world, exchange, nextId
 	static string file_;
@@ -26,15 +26,21 @@ static class Program
 
 	static void Main(string[] args)
 	{
-		int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
-		file_ = args.Length > 1 ? args[1] : null;
-		if (file_ != null && File.Exists(file_)) S = JObject.Parse(File.ReadAllText(file_));
+		Start(args.Length > 0 ? int.Parse(args[0]) : 8765, args.Length > 1 ? args[1] : null);
+		System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+	}
+
+	// Starts serving on a background thread with the state of the file (or empty); the tests start it in their process.
+	public static void Start(int port, string file)
+	{
+		file_ = file;
+		S = file_ != null && File.Exists(file_) ? JObject.Parse(File.ReadAllText(file_)) : new JObject();
 		foreach (var k in new[] { "players", "world", "exchange" }) if (!(S[k] is JObject)) S[k] = new JObject();
 		var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
 		Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
-		while (true) Serve(listener.GetContext());
+		new System.Threading.Thread(() => { while (true) Serve(listener.GetContext()); }) { IsBackground = true }.Start();
 	}
 
 	static void Serve(HttpListenerContext c)

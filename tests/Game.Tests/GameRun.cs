@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the program as the README's start command does: the stand-in server (here in the tests' process), then the
+/// Player's scene over a fresh save folder. Frames run unpaced, so waits are for a condition, not a frame count.
+/// </summary>
+public static class GameRun
+{
+	static int port_;
+
+	public static string Repo
+	{
+		get {
+			string d = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(d, "Game.sln"))) d = Path.GetDirectoryName(d);
+			return d;
+		}
+	}
+
+	public static string Data { get; private set; }
+
+	// A new start; a save folder from an earlier start is kept when given.
+	public static void Start(string data = null)
+	{
+		if (port_ == 0) {
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			port_ = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			GameServer.Start(port_, null);
+			Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", "http://127.0.0.1:" + port_ + "/");
+			Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", new Uri(Path.Combine(Repo, "src/Resources/bundles") + "/").AbsoluteUri);
+		}
+		Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Player.fast_ = true;
+		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));
+	}
+
+	// Runs script lines as the Player's --script does.
+	public static void Run(params string[] lines)
+	{
+		foreach (string line in lines) Player.Run(line);
+	}
+
+	// Runs frames until the condition holds (true) or the frames run out (false).
+	public static bool Until(Func<bool> condition, int maxFrames = 6000)
+	{
+		for (int i = 0; i < maxFrames; i++) {
+			if (condition()) return true;
+			Player.Run("wait 1");
+		}
+		return condition();
+	}
+}
