@@ -42,6 +42,17 @@ public static class GameRun
 		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));
 	}
 
+	// A returning player: the save of a first start holds the player's id; the program starts again over it and
+	// waits at the title (the server logs in an id it does not know as a new default player).
+	public static void StartReturning(string playerId = "1000000000000001")
+	{
+		Start();
+		Pelrania.GameSave.PlayerID = playerId;
+		Assert.True(Pelrania.GameSave.Save());
+		Start(Data);
+		Assert.True(Until(() => UnityEngine.GameObject.Find("WinTMSta") != null));
+	}
+
 	// Runs script lines as the Player's --script does.
 	public static void Run(params string[] lines)
 	{
