@@ -76,5 +76,15 @@ namespace Pelrania
 			atari_.SetPos(new Vector3(0.0f, 144.0f, 0.0f));
 			atari_.SetSize(new Vector2(128.0f, 288.0f));
 		}
+
+		// ドロップ品のアイコン (味方と同じ作り)
+		protected override void CreateItemIcon(int layer)
+		{
+			DestroyItemIcon();
+			itemIcon_ = new ShopStockItemIcon(null);
+			itemIcon_.SetLayer(layer);
+			itemIcon_.SetSize(new Vector2(32, 32));
+			itemIcon_.SetButtonUse(true);
+		}
 	}
 }

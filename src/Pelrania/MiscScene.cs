@@ -212,6 +212,9 @@ namespace Pelrania {
                                     // the press changes neither state nor toggle.
                                     if (SoundManager.IsBGMOn || (!SoundManager.IsBGMOn && !SoundManager.IsPlaying(townSeqObj.GetBGM()))) {
                                         SoundManager.ToggleBGM();
+                                        // Kept as the BGM_OFF option that PlayBGM reads.
+                                        GameSave.SetOption("BGM_OFF", !SoundManager.IsBGMOn);
+                                        GameSave.Save();
                                         // Inverted like the other toggles: toggle on means BGM
                                         // off.
                                         menu_.SetButtonToggle(MiscMenuBase.BTN_ID.BGM_ON_OFF, !SoundManager.IsBGMOn);

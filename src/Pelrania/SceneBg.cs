@@ -51,6 +51,10 @@ namespace Pelrania
 			foreach (TownBuilding building in buildings_) {
 				building.SetDisp(isDisp, isImmediately);
 			}
+			foreach (AtariButton atari in ataries_) {
+				atari.SetDisp(isDisp);
+				atari.Update();
+			}
 		}
 
 		public void SetOperate(bool isOperate)				{ isOperate_ = isOperate; }

@@ -15,12 +15,9 @@ namespace Pelrania
 
 		static public void Create() { if (instance_ == null) { instance_ = new SequenceMng(); } }
 
+		// 実行中のシーケンスは終了処理をせずに手放す (GameMain.Term は UI・メッセージ等のマネージャを先に破棄し、それらが持つ表示物も消えている)
 		static public void Destroy()
 		{
-			if (instance_ != null && instance_.current_ != null) {
-				instance_.current_.OnTerm(true);
-				instance_.current_ = null;
-			}
 			instance_ = null;
 		}
 

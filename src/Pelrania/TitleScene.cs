@@ -668,8 +668,8 @@ namespace Pelrania
 			var request = NetRequestFactory.BuildLoginRequest();
 			
 			// On success the reply is parsed in full. On failure the player is asked whether to
-			// log out the other device. Choosing yes sends a logout with an empty callback, so the
-			// title flow stays in LoadData step 21. Choosing no shows a dialog that quits.
+			// log out the other device. Choosing yes logs it out and then logs in again. Choosing
+			// no shows a dialog that quits.
 			request.Callback += delegate(IDictionary<string, object> response)
 			{
 				// レスポンスが成功なら
@@ -706,7 +706,8 @@ namespace Pelrania
 						{
 							NetRequest logoutRequest = NetRequestFactory.BuildLogoutRequest(deviceID);
 							logoutRequest.Callback += (IDictionary<string, object> logoutResponse) => {
-								
+								GameMain.SetOperate(true);
+								Login();
 							};
 							NetServiceLocator.GetService().SendRequest(logoutRequest);
 						}

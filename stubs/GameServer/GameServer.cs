@@ -2,8 +2,10 @@
 // Usage: mono GameServer.exe [port (default 8765)] [state.json (optional: read at start if present, written after every POST)]
 //   The client finds it through PELRANIA_SERVER_URL=http://127.0.0.1:<port>/ . The state file's "world" object may hold content the
 //   server returns as stored: towns{id:{shops,dungeons}}, townList, shops{id:{...}}, dungeons{id:instance}, travels{"src>dst":instance},
-//   mail{id:{...}}, presents{id:{gold,items}}, shipMoveCosts, prizeList, battleCoinExchangeItems, rankingRewards, productList, products,
-//   battleLeagueDungeonID, newPlayer (defaults merged into each new player).
+//   mail{id:{...}}, presents{id:{gold,items}}, status{path:{status,error,times}}, shipMoveCosts, prizeList, battleCoinExchangeItems, rankingRewards, productList, products,
+//   battleLeagueDungeonID, continueFee (default 100), newPlayer (defaults merged into each new player),
+//   checkconnection (merged into the ping's reply, e.g. {canLogin:false, reason:"error_ServerMaintenance"}), tokenSeconds (the token's
+//   lifetime, default a day), clockDays (added to gettime's time).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,8 +55,11 @@ public static class GameServer
 		Action<JObject> h;
 		try
 		{
-			if (Handlers.TryGetValue(path, out h)) h(P("id") != "" ? Me() : null);
+			var st = W("status")?[path] as JObject;	// world.status{path:{status, error, times}}: answered instead, while times > 0
+			if (st != null && N(st["times"]) > 0) { st["times"] = N(st["times"]) - 1; R["status"] = st["status"]; R["error"] = st["error"]; note = " (status " + st["status"] + ")"; }
+			else if (Handlers.TryGetValue(path, out h)) h(P("id") != "" ? Me() : null);
 			else note = " (unknown path)";
+			if (!Signed("http://" + c.Request.Url.Authority + "/" + path)) note += " (bad hash)";
 		}
 		catch (Exception e) { note = " (error: " + e.Message + ")"; }
 		if (c.Request.HttpMethod == "POST" && file_ != null) File.WriteAllText(file_, S.ToString());
@@ -93,7 +98,15 @@ public static class GameServer
 	static JObject Find(string id) { return string.IsNullOrEmpty(id) ? null : Players[id] as JObject; }
 	static JObject Me() { return Find(P("id")) ?? NewPlayer(P("id"), "Player", "Warrior", "Male"); }
 	static string Key(JObject p, string head) { p["seq"] = N(p["seq"]) + 1; return head + p["id"] + "_" + p["seq"]; }
-	static void Token() { R["token"] = new JObject { ["tokenString"] = "t" + DateTime.UtcNow.Ticks, ["expiration"] = Now(1) }; }
+	static void Token() { var t = "t" + DateTime.UtcNow.Ticks; tokens_.Add(t); R["token"] = new JObject { ["tokenString"] = t, ["expiration"] = Now(W("tokenSeconds") != null ? (double)W("tokenSeconds") / 86400 : 1) }; }
+	static readonly HashSet<string> tokens_ = new HashSet<string> { "" };
+	// The client's signature: HMAC-SHA256 keyed by a token given out, over url?k=v&... (sorted, unescaped)
+	static bool Signed(string url)
+	{
+		var s = Encoding.UTF8.GetBytes(url + "?" + string.Join("&", new SortedDictionary<string, string>(q_.Where(kv => kv.Key != "hash" && kv.Key != "useHash")
+			.ToDictionary(kv => kv.Key, kv => kv.Value)).Select(kv => kv.Key + "=" + kv.Value)));
+		return tokens_.Any(t => Convert.ToBase64String(new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(t)).ComputeHash(s)) == WebUtility.UrlDecode(P("hash")));
+	}
 
 	// ---- players
 	static JObject NewPlayer(string id, string name, string job, string gender)
@@ -154,7 +167,8 @@ public static class GameServer
 		R["playerData"] = PlayerData(p);
 		R["completedQuests"] = new JArray();
 		if (p["location"] != null) R["town"] = Town((string)p["location"]);
-		R["townList"] = W("townList") ?? p["visited"];
+		R["townList"] = W("townList") ?? TownSeed()["townList"] ?? p["visited"];
+		R["continueFee"] = W("continueFee") ?? 100;
 	}
 	static void Stamina(JObject p, int add)
 	{
@@ -244,9 +258,17 @@ public static class GameServer
 	}
 
 	// ---- world
+	// town.json (beside this file): the town list, the towns' dungeons, and what a player the server does not know logs in with
+	static JObject townSeed_;
+	static JObject TownSeed()
+	{
+		var f = Path.Combine(Here(), "town.json");
+		return townSeed_ ?? (townSeed_ = File.Exists(f) ? JObject.Parse(File.ReadAllText(f)) : new JObject());
+	}
 	static JObject Town(string id)
 	{
 		var t = JObject.Parse(@"{""shops"":[],""dungeons"":{}}");
+		if (TownSeed()["towns"]?[id] is JObject) t.Merge(TownSeed()["towns"][id]);
 		if (W("towns")?[id] is JObject) t.Merge(W("towns")[id]);
 		t["id"] = id;
 		return t;
@@ -254,7 +276,9 @@ public static class GameServer
 	// A run: the stored instance for the ID if any, else one floor with one battle and no enemies.
 	static JObject Dungeon(JObject p, string id, JToken tmpl, string slot)
 	{
-		var d = JObject.Parse(@"{""travelTime"":0,""floorTime"":1,""currentFloor"":1,""battles"":[[[]]]}");
+		// default run: one floor of two battles (the master data's monsters), the second a boss
+		var d = JObject.Parse(@"{""travelTime"":0,""floorTime"":1,""currentFloor"":1,""battles"":[[[{""id"":""enemy_Slime"",""drop"":""Normal"",""steal"":""Normal""},
+			{""id"":""enemy_Bat"",""drop"":""Normal"",""steal"":""None""}],[{""id"":""enemy_Golem"",""drop"":""Rare"",""steal"":""Normal"",""boss"":true}]]]}");
 		if (tmpl is JObject) d.Merge(tmpl, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
 		d["id"] = id;
 		d["startTime"] = Now();
@@ -277,16 +301,56 @@ public static class GameServer
 		R["inventory"] = Inv(p);
 		foreach (var k in new[] { "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange" }) R[k] = N(p[k]);
 	}
+	// ---- shops: the stored stock, else shop.json's (beside this file) for the shop's ID or its kind (the ID's last part);
+	//      prices are the shipped master data's: bought at price x quantity x markup, sold at half (at least 1 a piece)
+	static JObject seed_;
+	static Dictionary<string, int> prices_;
+	static string Here([System.Runtime.CompilerServices.CallerFilePath] string f = "") { return Path.GetDirectoryName(f); }
+	static JToken ShopSeed(string k)
+	{
+		var f = Path.Combine(Here(), "shop.json");
+		if (seed_ == null) seed_ = File.Exists(f) ? JObject.Parse(File.ReadAllText(f)) : new JObject();
+		return seed_[k];
+	}
+	static JObject Shop(string id)
+	{
+		var s = JObject.Parse(@"{""markup"":1.0,""equipment"":[],""consumables"":[],""ingredients"":[]}");
+		var t = W("shops")?[id] ?? ShopSeed("shops")?[id] ?? ShopSeed("shops")?[id.Substring(id.LastIndexOf('_') + 1)];
+		if (t is JObject) s.Merge(t, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+		s["id"] = id;
+		return s;
+	}
+	static int Price(string id)
+	{
+		if (prices_ == null)
+		{
+			prices_ = new Dictionary<string, int>();
+			var d = Path.Combine(Here(), "../../src/Resources/bundles");
+			if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*ItemData.json", SearchOption.AllDirectories))
+				foreach (var r in JArray.Parse(File.ReadAllText(f))) prices_[(string)r["_ID"]] = N(r["_Price"]);
+		}
+		int p;
+		return prices_.TryGetValue(id ?? "", out p) ? p : 0;
+	}
+	// The request's items and equipment at rate x price, rounded up as the client does (in float; at least 1 a line, or a piece when sold)
+	static int Deal(float rate, bool sell)
+	{
+		var l = JO("items").Properties().Select(x => Tuple.Create(x.Name, (int)x.Value)).Concat(JO("equipment").Properties().Select(x => Tuple.Create((string)x.Value, 1)));
+		return l.Sum(x => sell ? Math.Max(1, (int)Math.Ceiling((float)(Price(x.Item1) * rate))) * x.Item2 : Math.Max(1, (int)Math.Ceiling((float)(Price(x.Item1) * x.Item2 * rate))));
+	}
+	static void Pay(JObject p, int gold) { p["inv"]["gold"] = N(p["inv"]["gold"]) + gold; R["gold"] = p["inv"]["gold"]; }
 	static void Totals(JObject p) { R["gold"] = p["inv"]["gold"]; R["keys"] = p["inv"]["chestKey"]; }
 
 	static readonly Dictionary<string, Action<JObject>> Handlers = new Dictionary<string, Action<JObject>>
 	{
 		// session and account
-		["session/checkconnection"] = me => { R["canLogin"] = true; Token(); R["time"] = Now(); },
+		["session/checkconnection"] = me => { R["canLogin"] = true; Token(); R["time"] = Now(); if (W("checkconnection") is JObject) R.Merge(W("checkconnection")); },
 		["session/refreshtoken"] = me => Token(),
-		["session/gettime"] = me => R["time"] = Now(),
-		["player/login"] = me => { me["deviceID"] = P("deviceid"); Login(me); },
-		["player/logout"] = me => { },
+		["session/gettime"] = me => R["time"] = Now(W("clockDays") != null ? (double)W("clockDays") : 0),
+		["player/login"] = me => { if (me["deviceID"] == null && TownSeed()["returningPlayer"] is JObject) me.Merge(TownSeed()["returningPlayer"]);
+			if (!string.IsNullOrEmpty((string)me["deviceID"]) && (string)me["deviceID"] != P("deviceid")) { R["success"] = false; R["deviceID"] = me["deviceID"]; return; }	// in use on another device
+			me["deviceID"] = P("deviceid"); Login(me); },
+		["player/logout"] = me => { if ((string)me["deviceID"] == P("deviceid")) me["deviceID"] = ""; },
 		["player/loginwithfbid"] = me =>
 		{
 			Token();
@@ -399,18 +463,20 @@ public static class GameServer
 		{
 			foreach (var x in JO("items").Properties()) AddItem(me, x.Name, (int)x.Value);
 			foreach (var x in JO("equipment").Properties()) AddItem(me, (string)x.Value, 1, x.Name);
+			if (P("shopid") != "") Pay(me, -Deal((float)Shop(P("shopid"))["markup"], false));
 			R["completedQuests"] = new JArray();
 		},
 		["player/removeitems"] = me =>
 		{
 			foreach (var x in JO("items").Properties()) RemoveItem(me, x.Name, (int)x.Value);
 			foreach (var x in JO("equipment").Properties()) ((JObject)me["inv"]["equipment"]).Remove(x.Name);
+			if (P("shopid") != "") Pay(me, Deal(0.5f, true));
 			R["completedQuests"] = new JArray();
 		},
 		["player/addinventoryslots"] = me =>
 		{
 			me["inv"]["size"] = N(me["inv"]["size"]) + I("numslots");
-			R["size"] = me["inv"]["size"]; R["gold"] = me["inv"]["gold"];
+			R["size"] = me["inv"]["size"]; Pay(me, -I("numslots") * N(ShopSeed("slotPrice")));
 		},
 		["player/synthesizeitems"] = me =>
 		{
@@ -497,10 +563,7 @@ public static class GameServer
 		["world/gettown"] = me => R["town"] = Town(P("townid")),
 		["world/getshop"] = me =>
 		{
-			var s = JObject.Parse(@"{""markup"":1.0,""equipment"":[],""consumables"":[],""ingredients"":[]}");
-			if (W("shops")?[P("shopid")] is JObject) s.Merge(W("shops")[P("shopid")]);
-			s["id"] = P("shopid");
-			R["shop"] = s;
+			R["shop"] = Shop(P("shopid"));
 		},
 		["world/getshipmovecosts"] = me => R["shipMoveCosts"] = W("shipMoveCosts") ?? new JObject(),
 		["player/useshipmove"] = me =>
@@ -520,7 +583,7 @@ public static class GameServer
 		["world/gettowntravelinstance"] = me =>
 		{
 			var t = W("travels")?[P("source") + ">" + P("dest")];
-			var d = Dungeon(me, (string)t?["id"] ?? P("source") + ">" + P("dest"), t, "currentDungeon");
+			var d = Dungeon(me, (string)t?["id"] ?? "travel_" + P("source").Replace("town_", "") + "_" + P("dest").Replace("town_", ""), t, "currentDungeon");
 			R["travel"] = d;
 			Stamina(me, 0);
 			R["event"] = Ev(me, "GoToDungeon", "DungeonName", (string)d["id"]);
@@ -529,8 +592,28 @@ public static class GameServer
 		["player/getcurrentbattleleague"] = me => R["dungeon"] = me["currentBattleLeague"],
 		["player/savedungeonprogress"] = me => { if (P("dungeon") != "") me["dungeonProgress"] = P("dungeon"); },
 		["player/savebattleleagueprogress"] = me => { if (P("battleLeague") != "") me["battleLeagueProgress"] = P("battleLeague"); },
-		["player/continuedungeon"] = me => R["gold"] = me["inv"]["gold"],
-		["player/exitdungeon"] = me => { me.Remove("currentDungeon"); me.Remove("dungeonProgress"); R["completedQuests"] = new JArray(); },
+		["player/continuedungeon"] = me => { me["inv"]["gold"] = N(me["inv"]["gold"]) - N(W("continueFee") ?? 100); R["gold"] = me["inv"]["gold"]; },
+		["player/exitdungeon"] = me =>
+		{
+			// the client's own reckoning, from its saved progress: experience and ingredients gained, floor, win
+			JObject pr = null;
+			try { pr = JObject.Parse((string)me["dungeonProgress"] ?? "{}"); } catch (JsonException) { }
+			var acq = pr?["acquisition"] ?? new JObject();
+			var job = (string)me["job"];
+			foreach (var k in new[] { "levels", "experience", "totalExperience" }) if (!(me[k] is JObject)) me[k] = new JObject();
+			me["experience"][job] = N(me["experience"][job]) + N(acq["experience"]);
+			me["totalExperience"][job] = N(me["totalExperience"][job]) + N(acq["experience"]);
+			R["level"] = Math.Max(N(me["levels"][job]), 1); R["experience"] = me["experience"][job]; R["totalExperience"] = me["totalExperience"][job];
+			var items = new JObject();
+			foreach (var id in (acq["ingredientItems"] as JArray ?? new JArray()).Select(x => (string)x)) { items[id] = N(items[id]) + 1; AddItem(me, id, 1); }
+			R["items"] = items;
+			R["clear"] = pr != null && (bool?)pr["finish"] == true && (bool?)pr["win"] == true;
+			if (pr?["highestFloor"] != null) R["highestFloor"] = pr["highestFloor"];
+			me["exitLog"] = J("log");
+			me["inv"]["selectedConsumables"] = new JArray();
+			Stamina(me, 0);
+			me.Remove("currentDungeon"); me.Remove("dungeonProgress"); R["completedQuests"] = new JArray();
+		},
 		["player/exitbattleleague"] = me => { me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); R["completedQuests"] = new JArray(); },
 		["player/updatebattlepoint"] = me => { },
 		["player/getbattleleaguedata"] = me => { },

@@ -61,10 +61,12 @@ public static class Player
 		}
 		frames_ = 0;
 		EngineHost.Init(res, data);
+		// a start in the same process (the tests) drops the pad of the start before, as a new process would
+		T("solritor.Pad").GetField("instance_", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		EngineHost.Language = lang == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
-		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes, and GameMain.
+		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its StartPosition), and GameMain.
 		Add(new GameObject("World"), "WorldController");
 		Add(new GameObject("DateTimeManager"), "DateTimeManager");
 		Add(new GameObject("Sleep"), "solritor.Sleep");
@@ -77,6 +79,10 @@ public static class Player
 			c.SetActive(false);
 			c.transform.parent = em.transform;
 			Add(c, s == "Battle" ? "EventDungeon" : "Event" + s);
+			if (s == "WorldMap" || s == "Battle") continue;
+			GameObject sp = new GameObject("StartPosition");	// the town's start position (its position markers are not written)
+			sp.transform.parent = c.transform;
+			Add(sp, "StartPosition");
 		}
 		Add(em, "EventManager");
 		em.SetActive(true);

@@ -37,6 +37,7 @@ public static class GameRun
 			Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", "http://127.0.0.1:" + port_ + "/");
 			Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", new Uri(Path.Combine(Repo, "src/Resources/bundles") + "/").AbsoluteUri);
 		}
+		if (Data != null) UnityEngine.EngineHost.Shutdown();	// the run before ends as a quit does
 		Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Player.fast_ = true;
 		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));

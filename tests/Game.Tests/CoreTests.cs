@@ -1,0 +1,198 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Pelrania;
+using UnityEngine;
+using Xunit;
+
+public class CoreTests
+{
+	static bool AtTitle() { return GameRun.Until(() => GameObject.Find("WinTMSta") != null); }
+
+	[Fact]
+	public void QuittingRunsGameMainsTeardownToItsEnd()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		Assert.IsType<TitleSeqObj>(SequenceMng.GetInstance().GetCurrentSequence());
+		EngineHost.Shutdown();
+		// TextMng goes last in GameMain.Term: it is gone only when no step before it threw
+		Assert.Null(SequenceMng.GetInstance());
+		Assert.Null(UIMng.GetInstance());
+		Assert.Null(TextMng.Instance);
+		Assert.Null(GameMain.GetInstance());
+	}
+
+	[Fact]
+	public void AFadeCoversTheScreenOverItsFrames()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		MeshRenderer quad = GameObject.Find("FadeBg_").GetComponent<MeshRenderer>();
+		Assert.False(quad.enabled);		// the title has faded in
+		FadeMng.GetInstance().StartFade(-1f, 16);
+		Assert.True(GameRun.Until(() => !FadeMng.GetInstance().IsFading()));
+		Assert.Equal(-1f, FadeMng.GetInstance().GetFadeRatio());
+		Assert.True(quad.enabled);
+		Assert.Equal(1f, quad.GetComponent<MeshFilter>().mesh.colors[0].a);
+	}
+
+	[Fact]
+	public void TheTitleTextIsLaidOutByTheFont()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		Message msg = ((UIMessageCtrl)UIMng.GetInstance().SearchControlByName("MsgTMSta")).GetMessage();
+		Assert.Equal(TextMng.GetTextObj("MES_Title_Start").GetDispText(), msg.GetMessageString());
+		Assert.Equal(5 * 4, msg.GetFont().GetGameObject().GetComponent<MeshFilter>().mesh.vertices.Length);	// a quad a letter
+	}
+
+	// The server answers the ping with canLogin false: the title's error dialog, whose OK closes the game.
+	[Fact]
+	public void TheTitlesErrorDialogIsDecidedByATap()
+	{
+		GameRun.Start();	// sets up the stand-in server's URL; the start below goes to the refusing one
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		HttpListener refusing = new HttpListener();
+		refusing.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		refusing.Start();
+		new Thread(() => {
+			while (refusing.IsListening) {
+				HttpListenerContext c;
+				try { c = refusing.GetContext(); } catch (HttpListenerException) { return; }
+				byte[] b = Encoding.UTF8.GetBytes("{\"status\":200,\"canLogin\":false}");
+				c.Response.OutputStream.Write(b, 0, b.Length);
+				c.Response.Close();
+			}
+		}) { IsBackground = true }.Start();
+		string url = Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL");
+		Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", "http://127.0.0.1:" + port + "/");
+		try {
+			GameRun.Start();
+		}
+		finally {
+			Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", url);
+		}
+		Assert.False(EngineHost.QuitRequested);
+		Tap("DialogWindow_NetService", 0);
+		Assert.True(GameRun.Until(() => EngineHost.QuitRequested));
+		refusing.Stop();
+	}
+
+	[Fact]
+	public void TypedTextReachesTheKeyboardOnADesktopPlayer()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		UIKeyboard kb = new UIKeyboard("Ab");
+		GameRun.Run("type cdX\b", "key Return");
+		Assert.True(kb.done);
+		Assert.False(kb.wasCanceled);
+		Assert.Equal("Abcd", kb.text);
+		kb.Terminate();
+	}
+
+	// Updates a list's scroll state every frame after GameMain has read the pad, as a scene does.
+	class List : MonoBehaviour
+	{
+		public ScrollInfo scroll_ = new ScrollInfo();
+		void Update() { scroll_.Update(); }
+	}
+
+	[Fact]
+	public void AListFollowsADragAndCoastsAfterIt()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		ScrollInfo scroll = new GameObject("List").AddComponent<List>().scroll_;
+		GameRun.Run("drag 320 800 320 600 10");
+		Assert.True(scroll.IsScrollDone());
+		Assert.Equal(-200f / GameConst.GetResolutionRatio(), scroll.GetScrollPos().y, 3);	// the content follows the finger
+		float released = scroll.GetScrollPos().y;
+		GameRun.Run("wait 5");
+		Assert.True(scroll.GetScrollPos().y < released);		// inertia
+	}
+
+	// Counts the pad's touch-on and touch-off frames.
+	class Taps : MonoBehaviour
+	{
+		public int on_, off_;
+		void Update() { if (solritor.Pad.IsTouchOn()) on_++; if (solritor.Pad.IsTouchOff()) off_++; }
+	}
+
+	[Fact]
+	public void ThePadGivesOneTapForAPressAndRelease()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		Taps taps = new GameObject("Taps").AddComponent<Taps>();
+		GameRun.Run("tap 20 20", "wait 5");
+		Assert.Equal(1, taps.on_);
+		Assert.Equal(1, taps.off_);
+	}
+
+	[Fact]
+	public void AUssSpritePlaysItsAnimation()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		solritor.Sprite spr = new solritor.Sprite();
+		spr.Load("title/title_map.uss");
+		spr.SetAnimNo("anime_1");
+		Assert.Equal(0, spr.GetAnimNo());
+		spr.SetAnimLoop(false);
+		spr.Update();
+		Assert.Equal(4, spr.FindGameObject("node").GetComponent<MeshFilter>().mesh.vertices.Length);	// the key's cell
+		spr.TickAnim(spr.GetAnimFrame() - 1);
+		Assert.False(spr.IsAnimEnd());
+		spr.TickAnim(1);
+		Assert.True(spr.IsAnimEnd());
+		spr.PreDestroy();
+	}
+
+	[Fact]
+	public void TheFontSizesTextByItsTags()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		solritor.Font font = ((UIMessageCtrl)UIMng.GetInstance().SearchControlByName("MsgTMSta")).GetMessage().GetFont();
+		Vector2 a = font.GetStringDrawSize("a"), word = font.GetStringDrawSize("Start");
+		Assert.Equal(word.x + a.x, font.GetStringDrawSize("St<size=200>a</size>rt").x);
+		Assert.Equal(2 * a.y, font.GetStringDrawSize("a\na").y);
+	}
+
+	[Fact]
+	public void YesNoAndChoiceDialogsAnswerTheButtonTapped()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		DialogWindow yesNo = DialogWindowMng.GetInstance().CreateDialogWindow(0, "YesNo");
+		yesNo.StartDialog(DialogWindow.DlgType.YesNo, "MES_Dialog_Yes");
+		Tap("DialogWindow_YesNo", 1);
+		Assert.True(GameRun.Until(() => yesNo.IsDialogEnd()));
+		Assert.Equal(DialogWindow.DlgResult.Cancel, yesNo.GetDialogResult());
+		DialogWindow choices = DialogWindowMng.GetInstance().CreateDialogWindow(0, "Choices");
+		choices.StartDialog(DialogWindow.DlgType.Selector, string.Empty, null, null, null, "A B C", "Which?", 0, 0, true, false);
+		Tap("DialogWindow_Choices", 1);
+		Assert.True(GameRun.Until(() => choices.IsDialogEnd()));
+		Assert.Equal(1, choices.GetDialogResultChoiceIndex());
+	}
+
+	// Taps a dialog's button (0 first) once the dialog has faded in and takes input.
+	static void Tap(string dialog, int index)
+	{
+		Func<Transform> button = () => {
+			GameObject d = GameObject.Find(dialog);
+			return d == null ? null : d.transform.Cast<Transform>().FirstOrDefault(t => t.name.StartsWith("BtnDlg") && t.name.EndsWith("_" + index) && t.gameObject.activeInHierarchy
+				&& UIMng.GetInstance().SearchControlByName(t.name).IsInput());
+		};
+		Assert.True(GameRun.Until(() => button() != null));
+		GameRun.Run("tap " + button().name);
+	}
+}
