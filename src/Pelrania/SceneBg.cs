@@ -57,7 +57,12 @@ namespace Pelrania
 			}
 		}
 
-		public void SetOperate(bool isOperate)				{ isOperate_ = isOperate; }
+		public void SetOperate(bool isOperate)
+		{
+			isOperate_ = isOperate;
+			// at once, so that a touch taken by a dialog is dropped before the scene reads the background
+			if (scrollBg_) { scrollBg_.SetOperate(isOperate_); }
+		}
 		public void SetAtariOperateAll(bool isOperate)		{ isAtariOperateAll_ = isOperate; }
 		public ScrollBg GetScrollBg()						{ return scrollBg_; }
 		public int GetAtariNum()							{ return ataries_.Count; }

@@ -52,10 +52,10 @@ public class UIMng
 
 	public void Update()
 	{
-		// Input goes in priority order; within a priority the newest control (drawn on top) goes
-		// first, and the first one hit takes focus.
+		// Input goes in priority order; within a priority the control nearest the camera goes first
+		// (then the newest), and the first one hit takes focus.
 		UICtrl[] ctrls = ctrls_.ToArray();
-		foreach (UICtrl ctrl in ctrls.Reverse().OrderBy(c => c.inputPriority_))
+		foreach (UICtrl ctrl in ctrls.Reverse().OrderBy(c => c.inputPriority_).ThenBy(c => c.GetPos().z))
 		{
 			if (ctrl.IsDisp() && ctrl.IsInput())
 			{

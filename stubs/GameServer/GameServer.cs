@@ -36,8 +36,10 @@ public static class GameServer
 	public static void Start(int port, string file)
 	{
 		file_ = file;
-		S = file_ != null && File.Exists(file_) ? JObject.Parse(File.ReadAllText(file_)) : new JObject();
+		S = file_ != null && File.Exists(file_) ? JObject.Load(new JsonTextReader(new StringReader(File.ReadAllText(file_))) { DateParseHandling = DateParseHandling.None }) : new JObject();
 		foreach (var k in new[] { "players", "world", "exchange" }) if (!(S[k] is JObject)) S[k] = new JObject();
+		foreach (var x in (SocialSeed("players") as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())	// other players to follow
+			if (Find(x.Name) == null) NewPlayer(x.Name, (string)x.Value["name"], (string)x.Value["job"], (string)x.Value["gender"]).Merge(x.Value);
 		var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
@@ -156,7 +158,8 @@ public static class GameServer
 		var d = new JObject { ["latestSnapshot"] = new JObject { ["key"] = p["snapshotKey"] }, ["inventory"] = Inv(p), ["searchID"] = p["id"] };
 		foreach (var k in new[] { "id", "name", "job", "gender", "avatarParts", "eventFlags", "followingListMax", "presentFlags", "messages", "maxStamina",
 			"stamina", "staminaUseTime", "exchangeSlotMap", "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange",
-			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague" })
+			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague", "highestFloors", "dungeonClears",
+			"currentQuests", "clearedQuests" })
 			if (p[k] != null) d[k] = p[k];
 		if (p["location"] != null) d["currentLocation"] = p["location"];
 		return d;
@@ -168,6 +171,7 @@ public static class GameServer
 		R["completedQuests"] = new JArray();
 		if (p["location"] != null) R["town"] = Town((string)p["location"]);
 		R["townList"] = W("townList") ?? TownSeed()["townList"] ?? p["visited"];
+		R.Merge(TownSeed()["login"]);
 		R["continueFee"] = W("continueFee") ?? 100;
 	}
 	static void Stamina(JObject p, int add)
@@ -258,7 +262,8 @@ public static class GameServer
 	}
 
 	// ---- world
-	// town.json (beside this file): the town list, the towns' dungeons, and what a player the server does not know logs in with
+	// town.json (beside this file): the town list, the towns' dungeons, other players in the towns, and what a player the server does
+	// not know logs in with
 	static JObject townSeed_;
 	static JObject TownSeed()
 	{
@@ -304,8 +309,16 @@ public static class GameServer
 	// ---- shops: the stored stock, else shop.json's (beside this file) for the shop's ID or its kind (the ID's last part);
 	//      prices are the shipped master data's: bought at price x quantity x markup, sold at half (at least 1 a piece)
 	static JObject seed_;
-	static Dictionary<string, int> prices_;
+	static Dictionary<string, JToken> items_;
 	static string Here([System.Runtime.CompilerServices.CallerFilePath] string f = "") { return Path.GetDirectoryName(f); }
+	// social.json (beside this file): other players (merged over new ones at start), the product list
+	static JObject socialSeed_;
+	static JToken SocialSeed(string k)
+	{
+		var f = Path.Combine(Here(), "social.json");
+		return (socialSeed_ ?? (socialSeed_ = File.Exists(f) ? JObject.Parse(File.ReadAllText(f)) : new JObject()))[k];
+	}
+	static JObject Without(JObject o, string k) { var c = (JObject)o.DeepClone(); c.Remove(k); return c; }
 	static JToken ShopSeed(string k)
 	{
 		var f = Path.Combine(Here(), "shop.json");
@@ -320,18 +333,19 @@ public static class GameServer
 		s["id"] = id;
 		return s;
 	}
-	static int Price(string id)
+	static JToken Item(string id)
 	{
-		if (prices_ == null)
+		if (items_ == null)
 		{
-			prices_ = new Dictionary<string, int>();
+			items_ = new Dictionary<string, JToken>();
 			var d = Path.Combine(Here(), "../../src/Resources/bundles");
 			if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*ItemData.json", SearchOption.AllDirectories))
-				foreach (var r in JArray.Parse(File.ReadAllText(f))) prices_[(string)r["_ID"]] = N(r["_Price"]);
+				foreach (var r in JArray.Parse(File.ReadAllText(f))) items_[(string)r["_ID"]] = r;
 		}
-		int p;
-		return prices_.TryGetValue(id ?? "", out p) ? p : 0;
+		JToken t;
+		return items_.TryGetValue(id ?? "", out t) ? t : new JObject();
 	}
+	static int Price(string id) { return N(Item(id)["_Price"]); }
 	// The request's items and equipment at rate x price, rounded up as the client does (in float; at least 1 a line, or a piece when sold)
 	static int Deal(float rate, bool sell)
 	{
@@ -443,6 +457,8 @@ public static class GameServer
 		["world/getplayersinlocation"] = me =>
 		{
 			var loc = P("location") != "" ? P("location") : (string)me["location"];
+			foreach (var x in (TownSeed()["townsfolk"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())	// town.json's other players
+				if (Find(x.Name) == null) NewPlayer(x.Name, (string)x.Value["name"], (string)x.Value["job"], (string)x.Value["gender"])["location"] = x.Value["location"];
 			R["players"] = Entries(All().Where(p => p != me && (string)p["location"] == loc).Select(p => (string)p["id"]));
 		},
 		// timeline
@@ -450,7 +466,7 @@ public static class GameServer
 		{
 			var p = Find(P("timelineid"));
 			var tl = p == null ? new JToken[0] : p["timeline"].Skip(I("start"));
-			R["timeline"] = new JArray(I("count") > 0 ? tl.Take(I("count")) : tl);
+			R["timeline"] = new JArray((I("count") > 0 ? tl.Take(I("count")) : tl).Select(e => P("full") == "true" ? e : Without((JObject)e, "subEvents")));
 		},
 		["timeline/getsubevents"] = me =>
 		{
@@ -489,8 +505,14 @@ public static class GameServer
 				if (!res["equipment"].Any()) { ((JArray)res["equipment"]).Add(e); res["resultID"] = e["id"]; }
 				((JObject)me["inv"]["equipment"]).Remove(P(k));
 			}
+			// the fee as the client reckons it (strengthen 10%, downgrade half); made items use up their recipe; done after shop.json's craftMinutes
+			string t = P("type").Trim('"'), id = (string)res["resultID"];
+			int q = (int)res["quantity"];
+			if (t == "Alchemy" || t == "Synthesis") foreach (var x in Item(id)["_Recipe"] ?? new JArray()) RemoveItem(me, (string)x, q);
+			Pay(me, -Math.Max(1, (int)Math.Ceiling((float)(Price(id) * q * (t == "Strengthen" ? 0.1f : t == "Downgrade" ? 0.5f : 1f)))));
+			res["endTime"] = Now(N(ShopSeed("craftMinutes")) / 1440.0);
 			me["inv"]["synthesisResults"][P("slotid")] = res;
-			R["result"] = res; R["gold"] = me["inv"]["gold"];
+			R["result"] = res;
 		},
 		["player/getsynthesisresult"] = me =>
 		{
@@ -506,12 +528,13 @@ public static class GameServer
 		{
 			var res = me["inv"]["synthesisResults"][P("slotid")];
 			if (res != null) { res["endTime"] = Now(); R["result"] = res; }
-			R["gold"] = me["inv"]["gold"];
+			Pay(me, -I("numhours") * N(ShopSeed("hurryPrice")));
 		},
 		["player/claimquestreward"] = me => { R["gold"] = me["inv"]["gold"]; R["completedQuests"] = new JArray(); },
 		["player/buyhidingshopprize"] = me =>
 		{
-			foreach (var x in JO("items").Properties()) AddItem(me, x.Name, (int)x.Value);
+			// a key a chest opened
+			foreach (var x in JO("items").Properties()) { AddItem(me, x.Name, (int)x.Value); me["inv"]["chestKey"] = N(me["inv"]["chestKey"]) - 1; }
 			R["inventory"] = Inv(me); R["chestKey"] = me["inv"]["chestKey"];
 		},
 		["world/claimpresent"] = me =>
@@ -527,11 +550,16 @@ public static class GameServer
 			R["gold"] = me["inv"]["gold"];
 		},
 		["world/claimeventpresent"] = me => { AddItem(me, P("itemID"), 1); R[P("itemID")] = 1; ((JObject)me["eventFlags"]).Merge(JO("eventFlag")); },
-		["world/getaccessoryshopprizes"] = me => { R["prizeList"] = W("prizeList") ?? new JArray(); R["stage"] = 0; },
-		["world/getbattlecoinexchgitems"] = me => R["exchangeItems"] = W("battleCoinExchangeItems") ?? new JObject(),
+		["world/getaccessoryshopprizes"] = me =>
+		{
+			// prizeList: five item IDs a stage; stage: {index: stage number}
+			R["prizeList"] = W("prizeList") ?? ShopSeed("prizeList") ?? new JArray();
+			R["stage"] = W("prizeStage") ?? ShopSeed("prizeStage") ?? new JObject { ["0"] = 0 };
+		},
+		["world/getbattlecoinexchgitems"] = me => R["exchangeItems"] = W("battleCoinExchangeItems") ?? ShopSeed("battleCoinExchangeItems") ?? new JObject(),
 		["world/buybattlecoinexchgitem"] = me =>
 		{
-			var x = W("battleCoinExchangeItems")?[P("exchangeID")];
+			var x = (W("battleCoinExchangeItems") ?? ShopSeed("battleCoinExchangeItems"))?[P("exchangeID")];
 			if (x != null) { me["inv"]["battleCoin"] = N(me["inv"]["battleCoin"]) - N(x["price"]); AddItem(me, (string)x["itemId"], Math.Max(N(x["quantity"]), 1)); }
 			R["battleCoin"] = me["inv"]["battleCoin"];
 		},
@@ -572,7 +600,16 @@ public static class GameServer
 			if (cost != null && (cost.Type == JTokenType.Integer || cost.Type == JTokenType.Float)) me["inv"]["gold"] = N(me["inv"]["gold"]) - (int)cost;
 			R["gold"] = me["inv"]["gold"];
 		},
-		["player/recoverstamina"] = me => { Stamina(me, I("stamina")); R["gold"] = me["inv"]["gold"]; },
+		["player/recoverstamina"] = me =>
+		{
+			// the price the client shows: whole steps at the step price, less the discount for a full recovery
+			var l = TownSeed()["login"] ?? new JObject();
+			int step = Math.Max(N(l["staminaRecoveryStep"]), 1), n = I("stamina");
+			double off = N(me["stamina"]) + n >= N(me["maxStamina"]) ? (double?)l["staminaRecoveryDiscount"] ?? 0 : 0;
+			me["inv"]["gold"] = N(me["inv"]["gold"]) - (int)Math.Max(1, Math.Ceiling((n + step - 1) / step * ((double?)l["staminaRecoveryPrice"] ?? 0) * (1 - off)));
+			Stamina(me, n);
+			R["gold"] = me["inv"]["gold"];
+		},
 		// dungeons and battle league
 		["world/getdungeoninstance"] = me =>
 		{
@@ -609,6 +646,7 @@ public static class GameServer
 			R["items"] = items;
 			R["clear"] = pr != null && (bool?)pr["finish"] == true && (bool?)pr["win"] == true;
 			if (pr?["highestFloor"] != null) R["highestFloor"] = pr["highestFloor"];
+			R["dungeonID"] = me["currentDungeon"]?["id"]; R["numFloors"] = N(pr?["highestFloor"]); R["victory"] = R["clear"];
 			me["exitLog"] = J("log");
 			me["inv"]["selectedConsumables"] = new JArray();
 			Stamina(me, 0);
@@ -700,7 +738,7 @@ public static class GameServer
 			R["slots"] = m[P("town")]; R["gold"] = me["inv"]["gold"];
 		},
 		// billing (nothing is credited: billing answers unpaid), push, data, debug
-		["billing/getproductlist"] = me => { R["productList"] = W("productList") ?? new JArray(); if (W("products") != null) R["products"] = W("products"); },
+		["billing/getproductlist"] = me => { R["productList"] = W("productList") ?? SocialSeed("productList") ?? new JArray(); if ((W("products") ?? SocialSeed("products")) != null) R["products"] = W("products") ?? SocialSeed("products"); },
 		["billing/android/consumepurchase"] = me => Totals(me),
 		["billing/android/processpurchase"] = me => Totals(me),
 		["notifications/android/registerpush"] = me => { },

@@ -32,6 +32,7 @@ namespace UnityEngine
 			Coroutine.running_.Clear();
 			Object.pendingDestroy_.Clear();
 			Time.frameCount = 0;
+			Random.seed = 0;
 			Time.time = 0f;
 			Application.quit_ = false;
 			PlayerPrefs.prefs_ = null;

@@ -146,7 +146,10 @@ namespace UnityEngine
 				Debug.LogError("The asset bundle has been unloaded: " + f.Key);
 				return new List<Object>();
 			}
-			return Assets.Cached(loaded_, f.Key, type, () => f.Value);
+			List<Object> l = Assets.Cached(loaded_, f.Key, type, () => f.Value);
+			// a sprite in a sub-folder of the bundle carries that path in its name, as a sliced sheet's sprite names do
+			foreach (Object o in l) if (o is Sprite && f.Key.Contains("/")) o.name = Path.ChangeExtension(f.Key, null);
+			return l;
 		}
 
 		// Unload(true) also destroys the assets loaded from it.

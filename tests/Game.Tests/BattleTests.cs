@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Reflection;
 using Pelrania;
 using Xunit;
@@ -159,5 +160,105 @@ public class BattleTests
 			typeof(BattleScene).GetMethod("ProcessStatusAilments", F).Invoke(s, new object[] { x.Item1, 0, x.Item2, false });
 		Assert.Equal(180, slime.GetHp());
 		Assert.Equal(185, bat.GetHp());		// 200*10*0.75/100
+	}
+
+	// ---- jobs, from the start command: a returning player whose server holds a dungeon run goes from the title into its battle
+
+	static string Server(string path)
+	{
+		return new WebClient().DownloadString(Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path);
+	}
+
+	// The player has a sword (its skills come from the equipment) and the server's run
+	// of the dungeon, with the progress the town saves on entering (extra: keys of that progress, e.g. auto-pilot).
+	static void EnterDungeon(string id, string extra = "")
+	{
+		if (Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) GameRun.Start();
+		BattleMng.Destroy();	// a battle left open by an earlier start in this process (a quit ends the process)
+		Server("player/additems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"k" + id + "\":\"weapon_BronzeSword\"}"));
+		Server("player/setequippeditems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + id + "\"}"));
+		string d = Server("world/getdungeoninstance?id=" + id + "&dungeonid=dungeon_Nappar_SeasideGrotto");
+		// the progress the town saves on entering: the run and the floor picked
+		Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + Newtonsoft.Json.Linq.JObject.Parse(d)["dungeon"] + "}"));
+		GameRun.StartReturning(id);
+		GameRun.Run("tap WinTMSta");
+		if (extra == "") Assert.True(GameRun.Until(() => Battle() != null && Select()));
+	}
+
+	static BattleScene Battle()
+	{
+		TownSeqObj t = SequenceMng.GetInstance().GetCurrentSequence() as TownSeqObj;
+		return t == null ? null : (BattleScene)typeof(TownSeqObj).GetField("battleScene_", F).GetValue(t);
+	}
+
+	// The select phase shows the SKIP and AI buttons.
+	static bool Select() { return UnityEngine.GameObject.Find("WinBMAI") != null; }
+
+	static IBattleActor Foe(int i) { return BattleMng.GetInstance().GetEnemyPartyActor(i); }
+
+	// Taps AI each turn until the condition holds.
+	static void FightWithAI(Func<bool> done)
+	{
+		while (!done()) {
+			Assert.True(GameRun.Until(() => Select() || done()));
+			if (!done()) GameRun.Run("tap WinBMAI", "wait 1");
+		}
+	}
+
+	[Fact]
+	public void J1_AManualTurnResolvesWithTheAIsPicks()
+	{
+		EnterDungeon("1000000000000801");
+		BattleScene b = Battle();
+		int hp = Foe(0).GetHp() + Foe(1).GetHp();
+		GameRun.Run("tap WinBMAI");
+		Assert.True(GameRun.Until(() => BattleMng.GetInstance().GetTurn() == 1 && Select()));
+		Assert.True(Foe(0).GetHp() + Foe(1).GetHp() < hp);
+		Assert.True(PlayerMng.GetInstance().MyPlayer.GetHp() < PlayerMng.GetInstance().MyPlayer.GetTotalMaxHp());
+	}
+
+	[Fact]
+	public void J2_AWinLeadsToTheNextBattleAndTheLastToTheDungeonResult()
+	{
+		const string id = "1000000000000802";
+		EnterDungeon(id);
+		FightWithAI(() => DungeonMng.GetInstance().GetCurrentBattleIndex() == 1);
+		Assert.True(GameRun.Until(Select));
+		Assert.Equal("enemy_Golem", Foe(0).GetActorName());
+		Assert.Equal("1", GameSave.DungeonProgress["battleIndex"].ToString());		// saved, and sent to the server
+		FightWithAI(() => Battle().IsResult());
+		Assert.Equal(BattleResult.Win, Battle().GetBattleResult());
+		// player/exitdungeon with the log: the server ends the run and answers with the experience, which the client takes
+		Assert.True(GameRun.Until(() => RunEnded(id)));
+		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 40));
+	}
+
+	static bool RunEnded(string id) { return Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
+
+	[Fact]
+	public void J5_OverdueBattlesOfAnAutoRunAreFoughtOffScreen()
+	{
+		// on auto-pilot, with the stamina spent that makes both battles due now
+		EnterDungeon("1000000000000806", "\"auto\":true,\"autoPilotFloor\":1,\"spentStamina\":5,");
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsFinish()));
+		Assert.True(DungeonMng.GetInstance().IsWin());
+		Assert.Equal(1, DungeonMng.GetInstance().GetCurrentBattleIndex());		// both battles were fought
+		Assert.True(GameRun.Until(() => GameSave.DungeonProgress.ContainsKey("finish") && GameSave.DungeonProgress["finish"].ToString() == "True"));
+	}
+
+	[Fact]
+	public void J6_AnInterruptedBattleResumesFromTheSavedProgress()
+	{
+		EnterDungeon("1000000000000807");
+		GameRun.Run("tap WinBMAI");
+		Assert.True(GameRun.Until(() => BattleMng.GetInstance().GetTurn() == 1 && Select()));
+		int hp = Foe(0).GetHp() + Foe(1).GetHp();
+		BattleMng.Destroy();
+		GameRun.Start(GameRun.Data);		// the program starts again on the same device
+		Assert.True(GameRun.Until(() => UnityEngine.GameObject.Find("WinTMSta") != null));
+		GameRun.Run("tap WinTMSta");
+		Assert.True(GameRun.Until(() => Battle() != null && Select()));
+		Assert.Equal(1, BattleMng.GetInstance().GetTurn());
+		Assert.Equal(hp, Foe(0).GetHp() + Foe(1).GetHp());
 	}
 }

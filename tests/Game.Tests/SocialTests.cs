@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -20,16 +22,25 @@ public class SocialTests
 	}
 
 	// What the Player's dump prints (active objects and their texts), and what the server logged meanwhile.
+	static StringWriter printed_;
 	static string Printed(Action a)
 	{
 		TextWriter o = Console.Out;
-		StringWriter w = new StringWriter();
+		StringWriter prev = printed_, w = printed_ = new StringWriter();
 		Console.SetOut(TextWriter.Synchronized(w));
-		try { a(); } finally { Console.SetOut(o); }
+		try { a(); } finally { Console.SetOut(o); printed_ = prev; }
 		return w.ToString();
 	}
 	static string Screen() { return Printed(Player.Dump); }
 	static bool Shows(string text) { return GameRun.Until(() => Screen().Contains(text)); }
+	// A returning player taps Start and waits in the town.
+	static TownSeqObj InTown(string playerId)
+	{
+		GameRun.StartReturning(playerId);
+		TownTests.Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && GameObject.Find("WinAtari_GoodsShop") != null));
+		return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
+	}
 	static bool Waiting() { DialogWindow d = NetServiceLocator.GetService().GetNetDialog(); return d != null && !d.IsDialogEnd(); }
 	// The newest dialog's first button; tapped as a person does, again while the dialog still fades in.
 	static string Button() { MatchCollection m = Regex.Matches(Screen(), @"(BtnDlg\d+_0) \["); return m.Count == 0 ? null : m[m.Count - 1].Groups[1].Value; }
@@ -70,11 +81,7 @@ public class SocialTests
 	[Fact]
 	public void AnErrorCodeShowsItsMessageAndCallsTheErrorCallback()
 	{
-		GameRun.Start();
-		Assert.True(GameRun.Until(AtMenu));
-		GameRun.Run("tap WinTMSta");			// a new player's start loads the texts
-		Assert.True(GameRun.Until(() => TextMng.GetTextObj("MES_error_MaxFollowingSizeExceeded").GetPageNum() > 0));
-		GameSave.PlayerID = "1000000000000001";
+		InTown("1000000000000024");
 		Answer("player/followplayer", 400, "error_MaxFollowingSizeExceeded");
 		FollowData.Follow.FollowPlayer("1000000000000002");
 		Assert.True(FollowData.Follow.IsContainedInMyFollowSubjects("1000000000000002"));
@@ -108,5 +115,131 @@ public class SocialTests
 		Assert.True(order.IndexOf("1000000000000002") < order.IndexOf("1000000000000003"));
 		Assert.Contains("POST player/followplayer", log);
 		Assert.DoesNotContain("(bad hash)", log);
+	}
+
+	// ---- 4. billing, sign-in, analytics
+
+	[Fact]
+	public void TheProductListLoadsAndAPurchaseStaysUnpaid()
+	{
+		// the store's catalogue (the stand-in's, as a test sets it); the server's product list comes from social.json
+		AndroidInAppPurchaseManager.StoreProducts = new List<GoogleProductTemplate> {
+			new GoogleProductTemplate { SKU = "coins_500", price = "$4.99", priceAmountMicros = "4990000", description = "500 gold" },
+			new GoogleProductTemplate { SKU = "key_1", price = "$0.99", priceAmountMicros = "990000", description = "1 key" },
+			new GoogleProductTemplate { SKU = "coins_100", price = "$0.99", priceAmountMicros = "990000", description = "100 gold" } };
+		TownSeqObj t = InTown("1000000000000021");
+		Assert.Equal(new[] { "coins_100", "coins_500", "key_1" }, BillingServiceLocator.GetService().GetProductList());
+		int gold = InventoryData.Inventory.Gold;
+		string log = Printed(() => {
+			BillingServiceLocator.GetService().Purchase("coins_100");
+			Assert.True(Shows("The purchase failed."));
+			TapOK();
+		});
+		Assert.Equal(gold, InventoryData.Inventory.Gold);
+		Assert.DoesNotContain("billing/android/consumepurchase", log);
+	}
+
+	[Fact]
+	public void FacebookSignInFromTheOptionsStaysLoggedOut()
+	{
+		TownSeqObj t = InTown("1000000000000022");
+		GameRun.Run("tap 576 1081");		// the MISC tab
+		string log = Printed(() => {
+			TownTests.Tap("WinMMOption");
+			TownTests.Tap("WinMMFbLogInOut");
+			GameRun.Run("wait 60");
+		});
+		Assert.False(FacebookServiceLocator.GetService().IsLoggedIn);
+		Assert.DoesNotContain("player/facebooklogin", log);
+		// unlinking a session that the stand-in holds (a test's own sign-in) ends it and tells the server
+		InTown("1000000000000022");
+		SA_Singleton<SPFacebook>.instance.IsLoggedIn = true;
+		GameRun.Run("tap 576 1081");
+		log = Printed(() => {
+			TownTests.Tap("WinMMOption");
+			Assert.True(GameRun.Until(() => { GameRun.Run("tap WinMMFbLogInOut", "wait 5"); return !FacebookServiceLocator.GetService().IsLoggedIn; }, 600));	// again while the menu slides in
+			Assert.True(GameRun.Until(() => printed_.ToString().Contains("POST player/facebooklogout")));
+		});
+		Assert.False(FacebookServiceLocator.GetService().IsLoggedIn);
+	}
+
+	[Fact]
+	public void AnEventFlagChangeSendsAnAnalyticsView()
+	{
+		InTown("1000000000000023");
+		string log = Printed(() => {
+			EventFlag.Set("SocialTestFlag");
+			EventFlag.Set("SocialTestFlag");	// unchanged: no view
+		});
+		Assert.Single(Regex.Matches(log, "Analytics: view PELRANIA-ANDROID EventFlag.SocialTestFlag=True"));
+	}
+
+	// ---- 1. own timeline, 2. follow
+
+	const string Aria = "1000000000000002", Borin = "1000000000000003";	// players of stubs/GameServer/social.json
+
+	// A request to the stand-in server as another player's client would send it.
+	static JObject Server(string path, string form)
+	{
+		using (WebClient c = new WebClient()) {
+			c.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+			return JObject.Parse(c.UploadString(Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path, form));
+		}
+	}
+	static JObject StoredPlayer(string id) { return (JObject)((JObject)typeof(GameServer).GetField("S", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["players"][id]; }
+
+	[Fact]
+	public void PullingTheOwnTimelineDownReloadsItWithNewEvents()
+	{
+		TownSeqObj t = InTown("1000000000000031");
+		Server("player/sendstamp", "id=" + Aria + "&recipientid=1000000000000031&stampid=stamp_03");
+		GameRun.Run("tap 192 1081");		// the TIMELINE tab
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.TIMELINE));
+		Func<bool> stamped = () => TimelineMng.GetInstance().ReceiveTimelines.GetTimelineList().Exists(e => e.EventType == TimelineEventType.StampReceived);
+		Assert.False(stamped());
+		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return stamped(); }, 600));
+	}
+
+	[Fact]
+	public void FollowingWaitsForTheServerAndUnfollowingDropsAtOnce()
+	{
+		InTown("1000000000000032");
+		FollowData f = FollowData.Follow;
+		int slots = f.MaxFollowingSlots, before = f.GetMyFollowingNum();
+		f.FollowPlayer(Aria);
+		Assert.True(f.IsContainedInMyFollowSubjects(Aria));		// in flight: not yet followed, but holds a slot
+		Assert.False(f.IsContainedInMyFollowings(Aria));
+		Assert.True(GameRun.Until(() => f.IsContainedInMyFollowings(Aria)));
+		Assert.False(f.IsContainedInMyFollowSubjects(Aria));
+		Assert.Equal(before + 1, f.GetMyFollowingNum());
+		Assert.Contains(Aria, StoredPlayer("1000000000000032")["following"].Select(x => (string)x));
+		Assert.Contains("1000000000000032", StoredPlayer(Aria)["followers"].Select(x => (string)x));
+		f.MaxFollowingSlots = f.GetMyFollowingNum();
+		Assert.True(f.IsMyFollowingSlotFull());
+		f.UnfollowPlayer(Aria);
+		Assert.False(f.IsContainedInMyFollowings(Aria));
+		Assert.False(f.IsMyFollowingSlotFull());
+		Assert.True(GameRun.Until(() => !StoredPlayer("1000000000000032")["following"].Any(x => (string)x == Aria)));
+		f.MaxFollowingSlots = slots;
+	}
+
+	[Fact]
+	public void OpeningARunMergesItsLocalRecordInsteadOfAskingTheServer()
+	{
+		const string me = "1000000000000033";
+		TownSeqObj t = InTown(me);
+		// a dungeon run's event as the server makes it at the start (no sub-events), and the run's record as the battle code saves it
+		string key = (string)Server("world/getdungeoninstance", "id=" + me + "&dungeonid=dungeon_Nappar_SeabirdsRoost&stamina=0")["event"]["key"];
+		GameSave.AddDungeonEvent((System.Collections.IDictionary)MiniJSON.Json.Deserialize(@"{""key"":""" + key + @""",""type"":""GoToDungeon"",""date"":""2026-01-02T10:00:00.000Z"",
+			""subEvents"":[{""key"":""x1"",""type"":""MeetEnemy"",""date"":""2026-01-02T10:01:00.000Z"",""parameters"":[{""type"":""EnemyName"",""value"":""enemy_Slime""}]},
+			{""key"":""x2"",""type"":""GetItem"",""date"":""2026-01-02T10:02:00.000Z"",""parameters"":[{""type"":""ItemName"",""value"":""consumable_Potion""}]}]}"));
+		GameRun.Run("tap 192 1081");
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.TIMELINE));
+		TimelineContainer tl = TimelineMng.GetInstance().ReceiveTimelines;
+		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return tl.SearchTimelineByKey(key) != null; }, 600));
+		Assert.Equal(1, tl.SearchTimelineByKey(key).SubEventNum);		// a placeholder until it is opened
+		string log = Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("tap 320 133", "wait 30"); return tl.SearchTimelineByKey(key).SubEventNum == 2; }, 20)));
+		Assert.DoesNotContain("timeline/getsubevents", log);
+		Assert.True(GameRun.Until(() => GameObject.Find("TimelineList_1") != null));		// the next level's list
 	}
 }

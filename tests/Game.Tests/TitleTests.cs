@@ -24,8 +24,10 @@ public class TitleTests
 
 	static JObject ServerPlayer(string id, string name, string job)
 	{
-		World.ToString();
-		return (JObject)typeof(GameServer).GetMethod("NewPlayer", Private).Invoke(null, new object[] { id, name, job, "Female" });
+		Assert.NotNull(World);	// the server has started
+		JObject p = (JObject)typeof(GameServer).GetMethod("NewPlayer", Private).Invoke(null, new object[] { id, name, job, "Female" });
+		p["deviceID"] = "";	// logged in before: the town seed's returning-player defaults stay off
+		return p;
 	}
 
 	static SequenceObj Seq { get { return SequenceMng.GetInstance().GetCurrentSequence(); } }
@@ -156,6 +158,7 @@ public class TitleTests
 		Fresh();
 		GameRun.Start();
 		GameSave.PlayerID = "1000000000000304";
+		Assert.True(GameSave.Save());
 		GameRun.Start(GameRun.Data);
 		Assert.True(GameRun.Until(() => Shown(DialogButton("MES_error_LoggedInOnDifferentDevice"))));
 		string yes = DialogButton("MES_error_LoggedInOnDifferentDevice");

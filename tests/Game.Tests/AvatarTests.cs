@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using Pelrania;
+using Xunit;
+
+public class AvatarTests
+{
+	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+
+	static object F(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType) {
+			FieldInfo f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
+			if (f != null) return f.GetValue(o);
+		}
+		return null;
+	}
+
+	static JObject Server { get { return (JObject)typeof(GameServer).GetField("S", Any).GetValue(null); } }
+	static SequenceObj Seq { get { return SequenceMng.GetInstance().GetCurrentSequence(); } }
+
+	static void Tap(string name)
+	{
+		Assert.True(GameRun.Until(() => { UnityEngine.GameObject g = UnityEngine.GameObject.Find(name); UnityEngine.Collider c = g == null ? null : g.GetComponent<UnityEngine.Collider>(); return c != null && c.enabled; }), name);
+		GameRun.Run("tap " + name);
+	}
+
+	// A sprite button's objects carry its sheet's node names: it is tapped where its touch node is on the screen.
+	static void TapSprite(string name)
+	{
+		UnityEngine.GameObject g = null;
+		Assert.True(GameRun.Until(() => {
+			UICtrl c = UIMng.GetInstance().SearchControlByName(name);
+			g = c == null ? null : ((solritor.Sprite)F(c, "spr_")).FindGameObject((string)F(c, "nodeNameInput_"));
+			return g != null && g.activeInHierarchy && c.IsInput();
+		}), name);
+		UnityEngine.Vector3 p = GameConst.GetCamera(g.layer).WorldToScreenPoint(g.transform.position);
+		GameRun.Run("tap " + p.x + " " + (UnityEngine.Screen.height - p.y));
+	}
+
+	// Answers the open dialog with its first button (OK / Yes).
+	static void AnswerDialog(DialogWindow w)
+	{
+		Assert.True(GameRun.Until(() => !w.IsDialogEnd() && w.IsDialogFadeEnd()));
+		Tap("Btn" + F(w, "name_") + "_0");
+		Assert.True(GameRun.Until(() => w.IsDialogEnd()));
+	}
+
+	static AvatarEditSeqObj Editor(AvatarEditSeqObj.MODE mode)
+	{
+		Assert.True(GameRun.Until(() => Seq is AvatarEditSeqObj && ((AvatarEditSeqObj)Seq).GetMode() == mode));
+		return (AvatarEditSeqObj)Seq;
+	}
+
+	static PlayerData Working(AvatarEditSeqObj s) { return (PlayerData)F(F(s, "editScene_"), "player_"); }
+
+	// Decides the edit, answers Yes on the confirm screen and waits for the next sequence.
+	static void Confirm(AvatarEditSeqObj s, Func<bool> next)
+	{
+		Tap("WinNDec");
+		Editor(AvatarEditSeqObj.MODE.CONFIRM);
+		AnswerDialog((DialogWindow)F(F(s, "confScene_"), "dlgWin_"));
+		Assert.True(GameRun.Until(next));
+	}
+
+	// A returning player (optionally owning an accessory) in the town opens the editor as the misc menu does.
+	static AvatarEditSeqObj EditFromTown(string id, AvatarEditSeqObj.JUMP_MODE mode, string ownedAccessory = null)
+	{
+		GameRun.Start();
+		JObject p = (JObject)typeof(GameServer).GetMethod("NewPlayer", Any).Invoke(null, new object[] { id, "Bob", "Warrior", "Male" });
+		if (ownedAccessory != null) p["inv"]["accessoriesMap"][ownedAccessory] = 1;
+		GameRun.StartReturning(id);
+		Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => Seq is TownSeqObj && PlayerMng.GetInstance().MyPlayer != null));
+		SequenceMng.GetInstance().JumpSequence(Seq, SEQID.AVATAR_EDIT, (int)mode);
+		return Editor(AvatarEditSeqObj.MODE.EDIT);
+	}
+
+	[Fact]
+	public void ANewPlayerMakesAnAvatarAndTheServerKeepsIt()
+	{
+		GameSave.Clear();	// a fresh save folder leaves the id of an earlier start in memory
+		GameRun.Start();
+		Tap("WinTMSta");
+		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
+		AvatarProfileScene prof = (AvatarProfileScene)F(s, "profScene_");
+
+		// An empty name is refused with a message.
+		Tap("WinNNex");
+		DialogWindow dlg = (DialogWindow)F(prof, "dlgWin_");
+		Assert.True(GameRun.Until(() => !dlg.IsDialogEnd()));
+		Assert.Equal("MES_AvatarEdit_Confirm_NoName", dlg.GetDialogMessageID());
+		AnswerDialog(dlg);
+		Assert.True(GameRun.Until(() => prof.IsProfileViewing()));
+
+		Tap("BtnNFrm");
+		Assert.True(GameRun.Until(() => F(prof, "keyboard_") != null));
+		GameRun.Run("type Alice", "key Return");
+		Assert.True(GameRun.Until(() => F(prof, "keyboard_") == null));
+		Tap("BtnG01");
+		Assert.True(GameRun.Until(() => prof.GetPlayerGender() == PlayerGender.Female));
+		Tap("BtnJ01");
+		Assert.True(GameRun.Until(() => prof.GetPlayerJob() == PlayerJob.Mage));
+		Tap("WinNNex");
+		s = Editor(AvatarEditSeqObj.MODE.EDIT);
+
+		// Another hair part of the page shown, and another colour.
+		AFLFaceData face = Working(s).FaceData;
+		int part = face.HairType % 8 == 3 ? 4 : 3, color = face.HairColor == 2 ? 6 : 2;
+		Tap("BtnMHai");
+		TapSprite("BtnFS0" + part);
+		Assert.True(GameRun.Until(() => face.HairType % 8 == part));
+		TapSprite("BtnFC0" + color);
+		Assert.True(GameRun.Until(() => face.HairColor == color));
+		Confirm(s, () => Seq is TitleSeqObj);
+
+		Assert.True(GameSave.IsPlayerIDValid());
+		JObject p = (JObject)Server["players"][GameSave.PlayerID];
+		Assert.Equal("Alice", (string)p["name"]);
+		Assert.Equal("Mage", (string)p["job"]);
+		Assert.Equal("Female", (string)p["gender"]);
+		Assert.Equal(AvatarFaceParts.GetNetNameByPartsNo(AvatarFaceParts.PARTS_TYPE.HAIR_F, face.HairType), (string)p["avatarParts"]["hairFront"]);
+		Assert.Equal(color, (int)p["avatarParts"]["hairColor"]);
+		Assert.Equal("town_Nappar", (string)p["location"]);
+
+		Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => Seq is TownSeqObj && PlayerMng.GetInstance().MyPlayer != null));
+		Assert.Equal("Alice", PlayerMng.GetInstance().MyPlayer.Name);
+	}
+
+	[Fact]
+	public void ReEditingFromTheTownSendsTheNewFace()
+	{
+		AvatarEditSeqObj s = EditFromTown("1000000000000501", AvatarEditSeqObj.JUMP_MODE.REEDIT);
+		Tap("BtnMHai");
+		TapSprite("BtnFC05");
+		Assert.True(GameRun.Until(() => Working(s).FaceData.HairColor == 5));
+		Assert.NotEqual(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
+		Confirm(s, () => Seq is TownSeqObj);
+
+		Assert.Equal(5, (int)Server["players"]["1000000000000501"]["avatarParts"]["hairColor"]);
+		Assert.Equal(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
+	}
+
+	[Fact]
+	public void AccessorySettingWearsAnOwnedAccessory()
+	{
+		AvatarEditSeqObj s = EditFromTown("1000000000000502", AvatarEditSeqObj.JUMP_MODE.EQUIP_ACCESSORY, "accessory_Cape");
+		Tap("BtnAMEyb");	// back
+		TapSprite("BtnACS00");
+		Assert.True(GameRun.Until(() => Working(s).GetAccessory(PlayerAccessorySlot.Back) == "accessory_Cape"));
+		Tap("BtnAMBD");		// body equipment hidden
+		Assert.True(GameRun.Until(() => !Working(s).BodyEquipDisp));
+		Confirm(s, () => Seq is TownSeqObj);
+
+		JObject p = (JObject)Server["players"]["1000000000000502"];
+		Assert.Equal("accessory_Cape", (string)p["accessories"]["Back"]);
+		Assert.False((bool)p["isBodyEquipDisp"]);
+		Assert.Equal("accessory_Cape", PlayerMng.GetInstance().MyPlayer.GetAccessory(PlayerAccessorySlot.Back));
+		Assert.False(PlayerMng.GetInstance().MyPlayer.BodyEquipDisp);
+	}
+
+	[Fact]
+	public void ForbiddenNamesMatchAnyCaseAnywhere()
+	{
+		HashSet<string> list = (HashSet<string>)typeof(PlayerDataHelper).GetField("g_forbiddenWordList", Any).GetValue(null);
+		string[] keep = new string[list.Count];
+		list.CopyTo(keep);
+		list.Clear();
+		list.Add("");
+		list.Add("bad[0-9]+");
+		try {
+			Assert.True(PlayerDataHelper.IsForbiddenName("xBAD12y"));
+			Assert.False(PlayerDataHelper.IsForbiddenName("bad"));
+			Assert.False(PlayerDataHelper.IsForbiddenName("Alice"));
+			Assert.False(PlayerDataHelper.IsForbiddenName(""));
+		}
+		finally {
+			list.Clear();
+			list.UnionWith(keep);
+		}
+	}
+
+	[Fact]
+	public void AFaceSurvivesTheServersFormat()
+	{
+		AFLFaceData a = new AFLFaceData();
+		a.FacelineType = 5; a.FacelineColor = 7; a.HairType = 31; a.HairColor = 6;
+		a.EyebrowType = 11; a.EyeType = 19; a.NoseType = 13; a.MouthType = 19;
+		a.EyebrowX = 0; a.EyebrowY = 10; a.EyebrowRotate = 3; a.EyebrowScale = 9;
+		a.EyeX = 1; a.EyeY = 9; a.EyeRotate = 7; a.EyeScale = 2;
+		a.NoseY = 4; a.NoseScale = 6; a.MouthY = 8; a.MouthScale = 1;
+		a.BodyHeight = 0; a.BodyBuild = 127;
+		a.AccessoryTypes.Add(0);
+		a.AccessoryTypes.Add(12);
+		Dictionary<string, object> d = new Dictionary<string, object>();
+		PlayerDataHelper.SerializeFace(d, a);
+		Assert.Equal("hair_00_front", d["hairFront"]);
+
+		AFLFaceData b = new AFLFaceData();
+		PlayerDataHelper.ParseFace(b, (System.Collections.IDictionary)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(d)));
+		Assert.True(a.IsParamEqual(b));
+	}
+
+	[Fact]
+	public void EquipmentFromTheServerTakesItsMasterData()
+	{
+		GameRun.Start();
+		Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => DataLoader.IsLoaded()));
+		EquipmentData e = EquipmentData.ParseEquipment((IDictionary<string, object>)MiniJSON.Json.Deserialize(
+			"{\"id\":\"weapon_ApprenticesStaff\",\"key\":\"k7\",\"level\":3,\"essence\":\"light\",\"skills\":[\"skill_Slash\"]}"), false);
+		Assert.Equal("k7", e.EquipmentKey);
+		Assert.True(e.IsWeapon() && e.TwoHanded);
+		Assert.Equal(EquipmentItemType.Staff, e.Type);
+		Assert.Equal(3, e.Level);
+		Assert.Equal(Essence.Light, e.Essence);
+		Assert.Equal(new[] { "skill_Slash" }, e.Skills);
+		Assert.Equal("weapon_ApprenticesStaff", e.ResourceName);
+
+		EquipmentData a = EquipmentData.ParseEquipment(new Dictionary<string, object> { { "id", "accessory_Cape" } }, false);
+		Assert.False(a.IsValidID());
+		Assert.Equal(50, a.Price);
+		Assert.Equal("accessory_Cape", a.ResourceName);
+	}
+}

@@ -1,0 +1,274 @@
+using Pelrania;
+using Xunit;
+
+public class TownTests
+{
+	// A tap on a dialog over the town or the map reaches the scene's ScrollBg in the same frame (the UI takes its touch
+	// after the sequence's Update), and the scene cancels the dialog: these run once the UI takes a touch first, as
+	// Unity's collider events come before Update.
+
+	// A returning player (a new id for each test: the server's state lasts the test run) at the title taps Start and waits
+	// for the town.
+	public static TownSeqObj StartInTown(string playerId = "1000000000000001")
+	{
+		GameRun.StartReturning(playerId);
+		Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && Tappable("WinAtari_GoodsShop")));
+		// the attendant greets in its balloon once the town's event starts; a tap on the balloon reads it to the end
+		MessageWindow mw = null;
+		Assert.True(GameRun.Until(() => {
+			mw = Get<MessageWindow>(AvatarController.myAttendant.GetComponent<BuBuTips>(), "mw_");
+			return mw && mw.isDisp && !mw.isEnd;
+		}));
+		Assert.True(GameRun.Until(() => {
+			if (!mw.isDisp || mw.isEnd) return true;
+			Tap("Win" + DlgName(mw.dialogWindow));
+			return false;
+		}, 60));
+		return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
+	}
+
+	// Taps the object once it is active with an enabled collider.
+	public static void Tap(string name)
+	{
+		Assert.True(GameRun.Until(() => Tappable(name)), name);
+		GameRun.Run("tap " + name);
+	}
+
+	// Active with an enabled collider, and for a UI control shown with input on.
+	static bool Tappable(string name)
+	{
+		UICtrl u = UIMng.GetInstance() == null ? null : UIMng.GetInstance().SearchControlByName(name);
+		if (u != null && !(u.IsDisp() && u.IsInput())) return false;
+		UnityEngine.GameObject g = UnityEngine.GameObject.Find(name);
+		UnityEngine.Collider c = g == null ? null : g.GetComponent<UnityEngine.Collider>();
+		return c != null && c.enabled;
+	}
+
+	static UnityEngine.Vector2 MyAvatarPos() { return UnityEngine.GameObject.FindGameObjectWithTag("MyAvatar").transform.localPosition; }
+
+	// The home tab bar's buttons (tap points: five equal tabs along the bottom of the 640x1136 screen).
+	static string TabTap(HomeTab.BTN_ID id) { return "tap " + (64 + 128 * (int)id) + " 1081"; }
+
+	[Fact]
+	public void HomeTabsSwitchScenesAndTheTownKeepsItsState()
+	{
+		TownSeqObj t = StartInTown("1000000000000601");
+		UnityEngine.GameObject bg = UnityEngine.GameObject.Find("ScrollBg_");
+		UnityEngine.Vector2 pos = MyAvatarPos();
+		GameRun.Run(TabTap(HomeTab.BTN_ID.TIMELINE));
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.TIMELINE && !Tappable("WinAtari_GoodsShop")));
+		GameRun.Run(TabTap(HomeTab.BTN_ID.ADVENTURE));
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.ADVENTURE && Tappable("WinAtari_GoodsShop")));
+		Assert.True(t.IsInTown());
+		Assert.Same(bg, UnityEngine.GameObject.Find("ScrollBg_"));
+		Assert.Equal(pos, MyAvatarPos());
+	}
+
+	// A world point as the screen point a script taps (y from the top).
+	static string At(float x, float y)
+	{
+		UnityEngine.Vector3 p = GameConst.worldCamera.WorldToScreenPoint(new UnityEngine.Vector3(x, y, 0));
+		return ((int)p.x) + " " + ((int)(UnityEngine.Screen.height - p.y));
+	}
+
+	// Holds a finger on the ground at a world point until the condition holds.
+	static bool HoldAt(float x, float y, System.Func<bool> until)
+	{
+		UnityEngine.Vector3 p = GameConst.worldCamera.WorldToScreenPoint(new UnityEngine.Vector3(x, y, 0));
+		UnityEngine.EngineHost.PointerDown(p.x, p.y);
+		bool ok = GameRun.Until(until, 600);
+		UnityEngine.EngineHost.PointerUp(p.x, p.y);
+		GameRun.Run("wait 1");
+		return ok;
+	}
+
+	[Fact]
+	public void HoldingTheGroundWalksTheAvatarAroundABuilding()
+	{
+		StartInTown("1000000000000602");
+		// the Church's square (64x64 at (0,115)) stands between the avatar at (0,0) and the goal (0,158); the path's
+		// 16-unit steps may cut a corner, not the middle
+		bool crossed = false;
+		Assert.True(HoldAt(0, 158, () => {
+			UnityEngine.Vector2 p = MyAvatarPos();
+			crossed |= UnityEngine.Mathf.Abs(p.x) < 16 && UnityEngine.Mathf.Abs(p.y - 115) < 32;
+			return (p - new UnityEngine.Vector2(0, 158)).magnitude < 16;
+		}));
+		Assert.False(crossed);
+	}
+
+	// A private field the screen shows but the class does not give out.
+	static T Get<T>(object o, string field)
+	{
+		return (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+	}
+
+	// A dialog's name; its window is "Win" + the name, its n-th choice button "Btn" + the name + "_" + n.
+	static string DlgName(DialogWindow d)
+	{
+		return Get<string>(d, "name_");
+	}
+
+	static string DlgButton(DialogWindow d, int n) { return "Btn" + DlgName(d) + "_" + n; }
+
+	[Fact]
+	public void TappingAShopSpotAndEnteringOpensThatShop()
+	{
+		TownSeqObj t = StartInTown("1000000000000603");
+		Tap("WinAtari_GoodsShop");
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && Tappable(DlgButton(d, 0))));
+		Tap(DlgButton(d, 0));
+		Assert.True(GameRun.Until(() => t.IsInShop()));
+		Assert.Equal("GoodsShop", EventFlag.Get<string>("EnterSpotType"));
+	}
+
+	// Taps another player's avatar where it walks now (until its touch box is built) and waits for the player dialog.
+	static DialogWindow TapPlayer(TownSeqObj t, string playerId)
+	{
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => {
+			UnityEngine.Vector3 p = AvatarController.FindWithPlayerID(playerId).transform.localPosition;
+			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
+			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player;
+		}, 200));
+		Assert.True(GameRun.Until(() => Tappable(DlgButton(d, 1))));
+		return d;
+	}
+
+	[Fact]
+	public void TappingAnotherPlayerAddsThemToTheSavedPartyAndRemovesThem()
+	{
+		const string mira = "2000000000000001";	// town.json's player in the first town
+		TownSeqObj t = StartInTown("1000000000000604");
+		Assert.True(GameRun.Until(() => AvatarController.FindWithPlayerID(mira) != null));
+		Tap(DlgButton(TapPlayer(t, mira), 1));
+		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().PartyPlayers.ContainsPlayer(mira)));
+		Assert.True(((System.Collections.IDictionary)GameSave.GetReplica("partyList")).Contains(mira));
+		Tap(DlgButton(TapPlayer(t, mira), 1));
+		Assert.True(GameRun.Until(() => !PlayerMng.GetInstance().PartyPlayers.ContainsPlayer(mira)));
+		Assert.False(((System.Collections.IDictionary)GameSave.GetReplica("partyList")).Contains(mira));
+		Tap(DlgButton(TapPlayer(t, mira), 0));
+		Assert.True(GameRun.Until(() => t.GetTownSubScene().IsSnapshotViewing()));
+	}
+
+	// Taps a shown dialog's n-th choice.
+	static void Choose(DialogWindow d, int n)
+	{
+		Tap(DlgButton(d, n));
+	}
+
+	// The floor list's n-th row (under its title row), as the 640x1136 screen lays it out.
+	static string FloorRow(int n) { return "tap 320 " + (353 + 121 * n); }
+
+	// From the town to the floor list of the first town's first dungeon (its three floors reached, town.json).
+	static DialogWindow OpenFloorList(TownSeqObj t)
+	{
+		Tap("WinAtari_dungeon_Nappar_SeasideGrotto");
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => t.GetTownSubScene().IsFloorListFloorSelectViewing()));
+		GameRun.Run("wait 30");
+		return d;
+	}
+
+	[Fact]
+	public void AnAutoRunShortOfStaminaBuysJustEnoughWithGoldAndKeepsGoingInTown()
+	{
+		TownSeqObj t = StartInTown("1000000000000605");
+		DialogWindow d = OpenFloorList(t);
+		GameRun.Run(FloorRow(2));	// floor 3, auto-piloted: 3 floors x 10 minutes = 30 stamina, 20 at hand (town.json)
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.ManyChoices && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);	// just enough: 10 stamina, one step of 10 gold
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded && t.IsInTown() && t.GetTownScene().GetOpeMode() == TownScene.OpeMode.Attendant, 3000));
+		Assert.True(DungeonMng.GetInstance().IsAuto());
+		Assert.Equal(490, InventoryData.Inventory.Gold);
+		Assert.Equal("dungeon_Nappar_SeasideGrotto", DungeonMng.GetInstance().GetDungeonID());
+	}
+
+	[Fact]
+	public void AManualRunWithTheAutoPilotReleasedGoesToBattle()
+	{
+		TownSeqObj t = StartInTown("1000000000000606");
+		DialogWindow d = OpenFloorList(t);
+		GameRun.Run(FloorRow(0));
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 1))));
+		Choose(d, 1);	// not auto: the auto-pilot list, whose first row releases it
+		Assert.True(GameRun.Until(() => t.GetTownSubScene().IsFloorListFloorSelectViewing() && !t.GetTownScene().IsDialogSelecting()));
+		GameRun.Run("wait 30", FloorRow(0));
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
+		Assert.False(DungeonMng.GetInstance().IsAuto());
+	}
+
+	[Fact]
+	public void LeavingForTheWorldMapAndPickingATownStartsTheTravel()
+	{
+		TownSeqObj t = StartInTown("1000000000000607");
+		Tap("WinNMap");
+		Assert.True(GameRun.Until(() => t.IsInWorldMap() && Tappable("WinAtari_town_Canah")));
+		GameRun.Run("wait 60");
+		Tap("WinAtari_town_Canah");
+		DialogWindow d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().IsAuto(), 3000));
+		Assert.Equal("travel_Nappar_Canah", DungeonMng.GetInstance().GetDungeonID());
+		Assert.True(t.IsInWorldMap());
+	}
+
+	[Fact]
+	public void TheDailyCheckInShowsANoticeAndReturnsToTheTitle()
+	{
+		TownSeqObj t = StartInTown("1000000000000800");	// an ID that checks in right at the UTC day's start
+		// the server's clock three seconds before the next UTC day; the player brings the program back to the front
+		System.DateTime now = System.DateTime.UtcNow;
+		Newtonsoft.Json.Linq.JObject server = (Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetField("S", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		server["world"]["clockDays"] = (now.Date.AddDays(1) - now).TotalDays - 3.0 / 86400;
+		UnityEngine.EngineHost.Focus(true);
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.OK && Tappable(DlgButton(d, 0)), 3000));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TitleSeqObj));
+		server["world"]["clockDays"] = 0;
+	}
+
+	// ---- rules the jobs rest on
+
+	[Fact]
+	public void PathPointsLeftOfTheCentreKeepTheirCoordinates()
+	{
+		StartInTown("1000000000000609");
+		TownPathMng path = TownPathMng.CreateInstance();
+		Assert.True(path.FindPath(-100, -100, -150, -132));
+		int x, y;
+		Assert.True(path.GetPathCoord(0, out x, out y));
+		Assert.Equal(-100, x);
+		Assert.Equal(-100, y);	// a negative x packed with y must not take one off y
+		Assert.True(path.GetPathCoord(path.GetPathLength() - 1, out x, out y));
+		Assert.InRange(x, -165, -135);
+		Assert.InRange(y, -147, -117);
+	}
+
+	[Fact]
+	public void AFullStaminaRecoveryFillsToTheMaximumAtTheDiscountedPrice()
+	{
+		TownSeqObj t = StartInTown("1000000000000610");
+		DialogWindow d = OpenFloorList(t);
+		GameRun.Run(FloorRow(2));
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.ManyChoices && Tappable(DlgButton(d, 1))));
+		Choose(d, 1);	// full: 20 to 100 is 8 steps of 10 gold, less 20 percent (town.json)
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded, 3000));
+		Assert.Equal(436, InventoryData.Inventory.Gold);
+		Assert.Equal(70, StaminaData.GetCurrentStamina());	// 100 less the run's 30
+	}
+}
