@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Pelrania;
@@ -40,6 +42,13 @@ public class AvatarTests
 		GameRun.Run("tap " + p.x + " " + (UnityEngine.Screen.height - p.y));
 	}
 
+	// A misc menu's button once laid out: a sub-menu just opened reports input on empty colliders until its first layout.
+	static void TapMenu(string name)
+	{
+		Assert.True(GameRun.Until(() => { UnityEngine.GameObject g = UnityEngine.GameObject.Find(name); return g != null && g.GetComponent<UnityEngine.Collider>().bounds.size.x > 0; }), name);
+		TownTests.Tap(name);
+	}
+
 	// Answers the open dialog with its first button (OK / Yes).
 	static void AnswerDialog(DialogWindow w)
 	{
@@ -65,16 +74,15 @@ public class AvatarTests
 		Assert.True(GameRun.Until(next));
 	}
 
-	// A returning player (optionally owning an accessory) in the town opens the editor as the misc menu does.
-	static AvatarEditSeqObj EditFromTown(string id, AvatarEditSeqObj.JUMP_MODE mode, string ownedAccessory = null)
+	// A returning player (optionally owning an accessory) in the town opens the editor from the misc tab's button.
+	static AvatarEditSeqObj EditFromTown(string id, string button, string ownedAccessory = null)
 	{
 		GameRun.Start();
 		JObject p = (JObject)typeof(GameServer).GetMethod("NewPlayer", Any).Invoke(null, new object[] { id, "Bob", "Warrior", "Male" });
 		if (ownedAccessory != null) p["inv"]["accessoriesMap"][ownedAccessory] = 1;
-		GameRun.StartReturning(id);
-		Tap("WinTMSta");
-		Assert.True(GameRun.Until(() => Seq is TownSeqObj && PlayerMng.GetInstance().MyPlayer != null));
-		SequenceMng.GetInstance().JumpSequence(Seq, SEQID.AVATAR_EDIT, (int)mode);
+		TownTests.StartInTown(id);
+		GameRun.Run("tap 576 1081");	// the misc tab
+		TapMenu(button);
 		return Editor(AvatarEditSeqObj.MODE.EDIT);
 	}
 
@@ -133,12 +141,12 @@ public class AvatarTests
 	[Fact]
 	public void ReEditingFromTheTownSendsTheNewFace()
 	{
-		AvatarEditSeqObj s = EditFromTown("1000000000000501", AvatarEditSeqObj.JUMP_MODE.REEDIT);
+		AvatarEditSeqObj s = EditFromTown("1000000000000501", "WinMMAvatarReedit");
 		Tap("BtnMHai");
 		TapSprite("BtnFC05");
 		Assert.True(GameRun.Until(() => Working(s).FaceData.HairColor == 5));
 		Assert.NotEqual(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
-		Confirm(s, () => Seq is TownSeqObj);
+		Confirm(s, () => Seq is TownSeqObj && ((TownSeqObj)Seq).IsInTown());
 
 		Assert.Equal(5, (int)Server["players"]["1000000000000501"]["avatarParts"]["hairColor"]);
 		Assert.Equal(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
@@ -147,19 +155,43 @@ public class AvatarTests
 	[Fact]
 	public void AccessorySettingWearsAnOwnedAccessory()
 	{
-		AvatarEditSeqObj s = EditFromTown("1000000000000502", AvatarEditSeqObj.JUMP_MODE.EQUIP_ACCESSORY, "accessory_Cape");
+		AvatarEditSeqObj s = EditFromTown("1000000000000502", "WinMMAccessorySet", "accessory_Cape");
 		Tap("BtnAMEyb");	// back
 		TapSprite("BtnACS00");
 		Assert.True(GameRun.Until(() => Working(s).GetAccessory(PlayerAccessorySlot.Back) == "accessory_Cape"));
 		Tap("BtnAMBD");		// body equipment hidden
 		Assert.True(GameRun.Until(() => !Working(s).BodyEquipDisp));
-		Confirm(s, () => Seq is TownSeqObj);
+		Confirm(s, () => Seq is TownSeqObj && ((TownSeqObj)Seq).IsInTown());
 
 		JObject p = (JObject)Server["players"]["1000000000000502"];
 		Assert.Equal("accessory_Cape", (string)p["accessories"]["Back"]);
 		Assert.False((bool)p["isBodyEquipDisp"]);
 		Assert.Equal("accessory_Cape", PlayerMng.GetInstance().MyPlayer.GetAccessory(PlayerAccessorySlot.Back));
 		Assert.False(PlayerMng.GetInstance().MyPlayer.BodyEquipDisp);
+	}
+
+	[Fact]
+	public void TheMiscMenusLinksOpenTheirPages()
+	{
+		TownTests.StartInTown("1000000000000503");
+		GameRun.Run("tap 576 1081");	// the misc tab
+		System.IO.TextWriter o = Console.Out;
+		System.IO.StringWriter w = new System.IO.StringWriter();
+		Console.SetOut(System.IO.TextWriter.Synchronized(w));
+		try {
+			foreach (string b in new[] { "WinMMPlayingGuide", "WinMMOfficialPage", "WinMMPolicy", "WinMMUserPolicy", "WinMMPrivacyPolicy", "WinMMFund", "WinMMTrading" }) {
+				int n = Regex.Matches(w.ToString(), "OpenURL").Count;
+				if (b == "WinMMPolicy") {	// on the top menu: no accessory setting for a player who owns none, re-edit offered
+					Assert.False(UIMng.GetInstance().SearchControlByName("WinMMAccessorySet").IsInput());
+					Assert.True(UIMng.GetInstance().SearchControlByName("WinMMAvatarReedit").IsInput());
+				}
+				TapMenu(b);
+				if (b != "WinMMPolicy") Assert.True(GameRun.Until(() => Regex.Matches(w.ToString(), "OpenURL").Count > n), b);	// Policy opens the sub-menu
+			}
+		}
+		finally { Console.SetOut(o); }
+		Assert.Equal(new[] { GameConst.PLAYING_GUIDE_URL, GameConst.OFFICIAL_PAGE_URL, GameConst.USER_POLICY_URL, GameConst.PRIVACY_POLICY_URL, GameConst.FUND_URL, GameConst.TRADING_URL },
+			Regex.Matches(w.ToString(), "OpenURL: (.*)").Cast<Match>().Select(m => m.Groups[1].Value.Trim()));
 	}
 
 	[Fact]
