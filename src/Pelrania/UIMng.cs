@@ -80,7 +80,7 @@ public class UIMng
 	public void AddEmptyButton(UIEmptyButtonBuildInfo buildInfo)   { ctrls_.Add(new UIEmptyButtonCtrl(buildInfo)); }
 	public void AddMessage(UIMessageBuildInfo buildInfo)           { ctrls_.Add(new UIMessageCtrl(buildInfo)); }
 
-	public void AddSpriteList(IEnumerable<UISpriteBuildInfo> list)             { foreach (var b in list) AddSprite(b); }
+	public void AddSpriteList(IEnumerable<UISpriteBuildInfo> list)             { foreach (var b in list) if (b != null) AddSprite(b); }	// a list may hold unused (null) slots
 	public void AddSpriteButtonList(IEnumerable<UISpriteButtonBuildInfo> list) { foreach (var b in list) AddSpriteButton(b); }
 	public void AddWindowButtonList(IEnumerable<UIWindowButtonBuildInfo> list) { foreach (var b in list) AddWindowButton(b); }
 	public void AddMessageList(IEnumerable<UIMessageBuildInfo> list)           { foreach (var b in list) AddMessage(b); }
@@ -95,7 +95,7 @@ public class UIMng
 	{
 		foreach (UIBuildInfo b in list)
 		{
-			DeleteControl(SearchControlByName(b.name_));
+			if (b != null) DeleteControl(SearchControlByName(b.name_));
 		}
 	}
 

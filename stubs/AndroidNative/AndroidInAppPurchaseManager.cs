@@ -4,27 +4,27 @@ using System.Collections.Generic;
 
 public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseManager>
 {
-	// The store's catalogue (empty unless a test fills it) and whether a purchase goes through (false unless a test sets it).
-	public static List<GoogleProductTemplate> StoreProducts = new List<GoogleProductTemplate>();
-	public static bool PurchasesSucceed;
+	// Whether a purchase goes through: unpaid unless a test sets AndroidInAppPurchaseManager.instance.Paid = true (for that run).
+	public bool Paid;
 
 	public AndroidInventory inventory = new AndroidInventory();
 	readonly List<string> skus_ = new List<string>();
 
-	public void addProduct(string sku) { skus_.Add(sku); }
+	public void addProduct(string sku) { if (!skus_.Contains(sku)) skus_.Add(sku); }
 	public void loadStore() { Answer("on_billing_setup_finished", new BillingResult(BillingResult.OK, "Setup successful.")); }
 
 	public void retrieveProducDetails()
 	{
 		Answer(() => {
-			inventory.products = StoreProducts.FindAll(p => skus_.Contains(p.SKU));
+			// the store lists each product the game added; it holds no names or prices of its own, so it names them by SKU
+			inventory.products = skus_.ConvertAll(s => new GoogleProductTemplate { SKU = s, description = s, price = "-", priceAmountMicros = "0" });
 			dispatch("on_retrieve_produc_finished", new BillingResult(BillingResult.OK, "Inventory refresh done."));
 		});
 	}
 
 	public void purchase(string sku)
 	{
-		if (!PurchasesSucceed) {
+		if (!Paid) {
 			Answer("on_product_purchased", new BillingResult(BillingResult.BILLING_UNAVAILABLE, "Billing service unavailable"));
 			return;
 		}

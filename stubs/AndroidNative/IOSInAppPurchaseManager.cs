@@ -4,21 +4,21 @@ using System.Collections.Generic;
 
 public class IOSInAppPurchaseManager : SA_Singleton<IOSInAppPurchaseManager>
 {
-	// The store's catalogue (empty unless a test fills it) and whether a purchase goes through (false unless a test sets it).
-	public static List<IOSProductTemplate> StoreProducts = new List<IOSProductTemplate>();
-	public static bool PurchasesSucceed;
+	// Whether a purchase goes through: unpaid unless a test sets IOSInAppPurchaseManager.instance.Paid = true (for that run).
+	public bool Paid;
 
 	public List<IOSProductTemplate> products = new List<IOSProductTemplate>();
 	readonly List<string> ids_ = new List<string>();
 
-	public void addProductId(string id) { ids_.Add(id); }
+	public void addProductId(string id) { if (!ids_.Contains(id)) ids_.Add(id); }
 	public void removeProductId(string id) { ids_.Remove(id); products.RemoveAll(p => p.id == id); }
 	public IOSProductTemplate GetProductById(string id) { return products.Find(p => p.id == id); }
 
 	public void loadStore()
 	{
 		Answer(() => {
-			products = StoreProducts.FindAll(p => ids_.Contains(p.id));
+			// each product the game added, named by its id (the store holds no names or prices of its own)
+			products = ids_.ConvertAll(i => new IOSProductTemplate { id = i, title = i, price = "0" });
 			dispatch("store_kit_initialized");
 		});
 	}
@@ -26,7 +26,7 @@ public class IOSInAppPurchaseManager : SA_Singleton<IOSInAppPurchaseManager>
 	public void buyProduct(string id)
 	{
 		var r = new IOSStoreKitResponse { productIdentifier = id, state = InAppPurchaseState.Failed };
-		if (PurchasesSucceed) {
+		if (Paid) {
 			r.state = InAppPurchaseState.Purchased;
 			r.receipt = Guid.NewGuid().ToString("N");
 		} else {

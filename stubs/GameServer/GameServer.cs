@@ -3,7 +3,7 @@
 //   The client finds it through PELRANIA_SERVER_URL=http://127.0.0.1:<port>/ . The state file's "world" object may hold content the
 //   server returns as stored: towns{id:{shops,dungeons}}, townList, shops{id:{...}}, dungeons{id:instance}, travels{"src>dst":instance},
 //   mail{id:{...}}, presents{id:{gold,items}}, status{path:{status,error,times}}, shipMoveCosts, prizeList, battleCoinExchangeItems, rankingRewards, productList, products,
-//   battleLeagueDungeonID, continueFee (default 100), newPlayer (defaults merged into each new player),
+//   battleLeagueDungeonID, battlePoints, battlePointToNextRank, continueFee (default 100), newPlayer (defaults merged into each new player),
 //   checkconnection (merged into the ping's reply, e.g. {canLogin:false, reason:"error_ServerMaintenance"}), tokenSeconds (the token's
 //   lifetime, default a day), clockDays (added to gettime's time).
 using System;
@@ -159,7 +159,7 @@ public static class GameServer
 		foreach (var k in new[] { "id", "name", "job", "gender", "avatarParts", "eventFlags", "followingListMax", "presentFlags", "messages", "maxStamina",
 			"stamina", "staminaUseTime", "exchangeSlotMap", "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange",
 			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague", "highestFloors", "dungeonClears",
-			"currentQuests", "clearedQuests" })
+			"currentQuests", "clearedQuests", "battleTickets", "battleTicketsUseTime" })
 			if (p[k] != null) d[k] = p[k];
 		if (p["location"] != null) d["currentLocation"] = p["location"];
 		return d;
@@ -168,11 +168,18 @@ public static class GameServer
 	{
 		R["success"] = true;
 		R["playerData"] = PlayerData(p);
-		R["completedQuests"] = new JArray();
+		R["completedQuests"] = p["completedQuests"] ?? new JArray();	// quests done, their rewards unclaimed
 		if (p["location"] != null) R["town"] = Town((string)p["location"]);
 		R["townList"] = W("townList") ?? TownSeed()["townList"] ?? p["visited"];
 		R.Merge(TownSeed()["login"]);
+		R.Merge(ShopSeed("login"));	// shop.json: the bazaar's price multipliers and slot prices, the league's ticket count and refill time
 		R["continueFee"] = W("continueFee") ?? 100;
+	}
+	// The player's league standing; the points to each rank are world.battlePointToNextRank, else these
+	static void League(JObject p, string rankKey)
+	{
+		R[rankKey] = p["battleLeagueRank"] ?? "Commoner"; R["thisWeekBP"] = N(p["thisWeekBP"]); R["totalBP"] = N(p["totalBP"]);
+		R["battlePointToNextRank"] = W("battlePointToNextRank") ?? JObject.Parse(@"{""Hope"":100,""Winner"":300,""Noble"":600,""Baron"":1000,""Lord"":1500,""Royal"":2100,""King"":2800,""Tycoon"":3600,""Emperor"":4500}");
 	}
 	static void Stamina(JObject p, int add)
 	{
@@ -311,12 +318,12 @@ public static class GameServer
 	static JObject seed_;
 	static Dictionary<string, JToken> items_;
 	static string Here([System.Runtime.CompilerServices.CallerFilePath] string f = "") { return Path.GetDirectoryName(f); }
-	// social.json (beside this file): other players (merged over new ones at start), the product list
+	// social.json (beside this file): other players (merged over new ones at start), the follow slot price, the product list
 	static JObject socialSeed_;
 	static JToken SocialSeed(string k)
 	{
 		var f = Path.Combine(Here(), "social.json");
-		return (socialSeed_ ?? (socialSeed_ = File.Exists(f) ? JObject.Parse(File.ReadAllText(f)) : new JObject()))[k];
+		return (socialSeed_ ?? (socialSeed_ = File.Exists(f) ? JObject.Load(new JsonTextReader(new StringReader(File.ReadAllText(f))) { DateParseHandling = DateParseHandling.None }) : new JObject()))[k];
 	}
 	static JObject Without(JObject o, string k) { var c = (JObject)o.DeepClone(); c.Remove(k); return c; }
 	static JToken ShopSeed(string k)
@@ -339,7 +346,7 @@ public static class GameServer
 		{
 			items_ = new Dictionary<string, JToken>();
 			var d = Path.Combine(Here(), "../../src/Resources/bundles");
-			if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*ItemData.json", SearchOption.AllDirectories))
+			if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*Data.json", SearchOption.AllDirectories))
 				foreach (var r in JArray.Parse(File.ReadAllText(f))) items_[(string)r["_ID"]] = r;
 		}
 		JToken t;
@@ -387,7 +394,7 @@ public static class GameServer
 		["player/facebooklogout"] = me => me.Remove("facebookID"),
 		["player/checkin"] = me => R["completedQuests"] = new JArray(),
 		["player/claimstaminaexp"] = me => Stamina(me, 0),
-		["player/claiminvitedbattlepoint"] = me => { },
+		["player/claiminvitedbattlepoint"] = me => League(me, "battleLeagueRank"),
 		["player/getplayerdata"] = me => R["playerData"] = PlayerData(me),
 		["player/getfbfrienddata"] = me => { },
 		// avatars, snapshots, flags
@@ -436,7 +443,7 @@ public static class GameServer
 		["player/addfollowslots"] = me =>
 		{
 			me["followingListMax"] = N(me["followingListMax"]) + I("numslots");
-			R["size"] = me["followingListMax"]; R["gold"] = me["inv"]["gold"];
+			R["size"] = me["followingListMax"]; Pay(me, -I("numslots") * N(SocialSeed("followSlotPrice")));	// social.json's price a slot
 		},
 		["player/sendstamp"] = me =>
 		{
@@ -502,14 +509,24 @@ public static class GameServer
 			{
 				var e = me["inv"]["equipment"][P(k)];
 				if (e == null) continue;
-				if (!res["equipment"].Any()) { ((JArray)res["equipment"]).Add(e); res["resultID"] = e["id"]; }
+				((JArray)res["equipment"]).Add(e); res["resultID"] = res["equipment"][0]["id"];
 				((JObject)me["inv"]["equipment"]).Remove(P(k));
 			}
-			// the fee as the client reckons it (strengthen 10%, downgrade half); made items use up their recipe; done after shop.json's craftMinutes
+			// the fee as the client reckons it (strengthen 10%, downgrade half); made items use up their recipe, a strengthened piece its
+			// level-up recipe and rises a level a time; a fusion's result (the list's last) is the first piece anew; done after shop.json's craftMinutes
 			string t = P("type").Trim('"'), id = (string)res["resultID"];
 			int q = (int)res["quantity"];
+			var eqs = (JArray)res["equipment"];
 			if (t == "Alchemy" || t == "Synthesis") foreach (var x in Item(id)["_Recipe"] ?? new JArray()) RemoveItem(me, (string)x, q);
-			Pay(me, -Math.Max(1, (int)Math.Ceiling((float)(Price(id) * q * (t == "Strengthen" ? 0.1f : t == "Downgrade" ? 0.5f : 1f)))));
+			if (t == "Strengthen" && eqs.Any()) { foreach (var x in Item(id)["_LevelUpRecipe"] ?? new JArray()) RemoveItem(me, (string)x, q); eqs[0]["level"] = N(eqs[0]["level"]) + q; }
+			int fee = Math.Max(1, (int)Math.Ceiling((float)(Price(id) * q * (t == "Strengthen" ? 0.1f : t == "Downgrade" ? 0.5f : 1f))));
+			if (t == "Fusion" && eqs.Count == 2)	// both prices, and the stone of their summed rarity
+			{
+				fee = eqs.Sum(e => Price((string)e["id"]));
+				RemoveItem(me, "ingredient_PhilosStone_" + eqs.Sum(e => N(Item((string)e["id"])["_Rarity"])), 1);
+				var f = eqs[0].DeepClone(); f["key"] = Key(me, "e"); eqs.Add(f);
+			}
+			Pay(me, -fee);
 			res["endTime"] = Now(N(ShopSeed("craftMinutes")) / 1440.0);
 			me["inv"]["synthesisResults"][P("slotid")] = res;
 			R["result"] = res;
@@ -518,7 +535,7 @@ public static class GameServer
 		{
 			var res = me["inv"]["synthesisResults"][P("slotid")] as JObject;
 			if (res == null) return;
-			if (res["equipment"].Any()) foreach (var e in res["equipment"]) me["inv"]["equipment"][(string)e["key"]] = e;
+			if (res["equipment"].Any()) me["inv"]["equipment"][(string)res["equipment"].Last()["key"]] = res["equipment"].Last();
 			else AddItem(me, (string)res["resultID"], N(res["quantity"]));
 			((JObject)me["inv"]["synthesisResults"]).Remove(P("slotid"));
 			R["completedQuests"] = new JArray();
@@ -530,7 +547,26 @@ public static class GameServer
 			if (res != null) { res["endTime"] = Now(); R["result"] = res; }
 			Pay(me, -I("numhours") * N(ShopSeed("hurryPrice")));
 		},
-		["player/claimquestreward"] = me => { R["gold"] = me["inv"]["gold"]; R["completedQuests"] = new JArray(); },
+		["player/claimquestreward"] = me =>
+		{
+			// a completed quest's reward (master data); its chain's next quest takes its place among the current ones
+			string q = P("questid"), c = P("questchainid");
+			var done = me["completedQuests"] as JArray ?? new JArray();
+			R["gold"] = me["inv"]["gold"]; R["completedQuests"] = done;
+			var d = done.FirstOrDefault(x => (string)x == q);
+			if (d == null) return;
+			d.Remove();
+			var qd = Item(q); var chain = (Item(c)["_Quests"] ?? new JArray()).Select(x => (string)x).ToList();
+			if (qd["_RewardItem"] != null) { AddItem(me, (string)qd["_RewardItem"], N(qd["_RewardQuantity"])); R["item"] = qd["_RewardItem"]; R["quantity"] = N(qd["_RewardQuantity"]); }
+			var cur = (me["currentQuests"] as JObject)?.Properties().FirstOrDefault(x => (string)x.Value == q);
+			string next = chain.SkipWhile(x => x != q).Skip(1).FirstOrDefault(), key = cur?.Name ?? c;
+			if (cur != null) cur.Remove();
+			if (!(me["currentQuests"] is JObject)) me["currentQuests"] = new JObject();
+			if (next != null) { me["currentQuests"][key] = next; R["nextQuest"] = next; }
+			if (!(me["clearedQuests"] is JObject)) me["clearedQuests"] = new JObject();
+			if (!(me["clearedQuests"][key] is JArray)) me["clearedQuests"][key] = new JArray();
+			((JArray)me["clearedQuests"][key]).Add(q);
+		},
 		["player/buyhidingshopprize"] = me =>
 		{
 			// a key a chest opened
@@ -539,7 +575,7 @@ public static class GameServer
 		},
 		["world/claimpresent"] = me =>
 		{
-			var pr = W("presents")?[P("presentid")];
+			var pr = (W("presents") ?? TownSeed()["presents"])?[P("presentid")];
 			((JArray)me["presentFlags"]).Add(P("presentid"));
 			if (pr != null)
 			{
@@ -593,10 +629,10 @@ public static class GameServer
 		{
 			R["shop"] = Shop(P("shopid"));
 		},
-		["world/getshipmovecosts"] = me => R["shipMoveCosts"] = W("shipMoveCosts") ?? new JObject(),
+		["world/getshipmovecosts"] = me => R["shipMoveCosts"] = W("shipMoveCosts") ?? TownSeed()["shipMoveCosts"] ?? new JObject(),
 		["player/useshipmove"] = me =>
 		{
-			var cost = W("shipMoveCosts")?[P("toTownID")];
+			var cost = (W("shipMoveCosts") ?? TownSeed()["shipMoveCosts"])?[P("toTownID")];
 			if (cost != null && (cost.Type == JTokenType.Integer || cost.Type == JTokenType.Float)) me["inv"]["gold"] = N(me["inv"]["gold"]) - (int)cost;
 			R["gold"] = me["inv"]["gold"];
 		},
@@ -652,8 +688,21 @@ public static class GameServer
 			Stamina(me, 0);
 			me.Remove("currentDungeon"); me.Remove("dungeonProgress"); R["completedQuests"] = new JArray();
 		},
-		["player/exitbattleleague"] = me => { me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); R["completedQuests"] = new JArray(); },
-		["player/updatebattlepoint"] = me => { },
+		["player/exitbattleleague"] = me =>
+		{
+			// the battle points are the client's own reckoning, from its saved progress (each battle's answer to updatebattlepoint)
+			JObject pr = null;
+			try { pr = JObject.Parse((string)me["battleLeagueProgress"] ?? "{}"); } catch (JsonException) { }
+			int bp = (pr?["acquisition"]?["battlePoints"] as JArray ?? new JArray()).Sum(x => N(x["winPoint"]) + N(x["victoryPoint"]) + N(x["turnPoint"]) + N(x["orbPoint"]));
+			me["thisWeekBP"] = N(me["thisWeekBP"]) + bp; me["totalBP"] = N(me["totalBP"]) + bp;
+			me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); R["completedQuests"] = new JArray(); League(me, "rank");
+		},
+		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set
+		["player/updatebattlepoint"] = me =>
+		{
+			((JArray)(me["battleLeagueResults"] ?? (me["battleLeagueResults"] = new JArray()))).Add(new JObject { ["orb"] = I("orb"), ["turn"] = I("turn"), ["isWin"] = P("isWin") });
+			if (W("battlePoints") is JObject) R.Merge(W("battlePoints"));
+		},
 		["player/getbattleleaguedata"] = me => { },
 		["world/getbattleleagueranking"] = me =>
 		{
@@ -664,17 +713,18 @@ public static class GameServer
 			R["battleLeagueRanking"] = o;
 			R["battleLeagueLastWeekRanking"] = o.DeepClone();
 		},
-		["world/getrankingrewards"] = me => R["rankingRewards"] = W("rankingRewards") ?? new JArray(),
+		["world/getrankingrewards"] = me => R["rankingRewards"] = W("rankingRewards") ?? ShopSeed("rankingRewards") ?? new JArray(),
 		["world/matchingforbattleleague"] = me =>
 		{
 			// the opponents are the requester's stored party (or the requester): one floor, one battle
 			var ids = (me["party"] as JObject)?.Properties().Select(x => x.Name).ToList() ?? new List<string>();
 			if (ids.Count == 0) ids.Add((string)me["id"]);
 			var foes = new JArray(ids.Select(Find).Where(x => x != null).Select(x => new JObject { ["id"] = x["id"], ["snapshotKey"] = x["snapshotKey"] }));
-			var d = Dungeon(me, (string)W("battleLeagueDungeonID") ?? "battleleague", null, "currentBattleLeague");
+			var d = Dungeon(me, (string)W("battleLeagueDungeonID") ?? "dungeon_BattleLeague", null, "currentBattleLeague");
 			d.Remove("battles");
 			d["floorList"] = new JArray { new JArray { foes } };
 			me["participateBattleLeague"] = N(me["participateBattleLeague"]) + 1;
+			me["battleTickets"] = Math.Max(0, I("battleTicketsNum") - 1); me["battleTicketsUseTime"] = Now();	// an entry takes a ticket
 			R["dungeon"] = d;
 			R["participateBattleLeague"] = me["participateBattleLeague"];
 			R["event"] = Ev(me, "GoToBattleLeague");
@@ -733,13 +783,24 @@ public static class GameServer
 		},
 		["player/addexchangeslots"] = me =>
 		{
+			// each new slot n costs the first price tier (shop.json's login.exchangeSlotPrices) whose key is n or more, else the last
 			var m = me["exchangeSlotMap"];
+			var tiers = ((ShopSeed("login")?["exchangeSlotPrices"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()).OrderBy(x => int.Parse(x.Name)).ToList();
+			for (int n = N(m[P("town")]) + 1; n <= N(m[P("town")]) + I("numslots") && tiers.Any(); n++)
+				me["inv"]["gold"] = N(me["inv"]["gold"]) - (int)(tiers.FirstOrDefault(x => n <= int.Parse(x.Name)) ?? tiers.Last()).Value;
 			m[P("town")] = N(m[P("town")]) + I("numslots");
 			R["slots"] = m[P("town")]; R["gold"] = me["inv"]["gold"];
 		},
-		// billing (nothing is credited: billing answers unpaid), push, data, debug
+		// billing (the store stand-in answers unpaid, so nothing reaches consumepurchase unless a test makes it pay), push, data, debug
 		["billing/getproductlist"] = me => { R["productList"] = W("productList") ?? SocialSeed("productList") ?? new JArray(); if ((W("products") ?? SocialSeed("products")) != null) R["products"] = W("products") ?? SocialSeed("products"); },
-		["billing/android/consumepurchase"] = me => Totals(me),
+		["billing/android/consumepurchase"] = me =>	// a paid purchase (a test's call makes the store pay) credits its product's value once per token
+		{
+			var b = JO("purchase"); var t = me["purchaseTokens"] as JArray ?? (JArray)(me["purchaseTokens"] = new JArray());
+			if (t.Any(x => (string)x == (string)b["purchaseToken"])) { R["status"] = 400; R["error"] = new JObject { ["msgID"] = "error_PurchaseTokenAlreadyRegistered" }; return; }
+			var pr = (W("products") ?? SocialSeed("products"))?[(string)b["productId"] ?? ""];
+			if (pr != null) { t.Add(b["purchaseToken"]); var k = (string)pr["type"] == "Keys" ? "chestKey" : "gold"; me["inv"][k] = N(me["inv"][k]) + N(pr["value"]); }
+			Totals(me);
+		},
 		["billing/android/processpurchase"] = me => Totals(me),
 		["notifications/android/registerpush"] = me => { },
 		["notifications/android/unregisterpush"] = me => { },

@@ -3,6 +3,9 @@
 //                        [--frames N] [--lang en|ja (the system's)] [--fast (no 60 fps pacing)]
 // Script, one command a line ('#' starts a comment; points are screen pixels, y from the top):
 //   wait N | tap X Y | tap NAME | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
+//   townsman NAME: stands for a townsman of the scene, Townsman_NAME in each town's event scene (no script: its commands are Unity data, not written)
+//   send OBJECT MESSAGE [ARG]: stands for a townsman's Send command (the active OBJECT gets the message, as Townsman.ProcCommand sends it)
+//   marker NAME X Y: stands for a position marker of the scene (not written), an empty object NAME at world X Y that the story scenes walk to
 // The game's types are looked up by name in the Game assembly, so the Player builds while parts of the game do not.
 using System;
 using System.Collections;
@@ -146,6 +149,23 @@ public static class Player
 			break;
 		}
 		case "dump": Dump(); break;
+		case "townsman":
+			foreach (Transform town in GameObject.Find("EventManager").transform) {
+				if (town.Find("StartPosition") == null) continue;	// the towns' event scenes
+				GameObject g = new GameObject("Townsman_" + rest);
+				g.transform.parent = town;
+				g.transform.localPosition = new Vector3(100, 0, 0);
+				Add(g, "Townsman");
+			}
+			break;
+		case "marker": new GameObject(a[1]).transform.localPosition = new Vector3(n[1], n[2], 0); break;
+		case "send": {
+			GameObject g = GameObject.Find(a[1]);
+			if (g == null) Console.WriteLine("Player: send: no active object " + a[1]);
+			else g.SendMessage(a[2], a.Length > 3 ? a[3] : null);
+			Wait(1);
+			break;
+		}
 		case "quit": return false;
 		default: Console.WriteLine("Player: unknown command: " + line); break;
 		}
@@ -213,11 +233,37 @@ public static class Player
 			foreach (object m in l) {
 				GameObject go = Call(Call(m, "GetFont"), "GetGameObject") as GameObject;
 				string s = Call(m, "GetMessageString") as string;
+				if (string.IsNullOrEmpty(s)) s = Drawn(Call(m, "GetFont"));
 				if (go != null && !string.IsNullOrEmpty(s)) d[go] = s;
 			}
 		}
 		return d;
 	}
+
+	// Text a font drew glyph by glyph (no message string behind it): each glyph's cell read back through the font's cell table.
+	static string Drawn(object font)
+	{
+		if (font == null) return null;
+		object mb = Get(font, "meshBuf_"), ci = Get(mb, "charInfoes");
+		byte[] cells = (byte[])Get(Get(font, "pfcp_"), "bytes_");
+		if (ci == null || cells == null || !(bool)Get(mb, "isCharCached")) return null;
+		Dictionary<Vector2, char> code = new Dictionary<Vector2, char>();
+		for (int i = 0; i + 10 <= cells.Length; i += 10) code[new Vector2(BitConverter.ToUInt16(cells, i + 2), BitConverter.ToUInt16(cells, i + 4))] = (char)BitConverter.ToUInt16(cells, i);
+		StringBuilder sb = new StringBuilder();
+		Vector2 end = new Vector2(float.NaN, float.NaN);	// where the glyph before ended
+		for (int i = 0; i < (int)Get(mb, "charNum"); i++) {
+			object c = ((Array)ci).GetValue(i);
+			Vector2 at = (Vector2)Get(c, "dstPos");
+			char ch;
+			if (sb.Length > 0 && Mathf.Abs(at.y - end.y) > 1) sb.Append('\n');
+			else if (at.x > end.x + 1) sb.Append(' ');	// a space moves the pen without a glyph
+			end = new Vector2(at.x + ((Vector2)Get(c, "dstSize")).x, at.y);
+			if (code.TryGetValue((Vector2)Get(c, "srcPos"), out ch)) sb.Append(ch);
+		}
+		return sb.ToString();
+	}
+
+	static object Get(object o, string field) { return o == null ? null : o.GetType().GetField(field, All).GetValue(o); }
 
 	// The active objects as a tree: name, the collider's screen rectangle [x y w h] (y from the top), "text".
 	public static void Dump()

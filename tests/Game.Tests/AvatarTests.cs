@@ -42,13 +42,6 @@ public class AvatarTests
 		GameRun.Run("tap " + p.x + " " + (UnityEngine.Screen.height - p.y));
 	}
 
-	// A misc menu's button once laid out: a sub-menu just opened reports input on empty colliders until its first layout.
-	static void TapMenu(string name)
-	{
-		Assert.True(GameRun.Until(() => { UnityEngine.GameObject g = UnityEngine.GameObject.Find(name); return g != null && g.GetComponent<UnityEngine.Collider>().bounds.size.x > 0; }), name);
-		TownTests.Tap(name);
-	}
-
 	// Answers the open dialog with its first button (OK / Yes).
 	static void AnswerDialog(DialogWindow w)
 	{
@@ -82,7 +75,7 @@ public class AvatarTests
 		if (ownedAccessory != null) p["inv"]["accessoriesMap"][ownedAccessory] = 1;
 		TownTests.StartInTown(id);
 		GameRun.Run("tap 576 1081");	// the misc tab
-		TapMenu(button);
+		TownTests.Tap(button);
 		return Editor(AvatarEditSeqObj.MODE.EDIT);
 	}
 
@@ -185,7 +178,7 @@ public class AvatarTests
 					Assert.False(UIMng.GetInstance().SearchControlByName("WinMMAccessorySet").IsInput());
 					Assert.True(UIMng.GetInstance().SearchControlByName("WinMMAvatarReedit").IsInput());
 				}
-				TapMenu(b);
+				TownTests.Tap(b);
 				if (b != "WinMMPolicy") Assert.True(GameRun.Until(() => Regex.Matches(w.ToString(), "OpenURL").Count > n), b);	// Policy opens the sub-menu
 			}
 		}

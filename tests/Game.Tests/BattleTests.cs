@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Reflection;
 using Pelrania;
@@ -256,5 +258,178 @@ public class BattleTests
 		Assert.True(GameRun.Until(() => Battle() != null && Select()));
 		Assert.Equal(1, BattleMng.GetInstance().GetTurn());
 		Assert.Equal(hp, Foe(0).GetHp() + Foe(1).GetHp());
+	}
+
+	static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, F).GetValue(o); }
+	static int Step() { return Get<int>(Battle(), "terStep_"); }
+	static DialogWindow Dialog() { return Get<DialogWindow>(Battle(), "dlgWin_"); }
+	static DialogWindow Newest() { List<DialogWindow> l = Get<List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_"); return l[l.Count - 1]; }
+	static JObject Stored(string id) { return (JObject)((JObject)typeof(GameServer).GetField("S", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["players"][id]; }
+
+	// Answers the dialog with its n-th button once it has faded in and takes input.
+	static void Answer(DialogWindow d, int n)
+	{
+		string b = "Btn" + Get<string>(d, "name_") + "_" + n;
+		Func<UICtrl> c = () => UIMng.GetInstance().SearchControlByName(b);
+		Assert.True(GameRun.Until(() => !d.IsDialogEnd() && d.IsDialogFadeEnd() && c() != null && c().IsInput()));
+		GameRun.Run("tap " + b);
+		Assert.True(GameRun.Until(() => c() == null || !c().IsDecide()));
+	}
+
+	// Ends the turn with one side out (alive state and orb gone), so the battle ends whatever the dice.
+	static void Finish(bool win)
+	{
+		for (int i = 0; ; i++) {
+			IBattleActor a = win ? Foe(i) : BattleMng.GetInstance().GetAllyPartyActor(i);
+			if (a == null) break;
+			a.GetBattleStatus().ChangeAliveState(BattleAliveState.Vanish);
+			a.GetBattleStatus().ChangeOrbState(BattleOrbState.Vanish);
+		}
+		GameRun.Run("tap WinBMSkp", "wait 2");
+	}
+
+	// Wins each battle of the run up to the result; with an ingredient, each battle also leaves one.
+	static void WinRun(string ingredient = null)
+	{
+		while (!Battle().IsResult()) {
+			Assert.True(GameRun.Until(() => Select() || Battle().IsResult()));
+			if (Battle().IsResult()) break;
+			if (ingredient != null) BattleAcquisitionData.Acquisition.IngredientItems.Add(ingredient);
+			Finish(true);
+		}
+	}
+
+	// Taps the result screens' OK until the condition holds.
+	static void Through(Func<bool> done)
+	{
+		Assert.True(GameRun.Until(() => {
+			if (UnityEngine.GameObject.Find("BtnBRDDec") != null) GameRun.Run("tap BtnBRDDec");
+			return done();
+		}));
+	}
+
+	[Fact]
+	public void J3_ALossOffersAContinueForGoldAndWithTooLittleTheGoldPurchaseAnsweredUnpaid()
+	{
+		const string id = "1000000000000803";
+		EnterDungeon(id);
+		InventoryData.Inventory.Gold = 50;		// under the fee (100)
+		Finish(false);
+		Answer(Dialog(), 0);		// continue: Yes
+		Assert.True(GameRun.Until(() => Step() == 51));		// too little gold: the gold products
+		Answer(Dialog(), 0);
+		DialogWindow store = null;
+		Assert.True(GameRun.Until(() => (store = Newest()) != Dialog()));		// the store answers unpaid
+		Answer(store, 0);
+		Assert.True(GameRun.Until(() => Step() == 41));		// the offer again; nothing was sent
+		Assert.Equal(500, (int)Stored(id)["inv"]["gold"]);
+		InventoryData.Inventory.Gold = 500;
+		Answer(Dialog(), 0);
+		// player/continuedungeon: the server's gold after the fee, everyone back at full HP on the next turn
+		Assert.True(GameRun.Until(Select));
+		Assert.Equal(400, InventoryData.Inventory.Gold);
+		Assert.Equal(1, BattleMng.GetInstance().GetTurn());
+		IBattleActor me = BattleMng.GetInstance().GetAllyPartyActor(0);
+		Assert.Equal(me.GetBattlePower().MaxHp, me.GetHp());
+	}
+
+	[Fact]
+	public void J4_LeavingForTheTownPutsTheRunOnAutoPilotAndGivingUpEndsIt()
+	{
+		EnterDungeon("1000000000000804");
+		TownTests.Tap("WinNTow");
+		Assert.True(GameRun.Until(() => Town().IsInTown()));
+		Assert.True(DungeonMng.GetInstance().IsAuto());
+		Assert.Equal("True", GameSave.DungeonProgress["auto"].ToString());		// saved for the town's auto-pilot
+		const string id = "1000000000000814";
+		EnterDungeon(id);
+		TownTests.Tap("WinNGiv");
+		Answer(Dialog(), 0);
+		Assert.True(GameRun.Until(() => Battle().IsResult()));
+		Assert.Equal(BattleResult.Lose, Battle().GetBattleResult());
+		Through(() => RunEnded(id) && Town().IsInTown());		// no continue offer: player/exitdungeon, then the town
+	}
+
+	static TownSeqObj Town() { return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence(); }
+
+	[Fact]
+	public void J7_ATravelBattleFromTheWorldMapEndsInTheDestinationTown()
+	{
+		const string id = "1000000000000817";
+		BattleMng.Destroy();
+		TownSeqObj t = TownTests.StartInTown(id);
+		TownTests.Tap("WinNMap");
+		Assert.True(GameRun.Until(() => t.IsInWorldMap()));
+		GameRun.Run("wait 60");
+		TownTests.Tap("WinAtari_town_Canah");
+		DialogWindow d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
+		Answer(d, 0);		// enter
+		Answer(d, 0);		// travel
+		Assert.True(GameRun.Until(() => t.GetWorldMapScene().IsInDungeon() && Get<object>(t.GetWorldMapScene(), "state_").ToString() == "Main", 3000));
+		// the party on the way: a tap offers to go back into the travel's battle
+		TownTests.Tap(Get<string>(Get<BattleModel>(t.GetWorldMapScene(), "model_").GetAtari(), "winModifiedName_"));
+		Answer(Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_"), 0);
+		Assert.True(GameRun.Until(() => Battle() != null && Select()));
+		Assert.True(Battle().IsTravel());
+		WinRun();
+		Through(() => t.IsInTown());
+		Assert.Equal("town_Canah", TownData.Town.CurrentLocation);
+		Assert.Equal("town_Canah", (string)Stored(id)["location"]);
+	}
+
+	[Fact]
+	public void J8_ALeagueBattleHasItsBonusAndReportsItsPointsAndItsEnd()
+	{
+		const string id = "1000000000000818";
+		if (Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) GameRun.Start();
+		BattleMng.Destroy();
+		foreach (string p in new[] { id, "1000000000000002", "1000000000000003" }) {
+			Server("player/additems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"k" + p + "\":\"weapon_BronzeSword\"}"));
+			Server("player/setequippeditems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + p + "\"}"));
+		}
+		TownSeqObj t = TownTests.StartInTown(id);
+		Stored(id)["party"] = JObject.Parse("{'1000000000000002':'','1000000000000003':''}");		// the stand-in matches against this party
+		// as the bulletin board starts it: the matching, the progress, then the battle
+		bool matched = false;
+		DungeonMng.GetInstance().SetTargetFloor(1);
+		NetRequest r = NetRequestFactory.BuildMatchingForBattleLeagueRequest(false, InventoryData.Inventory.SelectedConsumableItemList);
+		r.Callback += res => { DungeonMng.GetInstance().SetupBattleData(res["dungeon"] as System.Collections.IDictionary); PlayerDataHelper.SaveInitialDungeonProgress(); matched = true; };
+		NetServiceLocator.GetService().SendRequest(r);
+		Assert.True(GameRun.Until(() => matched));
+		t.ChangeToBattle(DungeonMng.GetInstance().GetDungeonID(), t.GetTownScene().GetTownID());
+		Assert.True(GameRun.Until(() => Battle() != null && Select()));
+		Assert.Equal("Aria", Foe(0).GetActorName());
+		// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
+		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
+			Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
+		Finish(true);
+		Through(() => Stored(id)["currentBattleLeague"] == null);		// the result, then player/exitbattleleague
+		JArray sent = (JArray)Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
+		Assert.Single(sent);
+		Assert.Equal("true", (string)sent[0]["isWin"]);
+	}
+
+	[Fact]
+	public void J9_AnIconOfTheResultShowsTheItemsDetail()
+	{
+		EnterDungeon("1000000000000809");
+		WinRun("ingredient_Herb");
+		Assert.True(GameRun.Until(() => Step() == 13));
+		Through(() => Step() == 21);		// the ingredients' page
+		UnityEngine.Transform icon = null;
+		Assert.True(GameRun.Until(() => (icon = Icon(UnityEngine.GameObject.Find("BattleResultDisplay").transform)) != null));
+		GameRun.Run("tap " + icon.name);
+		Assert.True(GameRun.Until(() => Get<bool>(Battle(), "isItemDisplayUse_")));
+		Assert.Equal("ingredient_Herb", Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
+		TownTests.Tap("WinNRet");
+		Assert.True(GameRun.Until(() => !Get<bool>(Battle(), "isItemDisplayUse_")));
+	}
+
+	static UnityEngine.Transform Icon(UnityEngine.Transform t)
+	{
+		UnityEngine.Collider c = t.GetComponent<UnityEngine.Collider>();
+		if (t.name.StartsWith("WinSSII") && t.gameObject.activeInHierarchy && c != null && c.bounds.size.x > 0) return t;
+		foreach (UnityEngine.Transform x in t) { UnityEngine.Transform r = Icon(x); if (r != null) return r; }
+		return null;
 	}
 }

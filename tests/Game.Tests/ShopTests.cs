@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
@@ -23,6 +24,7 @@ public class ShopTests
 	static void InTown(string id, string inv)
 	{
 		TownTests.StartInTown(id);
+		foreach (string f in new[] { "TutoAlchemist", "OpenGuild", "OpenBazaar", "OpenBattleLeague", "OpenHidingShop" }) EventFlag.Set(f, true);	// the shops' story unlocks
 		((JObject)Me(id)["inv"]).Merge(JObject.Parse(inv));
 		bool done = false;
 		NetRequest r = NetRequestFactory.BuildGetInventoryRequest(id);
@@ -31,11 +33,13 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => done));
 	}
 
-	// Enters the shop of the spot as the town's spot dialog does.
+	// Taps the spot in town and Enter in its dialog, as a person does.
 	static ShopSceneBase Enter(SpotType spot)
 	{
-		Assert.True(GameRun.Until(() => Town.GetShopScene() != null));
-		Town.ChangeToShop(TownType.Nappar, spot);
+		TownTests.Tap("WinAtari_" + spot);
+		DialogWindow d = Town.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot));
+		TownTests.Tap("Btn" + Field(d, "name_") + "_0");
 		Assert.True(GameRun.Until(() => Town.GetShopScene().GetType() != typeof(ShopSceneBase) && Field(Town.GetShopScene(), "state_").ToString() == "Main"));
 		return Town.GetShopScene();
 	}
@@ -44,8 +48,8 @@ public class ShopTests
 
 	static void Tap(string name)
 	{
-		Assert.True(GameRun.Until(() => { UICtrl c = UIMng.GetInstance().SearchControlByName(name); return c != null && c.IsDisp() && c.IsInput(); }), name);
-		GameRun.Run("tap " + name, "wait 2");
+		TownTests.Tap(name);
+		GameRun.Run("wait 2");
 	}
 	static void TapPoint(int x, int y) { GameRun.Run("tap " + x + " " + y, "wait 2"); }
 
@@ -120,16 +124,16 @@ public class ShopTests
 	[Fact]
 	public void BuyingIntoAFullBagOffersFiveSlotsForHundredGoldAndShortGoldIsRefused()
 	{
-		InTown("1000000000000702", @"{""gold"":130,""size"":1,""consumables"":{""consumable_Potion"":1}}");
+		InTown("1000000000000702", @"{""gold"":130,""size"":2,""consumables"":{""consumable_Potion"":1}}");	// and town.json's herb
 		ShopSceneBase shop = Enter(SpotType.GoodsShop);
 		Tap("WinSMSel00");
 		Tap(Row(Field(shop, "stockList_"), "consumable_Bomb"));
 		Dialog(0);
 		Dialog(0);
 		At(shop, "GoodsShop_ItemBuySelect");
-		Assert.Equal(6, InventoryData.Inventory.SlotNum);
+		Assert.Equal(7, InventoryData.Inventory.SlotNum);
 		Assert.Equal(30, InventoryData.Inventory.Gold);
-		Assert.Equal(6, (int)Me("1000000000000702")["inv"]["size"]);
+		Assert.Equal(7, (int)Me("1000000000000702")["inv"]["size"]);
 		// Holy Water costs 30: the first takes the last gold, the second is refused
 		Tap(Row(Field(shop, "stockList_"), "consumable_HolyWater"));
 		Dialog(0);
@@ -186,6 +190,215 @@ public class ShopTests
 		Assert.False(Me(id)["inv"]["synthesisResults"].HasValues);
 	}
 
+	// The list's n-th row (a fusion's two material slots).
+	static string RowAt(object list, int n)
+	{
+		Assert.True(GameRun.Until(() => ((ShopStockItem[])Field(list, "items_")).Length > n && ((ShopStockItem[])Field(list, "items_"))[n] != null));
+		return (string)Field(((ShopStockItem[])Field(list, "items_"))[n], "winModifiedName_");
+	}
+
+	[Fact]
+	public void TheBlacksmithMakesStrengthensDowngradesAndFusesAndHandsOverTheStrengthenedPiece()
+	{
+		string id = "1000000000000713";
+		InTown(id, @"{""gold"":100,""ingredients"":{""ingredient_IronOre"":3,""ingredient_Coal"":1,""ingredient_PhilosStone_2"":1},""equipment"":{""k1"":{""id"":""weapon_BronzeSword"",""key"":""k1""},
+			""k2"":{""id"":""weapon_BronzeKnife"",""key"":""k2""},""k3"":{""id"":""shield_WoodenShield"",""key"":""k3""},""k4"":{""id"":""shield_WoodenShield"",""key"":""k4""}}}");
+		ShopSceneBase shop = Enter(SpotType.Blacksmith);
+		object list = Field(shop, "stockList_");
+		JObject slots = (JObject)Me(id)["inv"]["synthesisResults"];
+		// make a sword of its recipe (iron ore, coal) for its price of 10
+		Tap("WinSMSel00");
+		Tap(Row(list, "weapon_BronzeSword"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => slots.Count == 1 && InventoryData.Inventory.Gold == 90), "made");
+		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_Coal"]);
+		// strengthen the sword two levels: 10% of 2 x 10, one iron ore a level
+		At(shop, "TopMenu");
+		Tap("WinSMSel01");
+		Tap(Row(list, "weapon_BronzeSword"));
+		Tap(Row(list, "weapon_BronzeSword", 2));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => slots.Count == 2 && InventoryData.Inventory.Gold == 88), "strengthened");
+		Assert.Null(Me(id)["inv"]["equipment"]["k1"]);
+		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_IronOre"]);
+		// a piece of the lowest rarity cannot be downgraded; the rarer knife can, for half its price
+		At(shop, "TopMenu");
+		Tap("WinSMSel02");
+		Tap(Row(list, "shield_WoodenShield"));
+		Assert.Equal(TextMng.GetTextObj("MES_Blacksmith_Confirm_Decline_Unable").GetDispText(0), Dialog(0));
+		Tap(Row(list, "weapon_BronzeKnife"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => slots.Count == 3 && InventoryData.Inventory.Gold == 83), "downgraded");
+		// fuse two shields (the second is one of the first's kind, not itself) for both prices and the stone of their rarities (1 + 1):
+		// the preview, then the craft
+		At(shop, "TopMenu");
+		Tap("WinSMSel03");
+		Tap(RowAt(list, 0));
+		Tap(Row(list, "shield_WoodenShield"));
+		Tap(RowAt(list, 1));
+		Tap(RowAt(list, 1));
+		Tap(Shown("WinSSMDec"));
+		At(shop, "Synthesis_ItemPreview");
+		Tap(Shown("WinSSMDec"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => slots.Count == 4 && InventoryData.Inventory.Gold == 63), "fused");
+		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_PhilosStone_2"]);
+		// hurry the strengthening for 50 gold and take the sword back two levels up
+		At(shop, "TopMenu");
+		Tap("WinSMSel01");
+		Tap(Shown("WinSSMDec"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 13), "hurried");
+		Dialog(0);
+		Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == "TopMenu" || Field(shop, "step_").ToString() == "Make_Processed"), "done");
+		if (Field(shop, "step_").ToString() == "TopMenu") Tap("WinSMSel01");
+		Tap(Shown("WinSSMDec"));
+		Assert.True(GameRun.Until(() => Me(id)["inv"]["equipment"]["k1"] != null), "claimed");
+		Assert.Equal(2, (int)Me(id)["inv"]["equipment"]["k1"]["level"]);
+		Assert.Equal(3, slots.Count);
+	}
+
+	[Fact]
+	public void TheBazaarListsAnItemWithdrawsItBuysAnotherPlayersListingAndASlot()
+	{
+		string id = "1000000000000714";
+		InTown(id, @"{""gold"":500,""consumables"":{""consumable_Potion"":3}}");
+		ShopSceneBase shop = Enter(SpotType.Bazaar);
+		object list = Field(shop, "stockList_");
+		Tap("WinSMSel01");
+		At(shop, "Bazaar_ItemOfferList");
+		// no slot yet in this town: the first costs 50 (shop.json)
+		Tap(Shown("WinSSIBDec_"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 450), "slot");
+		Assert.Equal(1, (int)Me(id)["exchangeSlotMap"]["town_Nappar"]);
+		Dialog(0);
+		At(shop, "Bazaar_ItemOfferList");
+		// list the three potions at the opening price (their price of 10 each), then withdraw them
+		Tap(RowAt(list, 0));
+		Tap(Row(list, "consumable_Potion"));
+		Tap(Shown("WinSSMDec"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => Me(id)["inv"]["consumables"]["consumable_Potion"] == null), "listed");
+		JProperty mine = ((JObject)Server["exchange"]).Properties().First(x => (string)x.Value["sellerID"] == id);
+		Assert.Equal(30, (int)mine.Value["price"]);
+		At(shop, "Bazaar_ItemOfferList");
+		Tap(Row(list, "consumable_Potion"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 3), "withdrawn");
+		Assert.Null(Server["exchange"][mine.Name]);
+		// another player's two listings: sorted by attack (the sword's 3, the shield's none) down and up, then the sword bought for its price
+		Server["exchange"]["xs1"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""ks1"",""quantity"":1,""price"":100,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		Server["exchange"]["xs2"] = JObject.Parse(@"{""id"":""shield_WoodenShield"",""key"":""ks2"",""quantity"":1,""price"":20,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		At(shop, "Bazaar_ItemOfferList");
+		Tap("WinNRet");
+		Tap("WinSMSel00");
+		At(shop, "Bazaar_ItemBidSelect");
+		foreach (string order in new[] { "WinNAsc", "WinNDes" }) {	// descending at first
+			Tap("WinNSor");
+			Tap(Row(list, "Attack"));
+			Tap(order);
+			Tap("WinNRet");
+			At(shop, "Bazaar_ItemBidSelect");
+			Assert.True(GameRun.Until(() => ((ShopStockItem[])Field(list, "items_"))[0].GetItemID() == (order == "WinNDes" ? "weapon_BronzeSword" : "shield_WoodenShield")), order);
+		}
+		Server["exchange"]["xs3"] = JObject.Parse(@"{""id"":""armor_AdventurersArmor"",""key"":""ks3"",""quantity"":1,""price"":1000,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		Tap(Row(list, "weapon_BronzeSword"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 350), "bought");
+		Assert.Equal("weapon_BronzeSword", (string)Me(id)["inv"]["equipment"]["ks1"]["id"]);
+		Assert.True((bool)Server["exchange"]["xs1"]["sold"]);
+		// a listing dearer than the gold held offers gold for money instead, which the store leaves unpaid
+		At(shop, "Bazaar_ItemBidSelect");
+		Tap(Row(list, "armor_AdventurersArmor"));
+		At(shop, "Common_GoldBuy");
+		Dialog(0);
+		Dialog(0);
+		At(shop, "Bazaar_ItemBidSelect");
+		Assert.False((bool)Server["exchange"]["xs3"]["sold"]);
+		Assert.Equal(350, (int)Me(id)["inv"]["gold"]);
+	}
+
+	[Fact]
+	public void TheBankListsTheGoldProductsAndAnUnpaidPurchaseGrantsNothing()
+	{
+		string id = "1000000000000715";
+		InTown(id, @"{""gold"":10}");
+		ShopSceneBase shop = Enter(SpotType.Bank);
+		object list = Field(shop, "stockList_");
+		Row(list, "coins_500");	// social.json's products
+		Tap(Row(list, "coins_100"));
+		Dialog(0);
+		At(shop, "Bank_GoldQuantity");
+		Dialog(0);	// the store's answer: the purchase failed
+		Assert.Equal(10, InventoryData.Inventory.Gold);
+		Assert.Equal(10, (int)Me(id)["inv"]["gold"]);
+		Assert.Null(Me(id)["purchaseTokens"]);
+	}
+
+	[Fact]
+	public void TheGuildShowsTheQuestsAndPaysACompletedQuestsReward()
+	{
+		string id = "1000000000000716";
+		InTown(id, "{}");
+		Me(id)["completedQuests"] = new JArray("quest_Acquisition_01");	// town.json's current quests; this one done
+		InTown(id, "{}");
+		ShopSceneBase shop = Enter(SpotType.Guild);
+		object list = Field(shop, "stockList_");
+		Row(list, "quest_Defeat_01");
+		Tap(Row(list, "quest_Acquisition_01"));
+		At(shop, "Common_QuestDetail");
+		Tap(Shown("WinTQDCR_"));
+		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 1), "reward");
+		Assert.True(GameRun.Until(() => !PlayerMng.GetInstance().MyPlayer.CurrentQuests.ContainsValue("quest_Acquisition_01")), "current");
+		Assert.Empty((JArray)Me(id)["completedQuests"]);
+		At(shop, "Common_QuestDetail");
+		Tap("WinNRet");
+		Tap("WinNClQ");
+		Row(list, "quest_Acquisition_01");
+	}
+
+	[Fact]
+	public void TheBoardShowsRankingsAndRewardsAndEntersTheBattleLeagueOnlyWithATicket()
+	{
+		string id = "1000000000000718";
+		InTown(id, "{}");
+		ShopSceneBase shop = Enter(SpotType.BulletinBoard);
+		object list = Field(shop, "stockList_");
+		// this week's ranking holds the players the server knows
+		At(shop, "Board_WeeklyWorldRanking");
+		Row(list, "2000000000000001");
+		// the league: the guide's pages on the first entry, then the status page; with no ticket the entry is refused
+		Tap("WinBBSel00");
+		At(shop, "Board_BattleLeagueGuide");
+		Assert.True(GameRun.Until(() => {
+			if (Field(shop, "step_").ToString() != "Board_BattleLeagueGuide") return true;
+			UICtrl c = UIMng.GetInstance().SearchControlByName("WinBBNext");
+			GameRun.Run(c != null && c.IsDisp() && c.IsInput() ? "tap WinBBNext" : "tap WinBBOK", "wait 2");
+			return false;
+		}), "guide");
+		At(shop, "Board_BattleLeagueStatus");
+		Tap("WinBBStart");
+		Assert.Equal(TextMng.GetTextObj("MES_Board_Battle_League_TicketShortage").GetDispText(0), Dialog(0));
+		// the pages on to the rewards list (shop.json's)
+		Tap("WinNRet");
+		foreach (string page in new[] { "WinNWeFR_R", "WinNLWeWR_R", "WinNLWeFR_R", "WinNReL" }) Tap(page);
+		At(shop, "Board_RewardsList");
+		Row(list, "consumable_HolyWater");
+		// three tickets (the server's store, read at the next login): the entry matches and takes one
+		Me(id)["battleTickets"] = 3;
+		Me(id)["battleTicketsUseTime"] = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+		InTown(id, "{}");
+		shop = Enter(SpotType.BulletinBoard);
+		Tap("WinBBSel00");
+		At(shop, "Board_BattleLeagueStatus");
+		Tap("WinBBStart");
+		Dialog(1);	// no items
+		Assert.True(GameRun.Until(() => BattleLeagueData.IsBattleLeagueJoin), "matched");
+		Assert.Equal(1, (int)Me(id)["participateBattleLeague"]);
+		Assert.Equal(2, (int)Me(id)["battleTickets"]);
+	}
+
 	[Fact]
 	public void BattleCoinsAreExchangedForAnItem()
 	{
@@ -213,6 +426,24 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => (int)Me(id)["inv"]["chestKey"] == 0), "key");
 		Assert.Equal(1, (int)Me(id)["inv"]["accessoriesMap"].First.First);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.ChestKey == 0));
+	}
+
+	[Fact]
+	public void WithNoKeyAChestOffersTheKeyPurchaseWhichTheStoreLeavesUnpaid()
+	{
+		string id = "1000000000000717";
+		InTown(id, @"{""chestKey"":0}");
+		ShopSceneBase shop = Enter(SpotType.HidingShop);
+		At(shop, "HidingShop_ChestSelect");
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap box", "wait 2"); return Field(shop, "step_").ToString() == "HidingShop_OpenConfirm"; }, 300));
+		Dialog(0);
+		At(shop, "Common_KeyBuy");
+		Dialog(0);	// a key product
+		Dialog(0);	// the store's answer: the purchase failed
+		At(shop, "HidingShop_ChestSelect");
+		Assert.Equal(0, InventoryData.Inventory.ChestKey);
+		Assert.Equal(0, (int)Me(id)["inv"]["chestKey"]);
+		Assert.False(Me(id)["inv"]["accessoriesMap"].HasValues);
 	}
 
 	[Fact]

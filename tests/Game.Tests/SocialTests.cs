@@ -44,10 +44,12 @@ public class SocialTests
 	static bool Waiting() { DialogWindow d = NetServiceLocator.GetService().GetNetDialog(); return d != null && !d.IsDialogEnd(); }
 	// The newest dialog's first button; tapped as a person does, again while the dialog still fades in.
 	static string Button() { MatchCollection m = Regex.Matches(Screen(), @"(BtnDlg\d+_0) \["); return m.Count == 0 ? null : m[m.Count - 1].Groups[1].Value; }
+	static string ButtonAt() { MatchCollection m = Regex.Matches(Screen(), @"BtnDlg\d+_0 \[[^\]]*\]"); return m.Count == 0 ? null : m[m.Count - 1].Value; }
 	static void TapOK()
 	{
-		string b = null;
-		Assert.True(GameRun.Until(() => (b = Button()) != null));
+		string b = null, at = null;
+		Assert.True(GameRun.Until(() => { string p = at; at = ButtonAt(); return at != null && at == p; }));	// settled where it ends up
+		b = Button();
 		Assert.True(GameRun.Until(() => { if (Button() == b) GameRun.Run("tap " + b); return Button() != b; }));
 	}
 	static bool AtMenu() { return GameObject.Find("WinTMSta") != null; }
@@ -120,15 +122,10 @@ public class SocialTests
 	// ---- 4. billing, sign-in, analytics
 
 	[Fact]
-	public void TheProductListLoadsAndAPurchaseStaysUnpaid()
+	public void TheStoreListsTheServersProductsAndPaysOnlyWhenATestSaysSo()
 	{
-		// the store's catalogue (the stand-in's, as a test sets it); the server's product list comes from social.json
-		AndroidInAppPurchaseManager.StoreProducts = new List<GoogleProductTemplate> {
-			new GoogleProductTemplate { SKU = "coins_500", price = "$4.99", priceAmountMicros = "4990000", description = "500 gold" },
-			new GoogleProductTemplate { SKU = "key_1", price = "$0.99", priceAmountMicros = "990000", description = "1 key" },
-			new GoogleProductTemplate { SKU = "coins_100", price = "$0.99", priceAmountMicros = "990000", description = "100 gold" } };
-		TownSeqObj t = InTown("1000000000000021");
-		Assert.Equal(new[] { "coins_100", "coins_500", "key_1" }, BillingServiceLocator.GetService().GetProductList());
+		InTown("1000000000000021");
+		Assert.Equal(new[] { "coins_100", "coins_500", "key_1" }, BillingServiceLocator.GetService().GetProductList());	// social.json's list
 		int gold = InventoryData.Inventory.Gold;
 		string log = Printed(() => {
 			BillingServiceLocator.GetService().Purchase("coins_100");
@@ -137,6 +134,11 @@ public class SocialTests
 		});
 		Assert.Equal(gold, InventoryData.Inventory.Gold);
 		Assert.DoesNotContain("billing/android/consumepurchase", log);
+		AndroidInAppPurchaseManager.instance.Paid = true;	// this run's store pays: the server credits the product, the store consumes it
+		BillingServiceLocator.GetService().Purchase("coins_100");
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == gold + 100));
+		Assert.Equal(gold + 100, (int)StoredPlayer("1000000000000021")["inv"]["gold"]);
+		Assert.True(GameRun.Until(() => AndroidInAppPurchaseManager.instance.inventory.purchases.Count == 0));
 	}
 
 	[Fact]
@@ -241,5 +243,63 @@ public class SocialTests
 		string log = Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("tap 320 133", "wait 30"); return tl.SearchTimelineByKey(key).SubEventNum == 2; }, 20)));
 		Assert.DoesNotContain("timeline/getsubevents", log);
 		Assert.True(GameRun.Until(() => GameObject.Find("TimelineList_1") != null));		// the next level's list
+	}
+
+	// The follow tab's list row or button on screen whose text holds the given text (null if none).
+	static string Row(string text)
+	{
+		Match m = Regex.Match(Screen(), @"(Win\w+_\d+) \[[^\n]*\n\s*Msg\w+ ""[^""]*" + Regex.Escape(text));
+		return m.Success ? m.Groups[1].Value : null;
+	}
+	// Drags the list up until the add plate at its end shows, and taps it until the tap has done its work.
+	static void TapAddPlate(Func<bool> done)
+	{
+		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return Row("more slots") != null; }, 600));
+		TapUntil(Row("more slots"), done);
+	}
+	// Taps again (a list or dialog still sliding in takes no taps) until the tap has done its work.
+	static void TapUntil(string what, Func<bool> done) { Assert.True(GameRun.Until(() => { GameRun.Run("tap " + what, "wait 5"); return done(); }, 600), what); }
+	static FollowScene FollowTab(TownSeqObj t)
+	{
+		GameRun.Run("tap 320 1081");		// the FOLLOW tab
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.FOLLOW));
+		return t.GetFollowScene();
+	}
+
+	[Fact]
+	public void APlayerFoundByNameIsFollowedAndStampedFromTheirTimeline()
+	{
+		const string me = "1000000000000034";
+		FollowScene fs = FollowTab(InTown(me));
+		TapUntil("320 243", fs.IsSearchViewing);		// the first slot, empty, opens the search
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap 384 128", "wait 5"); return typeof(FollowScene).GetField("keyboard_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fs) != null; }, 300));
+		GameRun.Run("type Aria", "key Return");
+		Assert.True(GameRun.Until(() => Row("Aria\\n") != null));
+		TapUntil(Row("Aria\\n"), fs.IsTimelineListViewing);	// the result opens her timeline
+		TownTests.Tap("WinNFol");
+		TapOK();
+		Assert.True(GameRun.Until(() => FollowData.Follow.IsContainedInMyFollowings(Aria)));
+		Assert.True(GameRun.Until(() => Row("Send a stamp") != null));
+		TapUntil(Row("Send a stamp"), fs.IsStampListViewing);
+		TapUntil("211 190", () => Button() != null);	// the first stamp
+		TapOK();
+		Assert.True(GameRun.Until(() => StoredPlayer(Aria)["timeline"].Any(e => (string)e["type"] == "StampReceived" && e["parameters"].Any(x => (string)x["value"] == me))));
+		Assert.Contains("stamp_01", StoredPlayer(Aria)["timeline"][0]["parameters"].Select(x => (string)x["value"]));
+		Assert.True(Shows("\"Wait 1"));		// the next stamp waits 15 s
+		Assert.False(DateTimeManager.IsSendableStamp());
+	}
+
+	[Fact]
+	public void FollowSlotsAreBoughtWithGoldOnTheServer()
+	{
+		const string me = "1000000000000035";
+		FollowTab(InTown(me));
+		int gold = InventoryData.Inventory.Gold;
+		TapAddPlate(() => Button() != null);
+		TapOK();		// "5 more slots for 100 gold"
+		Assert.True(GameRun.Until(() => FollowData.Follow.MaxFollowingSlots == 15));
+		Assert.Equal(gold - 100, InventoryData.Inventory.Gold);
+		Assert.Equal(gold - 100, (int)StoredPlayer(me)["inv"]["gold"]);
+		Assert.Equal(15, (int)StoredPlayer(me)["followingListMax"]);
 	}
 }

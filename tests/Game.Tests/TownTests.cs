@@ -9,9 +9,10 @@ public class TownTests
 
 	// A returning player (a new id for each test: the server's state lasts the test run) at the title taps Start and waits
 	// for the town.
-	public static TownSeqObj StartInTown(string playerId = "1000000000000001")
+	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null)
 	{
 		GameRun.StartReturning(playerId);
+		if (sceneLine != null) GameRun.Run(sceneLine);
 		Tap("WinTMSta");
 		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && Tappable("WinAtari_GoodsShop")));
 		// the attendant greets in its balloon once the town's event starts; a tap on the balloon reads it to the end
@@ -20,12 +21,18 @@ public class TownTests
 			mw = Get<MessageWindow>(AvatarController.myAttendant.GetComponent<BuBuTips>(), "mw_");
 			return mw && mw.isDisp && !mw.isEnd;
 		}));
+		Read(mw);
+		return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
+	}
+
+	// Taps a balloon until its message is read to the end.
+	static void Read(MessageWindow mw)
+	{
 		Assert.True(GameRun.Until(() => {
 			if (!mw.isDisp || mw.isEnd) return true;
 			Tap("Win" + DlgName(mw.dialogWindow));
 			return false;
 		}, 60));
-		return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
 	}
 
 	// Taps the object once it is active with an enabled collider.
@@ -35,14 +42,14 @@ public class TownTests
 		GameRun.Run("tap " + name);
 	}
 
-	// Active with an enabled collider, and for a UI control shown with input on.
+	// Active with an enabled collider laid out (a control just opened has an empty one for a frame), and for a UI control shown with input on.
 	static bool Tappable(string name)
 	{
 		UICtrl u = UIMng.GetInstance() == null ? null : UIMng.GetInstance().SearchControlByName(name);
 		if (u != null && !(u.IsDisp() && u.IsInput())) return false;
 		UnityEngine.GameObject g = UnityEngine.GameObject.Find(name);
 		UnityEngine.Collider c = g == null ? null : g.GetComponent<UnityEngine.Collider>();
-		return c != null && c.enabled;
+		return c != null && c.enabled && c.bounds.size.x > 0;
 	}
 
 	static UnityEngine.Vector2 MyAvatarPos() { return UnityEngine.GameObject.FindGameObjectWithTag("MyAvatar").transform.localPosition; }
@@ -206,10 +213,20 @@ public class TownTests
 		Assert.False(DungeonMng.GetInstance().IsAuto());
 	}
 
-	[Fact]
-	public void LeavingForTheWorldMapAndPickingATownStartsTheTravel()
+	static string Server(string path)
 	{
-		TownSeqObj t = StartInTown("1000000000000607");
+		return new System.Net.WebClient().DownloadString(System.Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path);
+	}
+
+	[Fact]
+	public void LeavingForTheWorldMapAndPickingATownTravelsThereAfterItsBattles()
+	{
+		const string id = "1000000000000607";
+		GameRun.Start();
+		// a sword, so the travel's battles are won whatever the dice (as BattleTests' runs)
+		Server("player/additems?id=" + id + "&equipment=" + System.Uri.EscapeDataString("{\"k1\":\"weapon_BronzeSword\"}"));
+		Server("player/setequippeditems?id=" + id + "&equipment=" + System.Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k1\"}"));
+		TownSeqObj t = StartInTown(id);
 		Tap("WinNMap");
 		Assert.True(GameRun.Until(() => t.IsInWorldMap() && Tappable("WinAtari_town_Canah")));
 		GameRun.Run("wait 60");
@@ -219,9 +236,103 @@ public class TownTests
 		Choose(d, 0);
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
 		Choose(d, 0);
-		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().IsAuto(), 3000));
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().IsAuto() && t.GetWorldMapScene().IsInDungeon(), 3000));
 		Assert.Equal("travel_Nappar_Canah", DungeonMng.GetInstance().GetDungeonID());
-		Assert.True(t.IsInWorldMap());
+		// the running avatar (the map restarted for the travel): back to the travel's battles, fought with the AI's picks, then the arrival
+		Assert.True(GameRun.Until(() => {
+			AvatarModel m = Get<AvatarModel>(t.GetWorldMapScene(), "model_");
+			GameRun.Run(m == null ? "wait 10" : "tap " + Get<string>(m.GetAtari(), "winModifiedName_"), "wait 10");
+			d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
+			return d.GetDialogType() == DialogWindow.DlgType.Town_ReturnDungeon;
+		}, 600));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
+		Assert.True(GameRun.Until(() => {
+			foreach (string b in new[] { "WinBMAI", "BtnBRDDec" }) if (Tappable(b)) GameRun.Run("tap " + b);	// each turn's AI; the result's OK
+			return t.IsInTown();
+		}, 30000));
+		Assert.Equal("town_Canah", TownData.Town.CurrentLocation);
+		// the new town asks once whether to share the arrival (no), then shows its spots
+		Assert.True(GameRun.Until(() => Get<DialogWindow>(t.GetTownScene(), "dlg_") != null));
+		Tap(DlgButton(Get<DialogWindow>(t.GetTownScene(), "dlg_"), 1));
+		Assert.True(GameRun.Until(() => Tappable("WinAtari_dungeon_Canah_SandDunes")));
+		Assert.Contains("\"currentLocation\":\"town_Canah\"", Server("player/getplayerdata?id=" + id));
+	}
+
+	// "townsman Sailor" and "send Nappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
+	[Fact]
+	public void TheSailorShipsThePlayerToAnotherTownForItsFare()
+	{
+		const string id = "1000000000000612";
+		TownSeqObj t = StartInTown(id, "townsman Sailor");
+		MessageWindow mw = UnityEngine.GameObject.Find("Townsman_Sailor").GetComponent<Townsman>().mw;
+		for (int talk = 0; talk < 2; talk++) {	// the first talk opens the ship, the second offers it
+			GameRun.Run("send Nappar UseShip");
+			Assert.True(GameRun.Until(() => mw.isDisp && !mw.isEnd));
+			Read(mw);
+			Assert.True(EventFlag.Get("TutoShip"));
+		}
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Selector && Tappable(DlgButton(d, 0))));
+		Assert.False(Tappable(DlgButton(d, 1)));	// Canah alone: the other towns are not welcomed yet (town.json)
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && Get<DialogWindow>(t.GetTownScene(), "dlg_") != null, 3000));
+		Assert.Equal(450, InventoryData.Inventory.Gold);	// 500 less Canah's fare (town.json)
+		Assert.Contains("\"currentLocation\":\"town_Canah\"", Server("player/getplayerdata?id=" + id));
+	}
+
+	static Newtonsoft.Json.Linq.JObject ServerPlayer(string id)
+	{
+		Server("player/getplayerdata?id=" + id);	// made on first sight
+		return (Newtonsoft.Json.Linq.JObject)((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetField("S", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))["players"][id];
+	}
+
+	[Fact]
+	public void BackInTownAfterClearingADungeonItsPresentIsClaimed()
+	{
+		const string id = "1000000000000613";
+		GameRun.Start();
+		Newtonsoft.Json.Linq.JObject p = ServerPlayer(id);
+		p["dungeonClears"] = new Newtonsoft.Json.Linq.JObject { ["dungeon_Nappar_SeasideGrotto"] = 1 };
+		p["eventFlags"]["NeverReview"] = true;	// no review question
+		GameRun.StartReturning(id);
+		GameRun.Run("marker bubu_pos10 -80 -40");	// stands for the scene's marker (not written) the attendant walks to
+		Tap("WinTMSta");
+		// the town's event: its clear scene's messages, the present's OK, no to sharing
+		EventTown ev = null;
+		Assert.True(GameRun.Until(() => {
+			ev = ev ?? (UnityEngine.GameObject.Find("Nappar") == null ? null : UnityEngine.GameObject.Find("Nappar").GetComponent<EventTown>());
+			MessageWindow mw = ev == null ? null : Get<MessageWindow>(ev, "mw_");
+			if (mw && mw.isDisp && !mw.isEnd && Tappable("Win" + DlgName(mw.dialogWindow))) GameRun.Run("tap Win" + DlgName(mw.dialogWindow));
+			foreach (DialogWindow d in Get<System.Collections.Generic.List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_").ToArray()) {
+				string b = DlgButton(d, d.GetDialogType() == DialogWindow.DlgType.YesNo ? 1 : 0);
+				if (Tappable(b)) GameRun.Run("tap " + b);
+			}
+			return EventFlag.Get("ClearSeasideGrotto");
+		}));
+		Assert.Contains("bonus_dungeon_Nappar_SeasideGrotto", PlayerMng.GetInstance().MyPlayer.PresentFlags);
+		Assert.Equal(3, (int)p["inv"]["consumables"]["consumable_Potion"]);	// the present (town.json)
+	}
+
+	[Fact]
+	public void TheQuestButtonListsTheCurrentQuestsAndARowShowsItsProgress()
+	{
+		TownSubScene s = StartInTown("1000000000000611").GetTownSubScene();
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap guild"); return s.IsFloorListQuestSelectViewing(); }, 300));
+		TimelineQuestDisplay q = Get<TimelineQuestDisplay>(s, "questDisp_");
+		// town.json: q1 gathers 3 herbs (1 at hand), q2 hunts a slime (cleared before); rows of 121 pixels under the title
+		string[] ids = { "quest_Acquisition_01", "quest_Defeat_01" };
+		for (int i = 0; i < 2; i++) {
+			GameRun.Run("wait 30", "tap 320 " + (193 + 121 * i));
+			Assert.True(GameRun.Until(() => s.IsFloorListQuestDetailViewing()));
+			Assert.Equal(ids[i], q.GetQuestData().ID);
+			Assert.Equal(1 - i, q.GetProgressValue());
+			Assert.Equal(i == 1, q.IsCleared());
+			Tap("WinNRet");
+			Assert.True(GameRun.Until(() => s.IsFloorListQuestSelectViewing()));
+		}
 	}
 
 	[Fact]
