@@ -448,7 +448,7 @@ public static class GameServer
 		["player/sendstamp"] = me =>
 		{
 			var p = Find(P("recipientid"));
-			if (p != null) Ev(p, "StampReceived", "PlayerId", (string)me["id"], "PlayerName", (string)me["name"], "StampId", P("stampid"));
+			if (p != null) Ev(p, "StampReceived", "PlayerId", (string)me["id"], "PlayerName", (string)me["name"], "StampId", P("stampid"))["snapshotKey"] = me["snapshotKey"];	// the sender's snapshot
 		},
 		["player/setparty"] = me => me["party"] = J("partySnapshots") ?? J("party"),
 		["player/getparty"] = me =>
@@ -513,12 +513,14 @@ public static class GameServer
 				((JObject)me["inv"]["equipment"]).Remove(P(k));
 			}
 			// the fee as the client reckons it (strengthen 10%, downgrade half); made items use up their recipe, a strengthened piece its
-			// level-up recipe and rises a level a time; a fusion's result (the list's last) is the first piece anew; done after shop.json's craftMinutes
+			// level-up recipe and rises a level a time; a polish takes one polishing stone; a fusion's result (the list's last) is the first piece anew;
+			// done after shop.json's craftMinutes
 			string t = P("type").Trim('"'), id = (string)res["resultID"];
 			int q = (int)res["quantity"];
 			var eqs = (JArray)res["equipment"];
 			if (t == "Alchemy" || t == "Synthesis") foreach (var x in Item(id)["_Recipe"] ?? new JArray()) RemoveItem(me, (string)x, q);
 			if (t == "Strengthen" && eqs.Any()) { foreach (var x in Item(id)["_LevelUpRecipe"] ?? new JArray()) RemoveItem(me, (string)x, q); eqs[0]["level"] = N(eqs[0]["level"]) + q; }
+			if (t == "Polish") RemoveItem(me, "ingredient_PolishingStone", 1);
 			int fee = Math.Max(1, (int)Math.Ceiling((float)(Price(id) * q * (t == "Strengthen" ? 0.1f : t == "Downgrade" ? 0.5f : 1f))));
 			if (t == "Fusion" && eqs.Count == 2)	// both prices, and the stone of their summed rarity
 			{

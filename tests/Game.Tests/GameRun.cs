@@ -40,9 +40,10 @@ public static class GameRun
 		if (Data != null) UnityEngine.EngineHost.Shutdown();	// the run before ends as a quit does
 		Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Player.fast_ = true;
-		// what a new process starts without: the save in memory and the operate flag of the start before
+		// what a new process starts without: the save in memory, the operate flag and the music switch of the start before
 		Pelrania.GameSave.Clear();
 		Pelrania.GameMain.SetOperate(true);
+		if (!Pelrania.SoundManager.IsBGMOn) Pelrania.SoundManager.ToggleBGM();
 		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));
 	}
 

@@ -317,6 +317,48 @@ public class ShopTests
 		At(shop, "Bazaar_ItemBidSelect");
 		Assert.False((bool)Server["exchange"]["xs3"]["sold"]);
 		Assert.Equal(350, (int)Me(id)["inv"]["gold"]);
+		// a listing of mine that another player bought (marked sold, as buyexchangeitem leaves it): its claim button pays its price
+		Server["exchange"]["xm"] = JObject.Parse(@"{""id"":""consumable_Potion"",""key"":"""",""quantity"":2,""price"":40,""sellerID"":""" + id + @""",""town"":""town_Nappar"",""sold"":true}");
+		Tap("WinNRet");
+		Tap("WinSMSel01");
+		At(shop, "Bazaar_ItemOfferList");
+		Tap(RowButton(list, "consumable_Potion"));
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 390), "claimed");
+		Assert.Equal(390, (int)Me(id)["inv"]["gold"]);
+		Assert.Null(Server["exchange"]["xm"]);
+	}
+
+	// The button on the list row of the item (a listing's claim).
+	static string RowButton(object list, string itemID)
+	{
+		string row = Row(list, itemID);
+		ShopStockItem i = ((ShopStockItem[])Field(list, "items_")).First(x => x != null && (string)Field(x, "winModifiedName_") == row);
+		UICtrl b = (UICtrl)Field(((System.Array)Field(Field(i, "button_"), "btnInfoes_")).GetValue(0), "btnCtrl");
+		Assert.True(GameRun.Until(() => b.IsDisp() && b.IsInput()), "button");
+		return (string)Field(b, "name_");
+	}
+
+	[Fact]
+	public void DarbansBlacksmithPolishesOnlyAFourSkillPieceAndTakesAStone()
+	{
+		string id = "1000000000000719";
+		InTown(id, "{}");
+		Me(id)["location"] = "town_Darban";
+		foreach (string f in new[] { "WelcomeDarban", "WelcomeDarban2", "Feedtown_Darban" }) Me(id)["eventFlags"][f] = true;	// its arrival story and share prompt seen
+		InTown(id, @"{""gold"":100,""ingredients"":{""ingredient_PolishingStone"":1},""equipment"":{""k1"":{""id"":""weapon_BronzeSword"",""key"":""k1"",
+			""skills"":[""skill_Slash"",""skill_HeavySlash"",""skill_FlameSlash"",""skill_Guard""]},""k2"":{""id"":""shield_WoodenShield"",""key"":""k2""}}}");
+		ShopSceneBase shop = Enter(SpotType.Blacksmith);
+		object list = Field(shop, "stockList_");
+		Tap("WinSMSel04");
+		Tap(Row(list, "shield_WoodenShield"));
+		Assert.Equal(TextMng.GetTextObj("MES_Blacksmith_Confirm_SkillShortage").GetDispText(0), Dialog(0));
+		// the sword's fourth skill is the one polished; the fee is its price of 10
+		Tap(Row(list, "weapon_BronzeSword"));
+		Assert.Contains("Guard", Dialog(0));
+		Assert.True(GameRun.Until(() => Me(id)["inv"]["synthesisResults"].HasValues && InventoryData.Inventory.Gold == 90), "polished");
+		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_PolishingStone"]);
+		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_PolishingStone"));
+		Assert.Null(Me(id)["inv"]["equipment"]["k1"]);
 	}
 
 	[Fact]

@@ -302,4 +302,41 @@ public class SocialTests
 		Assert.Equal(gold - 100, (int)StoredPlayer(me)["inv"]["gold"]);
 		Assert.Equal(15, (int)StoredPlayer(me)["followingListMax"]);
 	}
+
+	// The left icon of the settled timeline row whose text holds the given text (null if none).
+	static string Icon(string text)
+	{
+		Match m = Regex.Match(Screen(), @"WinTLIB_\d+ \[0 (-?\d+) [^\n]*\n\s*Msg\w+ ""[^""]*" + Regex.Escape(text));
+		return m.Success ? "66 " + (int.Parse(m.Groups[1].Value) + 60) : null;
+	}
+
+	[Fact]
+	public void TheOwnTimelineOpensARunsSubEventsTheDetailsOfItsIconsASnapshotAndOlderPages()
+	{
+		TownSeqObj t = InTown("1000000000000040");		// Cato of social.json: 22 events
+		GameRun.Run("tap 192 1081");
+		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.TIMELINE));
+		TimelineScene ts = t.GetTimelineScene();
+		TimelineContainer tl = TimelineMng.GetInstance().ReceiveTimelines;
+		Assert.True(GameRun.Until(() => Row("Seabirds Roost") != null));
+		string log = Printed(() => {
+			TapUntil(Row("Seabirds Roost"), () => !ts.IsTopLevel());
+			Assert.True(GameRun.Until(() => Icon("Met Slime") != null));		// the run's sub-events, from the server
+		});
+		Assert.Contains("GET timeline/getsubevents", log);
+		Assert.Equal(2, tl.SearchTimelineByKey("c21").SubEventNum);
+		TapUntil(Icon("Met Slime"), ts.IsEnemyDetailViewing);
+		Assert.True(Shows("\"Slime\\nHP: 20"));
+		TapUntil("WinNRet", ts.IsTimelineViewing);
+		TapUntil(Icon("Got Potion"), ts.IsItemDetailViewing);
+		Assert.True(Shows("Restores some HP"));
+		TapUntil("WinNRet", ts.IsTimelineViewing);
+		TapUntil("WinNRet", ts.IsTopLevel);
+		Assert.True(GameRun.Until(() => Icon("sent you a stamp") != null));
+		TapUntil(Icon("sent you a stamp"), ts.IsSnapshotViewing);		// Aria's snapshot at the time of her stamp
+		Assert.True(Shows("\"Aria\\nMage Lv 4"));
+		TapUntil("WinNRet", ts.IsTimelineViewing);
+		Assert.Null(tl.SearchTimelineByKey("c1"));
+		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 200 320 900 30"); return tl.SearchTimelineByKey("c1") != null; }, 600));		// the next page
+	}
 }
