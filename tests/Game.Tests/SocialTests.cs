@@ -290,6 +290,17 @@ public class SocialTests
 	}
 
 	[Fact]
+	public void ASixteenDigitSearchAsksForThatPlayerByIdNotByName()
+	{
+		FollowScene fs = FollowTab(InTown("1000000000000036"));
+		TapUntil("320 243", fs.IsSearchViewing);
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap 384 128", "wait 5"); return typeof(FollowScene).GetField("keyboard_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fs) != null; }, 300));
+		string log = Printed(() => { GameRun.Run("type " + Borin, "key Return"); Assert.True(GameRun.Until(() => Row("Borin\\n") != null)); });
+		Assert.Contains("player/getplayerbysearchid", log);
+		Assert.DoesNotContain("player/getplayerbyname", log);
+	}
+
+	[Fact]
 	public void FollowSlotsAreBoughtWithGoldOnTheServer()
 	{
 		const string me = "1000000000000035";
