@@ -290,7 +290,7 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void ASixteenDigitSearchAsksForThatPlayerByIdNotByName()
+	public void ASixteenDigitSearchFindsAPlayerByIdWhoIsFollowedFromHisSnapshot()
 	{
 		FollowScene fs = FollowTab(InTown("1000000000000036"));
 		TapUntil("320 243", fs.IsSearchViewing);
@@ -298,6 +298,12 @@ public class SocialTests
 		string log = Printed(() => { GameRun.Run("type " + Borin, "key Return"); Assert.True(GameRun.Until(() => Row("Borin\\n") != null)); });
 		Assert.Contains("player/getplayerbysearchid", log);
 		Assert.DoesNotContain("player/getplayerbyname", log);
+		// the face icon of his row opens his snapshot, whose FOLLOW follows him
+		Match m = Regex.Match(Screen(), Row("Borin\\n") + @" \[0 (-?\d+) ");
+		TapUntil("66 " + (int.Parse(m.Groups[1].Value) + 60), fs.IsSnapshotViewing);
+		TownTests.Tap("WinNFol");
+		TapOK();
+		Assert.True(GameRun.Until(() => FollowData.Follow.IsContainedInMyFollowings(Borin)));
 	}
 
 	[Fact]
