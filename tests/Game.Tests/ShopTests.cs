@@ -44,6 +44,20 @@ public class ShopTests
 		return Town.GetShopScene();
 	}
 
+	// From the top menu: a craft slot's menu, pay to hurry its craft (gold falls to goldAfter), then claim it when done.
+	static void HurryAndClaim(ShopSceneBase shop, string slot, int goldAfter)
+	{
+		At(shop, "TopMenu");
+		Tap(slot);
+		Tap(Shown("WinSSMDec"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == goldAfter), "hurried");
+		Dialog(0);
+		Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == "TopMenu" || Field(shop, "step_").ToString() == "Make_Processed"), "done");
+		if (Field(shop, "step_").ToString() == "TopMenu") Tap(slot);
+		Tap(Shown("WinSSMDec"));
+	}
+
 	static void At(ShopSceneBase shop, string step) { Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == step), step); }
 
 	static void Tap(string name)
@@ -177,15 +191,7 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => Me(id)["inv"]["synthesisResults"].HasValues), "started");
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 90), "fee");
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
-		At(shop, "TopMenu");
-		Tap("WinSMSel00");
-		Tap(Shown("WinSSMDec"));
-		Dialog(0);
-		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 40), "hurried");
-		Dialog(0);
-		Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == "TopMenu" || Field(shop, "step_").ToString() == "Make_Processed"), "done");
-		if (Field(shop, "step_").ToString() == "TopMenu") Tap("WinSMSel00");
-		Tap(Shown("WinSSMDec"));
+		HurryAndClaim(shop, "WinSMSel00", 40);
 		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 1), "claimed");
 		Assert.False(Me(id)["inv"]["synthesisResults"].HasValues);
 	}
@@ -244,15 +250,7 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => slots.Count == 4 && InventoryData.Inventory.Gold == 63), "fused");
 		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_PhilosStone_2"]);
 		// hurry the strengthening for 50 gold and take the sword back two levels up
-		At(shop, "TopMenu");
-		Tap("WinSMSel01");
-		Tap(Shown("WinSSMDec"));
-		Dialog(0);
-		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 13), "hurried");
-		Dialog(0);
-		Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == "TopMenu" || Field(shop, "step_").ToString() == "Make_Processed"), "done");
-		if (Field(shop, "step_").ToString() == "TopMenu") Tap("WinSMSel01");
-		Tap(Shown("WinSSMDec"));
+		HurryAndClaim(shop, "WinSMSel01", 13);
 		Assert.True(GameRun.Until(() => Me(id)["inv"]["equipment"]["k1"] != null), "claimed");
 		Assert.Equal(2, (int)Me(id)["inv"]["equipment"]["k1"]["level"]);
 		Assert.Equal(3, slots.Count);
