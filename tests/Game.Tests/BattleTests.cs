@@ -240,7 +240,8 @@ public class BattleTests
 	{
 		// on auto-pilot, with the stamina spent that makes both battles due now
 		EnterDungeon("1000000000000806", "\"auto\":true,\"autoPilotFloor\":1,\"spentStamina\":5,");
-		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 60000));	// won or lost, as the dice fall
+		bool finished = GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 60000);	// won or lost, as the dice fall
+		Assert.True(finished, "battle " + DungeonMng.GetInstance().GetCurrentBattleIndex() + ", overdue " + DungeonMng.GetInstance().IsCurrentBattleOverdue());
 		Assert.True(GameRun.Until(() => GameSave.DungeonProgress.ContainsKey("finish") && GameSave.DungeonProgress["finish"].ToString() == "True"));
 	}
 

@@ -44,6 +44,10 @@ public static class GameRun
 		Pelrania.GameSave.Clear();
 		Pelrania.GameMain.SetOperate(true);
 		if (!Pelrania.SoundManager.IsBGMOn) Pelrania.SoundManager.ToggleBGM();
+		// and the downloaded bundles' folder, which the loader keeps from the first start of the process
+		System.Reflection.BindingFlags f = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		typeof(Pelrania.PhoneDataLoader).GetField("assetFolder", f).SetValue(null, Path.Combine(Data, "assets"));
+		typeof(Pelrania.PhoneDataLoader).GetField("checksumFilePath", f).SetValue(null, Path.Combine(Data, "assets/hashes.json"));
 		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));
 	}
 

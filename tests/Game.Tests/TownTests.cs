@@ -132,13 +132,17 @@ public class TownTests
 	}
 
 	// Taps another player's avatar where it walks now (until its touch box is built) and waits for the player dialog.
+	// Other players walk in the town too: a dialog open for another one is closed by a tap on the
+	// ground before the next tap.
 	static DialogWindow TapPlayer(TownSeqObj t, string playerId)
 	{
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
 			UnityEngine.Vector3 p = AvatarController.FindWithPlayerID(playerId).transform.localPosition;
+			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
 			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
-			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player;
+			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
+				&& Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
 		}, 200));
 		Assert.True(GameRun.Until(() => Tappable(DlgButton(d, 1))));
 		return d;
