@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Reflection;
@@ -180,8 +181,10 @@ public class BattleTests
 		Server("player/additems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"k" + id + "\":\"weapon_BronzeSword\"}"));
 		Server("player/setequippeditems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + id + "\"}"));
 		string d = Server("world/getdungeoninstance?id=" + id + "&dungeonid=dungeon_Nappar_SeasideGrotto");
-		// the progress the town saves on entering: the run and the floor picked
-		Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + Newtonsoft.Json.Linq.JObject.Parse(d)["dungeon"] + "}"));
+		// the progress the town saves on entering: the run and the floor picked, with the dungeon as the server wrote it
+		// (its start time is matched as text of 24 characters, which a parsed date loses when its milliseconds end in 0)
+		JToken dungeon = JsonConvert.DeserializeObject<JObject>(d, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })["dungeon"];
+		Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + dungeon + "}"));
 		GameRun.StartReturning(id);
 		GameRun.Run("tap WinTMSta");
 		if (extra == "") Assert.True(GameRun.Until(() => Battle() != null && Select()));
@@ -240,7 +243,7 @@ public class BattleTests
 	{
 		// on auto-pilot, with the stamina spent that makes both battles due now
 		EnterDungeon("1000000000000806", "\"auto\":true,\"autoPilotFloor\":1,\"spentStamina\":5,");
-		bool finished = GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 60000);	// won or lost, as the dice fall
+		bool finished = GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 20000);	// won or lost, as the dice fall
 		Assert.True(finished, "battle " + DungeonMng.GetInstance().GetCurrentBattleIndex() + ", overdue " + DungeonMng.GetInstance().IsCurrentBattleOverdue());
 		Assert.True(GameRun.Until(() => GameSave.DungeonProgress.ContainsKey("finish") && GameSave.DungeonProgress["finish"].ToString() == "True"));
 	}
