@@ -427,7 +427,7 @@ public class ShopTests
 		Row(list, "consumable_HolyWater");
 		// three tickets (the server's store, read at the next login): the entry matches and takes one
 		Me(id)["battleTickets"] = 3;
-		Me(id)["battleTicketsUseTime"] = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+		Me(id)["battleTicketsUseTime"] = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
 		InTown(id, "{}");
 		shop = Enter(SpotType.BulletinBoard);
 		Tap("WinBBSel00");
