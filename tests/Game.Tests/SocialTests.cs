@@ -50,7 +50,8 @@ public class SocialTests
 		string b = null, at = null;
 		Assert.True(GameRun.Until(() => { string p = at; at = ButtonAt(); return at != null && at == p; }));	// settled where it ends up
 		b = Button();
-		Assert.True(GameRun.Until(() => { if (Button() == b) GameRun.Run("tap " + b); return Button() != b; }));
+		TownTests.Tap(b);		// once: a second tap on a button fading out falls through to what lies under it
+		Assert.True(GameRun.Until(() => Button() != b));
 	}
 	static bool AtMenu() { return GameObject.Find("WinTMSta") != null; }
 
@@ -318,6 +319,16 @@ public class SocialTests
 		Assert.Equal(gold - 100, InventoryData.Inventory.Gold);
 		Assert.Equal(gold - 100, (int)StoredPlayer(me)["inv"]["gold"]);
 		Assert.Equal(15, (int)StoredPlayer(me)["followingListMax"]);
+		// with too little gold the plate offers gold instead, whose purchase the store answers unpaid
+		TapOK();		// "You can now follow 15 players."
+		InventoryData.Inventory.Gold = 50;
+		string log = Printed(() => {
+			TapAddPlate(() => Button() != null);
+			TapOK();		// the first gold product
+			Assert.True(Shows("The purchase failed."));
+		});
+		Assert.DoesNotContain("player/addfollowslots", log);
+		Assert.Equal(15, FollowData.Follow.MaxFollowingSlots);
 	}
 
 	// The left icon of the settled timeline row whose text holds the given text (null if none).
