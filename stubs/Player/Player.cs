@@ -3,6 +3,7 @@
 //                        [--frames N] [--lang en|ja (the system's)] [--fast (no 60 fps pacing)]
 // Script, one command a line ('#' starts a comment; points are screen pixels, y from the top):
 //   wait N | tap X Y | tap NAME | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
+//   repeat N COMMAND; COMMAND...: runs the commands, separated by ';', N times
 //   townsman NAME: stands for a townsman of the scene, Townsman_NAME in each town's event scene (no script: its commands are Unity data, not written)
 //   send OBJECT MESSAGE [ARG]: stands for a townsman's Send command (the active OBJECT gets the message, as Townsman.ProcCommand sends it)
 //   marker NAME X Y: stands for a position marker of the scene (not written), an empty object NAME at world X Y that the story scenes walk to
@@ -166,6 +167,7 @@ public static class Player
 			Wait(1);
 			break;
 		}
+		case "repeat": for (int i = 0; i < (int)n[0] && !Stop(); i++) foreach (string c in rest.Substring(a[1].Length).Split(';')) Run(c.Trim()); break;
 		case "quit": return false;
 		default: Console.WriteLine("Player: unknown command: " + line); break;
 		}
