@@ -320,6 +320,49 @@ public class TownTests
 		Assert.Equal(3, (int)p["inv"]["consumables"]["consumable_Potion"]);	// the present (town.json)
 	}
 
+	// A balloon shown and not read yet is tapped; true when one was.
+	static bool TapUnread(MessageWindow mw)
+	{
+		if (!mw || !mw.isDisp || mw.isEnd || !Tappable("Win" + DlgName(mw.dialogWindow))) return false;
+		GameRun.Run("tap Win" + DlgName(mw.dialogWindow));
+		return true;
+	}
+
+	[Fact]
+	public void TheWorldMapsFirstVisitTakesAWishAndSavesItsFlag()
+	{
+		const string id = "1000000000000614";
+		GameRun.Start();
+		Newtonsoft.Json.Linq.JObject p = ServerPlayer(id);
+		// the returning player (town.json) who has not seen the world map; logged in before, so the login adds no defaults
+		p.Merge(((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetMethod("TownSeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null))["returningPlayer"]);
+		((Newtonsoft.Json.Linq.JObject)p["eventFlags"]).Remove("FirstWorldMap");
+		p["deviceID"] = "";
+		GameRun.StartReturning(id);
+		Tap("WinTMSta");
+		// the town's attendant points to the map (read), then the navi bar's map button
+		Assert.True(GameRun.Until(() => {
+			TownSeqObj t = SequenceMng.GetInstance().GetCurrentSequence() as TownSeqObj;
+			if (t != null && t.IsInWorldMap()) return true;
+			UnityEngine.GameObject town = UnityEngine.GameObject.Find("Nappar");
+			if (town != null && !TapUnread(Get<MessageWindow>(town.GetComponent<EventTown>(), "mw_")) && Tappable("WinNMap")) GameRun.Run("tap WinNMap");
+			return false;
+		}));
+		// the tour's balloons, the first wish's button, then Darban tapped once the map takes taps again
+		Assert.True(GameRun.Until(() => {
+			UnityEngine.GameObject map = UnityEngine.GameObject.Find("WorldMap");
+			MessageWindow mw = map == null ? null : Get<MessageWindow>(map.GetComponent<EventWorldMap>(), "mw_");
+			if (EventFlag.Get("FirstWorldMap") || !mw) return EventFlag.Get("FirstWorldMap");	// done, or the scene has not started
+			if (mw.isDisp && mw.dialogWindow.GetDialogType() == DialogWindow.DlgType.Selector && !mw.isEnd) {
+				if (Tappable(DlgButton(mw.dialogWindow, 2))) Choose(mw.dialogWindow, 0);	// three wishes, one a page of the choice text
+			}
+			else if (!TapUnread(mw) && Tappable("WinAtari_town_Darban")) GameRun.Run("tap WinAtari_town_Darban");
+			return false;
+		}));
+		Assert.True(GameRun.Until(() => (bool?)p["eventFlags"]["FirstWorldMap"] == true));
+		Assert.Equal("equipment", (string)p["eventFlags"]["YourWish"]);
+	}
+
 	[Fact]
 	public void TheQuestButtonListsTheCurrentQuestsAndARowShowsItsProgress()
 	{
