@@ -37,20 +37,10 @@ namespace Pelrania
 			if (asset_ != null) {
 				return;
 			}
-			asset_ = DataLoader.GetAsset<TextAsset>(g_dataPath);
-			if (asset_ == null) {
-				solritor.Debug.Warning("BuildingMngImpl: failed to load \"" + g_dataPath + "\"");
+			BinaryReader reader = BuildingMngImpl.OpenData(g_dataPath, FORMAT_ID, FORMAT_VERSION, out asset_);
+			if (reader == null) {
 				return;
 			}
-			BinaryReader reader = new BinaryReader(asset_.bytes);
-			uint id = reader.ReadU32();
-			uint size = reader.ReadU32();
-			uint version = reader.ReadU32();
-			reader.ReadU32();
-			if (id != FORMAT_ID || version != FORMAT_VERSION || size != asset_.bytes.Length) {
-				return;
-			}
-			reader.ReadU32();
 			uint mapNum = reader.ReadU32();
 			for (int i = 0; i < mapNum; i++) {
 				BuildingSetData set = new BuildingSetData();
@@ -68,6 +58,29 @@ namespace Pelrania
 				}
 				setList_.Add(set);
 			}
+		}
+
+		/// <summary>
+		/// Loads a database .bin (header: id, size, version, reserved; then the block's size) and returns its reader
+		/// at the block's content; null when the asset is missing or its header does not match.
+		/// </summary>
+		public static BinaryReader OpenData(string path, uint formatID, uint formatVersion, out TextAsset asset)
+		{
+			asset = DataLoader.GetAsset<TextAsset>(path);
+			if (asset == null) {
+				solritor.Debug.Warning("failed to load \"" + path + "\"");
+				return null;
+			}
+			BinaryReader reader = new BinaryReader(asset.bytes);
+			uint id = reader.ReadU32();
+			uint size = reader.ReadU32();
+			uint version = reader.ReadU32();
+			reader.ReadU32();
+			if (id != formatID || version != formatVersion || size != asset.bytes.Length) {
+				return null;
+			}
+			reader.ReadU32();
+			return reader;
 		}
 
 		public void UnloadData()

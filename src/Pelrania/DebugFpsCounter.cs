@@ -13,9 +13,6 @@ namespace Pelrania
 		private Vector2 resolution_;
 		private float   dpi_;
 		private int     usedMemorySize_;
-		private int     frameCount_;
-		private float   startTime_;
-		private float   fps_;
 
 		static public DebugFpsCounter GetInstance()
 		{
@@ -28,16 +25,6 @@ namespace Pelrania
 		public void SetDpi(float dpi)                   { dpi_ = dpi; }
 		public void SetUsedMemorySize(int size)         { usedMemorySize_ = size; }
 
-		// 1秒ごとに FPS を更新
-		public void ManualUpdate()
-		{
-			++frameCount_;
-			float now = Time.realtimeSinceStartup;
-			if (now - startTime_ >= 1.0f) {
-				fps_ = frameCount_ / (now - startTime_);
-				frameCount_ = 0;
-				startTime_ = now;
-			}
-		}
+		public void ManualUpdate() {}
 	}
 }

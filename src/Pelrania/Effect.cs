@@ -30,7 +30,6 @@ namespace Pelrania
 			}
 		}
 
-		public EffectID GetEffectID() { return effectID_; }
 		public solritor.Sprite GetSprite() { return spr_; }
 		public bool IsMoving() { return isMoving_; }
 

@@ -39,20 +39,10 @@ namespace Pelrania
 			if (asset_ != null) {
 				return;
 			}
-			asset_ = DataLoader.GetAsset<TextAsset>(g_dataPath);
-			if (asset_ == null) {
-				solritor.Debug.Warning("PlayerPowerMngImpl: failed to load \"" + g_dataPath + "\"");
+			BinaryReader reader = BuildingMngImpl.OpenData(g_dataPath, FORMAT_ID, FORMAT_VERSION, out asset_);
+			if (reader == null) {
 				return;
 			}
-			BinaryReader reader = new BinaryReader(asset_.bytes);
-			uint id = reader.ReadU32();
-			uint size = reader.ReadU32();
-			uint version = reader.ReadU32();
-			reader.ReadU32();
-			if (id != FORMAT_ID || version != FORMAT_VERSION || size != asset_.bytes.Length) {
-				return;
-			}
-			reader.ReadU32();
 			uint jobNum = reader.ReadU32();
 			for (int i = 0; i < jobNum; i++) {
 				PlayerPowerSetData set = new PlayerPowerSetData();

@@ -282,19 +282,25 @@ namespace Pelrania
 			}
 		}
 
+		// 持ち込み・装備リストのスクロールと表示
+		private void UpdateList(InventoryStockList list, ScrollInfo scroll, bool isUse)
+		{
+			ProcScroll(scroll, isOperate_ && isUse && !list.IsScrollBarOperating(), list.IsScrollBarDragging(), list.GetScrollBarDraggingPosRatio());
+			if (scroll.IsScrollDone()) {
+				list.ResetAllButton();
+			}
+			list.SetDisp(isUse);
+			list.SetOperate(isOperate_ && isUse);
+			list.SetScrollPos(scroll.GetScrollPos());
+			list.Update();
+			scroll.SetScrollLimit(list.GetScrollLimitRect());
+			scroll.ApplyScrollLimit();
+		}
+
 		private void UpdateConsumableList()
 		{
 			bool isUse = isDisp_ && IsPartyListConsumableViewing();
-			ProcScroll(consScroll_, isOperate_ && isUse && !consList_.IsScrollBarOperating(), consList_.IsScrollBarDragging(), consList_.GetScrollBarDraggingPosRatio());
-			if (consScroll_.IsScrollDone()) {
-				consList_.ResetAllButton();
-			}
-			consList_.SetDisp(isUse);
-			consList_.SetOperate(isOperate_ && isUse);
-			consList_.SetScrollPos(consScroll_.GetScrollPos());
-			consList_.Update();
-			consScroll_.SetScrollLimit(consList_.GetScrollLimitRect());
-			consScroll_.ApplyScrollLimit();
+			UpdateList(consList_, consScroll_, isUse);
 			if (consList_.IsDecide()) {
 				consList_.ResetDecide();
 				SoundManager.Play("KET02");
@@ -418,16 +424,7 @@ namespace Pelrania
 		private void UpdateEquipmentList()
 		{
 			bool isUse = isDisp_ && IsEquipmentUse();
-			ProcScroll(equipScroll_, isOperate_ && isUse && !equipList_.IsScrollBarOperating(), equipList_.IsScrollBarDragging(), equipList_.GetScrollBarDraggingPosRatio());
-			if (equipScroll_.IsScrollDone()) {
-				equipList_.ResetAllButton();
-			}
-			equipList_.SetDisp(isUse);
-			equipList_.SetOperate(isOperate_ && isUse);
-			equipList_.SetScrollPos(equipScroll_.GetScrollPos());
-			equipList_.Update();
-			equipScroll_.SetScrollLimit(equipList_.GetScrollLimitRect());
-			equipScroll_.ApplyScrollLimit();
+			UpdateList(equipList_, equipScroll_, isUse);
 			if (equipList_.IsDecide()) {
 				equipList_.ResetDecide();
 				SoundManager.Play("KET02");

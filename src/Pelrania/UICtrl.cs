@@ -29,6 +29,19 @@ public class UICtrl
 	/// <summary>Set once a touch has been held inside for LONG_TOUCH_FRAME frames; cleared by Reset.</summary>
 	public  bool     isLongTouch;
 
+	// The fields every control sets from its build info.
+	protected void InitBase(UICtrlType ctrlType, UIBuildInfo buildInfo, bool isInput)
+	{
+		ctrlType_ = ctrlType;
+		isEnable_ = true;
+		isDisp_   = true;
+		isInput_  = isInput;
+		name_     = buildInfo.name_;
+		nameHash_ = Util.GetStrHash(buildInfo.name_);
+		pos_      = buildInfo.pos_;
+		scale_    = buildInfo.scale_;
+	}
+
 	public virtual void PreDestroy() { }
 	public virtual void Update() { }
 
@@ -108,7 +121,6 @@ public class UICtrl
 
 	public UICtrlType GetControlType() { return ctrlType_; }
 	public void SetEnable(bool isEnable) { isEnable_ = isEnable; }
-	public bool IsEnable() { return isEnable_; }
 	public void SetInput(bool isInput) { isInput_ = isInput; }
 	public bool IsInput()  { return isInput_; }
 	/// <summary>Shown only while both enabled and set visible.</summary>

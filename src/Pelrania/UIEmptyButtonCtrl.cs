@@ -14,14 +14,7 @@ public class UIEmptyButtonCtrl : UICtrl
 
 	public UIEmptyButtonCtrl(UIEmptyButtonBuildInfo buildInfo)
 	{
-		ctrlType_ = UICtrlType.EmptyButton;
-		isEnable_ = true;
-		isDisp_   = true;
-		isInput_  = true;
-		name_     = buildInfo.name_;
-		nameHash_ = Util.GetStrHash(buildInfo.name_);
-		pos_      = buildInfo.pos_;
-		scale_    = buildInfo.scale_;
+		InitBase(UICtrlType.EmptyButton, buildInfo, true);
 		size_     = buildInfo.size_;
 
 		obj_ = new GameObject(name_);

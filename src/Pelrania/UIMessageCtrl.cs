@@ -17,14 +17,7 @@ public class UIMessageCtrl : UICtrl
 
 	public UIMessageCtrl(UIMessageBuildInfo buildInfo)
 	{
-		ctrlType_ = UICtrlType.Message;
-		isEnable_ = true;
-		isDisp_   = true;
-		isInput_  = false;
-		name_     = buildInfo.name_;
-		nameHash_ = Util.GetStrHash(buildInfo.name_);
-		pos_      = buildInfo.pos_;
-		scale_    = buildInfo.scale_;
+		InitBase(UICtrlType.Message, buildInfo, false);
 
 		msg_ = MessageMng.GetInstance().CreateMessage();
 		msg_.GetFont().GetGameObject().name = name_;

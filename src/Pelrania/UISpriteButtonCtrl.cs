@@ -20,14 +20,7 @@ public class UISpriteButtonCtrl : UICtrl
 
 	public UISpriteButtonCtrl(UISpriteButtonBuildInfo buildInfo)
 	{
-		ctrlType_ = UICtrlType.SpriteButton;
-		isEnable_ = true;
-		isDisp_   = true;
-		isInput_  = true;
-		name_     = buildInfo.name_;
-		nameHash_ = Util.GetStrHash(buildInfo.name_);
-		pos_      = buildInfo.pos_;
-		scale_    = buildInfo.scale_;
+		InitBase(UICtrlType.SpriteButton, buildInfo, true);
 		nodeNameInput_   = buildInfo.nodeNameInput_;
 		animNameOff_     = buildInfo.animNameOff_;
 		animNameOn_      = buildInfo.animNameOn_;

@@ -40,14 +40,7 @@ public class UIWindowCtrl : UICtrl
 
 	protected void Init(UICtrlType ctrlType, UIBuildInfo buildInfo, Vector2 size, bool isInput)
 	{
-		ctrlType_ = ctrlType;
-		isEnable_ = true;
-		isDisp_   = true;
-		isInput_  = isInput;
-		name_     = buildInfo.name_;
-		nameHash_ = Util.GetStrHash(buildInfo.name_);
-		pos_      = buildInfo.pos_;
-		scale_    = buildInfo.scale_;
+		InitBase(ctrlType, buildInfo, isInput);
 		size_     = size;
 
 		obj_ = new GameObject(name_);

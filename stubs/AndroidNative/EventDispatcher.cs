@@ -7,11 +7,10 @@ namespace UnionAssets.FLE
 {
 	public class CEvent
 	{
-		public CEvent(int id, string name, object data, IDispatcher dispatcher) { this.id = id; this.name = name; this.data = data; this.dispatcher = dispatcher; }
+		public CEvent(int id, string name, object data) { this.id = id; this.name = name; this.data = data; }
 		public int id { get; private set; }
 		public string name { get; private set; }
 		public object data { get; private set; }
-		public IDispatcher dispatcher { get; private set; }
 	}
 
 	public class EventDispatcher : MonoBehaviour, IDispatcher
@@ -34,7 +33,7 @@ namespace UnionAssets.FLE
 		{
 			List<Delegate> l;
 			if (!listeners_.TryGetValue(id, out l)) return;
-			var e = new CEvent(id, name, data, this);
+			var e = new CEvent(id, name, data);
 			foreach (Delegate h in l.ToArray()) {
 				var plain = h as EventHandlerFunction;
 				if (plain != null) plain(); else ((DataEventHandlerFunction)h)(e);

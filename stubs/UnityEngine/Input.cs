@@ -10,11 +10,9 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; internal set; }
 		public Vector2 position { get; internal set; }
 		public Vector2 deltaPosition { get; internal set; }
 		public TouchPhase phase { get; internal set; }
-		public int tapCount { get; internal set; }
 	}
 
 	public static class Input
@@ -49,7 +47,6 @@ namespace UnityEngine
 				t.position = p;
 				t.deltaPosition = p - lastTouch_;
 				t.phase = down_ ? TouchPhase.Began : up_ ? TouchPhase.Ended : t.deltaPosition == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved;
-				t.tapCount = 1;
 				return new Touch[] { t };
 			}
 		}
