@@ -417,14 +417,20 @@ public class BattleTests
 	public void J9_AnIconOfTheResultShowsTheItemsDetail()
 	{
 		EnterDungeon("1000000000000809");
-		WinRun("ingredient_Herb");
+		// the slime is down: the AI hunts it with the sword's Collect, which takes the slime's drop of the monster data
+		Foe(0).GetBattlePower().Hp = 0;
+		Foe(0).GetBattleStatus().ChangeAliveState(BattleAliveState.Knockout);
+		string drop = BattleUty.GetMonsterData("enemy_Slime").RegularCommonDrop;
+		GameRun.Run("tap WinBMAI");
+		Assert.True(GameRun.Until(() => BattleAcquisitionData.Acquisition.IngredientItems.Contains(drop)));
+		WinRun();
 		Assert.True(GameRun.Until(() => Step() == 13));
 		Through(() => Step() == 21);		// the ingredients' page
 		UnityEngine.Transform icon = null;
 		Assert.True(GameRun.Until(() => (icon = Icon(UnityEngine.GameObject.Find("BattleResultDisplay").transform)) != null));
 		GameRun.Run("tap " + icon.name);
 		Assert.True(GameRun.Until(() => Get<bool>(Battle(), "isItemDisplayUse_")));
-		Assert.Equal("ingredient_Herb", Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
+		Assert.Equal(drop, Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
 		TownTests.Tap("WinNRet");
 		Assert.True(GameRun.Until(() => !Get<bool>(Battle(), "isItemDisplayUse_")));
 	}
