@@ -237,13 +237,13 @@ namespace Pelrania
                 EventManager.scenario.StartCoroutine(Prologue_coroutine());
             }
 
-            // Because this runs every frame, the current caption is re-fitted to the display width
-            // on each frame, including after a cut coroutine changes it.
+            // This runs every frame: a caption that a cut coroutine has just started is fitted to
+            // the display width once; a caption already fitted (wrapped in a size tag) is left.
             msgCtrl_ = (UIMessageCtrl)UIMng.GetInstance().SearchControlByName("MsgPrologue");
             if (msgCtrl_ != null)
             {
                 string origString = msgCtrl_.GetMessage().GetMessageString();
-                if (!string.IsNullOrEmpty(origString))
+                if (!string.IsNullOrEmpty(origString) && !origString.StartsWith("<size="))
                 {
                     Font font = msgCtrl_.GetMessage().GetFont();
                     UnityEngine.Vector2 text_size = font.GetStringDrawSize(origString);
