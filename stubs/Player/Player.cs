@@ -250,7 +250,10 @@ public static class Player
 		byte[] cells = (byte[])Get(Get(font, "pfcp_"), "bytes_");
 		if (ci == null || cells == null || !(bool)Get(mb, "isCharCached")) return null;
 		Dictionary<Vector2, char> code = new Dictionary<Vector2, char>();
-		for (int i = 0; i + 10 <= cells.Length; i += 10) code[new Vector2(BitConverter.ToUInt16(cells, i + 2), BitConverter.ToUInt16(cells, i + 4))] = (char)BitConverter.ToUInt16(cells, i);
+		for (int i = 0; i + 10 <= cells.Length; i += 10) {	// a cell's code is Shift-JIS: one byte below 0x80, else two
+			ushort c = BitConverter.ToUInt16(cells, i);
+			code[new Vector2(BitConverter.ToUInt16(cells, i + 2), BitConverter.ToUInt16(cells, i + 4))] = c < 0x80 ? (char)c : Encoding.GetEncoding(932).GetString(new[] { (byte)(c >> 8), (byte)c })[0];
+		}
 		StringBuilder sb = new StringBuilder();
 		Vector2 end = new Vector2(float.NaN, float.NaN);	// where the glyph before ended
 		for (int i = 0; i < (int)Get(mb, "charNum"); i++) {
