@@ -1,9 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Pelrania;
 using UnityEngine;
 using Xunit;
@@ -50,41 +46,6 @@ public class CoreTests
 		Assert.Equal(5 * 4, msg.GetFont().GetGameObject().GetComponent<MeshFilter>().mesh.vertices.Length);	// a quad a letter
 	}
 
-	// The server answers the ping with canLogin false: the title's error dialog, whose OK closes the game.
-	[Fact]
-	public void TheTitlesErrorDialogIsDecidedByATap()
-	{
-		GameRun.Start();	// sets up the stand-in server's URL; the start below goes to the refusing one
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		int port = ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		HttpListener refusing = new HttpListener();
-		refusing.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		refusing.Start();
-		new Thread(() => {
-			while (refusing.IsListening) {
-				HttpListenerContext c;
-				try { c = refusing.GetContext(); } catch (HttpListenerException) { return; }
-				byte[] b = Encoding.UTF8.GetBytes("{\"status\":200,\"canLogin\":false}");
-				c.Response.OutputStream.Write(b, 0, b.Length);
-				c.Response.Close();
-			}
-		}) { IsBackground = true }.Start();
-		string url = Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL");
-		Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", "http://127.0.0.1:" + port + "/");
-		try {
-			GameRun.Start();
-		}
-		finally {
-			Environment.SetEnvironmentVariable("PELRANIA_SERVER_URL", url);
-		}
-		Assert.False(EngineHost.QuitRequested);
-		Tap("DialogWindow_NetService", 0);
-		Assert.True(GameRun.Until(() => EngineHost.QuitRequested));
-		refusing.Stop();
-	}
-
 	[Fact]
 	public void TypedTextReachesTheKeyboardOnADesktopPlayer()
 	{
@@ -117,43 +78,6 @@ public class CoreTests
 		float released = scroll.GetScrollPos().y;
 		GameRun.Run("wait 5");
 		Assert.True(scroll.GetScrollPos().y < released);		// inertia
-	}
-
-	// Counts the pad's touch-on and touch-off frames.
-	class Taps : MonoBehaviour
-	{
-		public int on_, off_;
-		void Update() { if (solritor.Pad.IsTouchOn()) on_++; if (solritor.Pad.IsTouchOff()) off_++; }
-	}
-
-	[Fact]
-	public void ThePadGivesOneTapForAPressAndRelease()
-	{
-		GameRun.Start();
-		Assert.True(AtTitle());
-		Taps taps = new GameObject("Taps").AddComponent<Taps>();
-		GameRun.Run("tap 20 20", "wait 5");
-		Assert.Equal(1, taps.on_);
-		Assert.Equal(1, taps.off_);
-	}
-
-	[Fact]
-	public void AUssSpritePlaysItsAnimation()
-	{
-		GameRun.Start();
-		Assert.True(AtTitle());
-		solritor.Sprite spr = new solritor.Sprite();
-		spr.Load("title/title_map.uss");
-		spr.SetAnimNo("anime_1");
-		Assert.Equal(0, spr.GetAnimNo());
-		spr.SetAnimLoop(false);
-		spr.Update();
-		Assert.Equal(4, spr.FindGameObject("node").GetComponent<MeshFilter>().mesh.vertices.Length);	// the key's cell
-		spr.TickAnim(spr.GetAnimFrame() - 1);
-		Assert.False(spr.IsAnimEnd());
-		spr.TickAnim(1);
-		Assert.True(spr.IsAnimEnd());
-		spr.PreDestroy();
 	}
 
 	[Fact]

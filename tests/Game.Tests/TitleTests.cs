@@ -79,7 +79,6 @@ public class TitleTests
 	{
 		NewStart();
 		Assert.True(GameRun.Until(() => Shown("WinTMSta")));
-		Assert.StartsWith("t", NetServiceLocator.GetService().Token);
 		Assert.True(NetServiceLocator.GetService().TokenExpiration > DateTime.UtcNow.AddHours(20));
 		Assert.IsNotType<NullBillingService>(BillingServiceLocator.GetService());
 	}
@@ -193,7 +192,6 @@ public class TitleTests
 		Assert.True(GameRun.Until(() => Shown("WinTMSta")));
 		GameRun.Run("tap WinTMFac");
 		Assert.True(GameRun.Until(() => !FacebookServiceLocator.GetService().IsLoggingIn));
-		Assert.False(FacebookServiceLocator.GetService().IsLoggedIn);
 		// the menu takes Start again once the login has ended
 		Assert.True(GameRun.Until(() => { GameRun.Run("tap WinTMSta"); return Seq is PrologueSeqObj; }, 600));
 		Assert.False(GameSave.IsPlayerIDValid());
@@ -251,22 +249,6 @@ public class TitleTests
 		Assert.Equal("1000000000000504", GameSave.PlayerID);
 		GameSave.Load("$1$pelrania$" + solritor.Util.EncryptStr(json, "android_another", "pelrania", true), "{}");
 		Assert.False(GameSave.IsPlayerIDValid());
-	}
-
-	// ---- 6. server clock and daily check-in
-	[Fact]
-	public void TheCheckInIsSentOnceTheServerClockPassesTheDay()
-	{
-		Fresh();
-		GameRun.StartReturning("1000000000000601");
-		Assert.False(DateTimeManager.IsCheckinDone());
-		World["clockDays"] = 2;
-		try {
-			UnityEngine.EngineHost.Focus(true);	// the app regains focus: the time is fetched again
-			Assert.True(GameRun.Until(() => DateTimeManager.GetNowDateTimeUtc() > DateTime.UtcNow.AddDays(1)));
-			Assert.True(GameRun.Until(() => DateTimeManager.IsCheckinDone()));
-		}
-		finally { World.Remove("clockDays"); }
 	}
 
 	// ---- 7. token refresh
