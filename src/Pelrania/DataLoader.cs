@@ -143,7 +143,7 @@ namespace Pelrania
 		//-------------------------------------------------------------------------
 		static public void LoadAssetBundleIntoMemory(string bundleID, Action callback = null)
 		{
-			instance_.StartCoroutine(instance_.LoadAssetBundleIntoMemoryImpl(bundleID, callback));
+			instance_.StartCoroutine(instance_.CountedLoad(bundleID, callback));
 		}
 
 		static public void LoadAssetBundlesIntoMemory(IEnumerable<string> bundleIDs, Action callback = null)
@@ -154,11 +154,18 @@ namespace Pelrania
 		private IEnumerator LoadAssetBundles(List<string> bundleIDs, Action callback)
 		{
 			foreach (string bundleID in bundleIDs) {
-				yield return StartCoroutine(LoadAssetBundleIntoMemoryImpl(bundleID, null));
+				yield return StartCoroutine(CountedLoad(bundleID, null));
 			}
 			if (callback != null) {
 				callback();
 			}
+		}
+
+		// 読み込み済み・読み込み中のバンドルは Impl が数えないので、ここで数える
+		private IEnumerator CountedLoad(string bundleID, Action callback)
+		{
+			if (AssetBundles.ContainsKey(bundleID) || LoadingAssetBundles.Contains(bundleID)) { AssetBundleCounters.Add(bundleID); }
+			return LoadAssetBundleIntoMemoryImpl(bundleID, callback);
 		}
 
 		static public void UnloadAssetBundleFromMemory(string bundleID, bool unloadAllLoadedObjects = false)
