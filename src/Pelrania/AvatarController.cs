@@ -704,6 +704,10 @@ public class AvatarController : MonoBehaviour {
 		if (pathMng_ == null) {
 			return;
 		}
+		// A town left in this frame has dropped its collision map before its avatars' last Update.
+		if (TownAtariMng.GetInstance() == null) {
+			return;
+		}
 
 		Vector2		addMoveVec;
 		Vector3		lastMoveVec;
