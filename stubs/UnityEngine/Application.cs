@@ -66,7 +66,7 @@ namespace UnityEngine
 		public static void ClearShaderCache() { }
 	}
 
-	// A fixed seed, so runs repeat.
+	// Seeded afresh at each start (EngineHost.Init).
 	public static class Random
 	{
 		static System.Random rnd_ = new System.Random(0);

@@ -32,7 +32,7 @@ namespace UnityEngine
 			Coroutine.running_.Clear();
 			Object.pendingDestroy_.Clear();
 			Time.frameCount = 0;
-			Random.seed = 0;
+			Random.seed = System.Guid.NewGuid().GetHashCode();	// seeded afresh at each start, as the engine does
 			Time.time = 0f;
 			Application.quit_ = false;
 			PlayerPrefs.prefs_ = null;
