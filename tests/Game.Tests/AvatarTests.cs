@@ -190,22 +190,22 @@ public class AvatarTests
 	[Fact]
 	public void ForbiddenNamesMatchAnyCaseAnywhere()
 	{
-		HashSet<string> list = (HashSet<string>)typeof(PlayerDataHelper).GetField("g_forbiddenWordList", Any).GetValue(null);
-		string[] keep = new string[list.Count];
-		list.CopyTo(keep);
-		list.Clear();
-		list.Add("");
-		list.Add("bad[0-9]+");
-		try {
-			Assert.True(PlayerDataHelper.IsForbiddenName("xBAD12y"));
-			Assert.False(PlayerDataHelper.IsForbiddenName("bad"));
-			Assert.False(PlayerDataHelper.IsForbiddenName("Alice"));
-			Assert.False(PlayerDataHelper.IsForbiddenName(""));
-		}
-		finally {
-			list.Clear();
-			list.UnionWith(keep);
-		}
+		GameSave.Clear();
+		GameRun.Start();
+		Tap("WinTMSta");
+		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
+		AvatarProfileScene prof = (AvatarProfileScene)F(s, "profScene_");
+		Tap("BtnNFrm");
+		Assert.True(GameRun.Until(() => F(prof, "keyboard_") != null));
+		GameRun.Run("type MrIDIOT", "key Return");	// the shipped list's "idiot", in another case, inside the name
+		Assert.True(GameRun.Until(() => F(prof, "keyboard_") == null));
+		Tap("WinNNex");
+		DialogWindow dlg = (DialogWindow)F(prof, "dlgWin_");
+		Assert.True(GameRun.Until(() => !dlg.IsDialogEnd()));
+		Assert.Equal("MES_AvatarEdit_Confirm_ForbiddenName", dlg.GetDialogMessageID());
+		AnswerDialog(dlg);
+		Assert.True(GameRun.Until(() => prof.IsProfileViewing()));
+		Assert.Equal(AvatarEditSeqObj.MODE.PROFILE, s.GetMode());
 	}
 
 	[Fact]
