@@ -70,7 +70,8 @@ public static class Player
 		EngineHost.Language = lang == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
-		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its StartPosition), and GameMain.
+		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its StartPosition,
+		// Hojhogg's with its river effect), and GameMain.
 		Add(new GameObject("World"), "WorldController");
 		Add(new GameObject("DateTimeManager"), "DateTimeManager");
 		Add(new GameObject("Sleep"), "solritor.Sleep");
@@ -87,6 +88,10 @@ public static class Player
 			GameObject sp = new GameObject("StartPosition");	// the town's start position (its position markers are not written)
 			sp.transform.parent = c.transform;
 			Add(sp, "StartPosition");
+			if (s != "Hojhogg") continue;
+			GameObject river = new GameObject("effect_iceriver_01");	// Hojhogg's glacier river, whose material the event scrolls
+			river.transform.parent = c.transform;
+			river.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Custom/TransTex_VtxColor"));
 		}
 		Add(em, "EventManager");
 		em.SetActive(true);
