@@ -2121,9 +2121,9 @@ namespace Pelrania
                             currentLevel_++;
                             StartMove(currentLevel_);
                         }
-                        else if (selectItemIDs_.Count() == 0 || 
+                        else if (tlData.EventType != TimelineEventType.None && (selectItemIDs_.Count() == 0 || 
                             (selectItemIDs_.Count() > 0 && 
-                            selectItemIDs_.ToArray()[selectItemIDs_.Count()-1].key.Equals(timelineList.GetResultItemTimeline().Key) == false))
+                            selectItemIDs_.ToArray()[selectItemIDs_.Count()-1].key.Equals(timelineList.GetResultItemTimeline().Key) == false)))
                         {
                             selectItemIDs_.Enqueue(new TimelineEventInfo(timelineList.GetResultItemTimeline().Key, timelineList.GetResultButtonItemID(), timelineList.GetResultItemTimeline().EventType));
                         }

@@ -678,9 +678,7 @@ namespace Pelrania
             TextTagParser parser = new TextTagParser();
             parser.SetPresetText(0, invitedPlayers.ToString());
             parser.SetPresetText(1, invitedBattles.ToString());
-            // The rank label concatenates the text object itself with the enum name. The result
-            // depends on how that object turns into a string, not on GetDispText.
-            parser.SetPresetText(2, TextMng.GetTextObj("MES_Rank_") + rank.ToString());
+            parser.SetPresetText(2, TextMng.GetTextObj("MES_Rank_" + rank.ToString()).GetDispText(0));
             parser.SetPresetText(3, bpTNR.ToString());
             parser.SetPresetText(4, invitedBattlePoint.ToString());
 
