@@ -293,7 +293,7 @@ public class BattleTests
 	}
 
 	// Wins each battle of the run up to the result; with an ingredient, each battle also leaves one.
-	static void WinRun(string ingredient = null)
+	internal static void WinRun(string ingredient = null)
 	{
 		while (!Battle().IsResult()) {
 			Assert.True(GameRun.Until(() => Select() || Battle().IsResult()));
@@ -304,7 +304,7 @@ public class BattleTests
 	}
 
 	// Taps the result screens' OK until the condition holds.
-	static void Through(Func<bool> done)
+	internal static void Through(Func<bool> done)
 	{
 		Assert.True(GameRun.Until(() => {
 			if (UnityEngine.GameObject.Find("BtnBRDDec") != null) GameRun.Run("tap BtnBRDDec");

@@ -230,18 +230,25 @@ public class SocialTests
 	public void OpeningARunMergesItsLocalRecordInsteadOfAskingTheServer()
 	{
 		const string me = "1000000000000033";
-		TownSeqObj t = InTown(me);
-		// a dungeon run's event as the server makes it at the start (no sub-events), and the run's record as the battle code saves it
-		string key = (string)Server("world/getdungeoninstance", "id=" + me + "&dungeonid=dungeon_Nappar_SeabirdsRoost&stamina=0")["event"]["key"];
-		GameSave.AddDungeonEvent((System.Collections.IDictionary)MiniJSON.Json.Deserialize(@"{""key"":""" + key + @""",""type"":""GoToDungeon"",""date"":""2026-01-02T10:00:00.000Z"",
-			""subEvents"":[{""key"":""x1"",""type"":""MeetEnemy"",""date"":""2026-01-02T10:01:00.000Z"",""parameters"":[{""type"":""EnemyName"",""value"":""enemy_Slime""}]},
-			{""key"":""x2"",""type"":""GetItem"",""date"":""2026-01-02T10:02:00.000Z"",""parameters"":[{""type"":""ItemName"",""value"":""consumable_Potion""}]}]}"));
+		// a dungeon run from the town, won to its end: the battle code saves the run's record
+		TownTests.EnterFloor1Manually(TownTests.StartInTown(me));
+		string key = DungeonMng.GetInstance().GetTimelineKey();
+		BattleTests.WinRun();
+		BattleTests.Through(() => GameSave.IsDungeonEventExistByKey(key) && ((TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence()).IsInTown());
+		int subEvents = ((System.Collections.IList)GameSave.SearchDungeonEventByKey(key)["subEvents"]).Count;
+		Assert.True(subEvents > 1);
+		// the program starts again on the same device: the server's timeline gives the run without its sub-events
+		GameRun.Start(GameRun.Data);
+		Assert.True(GameRun.Until(AtMenu));
+		TownTests.Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && GameObject.Find("WinAtari_GoodsShop") != null));
+		TownSeqObj t = (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
 		GameRun.Run("tap 192 1081");
 		Assert.True(GameRun.Until(() => t.GetHomeMode() == HomeScene.MODE.TIMELINE));
 		TimelineContainer tl = TimelineMng.GetInstance().ReceiveTimelines;
 		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return tl.SearchTimelineByKey(key) != null; }, 600));
 		Assert.Equal(1, tl.SearchTimelineByKey(key).SubEventNum);		// a placeholder until it is opened
-		string log = Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("tap 320 133", "wait 30"); return tl.SearchTimelineByKey(key).SubEventNum == 2; }, 20)));
+		string log = Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("tap 320 133", "wait 30"); return tl.SearchTimelineByKey(key).SubEventNum == subEvents; }, 20)));
 		Assert.DoesNotContain("timeline/getsubevents", log);
 		Assert.True(GameRun.Until(() => GameObject.Find("TimelineList_1") != null));		// the next level's list
 	}

@@ -205,6 +205,13 @@ public class TownTests
 	public void AManualRunWithTheAutoPilotReleasedGoesToBattle()
 	{
 		TownSeqObj t = StartInTown("1000000000000606");
+		EnterFloor1Manually(t);
+		Assert.False(DungeonMng.GetInstance().IsAuto());
+	}
+
+	// From the town into the battle of the first dungeon's floor 1, with the auto-pilot released.
+	internal static void EnterFloor1Manually(TownSeqObj t)
+	{
 		DialogWindow d = OpenFloorList(t);
 		GameRun.Run(FloorRow(0));
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 1))));
@@ -214,7 +221,6 @@ public class TownTests
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
 		Choose(d, 0);
 		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
-		Assert.False(DungeonMng.GetInstance().IsAuto());
 	}
 
 	static string Server(string path)
