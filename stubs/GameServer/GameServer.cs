@@ -718,10 +718,11 @@ public static class GameServer
 		["world/getrankingrewards"] = me => R["rankingRewards"] = W("rankingRewards") ?? ShopSeed("rankingRewards") ?? new JArray(),
 		["world/matchingforbattleleague"] = me =>
 		{
-			// the opponents are the requester's stored party (or the requester): one floor, one battle
-			var ids = (me["party"] as JObject)?.Properties().Select(x => x.Name).ToList() ?? new List<string>();
-			if (ids.Count == 0) ids.Add((string)me["id"]);
-			var foes = new JArray(ids.Select(Find).Where(x => x != null).Select(x => new JObject { ["id"] = x["id"], ["snapshotKey"] = x["snapshotKey"] }));
+			// the opponents are the first other player outside the requester's party, with his stored party (else alone): one floor, one battle
+			var o = All().First(x => x != me && (me["party"] as JObject)?[(string)x["id"]] == null);
+			var ps = (o["party"] as JObject)?.Properties().Select(x => Tuple.Create(Find(x.Name), (string)x.Value)).Where(x => x.Item1 != null && x.Item1 != me).ToList();
+			if (ps == null || ps.Count == 0) ps = new[] { Tuple.Create(o, "") }.ToList();
+			var foes = new JArray(ps.Select(x => new JObject { ["id"] = x.Item1["id"], ["snapshotKey"] = x.Item2 != "" ? x.Item2 : x.Item1["snapshotKey"], ["name"] = x.Item1["name"] }));
 			var d = Dungeon(me, (string)W("battleLeagueDungeonID") ?? "dungeon_BattleLeague", null, "currentBattleLeague");
 			d.Remove("battles");
 			d["floorList"] = new JArray { new JArray { foes } };
