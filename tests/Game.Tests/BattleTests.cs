@@ -391,17 +391,20 @@ public class BattleTests
 			Server("player/additems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"k" + p + "\":\"weapon_BronzeSword\"}"));
 			Server("player/setequippeditems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + p + "\"}"));
 		}
+		Stored(id)["battleTickets"] = 3;
+		Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+		((JObject)Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
 		TownSeqObj t = TownTests.StartInTown(id);
-		Stored(id)["party"] = JObject.Parse("{'1000000000000002':'','1000000000000003':''}");		// the stand-in matches against this party
-		// as the bulletin board starts it: the matching, the progress, then the battle
-		bool matched = false;
-		DungeonMng.GetInstance().SetTargetFloor(1);
-		NetRequest r = NetRequestFactory.BuildMatchingForBattleLeagueRequest(false, InventoryData.Inventory.SelectedConsumableItemList);
-		r.Callback += res => { DungeonMng.GetInstance().SetupBattleData(res["dungeon"] as System.Collections.IDictionary); PlayerDataHelper.SaveInitialDungeonProgress(); matched = true; };
-		NetServiceLocator.GetService().SendRequest(r);
-		Assert.True(GameRun.Until(() => matched));
-		t.ChangeToBattle(DungeonMng.GetInstance().GetDungeonID(), t.GetTownScene().GetTownID());
+		// the bulletin board's entry, its league, its start and no items: the server matches another player's party
+		TownTests.Tap("WinAtari_BulletinBoard");
+		Answer(t.GetTownScene().GetDlgWin(), 0);
+		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBSel00") != null));
+		TownTests.Tap("WinBBSel00");
+		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBStart") != null));
+		TownTests.Tap("WinBBStart");
+		Answer(Newest(), 1);
 		Assert.True(GameRun.Until(() => Battle() != null && Select()));
+		Assert.True(DungeonMng.GetInstance().IsBattleLeague());
 		Assert.Equal("Aria", Foe(0).GetActorName());
 		// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
 		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
