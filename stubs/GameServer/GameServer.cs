@@ -161,6 +161,8 @@ public static class GameServer
 			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague", "highestFloors", "dungeonClears",
 			"currentQuests", "clearedQuests", "battleTickets", "battleTicketsUseTime" })
 			if (p[k] != null) d[k] = p[k];
+		Level(p, 0);
+		foreach (var k in new[] { "levels", "experience", "expToNextLevel", "totalExperience", "staminaExp", "staminaExpToNextLevel", "totalStaminaExp" }) d[k] = p[k];
 		if (p["location"] != null) d["currentLocation"] = p["location"];
 		return d;
 	}
@@ -168,18 +170,58 @@ public static class GameServer
 	{
 		R["success"] = true;
 		R["playerData"] = PlayerData(p);
-		R["completedQuests"] = p["completedQuests"] ?? new JArray();	// quests done, their rewards unclaimed
+		Done(p);	// quests done, their rewards unclaimed
 		if (p["location"] != null) R["town"] = Town((string)p["location"]);
 		R["townList"] = W("townList") ?? TownSeed()["townList"] ?? p["visited"];
 		R.Merge(TownSeed()["login"]);
 		R.Merge(ShopSeed("login"));	// shop.json: the bazaar's price multipliers and slot prices, the league's ticket count and refill time
 		R["continueFee"] = W("continueFee") ?? 100;
+		R["mixTime"] = N(ShopSeed("craftMinutes"));	// the minutes a craft takes, as synthesizeitems finishes it
 	}
-	// The player's league standing; the points to each rank are world.battlePointToNextRank, else these
+	// The player's league standing; the points to each rank are world.battlePointToNextRank (none if unset)
 	static void League(JObject p, string rankKey)
 	{
 		R[rankKey] = p["battleLeagueRank"] ?? "Commoner"; R["thisWeekBP"] = N(p["thisWeekBP"]); R["totalBP"] = N(p["totalBP"]);
-		R["battlePointToNextRank"] = W("battlePointToNextRank") ?? JObject.Parse(@"{""Hope"":100,""Winner"":300,""Noble"":600,""Baron"":1000,""Lord"":1500,""Royal"":2100,""King"":2800,""Tycoon"":3600,""Emperor"":4500}");
+		R["battlePointToNextRank"] = W("battlePointToNextRank");
+	}
+	// The job's level, experience in it and to the next from its total (each level L needs a*L*L+b*L+c more, town.json's login block,
+	// which the client also reads), and the stamina's: floors cleared count up to the login block's stamina table's requirement for
+	// the total so far, each level 10 more stamina
+	static void Level(JObject p, int floors)
+	{
+		var l = TownSeed()["login"] ?? new JObject(); string job = (string)p["job"];
+		foreach (var k in new[] { "levels", "experience", "expToNextLevel", "totalExperience" }) if (!(p[k] is JObject)) p[k] = new JObject();
+		Func<int, int> req = n => (int)((float?)l["a"] * n * n + (float?)l["b"] * n + (float?)l["c"] ?? 0);
+		int lv = 1, e = N(p["totalExperience"][job]);
+		while (req(lv + 1) > 0 && e >= req(lv + 1)) e -= req(++lv);
+		p["levels"][job] = lv; p["experience"][job] = e; p["expToNextLevel"][job] = req(lv + 1) - e; p["totalExperience"][job] = N(p["totalExperience"][job]);
+		Func<int> sreq = () => {	// as StaminaData.GetRequiredExperience(total + 1)
+			int r = 0;
+			foreach (var x in ((l["stamina"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()).OrderBy(x => long.Parse(x.Name)))
+			{ r = (int)x.Value; if (N(p["totalStaminaExp"]) + 1 <= long.Parse(x.Name)) break; }
+			return r;
+		};
+		p["staminaExp"] = N(p["staminaExp"]) + floors; p["totalStaminaExp"] = N(p["totalStaminaExp"]);
+		for (int r; (r = sreq()) > 0 && N(p["staminaExp"]) >= r; p["maxStamina"] = N(p["maxStamina"]) + 10)
+		{ p["staminaExp"] = N(p["staminaExp"]) - r; p["totalStaminaExp"] = N(p["totalStaminaExp"]) + r; }
+		p["staminaExpToNextLevel"] = sreq();
+	}
+	// The completed quests: each current quest whose condition (the shipped quest data's, QuestCondition's order) the stored state meets
+	static readonly Func<JObject, string, int>[] Progress = {
+		(p, c) => N(p["loginDays"]), (p, c) => (p["levels"] as JObject)?.Properties().Max(x => N(x.Value)) ?? 1, (p, c) => N(p["defeatedEnemies"]?[c]), (p, c) => 0,
+		(p, c) => Cat(c) == "equipment" ? p["inv"]["equipment"].Count(x => (string)x.First["id"] == c) : N(p["inv"][Cat(c) ?? "consumables"][c]),
+		(p, c) => p["following"].Count(), (p, c) => 0, (p, c) => (bool?)p["eventFlags"][c] == true ? 1 : 0, (p, c) => N(p["exchangeOffers"]),
+		(p, c) => N(p["exchangePurchases"]), (p, c) => N(p["goldSpentAtExchange"]), (p, c) => N(p["goldEarnedAtExchange"]), (p, c) => N(p["participateBattleLeague"]),
+		(p, c) => N(p["winBattleLeague"]), (p, c) => 0 };
+	static void Done(JObject p)
+	{
+		var done = p["completedQuests"] as JArray ?? (JArray)(p["completedQuests"] = new JArray());
+		foreach (var q in (p["currentQuests"] as JObject)?.Properties().Select(x => (string)x.Value) ?? Enumerable.Empty<string>())
+		{
+			var d = Item(q);
+			if (d["_Condition"] != null && !done.Any(x => (string)x == q) && Progress[N(d["_Condition"])](p, (string)d["_ConditionId"] ?? "") >= Math.Max(N(d["_ConditionQuantity"]), 1)) done.Add(q);
+		}
+		R["completedQuests"] = done;
 	}
 	static void Stamina(JObject p, int add)
 	{
@@ -285,10 +327,10 @@ public static class GameServer
 		t["id"] = id;
 		return t;
 	}
-	// A run: the stored instance for the ID if any, else one floor with one battle and no enemies.
+	// A run: the default (one floor of two battles: Slime and Bat, then a Golem boss; the master data's monsters) with the stored
+	// instance for the ID, if any, merged over it; stored in the player's slot with the ID and the start time.
 	static JObject Dungeon(JObject p, string id, JToken tmpl, string slot)
 	{
-		// default run: one floor of two battles (the master data's monsters), the second a boss
 		var d = JObject.Parse(@"{""travelTime"":0,""floorTime"":1,""currentFloor"":1,""battles"":[[[{""id"":""enemy_Slime"",""drop"":""Normal"",""steal"":""Normal""},
 			{""id"":""enemy_Bat"",""drop"":""Normal"",""steal"":""None""}],[{""id"":""enemy_Golem"",""drop"":""Rare"",""steal"":""Normal"",""boss"":true}]]]}");
 		if (tmpl is JObject) d.Merge(tmpl, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
@@ -392,7 +434,7 @@ public static class GameServer
 		},
 		["player/facebooklogin"] = me => me["facebookID"] = P("facebookID"),
 		["player/facebooklogout"] = me => me.Remove("facebookID"),
-		["player/checkin"] = me => R["completedQuests"] = new JArray(),
+		["player/checkin"] = me => Done(me),
 		["player/claimstaminaexp"] = me => Stamina(me, 0),
 		["player/claiminvitedbattlepoint"] = me => League(me, "battleLeagueRank"),
 		["player/getplayerdata"] = me => R["playerData"] = PlayerData(me),
@@ -487,14 +529,14 @@ public static class GameServer
 			foreach (var x in JO("items").Properties()) AddItem(me, x.Name, (int)x.Value);
 			foreach (var x in JO("equipment").Properties()) AddItem(me, (string)x.Value, 1, x.Name);
 			if (P("shopid") != "") Pay(me, -Deal((float)Shop(P("shopid"))["markup"], false));
-			R["completedQuests"] = new JArray();
+			Done(me);
 		},
 		["player/removeitems"] = me =>
 		{
 			foreach (var x in JO("items").Properties()) RemoveItem(me, x.Name, (int)x.Value);
 			foreach (var x in JO("equipment").Properties()) ((JObject)me["inv"]["equipment"]).Remove(x.Name);
 			if (P("shopid") != "") Pay(me, Deal(0.5f, true));
-			R["completedQuests"] = new JArray();
+			Done(me);
 		},
 		["player/addinventoryslots"] = me =>
 		{
@@ -540,7 +582,7 @@ public static class GameServer
 			if (res["equipment"].Any()) me["inv"]["equipment"][(string)res["equipment"].Last()["key"]] = res["equipment"].Last();
 			else AddItem(me, (string)res["resultID"], N(res["quantity"]));
 			((JObject)me["inv"]["synthesisResults"]).Remove(P("slotid"));
-			R["completedQuests"] = new JArray();
+			Done(me);
 		},
 		["player/getfusionpreview"] = me => R["result"] = me["inv"]["equipment"][P("key1")] ?? new JObject { ["id"] = P("itemid1"), ["key"] = "" },
 		["player/reducesynthesistime"] = me =>
@@ -573,7 +615,7 @@ public static class GameServer
 		{
 			// a key a chest opened
 			foreach (var x in JO("items").Properties()) { AddItem(me, x.Name, (int)x.Value); me["inv"]["chestKey"] = N(me["inv"]["chestKey"]) - 1; }
-			R["inventory"] = Inv(me); R["chestKey"] = me["inv"]["chestKey"];
+			R["inventory"] = Inv(me); R["chestKey"] = me["inv"]["chestKey"]; Done(me);
 		},
 		["world/claimpresent"] = me =>
 		{
@@ -599,7 +641,7 @@ public static class GameServer
 		{
 			var x = (W("battleCoinExchangeItems") ?? ShopSeed("battleCoinExchangeItems"))?[P("exchangeID")];
 			if (x != null) { me["inv"]["battleCoin"] = N(me["inv"]["battleCoin"]) - N(x["price"]); AddItem(me, (string)x["itemId"], Math.Max(N(x["quantity"]), 1)); }
-			R["battleCoin"] = me["inv"]["battleCoin"];
+			R["battleCoin"] = me["inv"]["battleCoin"]; Done(me);
 		},
 		// messages
 		["player/getmessages"] = me =>
@@ -623,7 +665,7 @@ public static class GameServer
 				if (m["itemID"] != null) Gain(me, (string)m["itemID"], Math.Max(N(m["itemQuantity"]), 1));
 				if (m["eventFlagName"] != null) me["eventFlags"][(string)m["eventFlagName"]] = m["eventFlagValue"];
 			}
-			R["completedQuests"] = new JArray();
+			Done(me);
 		},
 		// towns, shops, travel
 		["world/gettown"] = me => R["town"] = Town(P("townid")),
@@ -675,10 +717,19 @@ public static class GameServer
 			try { pr = JObject.Parse((string)me["dungeonProgress"] ?? "{}"); } catch (JsonException) { }
 			var acq = pr?["acquisition"] ?? new JObject();
 			var job = (string)me["job"];
-			foreach (var k in new[] { "levels", "experience", "totalExperience" }) if (!(me[k] is JObject)) me[k] = new JObject();
-			me["experience"][job] = N(me["experience"][job]) + N(acq["experience"]);
+			if (!(me["totalExperience"] is JObject)) me["totalExperience"] = new JObject();
 			me["totalExperience"][job] = N(me["totalExperience"][job]) + N(acq["experience"]);
-			R["level"] = Math.Max(N(me["levels"][job]), 1); R["experience"] = me["experience"][job]; R["totalExperience"] = me["totalExperience"][job];
+			// the floors cleared as the result screen counts them: the floor of the battle reached, less one unless won
+			int floor = 0, bi = N(pr?["battleIndex"]);
+			foreach (var f in me["currentDungeon"]?["battles"] as JArray ?? new JArray()) if (bi >= 0) { floor++; bi -= f.Count(); }
+			Level(me, Math.Max(0, floor - ((bool?)pr?["win"] == true ? 0 : 1)));
+			foreach (var k in new[] { "level:levels", "experience:experience", "expToNextLevel:expToNextLevel", "totalExperience:totalExperience" }) R[k.Split(':')[0]] = me[k.Split(':')[1]][job];
+			foreach (var k in new[] { "staminaExp", "staminaExpToNextLevel", "totalStaminaExp" }) R[k] = me[k];
+			// the enemies defeated (the log's EnemyDefeat records), kept for the kill quests
+			if (!(me["defeatedEnemies"] is JObject)) me["defeatedEnemies"] = new JObject();
+			foreach (var x in (J("log") as JContainer ?? new JArray()).Descendants().OfType<JObject>().Where(x => (string)x["type"] == "EnemyDefeat"))
+				me["defeatedEnemies"][(string)x["parameters"]["ActorId"]] = N(me["defeatedEnemies"][(string)x["parameters"]["ActorId"]]) + 1;
+			R["defeatedEnemies"] = me["defeatedEnemies"];
 			var items = new JObject();
 			foreach (var id in (acq["ingredientItems"] as JArray ?? new JArray()).Select(x => (string)x)) { items[id] = N(items[id]) + 1; AddItem(me, id, 1); }
 			R["items"] = items;
@@ -688,7 +739,7 @@ public static class GameServer
 			me["exitLog"] = J("log");
 			me["inv"]["selectedConsumables"] = new JArray();
 			Stamina(me, 0);
-			me.Remove("currentDungeon"); me.Remove("dungeonProgress"); R["completedQuests"] = new JArray();
+			me.Remove("currentDungeon"); me.Remove("dungeonProgress"); Done(me);
 		},
 		["player/exitbattleleague"] = me =>
 		{
@@ -697,7 +748,7 @@ public static class GameServer
 			try { pr = JObject.Parse((string)me["battleLeagueProgress"] ?? "{}"); } catch (JsonException) { }
 			int bp = (pr?["acquisition"]?["battlePoints"] as JArray ?? new JArray()).Sum(x => N(x["winPoint"]) + N(x["victoryPoint"]) + N(x["turnPoint"]) + N(x["orbPoint"]));
 			me["thisWeekBP"] = N(me["thisWeekBP"]) + bp; me["totalBP"] = N(me["totalBP"]) + bp;
-			me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); R["completedQuests"] = new JArray(); League(me, "rank");
+			me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); Done(me); League(me, "rank");
 		},
 		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set
 		["player/updatebattlepoint"] = me =>
@@ -708,12 +759,16 @@ public static class GameServer
 		["player/getbattleleaguedata"] = me => { },
 		["world/getbattleleagueranking"] = me =>
 		{
-			var o = new JObject();
-			foreach (var p in All().Take(Math.Max(I("num"), 1)))
-				o[(string)p["id"]] = new JObject { ["name"] = p["name"], ["job"] = p["job"], ["level"] = 1,
-					["battlePoints"] = new JObject { ["ThisWeek"] = 0, ["LastWeek"] = 0, ["Total"] = 0 } };
-			R["battleLeagueRanking"] = o;
-			R["battleLeagueLastWeekRanking"] = o.DeepClone();
+			// each week's list by its stored points: the player's level in his job, this week's, last week's and total points
+			Func<string, JObject> rank = k => {
+				var o = new JObject();
+				foreach (var p in All().OrderByDescending(x => N(x[k])).Take(Math.Max(I("num"), 1)))
+					o[(string)p["id"]] = new JObject { ["name"] = p["name"], ["job"] = p["job"], ["level"] = Math.Max(N(p["levels"]?[(string)p["job"]]), 1),
+						["battlePoints"] = new JObject { ["ThisWeek"] = N(p["thisWeekBP"]), ["LastWeek"] = N(p["lastWeekBP"]), ["Total"] = N(p["totalBP"]) } };
+				return o;
+			};
+			R["battleLeagueRanking"] = rank("thisWeekBP");
+			R["battleLeagueLastWeekRanking"] = rank("lastWeekBP");
 		},
 		["world/getrankingrewards"] = me => R["rankingRewards"] = W("rankingRewards") ?? ShopSeed("rankingRewards") ?? new JArray(),
 		["world/matchingforbattleleague"] = me =>
@@ -752,7 +807,7 @@ public static class GameServer
 			else RemoveItem(me, P("itemid"), I("quantity"));
 			S["exchange"][Key(me, "x")] = l;
 			me["exchangeOffers"] = N(me["exchangeOffers"]) + 1;
-			Trade(me);
+			Trade(me); Done(me);
 		},
 		["world/buyexchangeitem"] = me =>
 		{
