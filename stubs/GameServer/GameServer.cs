@@ -296,7 +296,7 @@ public static class GameServer
 		foreach (var s in Slots)
 		{
 			var e = p["equip"][s] as JObject;
-			if (e != null && inv["equipment"][(string)e["key"] ?? ""] != null) inv[s + "Equipment"] = e;
+			if (e != null && inv["equipment"][(string)e["key"] ?? ""] != null) { inv[s + "Equipment"] = inv["equipment"][(string)e["key"]]; ((JObject)inv["equipment"]).Remove((string)e["key"]); }	// apart, as the client reads them
 		}
 		inv["equipAccessories"] = p["accessories"];
 		inv["isBodyEquipDisp"] = p["isBodyEquipDisp"];
