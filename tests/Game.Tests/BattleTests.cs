@@ -391,7 +391,7 @@ public class BattleTests
 			Server("player/additems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"k" + p + "\":\"weapon_BronzeSword\"}"));
 			Server("player/setequippeditems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + p + "\"}"));
 		}
-		Stored(id)["battleTickets"] = 3;
+		Stored(id)["battleTickets"] = 1;
 		Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
 		((JObject)Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
 		TownSeqObj t = TownTests.StartInTown(id);
