@@ -11,16 +11,7 @@ public class AvatarTests
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 
-	static object F(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType) {
-			FieldInfo f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
-			if (f != null) return f.GetValue(o);
-		}
-		return null;
-	}
 
-	static JObject Server { get { return (JObject)typeof(GameServer).GetField("S", Any).GetValue(null); } }
 	static SequenceObj Seq { get { return SequenceMng.GetInstance().GetCurrentSequence(); } }
 
 	static void Tap(string name)
@@ -35,7 +26,7 @@ public class AvatarTests
 		UnityEngine.GameObject g = null;
 		Assert.True(GameRun.Until(() => {
 			UICtrl c = UIMng.GetInstance().SearchControlByName(name);
-			g = c == null ? null : ((solritor.Sprite)F(c, "spr_")).FindGameObject((string)F(c, "nodeNameInput_"));
+			g = c == null ? null : ((solritor.Sprite)GameRun.Field(c, "spr_")).FindGameObject((string)GameRun.Field(c, "nodeNameInput_"));
 			return g != null && g.activeInHierarchy && c.IsInput();
 		}), name);
 		UnityEngine.Vector3 p = GameConst.GetCamera(g.layer).WorldToScreenPoint(g.transform.position);
@@ -46,7 +37,7 @@ public class AvatarTests
 	static void AnswerDialog(DialogWindow w)
 	{
 		Assert.True(GameRun.Until(() => !w.IsDialogEnd() && w.IsDialogFadeEnd()));
-		Tap("Btn" + F(w, "name_") + "_0");
+		Tap("Btn" + GameRun.Field(w, "name_") + "_0");
 		Assert.True(GameRun.Until(() => w.IsDialogEnd()));
 	}
 
@@ -56,14 +47,14 @@ public class AvatarTests
 		return (AvatarEditSeqObj)Seq;
 	}
 
-	static PlayerData Working(AvatarEditSeqObj s) { return (PlayerData)F(F(s, "editScene_"), "player_"); }
+	static PlayerData Working(AvatarEditSeqObj s) { return (PlayerData)GameRun.Field(GameRun.Field(s, "editScene_"), "player_"); }
 
 	// Decides the edit, answers Yes on the confirm screen and waits for the next sequence.
 	static void Confirm(AvatarEditSeqObj s, Func<bool> next)
 	{
 		Tap("WinNDec");
 		Editor(AvatarEditSeqObj.MODE.CONFIRM);
-		AnswerDialog((DialogWindow)F(F(s, "confScene_"), "dlgWin_"));
+		AnswerDialog((DialogWindow)GameRun.Field(GameRun.Field(s, "confScene_"), "dlgWin_"));
 		Assert.True(GameRun.Until(next));
 	}
 
@@ -86,20 +77,20 @@ public class AvatarTests
 		GameRun.Start();
 		Tap("WinTMSta");
 		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
-		AvatarProfileScene prof = (AvatarProfileScene)F(s, "profScene_");
+		AvatarProfileScene prof = (AvatarProfileScene)GameRun.Field(s, "profScene_");
 
 		// An empty name is refused with a message.
 		Tap("WinNNex");
-		DialogWindow dlg = (DialogWindow)F(prof, "dlgWin_");
+		DialogWindow dlg = (DialogWindow)GameRun.Field(prof, "dlgWin_");
 		Assert.True(GameRun.Until(() => !dlg.IsDialogEnd()));
 		Assert.Equal("MES_AvatarEdit_Confirm_NoName", dlg.GetDialogMessageID());
 		AnswerDialog(dlg);
 		Assert.True(GameRun.Until(() => prof.IsProfileViewing()));
 
 		Tap("BtnNFrm");
-		Assert.True(GameRun.Until(() => F(prof, "keyboard_") != null));
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
 		GameRun.Run("type Alice", "key Return");
-		Assert.True(GameRun.Until(() => F(prof, "keyboard_") == null));
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
 		Tap("BtnG01");
 		Assert.True(GameRun.Until(() => prof.GetPlayerGender() == PlayerGender.Female));
 		Tap("BtnJ01");
@@ -118,7 +109,7 @@ public class AvatarTests
 		Confirm(s, () => Seq is TitleSeqObj);
 
 		Assert.True(GameSave.IsPlayerIDValid());
-		JObject p = (JObject)Server["players"][GameSave.PlayerID];
+		JObject p = (JObject)GameRun.State["players"][GameSave.PlayerID];
 		Assert.Equal("Alice", (string)p["name"]);
 		Assert.Equal("Mage", (string)p["job"]);
 		Assert.Equal("Female", (string)p["gender"]);
@@ -141,7 +132,7 @@ public class AvatarTests
 		Assert.NotEqual(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
 		Confirm(s, () => Seq is TownSeqObj && ((TownSeqObj)Seq).IsInTown());
 
-		Assert.Equal(5, (int)Server["players"]["1000000000000501"]["avatarParts"]["hairColor"]);
+		Assert.Equal(5, (int)GameRun.State["players"]["1000000000000501"]["avatarParts"]["hairColor"]);
 		Assert.Equal(5, PlayerMng.GetInstance().MyPlayer.FaceData.HairColor);
 	}
 
@@ -156,7 +147,7 @@ public class AvatarTests
 		Assert.True(GameRun.Until(() => !Working(s).BodyEquipDisp));
 		Confirm(s, () => Seq is TownSeqObj && ((TownSeqObj)Seq).IsInTown());
 
-		JObject p = (JObject)Server["players"]["1000000000000502"];
+		JObject p = (JObject)GameRun.State["players"]["1000000000000502"];
 		Assert.Equal("accessory_Cape", (string)p["accessories"]["Back"]);
 		Assert.False((bool)p["isBodyEquipDisp"]);
 		Assert.Equal("accessory_Cape", PlayerMng.GetInstance().MyPlayer.GetAccessory(PlayerAccessorySlot.Back));
@@ -194,13 +185,13 @@ public class AvatarTests
 		GameRun.Start();
 		Tap("WinTMSta");
 		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
-		AvatarProfileScene prof = (AvatarProfileScene)F(s, "profScene_");
+		AvatarProfileScene prof = (AvatarProfileScene)GameRun.Field(s, "profScene_");
 		Tap("BtnNFrm");
-		Assert.True(GameRun.Until(() => F(prof, "keyboard_") != null));
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
 		GameRun.Run("type MrIDIOT", "key Return");	// the shipped list's "idiot", in another case, inside the name
-		Assert.True(GameRun.Until(() => F(prof, "keyboard_") == null));
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
 		Tap("WinNNex");
-		DialogWindow dlg = (DialogWindow)F(prof, "dlgWin_");
+		DialogWindow dlg = (DialogWindow)GameRun.Field(prof, "dlgWin_");
 		Assert.True(GameRun.Until(() => !dlg.IsDialogEnd()));
 		Assert.Equal("MES_AvatarEdit_Confirm_ForbiddenName", dlg.GetDialogMessageID());
 		AnswerDialog(dlg);

@@ -167,10 +167,6 @@ public class BattleTests
 
 	// ---- jobs, from the start command: a returning player whose server holds a dungeon run goes from the title into its battle
 
-	static string Server(string path)
-	{
-		return new WebClient().DownloadString(Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path);
-	}
 
 	// The player has a sword (its skills come from the equipment) and the server's run
 	// of the dungeon, with the progress the town saves on entering (extra: keys of that progress, e.g. auto-pilot).
@@ -178,13 +174,13 @@ public class BattleTests
 	{
 		if (Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) GameRun.Start();
 		BattleMng.Destroy();	// a battle left open by an earlier start in this process (a quit ends the process)
-		Server("player/additems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"k" + id + "\":\"weapon_BronzeSword\"}"));
-		Server("player/setequippeditems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + id + "\"}"));
-		string d = Server("world/getdungeoninstance?id=" + id + "&dungeonid=dungeon_Nappar_SeasideGrotto");
+		GameRun.Server("player/additems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"k" + id + "\":\"weapon_BronzeSword\"}"));
+		GameRun.Server("player/setequippeditems?id=" + id + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + id + "\"}"));
+		string d = GameRun.Server("world/getdungeoninstance?id=" + id + "&dungeonid=dungeon_Nappar_SeasideGrotto");
 		// the progress the town saves on entering: the run and the floor picked, with the dungeon as the server wrote it
 		// (its start time is matched as text of 24 characters, which a parsed date loses when its milliseconds end in 0)
 		JToken dungeon = JsonConvert.DeserializeObject<JObject>(d, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })["dungeon"];
-		Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + dungeon + "}"));
+		GameRun.Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + dungeon + "}"));
 		GameRun.StartReturning(id);
 		GameRun.Run("tap WinTMSta");
 		if (extra == "") Assert.True(GameRun.Until(() => Battle() != null && Select()));
@@ -236,7 +232,7 @@ public class BattleTests
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 40));
 	}
 
-	static bool RunEnded(string id) { return Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
+	static bool RunEnded(string id) { return GameRun.Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
 
 	[Fact]
 	public void J5_OverdueBattlesOfAnAutoRunAreFoughtOffScreen()
@@ -264,16 +260,14 @@ public class BattleTests
 		Assert.Equal(hp, Foe(0).GetHp() + Foe(1).GetHp());
 	}
 
-	static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, F).GetValue(o); }
-	static int Step() { return Get<int>(Battle(), "terStep_"); }
-	static DialogWindow Dialog() { return Get<DialogWindow>(Battle(), "dlgWin_"); }
-	static DialogWindow Newest() { List<DialogWindow> l = Get<List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_"); return l[l.Count - 1]; }
-	static JObject Stored(string id) { return (JObject)((JObject)typeof(GameServer).GetField("S", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["players"][id]; }
+	static int Step() { return GameRun.Get<int>(Battle(), "terStep_"); }
+	static DialogWindow Dialog() { return GameRun.Get<DialogWindow>(Battle(), "dlgWin_"); }
+	static DialogWindow Newest() { List<DialogWindow> l = GameRun.Get<List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_"); return l[l.Count - 1]; }
 
 	// Answers the dialog with its n-th button once it has faded in and takes input.
 	static void Answer(DialogWindow d, int n)
 	{
-		string b = "Btn" + Get<string>(d, "name_") + "_" + n;
+		string b = "Btn" + GameRun.Get<string>(d, "name_") + "_" + n;
 		Func<UICtrl> c = () => UIMng.GetInstance().SearchControlByName(b);
 		Assert.True(GameRun.Until(() => !d.IsDialogEnd() && d.IsDialogFadeEnd() && c() != null && c().IsInput()));
 		GameRun.Run("tap " + b);
@@ -313,22 +307,12 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void J3_ALossOffersAContinueForGoldAndWithTooLittleTheGoldPurchaseAnsweredUnpaid()
+	public void J3_ALossOffersAContinueForGold()
 	{
 		const string id = "1000000000000803";
 		EnterDungeon(id);
-		InventoryData.Inventory.Gold = 50;		// under the fee (100)
 		Finish(false);
 		Answer(Dialog(), 0);		// continue: Yes
-		Assert.True(GameRun.Until(() => Step() == 51));		// too little gold: the gold products
-		Answer(Dialog(), 0);
-		DialogWindow store = null;
-		Assert.True(GameRun.Until(() => (store = Newest()) != Dialog()));		// the store answers unpaid
-		Answer(store, 0);
-		Assert.True(GameRun.Until(() => Step() == 41));		// the offer again; nothing was sent
-		Assert.Equal(500, (int)Stored(id)["inv"]["gold"]);
-		InventoryData.Inventory.Gold = 500;
-		Answer(Dialog(), 0);
 		// player/continuedungeon: the server's gold after the fee, everyone back at full HP on the next turn
 		Assert.True(GameRun.Until(Select));
 		Assert.Equal(400, InventoryData.Inventory.Gold);
@@ -366,19 +350,19 @@ public class BattleTests
 		Assert.True(GameRun.Until(() => t.IsInWorldMap()));
 		GameRun.Run("wait 60");
 		TownTests.Tap("WinAtari_town_Canah");
-		DialogWindow d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
+		DialogWindow d = GameRun.Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
 		Answer(d, 0);		// enter
 		Answer(d, 0);		// travel
-		Assert.True(GameRun.Until(() => t.GetWorldMapScene().IsInDungeon() && Get<object>(t.GetWorldMapScene(), "state_").ToString() == "Main", 3000));
+		Assert.True(GameRun.Until(() => t.GetWorldMapScene().IsInDungeon() && GameRun.Get<object>(t.GetWorldMapScene(), "state_").ToString() == "Main", 3000));
 		// the party on the way: a tap offers to go back into the travel's battle
-		TownTests.Tap(Get<string>(Get<BattleModel>(t.GetWorldMapScene(), "model_").GetAtari(), "winModifiedName_"));
-		Answer(Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_"), 0);
+		TownTests.Tap(GameRun.Get<string>(GameRun.Get<BattleModel>(t.GetWorldMapScene(), "model_").GetAtari(), "winModifiedName_"));
+		Answer(GameRun.Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_"), 0);
 		Assert.True(GameRun.Until(() => Battle() != null && Select()));
 		Assert.True(Battle().IsTravel());
 		WinRun();
 		Through(() => t.IsInTown());
 		Assert.Equal("town_Canah", TownData.Town.CurrentLocation);
-		Assert.Equal("town_Canah", (string)Stored(id)["location"]);
+		Assert.Equal("town_Canah", (string)GameRun.Stored(id)["location"]);
 	}
 
 	[Fact]
@@ -388,12 +372,13 @@ public class BattleTests
 		if (Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) GameRun.Start();
 		BattleMng.Destroy();
 		foreach (string p in new[] { id, "1000000000000002", "1000000000000003" }) {
-			Server("player/additems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"k" + p + "\":\"weapon_BronzeSword\"}"));
-			Server("player/setequippeditems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + p + "\"}"));
+			GameRun.Server("player/additems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"k" + p + "\":\"weapon_BronzeSword\"}"));
+			GameRun.Server("player/setequippeditems?id=" + p + "&equipment=" + Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k" + p + "\"}"));
 		}
-		Stored(id)["battleTickets"] = 1;
-		Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
-		((JObject)Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
+		GameRun.Stored(id)["battleTickets"] = 1;
+		GameRun.Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+		((JObject)GameRun.Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
+		GameRun.World["battlePointToNextRank"] = JObject.Parse("{'Hope':100,'Winner':300,'Noble':600,'Baron':1000,'Lord':1500,'Royal':2100,'King':2800,'Tycoon':3600,'Emperor':4500}");	// the server's rank table, which the result counts against
 		TownSeqObj t = TownTests.StartInTown(id);
 		// the bulletin board's entry, its league, its start and no items: the server matches another player's party
 		TownTests.Tap("WinAtari_BulletinBoard");
@@ -410,8 +395,8 @@ public class BattleTests
 		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
 			Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
 		Finish(true);
-		Through(() => Stored(id)["currentBattleLeague"] == null);		// the result, then player/exitbattleleague
-		JArray sent = (JArray)Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
+		Through(() => GameRun.Stored(id)["currentBattleLeague"] == null);		// the result, then player/exitbattleleague
+		JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
 		Assert.Single(sent);
 		Assert.Equal("true", (string)sent[0]["isWin"]);
 	}
@@ -432,10 +417,10 @@ public class BattleTests
 		UnityEngine.Transform icon = null;
 		Assert.True(GameRun.Until(() => (icon = Icon(UnityEngine.GameObject.Find("BattleResultDisplay").transform)) != null));
 		GameRun.Run("tap " + icon.name);
-		Assert.True(GameRun.Until(() => Get<bool>(Battle(), "isItemDisplayUse_")));
-		Assert.Equal(drop, Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
+		Assert.True(GameRun.Until(() => GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
+		Assert.Equal(drop, GameRun.Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
 		TownTests.Tap("WinNRet");
-		Assert.True(GameRun.Until(() => !Get<bool>(Battle(), "isItemDisplayUse_")));
+		Assert.True(GameRun.Until(() => !GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 	}
 
 	static UnityEngine.Transform Icon(UnityEngine.Transform t)

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -77,4 +79,33 @@ public static class GameRun
 		}
 		return condition();
 	}
+
+	// The stand-in server's stored state (players, world, exchange), as its state file would hold it; the first call
+	// starts the program when no start came before.
+	public static JObject State
+	{
+		get {
+			if (port_ == 0) Start();
+			return (JObject)typeof(GameServer).GetField("S", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		}
+	}
+	public static JObject World { get { return (JObject)State["world"]; } }
+	public static JObject Stored(string id) { return (JObject)State["players"][id]; }
+
+	// A GET to the stand-in server as a client would send it.
+	public static string Server(string path)
+	{
+		return new WebClient().DownloadString(Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path);
+	}
+
+	// A field of the object's class or of a base class, public or not, that the class does not give out.
+	public static object Field(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType) {
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (f != null) return f.GetValue(o);
+		}
+		return null;
+	}
+	public static T Get<T>(object o, string field) { return (T)Field(o, field); }
 }

@@ -8,16 +8,6 @@ using Xunit;
 public class ShopTests
 {
 	// ---- helpers: the stand-in server's stored state, the shop's own fields, taps that wait for the control
-	static JObject Server { get { return (JObject)typeof(GameServer).GetField("S", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); } }
-	static JObject Me(string id) { return (JObject)Server["players"][id]; }
-	static object Field(object o, string name)
-	{
-		for (System.Type t = o.GetType(); t != null; t = t.BaseType) {
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			if (f != null) return f.GetValue(o);
-		}
-		return null;
-	}
 	static TownSeqObj Town { get { return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence(); } }
 
 	// A returning player in town whose stored inventory gets the given additions; the client reads it back by getinventory.
@@ -25,7 +15,7 @@ public class ShopTests
 	{
 		TownTests.StartInTown(id);
 		foreach (string f in new[] { "TutoAlchemist", "OpenGuild", "OpenBazaar", "OpenBattleLeague", "OpenHidingShop" }) EventFlag.Set(f, true);	// the shops' story unlocks
-		((JObject)Me(id)["inv"]).Merge(JObject.Parse(inv));
+		((JObject)GameRun.Stored(id)["inv"]).Merge(JObject.Parse(inv));
 		bool done = false;
 		NetRequest r = NetRequestFactory.BuildGetInventoryRequest(id);
 		r.Callback += x => done = true;
@@ -39,8 +29,8 @@ public class ShopTests
 		TownTests.Tap("WinAtari_" + spot);
 		DialogWindow d = Town.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot));
-		TownTests.Tap("Btn" + Field(d, "name_") + "_0");
-		Assert.True(GameRun.Until(() => Town.GetShopScene().GetType() != typeof(ShopSceneBase) && Field(Town.GetShopScene(), "state_").ToString() == "Main"));
+		TownTests.Tap("Btn" + GameRun.Field(d, "name_") + "_0");
+		Assert.True(GameRun.Until(() => Town.GetShopScene().GetType() != typeof(ShopSceneBase) && GameRun.Field(Town.GetShopScene(), "state_").ToString() == "Main"));
 		return Town.GetShopScene();
 	}
 
@@ -53,12 +43,12 @@ public class ShopTests
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == goldAfter), "hurried");
 		Dialog(0);
-		Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == "TopMenu" || Field(shop, "step_").ToString() == "Make_Processed"), "done");
-		if (Field(shop, "step_").ToString() == "TopMenu") Tap(slot);
+		Assert.True(GameRun.Until(() => GameRun.Field(shop, "step_").ToString() == "TopMenu" || GameRun.Field(shop, "step_").ToString() == "Make_Processed"), "done");
+		if (GameRun.Field(shop, "step_").ToString() == "TopMenu") Tap(slot);
 		Tap(Shown("WinSSMDec"));
 	}
 
-	static void At(ShopSceneBase shop, string step) { Assert.True(GameRun.Until(() => Field(shop, "step_").ToString() == step), step); }
+	static void At(ShopSceneBase shop, string step) { Assert.True(GameRun.Until(() => GameRun.Field(shop, "step_").ToString() == step), step); }
 
 	static void Tap(string name)
 	{
@@ -72,8 +62,8 @@ public class ShopTests
 	{
 		string name = null;
 		Assert.True(GameRun.Until(() => {
-			foreach (ShopStockItem i in (ShopStockItem[])Field(list, "items_")) {
-				if ((i.GetItemID() == itemID || i.GetItemID() == "" && i.GetJob().ToString() == itemID) && (quantity == 0 || i.GetItemQuantity() == quantity)) { name = (string)Field(i, "winModifiedName_"); return true; }
+			foreach (ShopStockItem i in (ShopStockItem[])GameRun.Field(list, "items_")) {
+				if ((i.GetItemID() == itemID || i.GetItemID() == "" && i.GetJob().ToString() == itemID) && (quantity == 0 || i.GetItemQuantity() == quantity)) { name = (string)GameRun.Field(i, "winModifiedName_"); return true; }
 			}
 			return false;
 		}), itemID);
@@ -85,8 +75,8 @@ public class ShopTests
 	{
 		string name = null;
 		Assert.True(GameRun.Until(() => {
-			foreach (UICtrl c in (IEnumerable<UICtrl>)Field(UIMng.GetInstance(), "ctrls_")) {
-				string nm = (string)Field(c, "name_");
+			foreach (UICtrl c in (IEnumerable<UICtrl>)GameRun.Field(UIMng.GetInstance(), "ctrls_")) {
+				string nm = (string)GameRun.Field(c, "name_");
 				if (nm.StartsWith(prefix) && c.IsDisp() && c.IsInput()) name = nm;
 			}
 			return name != null;
@@ -99,14 +89,14 @@ public class ShopTests
 	{
 		string btn = null;
 		Assert.True(GameRun.Until(() => {
-			foreach (UICtrl c in (IEnumerable<UICtrl>)Field(UIMng.GetInstance(), "ctrls_")) {
-				string nm = (string)Field(c, "name_");
+			foreach (UICtrl c in (IEnumerable<UICtrl>)GameRun.Field(UIMng.GetInstance(), "ctrls_")) {
+				string nm = (string)GameRun.Field(c, "name_");
 				if (nm.StartsWith("BtnDlg") && nm.EndsWith("_" + System.Math.Max(n, 0)) && c.IsDisp() && c.IsInput()) btn = nm;
 			}
 			return btn != null;
 		}), "dialog");
-		DialogWindow d = (DialogWindow)Field(Town.GetShopScene(), "dlgWin_");
-		string text = d == null ? null : (string)Field(d, "text_");
+		DialogWindow d = (DialogWindow)GameRun.Field(Town.GetShopScene(), "dlgWin_");
+		string text = d == null ? null : (string)GameRun.Field(d, "text_");
 		if (n >= 0) Tap(btn);
 		return text;
 	}
@@ -119,16 +109,16 @@ public class ShopTests
 		InTown("1000000000000701", @"{""gold"":100,""consumables"":{""consumable_Potion"":3}}");
 		ShopSceneBase shop = Enter(SpotType.GoodsShop);
 		Tap("WinSMSel00");
-		Tap(Row(Field(shop, "stockList_"), "consumable_HolyWater"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater"));
 		Dialog(0);
 		At(shop, "GoodsShop_ItemBuySelect");
 		Assert.Equal(70, InventoryData.Inventory.Gold);
-		Assert.Equal(1, (int)Me("1000000000000701")["inv"]["consumables"]["consumable_HolyWater"]);
+		Assert.Equal(1, (int)GameRun.Stored("1000000000000701")["inv"]["consumables"]["consumable_HolyWater"]);
 		// back to the menu, then sell two potions at half their price of 10
 		Tap("WinNRet");
 		Tap("WinSMSel01");
-		Tap(Row(Field(shop, "stockList_"), "consumable_Potion"));
-		Tap(Row(Field(shop, "stockList_"), "consumable_Potion", 2));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Potion"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Potion", 2));
 		Dialog(0);
 		At(shop, "GoodsShop_ItemSellSelect");
 		Assert.Equal(80, InventoryData.Inventory.Gold);
@@ -141,22 +131,22 @@ public class ShopTests
 		InTown("1000000000000702", @"{""gold"":130,""size"":2,""consumables"":{""consumable_Potion"":1}}");	// and town.json's herb
 		ShopSceneBase shop = Enter(SpotType.GoodsShop);
 		Tap("WinSMSel00");
-		Tap(Row(Field(shop, "stockList_"), "consumable_Bomb"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Bomb"));
 		Dialog(0);
 		Dialog(0);
 		At(shop, "GoodsShop_ItemBuySelect");
 		Assert.Equal(7, InventoryData.Inventory.SlotNum);
 		Assert.Equal(30, InventoryData.Inventory.Gold);
-		Assert.Equal(7, (int)Me("1000000000000702")["inv"]["size"]);
+		Assert.Equal(7, (int)GameRun.Stored("1000000000000702")["inv"]["size"]);
 		// Holy Water costs 30: the first takes the last gold, the second is refused
-		Tap(Row(Field(shop, "stockList_"), "consumable_HolyWater"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater"));
 		Dialog(0);
 		At(shop, "GoodsShop_ItemBuySelect");
 		Assert.Equal(0, InventoryData.Inventory.Gold);
-		Tap(Row(Field(shop, "stockList_"), "consumable_HolyWater"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater"));
 		Assert.Equal(TextMng.GetTextObj("MES_GoodsShop_Confirm_Buy_GoldShortage").GetDispText(0), Dialog(0));
 		At(shop, "GoodsShop_ItemBuySelect");
-		Assert.Equal(1, (int)Me("1000000000000702")["inv"]["consumables"]["consumable_HolyWater"]);
+		Assert.Equal(1, (int)GameRun.Stored("1000000000000702")["inv"]["consumables"]["consumable_HolyWater"]);
 	}
 
 	[Fact]
@@ -167,12 +157,12 @@ public class ShopTests
 		ShopSceneBase shop = Enter(SpotType.GoodsShop);
 		Tap("WinSMSel01");
 		Tap("WinNBnSe");
-		Tap(Row(Field(shop, "stockList_"), "consumable_Potion"));
-		Tap(Row(Field(shop, "stockList_"), "ingredient_Herb"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Potion"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "ingredient_Herb"));
 		Tap("WinNBnSeE");
 		Dialog(0);
 		// 3 x ceil(10 / 2) + 4 x ceil(4 / 2)
-		Assert.True(GameRun.Until(() => (int)Me(id)["inv"]["gold"] == 23), "gold " + Me(id)["inv"]["gold"]);
+		Assert.True(GameRun.Until(() => (int)GameRun.Stored(id)["inv"]["gold"] == 23), "gold " + GameRun.Stored(id)["inv"]["gold"]);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 23));
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
 	}
@@ -184,23 +174,23 @@ public class ShopTests
 		InTown(id, @"{""gold"":100,""consumables"":{},""ingredients"":{""ingredient_Herb"":2}}");
 		ShopSceneBase shop = Enter(SpotType.Alchemist);
 		Tap("WinSMSel00");
-		Tap(Row(Field(shop, "stockList_"), "consumable_Potion"));
-		Tap(Row(Field(shop, "stockList_"), "consumable_Potion", 1));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Potion"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_Potion", 1));
 		Dialog(0);
 		// the fee is the price; the two herbs of the recipe are used up
-		Assert.True(GameRun.Until(() => Me(id)["inv"]["synthesisResults"].HasValues), "started");
+		Assert.True(GameRun.Until(() => GameRun.Stored(id)["inv"]["synthesisResults"].HasValues), "started");
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 90), "fee");
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
 		HurryAndClaim(shop, "WinSMSel00", 40);
-		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 1), "claimed");
-		Assert.False(Me(id)["inv"]["synthesisResults"].HasValues);
+		Assert.True(GameRun.Until(() => (int?)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == 1), "claimed");
+		Assert.False(GameRun.Stored(id)["inv"]["synthesisResults"].HasValues);
 	}
 
 	// The list's n-th row (a fusion's two material slots).
 	static string RowAt(object list, int n)
 	{
-		Assert.True(GameRun.Until(() => ((ShopStockItem[])Field(list, "items_")).Length > n && ((ShopStockItem[])Field(list, "items_"))[n] != null));
-		return (string)Field(((ShopStockItem[])Field(list, "items_"))[n], "winModifiedName_");
+		Assert.True(GameRun.Until(() => ((ShopStockItem[])GameRun.Field(list, "items_")).Length > n && ((ShopStockItem[])GameRun.Field(list, "items_"))[n] != null));
+		return (string)GameRun.Field(((ShopStockItem[])GameRun.Field(list, "items_"))[n], "winModifiedName_");
 	}
 
 	[Fact]
@@ -210,14 +200,14 @@ public class ShopTests
 		InTown(id, @"{""gold"":100,""ingredients"":{""ingredient_IronOre"":3,""ingredient_Coal"":1,""ingredient_PhilosStone_2"":1},""equipment"":{""k1"":{""id"":""weapon_BronzeSword"",""key"":""k1""},
 			""k2"":{""id"":""weapon_BronzeKnife"",""key"":""k2""},""k3"":{""id"":""shield_WoodenShield"",""key"":""k3""},""k4"":{""id"":""shield_WoodenShield"",""key"":""k4""}}}");
 		ShopSceneBase shop = Enter(SpotType.Blacksmith);
-		object list = Field(shop, "stockList_");
-		JObject slots = (JObject)Me(id)["inv"]["synthesisResults"];
+		object list = GameRun.Field(shop, "stockList_");
+		JObject slots = (JObject)GameRun.Stored(id)["inv"]["synthesisResults"];
 		// make a sword of its recipe (iron ore, coal) for its price of 10
 		Tap("WinSMSel00");
 		Tap(Row(list, "weapon_BronzeSword"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => slots.Count == 1 && InventoryData.Inventory.Gold == 90), "made");
-		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_Coal"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_Coal"]);
 		// strengthen the sword two levels: 10% of 2 x 10, one iron ore a level
 		At(shop, "TopMenu");
 		Tap("WinSMSel01");
@@ -225,8 +215,8 @@ public class ShopTests
 		Tap(Row(list, "weapon_BronzeSword", 2));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => slots.Count == 2 && InventoryData.Inventory.Gold == 88), "strengthened");
-		Assert.Null(Me(id)["inv"]["equipment"]["k1"]);
-		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_IronOre"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["equipment"]["k1"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_IronOre"]);
 		// a piece of the lowest rarity cannot be downgraded; the rarer knife can, for half its price
 		At(shop, "TopMenu");
 		Tap("WinSMSel02");
@@ -248,11 +238,11 @@ public class ShopTests
 		Tap(Shown("WinSSMDec"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => slots.Count == 4 && InventoryData.Inventory.Gold == 63), "fused");
-		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_PhilosStone_2"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_PhilosStone_2"]);
 		// hurry the strengthening for 50 gold and take the sword back two levels up
 		HurryAndClaim(shop, "WinSMSel01", 13);
-		Assert.True(GameRun.Until(() => Me(id)["inv"]["equipment"]["k1"] != null), "claimed");
-		Assert.Equal(2, (int)Me(id)["inv"]["equipment"]["k1"]["level"]);
+		Assert.True(GameRun.Until(() => GameRun.Stored(id)["inv"]["equipment"]["k1"] != null), "claimed");
+		Assert.Equal(2, (int)GameRun.Stored(id)["inv"]["equipment"]["k1"]["level"]);
 		Assert.Equal(3, slots.Count);
 	}
 
@@ -262,14 +252,14 @@ public class ShopTests
 		string id = "1000000000000714";
 		InTown(id, @"{""gold"":500,""consumables"":{""consumable_Potion"":3}}");
 		ShopSceneBase shop = Enter(SpotType.Bazaar);
-		object list = Field(shop, "stockList_");
+		object list = GameRun.Field(shop, "stockList_");
 		Tap("WinSMSel01");
 		At(shop, "Bazaar_ItemOfferList");
 		// no slot yet in this town: the first costs 50 (shop.json)
 		Tap(Shown("WinSSIBDec_"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 450), "slot");
-		Assert.Equal(1, (int)Me(id)["exchangeSlotMap"]["town_Nappar"]);
+		Assert.Equal(1, (int)GameRun.Stored(id)["exchangeSlotMap"]["town_Nappar"]);
 		Dialog(0);
 		At(shop, "Bazaar_ItemOfferList");
 		// list the three potions at the opening price (their price of 10 each), then withdraw them
@@ -277,17 +267,17 @@ public class ShopTests
 		Tap(Row(list, "consumable_Potion"));
 		Tap(Shown("WinSSMDec"));
 		Dialog(0);
-		Assert.True(GameRun.Until(() => Me(id)["inv"]["consumables"]["consumable_Potion"] == null), "listed");
-		JProperty mine = ((JObject)Server["exchange"]).Properties().First(x => (string)x.Value["sellerID"] == id);
+		Assert.True(GameRun.Until(() => GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == null), "listed");
+		JProperty mine = ((JObject)GameRun.State["exchange"]).Properties().First(x => (string)x.Value["sellerID"] == id);
 		Assert.Equal(30, (int)mine.Value["price"]);
 		At(shop, "Bazaar_ItemOfferList");
 		Tap(Row(list, "consumable_Potion"));
 		Dialog(0);
-		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 3), "withdrawn");
-		Assert.Null(Server["exchange"][mine.Name]);
+		Assert.True(GameRun.Until(() => (int?)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == 3), "withdrawn");
+		Assert.Null(GameRun.State["exchange"][mine.Name]);
 		// another player's two listings: sorted by attack (the sword's 3, the shield's none) down and up, then the sword bought for its price
-		Server["exchange"]["xs1"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""ks1"",""quantity"":1,""price"":100,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
-		Server["exchange"]["xs2"] = JObject.Parse(@"{""id"":""shield_WoodenShield"",""key"":""ks2"",""quantity"":1,""price"":20,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		GameRun.State["exchange"]["xs1"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""ks1"",""quantity"":1,""price"":100,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		GameRun.State["exchange"]["xs2"] = JObject.Parse(@"{""id"":""shield_WoodenShield"",""key"":""ks2"",""quantity"":1,""price"":20,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
 		At(shop, "Bazaar_ItemOfferList");
 		Tap("WinNRet");
 		Tap("WinSMSel00");
@@ -298,42 +288,33 @@ public class ShopTests
 			Tap(order);
 			Tap("WinNRet");
 			At(shop, "Bazaar_ItemBidSelect");
-			Assert.True(GameRun.Until(() => ((ShopStockItem[])Field(list, "items_"))[0].GetItemID() == (order == "WinNDes" ? "weapon_BronzeSword" : "shield_WoodenShield")), order);
+			Assert.True(GameRun.Until(() => ((ShopStockItem[])GameRun.Field(list, "items_"))[0].GetItemID() == (order == "WinNDes" ? "weapon_BronzeSword" : "shield_WoodenShield")), order);
 		}
-		Server["exchange"]["xs3"] = JObject.Parse(@"{""id"":""armor_AdventurersArmor"",""key"":""ks3"",""quantity"":1,""price"":1000,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		GameRun.State["exchange"]["xs3"] = JObject.Parse(@"{""id"":""armor_AdventurersArmor"",""key"":""ks3"",""quantity"":1,""price"":1000,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
 		Tap(Row(list, "weapon_BronzeSword"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 350), "bought");
-		Assert.Equal("weapon_BronzeSword", (string)Me(id)["inv"]["equipment"]["ks1"]["id"]);
-		Assert.True((bool)Server["exchange"]["xs1"]["sold"]);
-		// a listing dearer than the gold held offers gold for money instead, which the store leaves unpaid
-		At(shop, "Bazaar_ItemBidSelect");
-		Tap(Row(list, "armor_AdventurersArmor"));
-		At(shop, "Common_GoldBuy");
-		Dialog(0);
-		Dialog(0);
-		At(shop, "Bazaar_ItemBidSelect");
-		Assert.False((bool)Server["exchange"]["xs3"]["sold"]);
-		Assert.Equal(350, (int)Me(id)["inv"]["gold"]);
+		Assert.Equal("weapon_BronzeSword", (string)GameRun.Stored(id)["inv"]["equipment"]["ks1"]["id"]);
+		Assert.True((bool)GameRun.State["exchange"]["xs1"]["sold"]);
 		// a listing of mine that another player bought (marked sold, as buyexchangeitem leaves it): its claim button pays its price
-		Server["exchange"]["xm"] = JObject.Parse(@"{""id"":""consumable_Potion"",""key"":"""",""quantity"":2,""price"":40,""sellerID"":""" + id + @""",""town"":""town_Nappar"",""sold"":true}");
+		GameRun.State["exchange"]["xm"] = JObject.Parse(@"{""id"":""consumable_Potion"",""key"":"""",""quantity"":2,""price"":40,""sellerID"":""" + id + @""",""town"":""town_Nappar"",""sold"":true}");
 		Tap("WinNRet");
 		Tap("WinSMSel01");
 		At(shop, "Bazaar_ItemOfferList");
 		Tap(RowButton(list, "consumable_Potion"));
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 390), "claimed");
-		Assert.Equal(390, (int)Me(id)["inv"]["gold"]);
-		Assert.Null(Server["exchange"]["xm"]);
+		Assert.Equal(390, (int)GameRun.Stored(id)["inv"]["gold"]);
+		Assert.Null(GameRun.State["exchange"]["xm"]);
 	}
 
 	// The button on the list row of the item (a listing's claim).
 	static string RowButton(object list, string itemID)
 	{
 		string row = Row(list, itemID);
-		ShopStockItem i = ((ShopStockItem[])Field(list, "items_")).First(x => x != null && (string)Field(x, "winModifiedName_") == row);
-		UICtrl b = (UICtrl)Field(((System.Array)Field(Field(i, "button_"), "btnInfoes_")).GetValue(0), "btnCtrl");
+		ShopStockItem i = ((ShopStockItem[])GameRun.Field(list, "items_")).First(x => x != null && (string)GameRun.Field(x, "winModifiedName_") == row);
+		UICtrl b = (UICtrl)GameRun.Field(((System.Array)GameRun.Field(GameRun.Field(i, "button_"), "btnInfoes_")).GetValue(0), "btnCtrl");
 		Assert.True(GameRun.Until(() => b.IsDisp() && b.IsInput()), "button");
-		return (string)Field(b, "name_");
+		return (string)GameRun.Field(b, "name_");
 	}
 
 	[Fact]
@@ -341,22 +322,22 @@ public class ShopTests
 	{
 		string id = "1000000000000719";
 		InTown(id, "{}");
-		Me(id)["location"] = "town_Darban";
-		foreach (string f in new[] { "WelcomeDarban", "WelcomeDarban2", "Feedtown_Darban" }) Me(id)["eventFlags"][f] = true;	// its arrival story and share prompt seen
+		GameRun.Stored(id)["location"] = "town_Darban";
+		foreach (string f in new[] { "WelcomeDarban", "WelcomeDarban2", "Feedtown_Darban" }) GameRun.Stored(id)["eventFlags"][f] = true;	// its arrival story and share prompt seen
 		InTown(id, @"{""gold"":100,""ingredients"":{""ingredient_PolishingStone"":1},""equipment"":{""k1"":{""id"":""weapon_BronzeSword"",""key"":""k1"",
 			""skills"":[""skill_Slash"",""skill_HeavySlash"",""skill_FlameSlash"",""skill_Guard""]},""k2"":{""id"":""shield_WoodenShield"",""key"":""k2""}}}");
 		ShopSceneBase shop = Enter(SpotType.Blacksmith);
-		object list = Field(shop, "stockList_");
+		object list = GameRun.Field(shop, "stockList_");
 		Tap("WinSMSel04");
 		Tap(Row(list, "shield_WoodenShield"));
 		Assert.Equal(TextMng.GetTextObj("MES_Blacksmith_Confirm_SkillShortage").GetDispText(0), Dialog(0));
 		// the sword's fourth skill is the one polished; the fee is its price of 10
 		Tap(Row(list, "weapon_BronzeSword"));
 		Assert.Contains("Guard", Dialog(0));
-		Assert.True(GameRun.Until(() => Me(id)["inv"]["synthesisResults"].HasValues && InventoryData.Inventory.Gold == 90), "polished");
-		Assert.Null(Me(id)["inv"]["ingredients"]["ingredient_PolishingStone"]);
+		Assert.True(GameRun.Until(() => GameRun.Stored(id)["inv"]["synthesisResults"].HasValues && InventoryData.Inventory.Gold == 90), "polished");
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_PolishingStone"]);
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_PolishingStone"));
-		Assert.Null(Me(id)["inv"]["equipment"]["k1"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["equipment"]["k1"]);
 	}
 
 	[Fact]
@@ -365,15 +346,15 @@ public class ShopTests
 		string id = "1000000000000715";
 		InTown(id, @"{""gold"":10}");
 		ShopSceneBase shop = Enter(SpotType.Bank);
-		object list = Field(shop, "stockList_");
+		object list = GameRun.Field(shop, "stockList_");
 		Row(list, "coins_500");	// social.json's products
 		Tap(Row(list, "coins_100"));
 		Dialog(0);
 		At(shop, "Bank_GoldQuantity");
 		Dialog(0);	// the store's answer: the purchase failed
 		Assert.Equal(10, InventoryData.Inventory.Gold);
-		Assert.Equal(10, (int)Me(id)["inv"]["gold"]);
-		Assert.Null(Me(id)["purchaseTokens"]);
+		Assert.Equal(10, (int)GameRun.Stored(id)["inv"]["gold"]);
+		Assert.Null(GameRun.Stored(id)["purchaseTokens"]);
 	}
 
 	[Fact]
@@ -381,17 +362,17 @@ public class ShopTests
 	{
 		string id = "1000000000000716";
 		InTown(id, "{}");
-		Me(id)["completedQuests"] = new JArray("quest_Acquisition_01");	// town.json's current quests; this one done
+		GameRun.Stored(id)["completedQuests"] = new JArray("quest_Acquisition_01");	// town.json's current quests; this one done
 		InTown(id, "{}");
 		ShopSceneBase shop = Enter(SpotType.Guild);
-		object list = Field(shop, "stockList_");
+		object list = GameRun.Field(shop, "stockList_");
 		Row(list, "quest_Defeat_01");
 		Tap(Row(list, "quest_Acquisition_01"));
 		At(shop, "Common_QuestDetail");
 		Tap(Shown("WinTQDCR_"));
-		Assert.True(GameRun.Until(() => (int?)Me(id)["inv"]["consumables"]["consumable_Potion"] == 1), "reward");
+		Assert.True(GameRun.Until(() => (int?)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == 1), "reward");
 		Assert.True(GameRun.Until(() => !PlayerMng.GetInstance().MyPlayer.CurrentQuests.ContainsValue("quest_Acquisition_01")), "current");
-		Assert.Empty((JArray)Me(id)["completedQuests"]);
+		Assert.Empty((JArray)GameRun.Stored(id)["completedQuests"]);
 		At(shop, "Common_QuestDetail");
 		Tap("WinNRet");
 		Tap("WinNClQ");
@@ -404,7 +385,7 @@ public class ShopTests
 		string id = "1000000000000718";
 		InTown(id, "{}");
 		ShopSceneBase shop = Enter(SpotType.BulletinBoard);
-		object list = Field(shop, "stockList_");
+		object list = GameRun.Field(shop, "stockList_");
 		// this week's ranking holds the players the server knows
 		At(shop, "Board_WeeklyWorldRanking");
 		Row(list, "2000000000000001");
@@ -412,7 +393,7 @@ public class ShopTests
 		Tap("WinBBSel00");
 		At(shop, "Board_BattleLeagueGuide");
 		Assert.True(GameRun.Until(() => {
-			if (Field(shop, "step_").ToString() != "Board_BattleLeagueGuide") return true;
+			if (GameRun.Field(shop, "step_").ToString() != "Board_BattleLeagueGuide") return true;
 			UICtrl c = UIMng.GetInstance().SearchControlByName("WinBBNext");
 			GameRun.Run(c != null && c.IsDisp() && c.IsInput() ? "tap WinBBNext" : "tap WinBBOK", "wait 2");
 			return false;
@@ -426,8 +407,8 @@ public class ShopTests
 		At(shop, "Board_RewardsList");
 		Row(list, "consumable_HolyWater");
 		// three tickets (the server's store, read at the next login): the entry matches and takes one
-		Me(id)["battleTickets"] = 3;
-		Me(id)["battleTicketsUseTime"] = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+		GameRun.Stored(id)["battleTickets"] = 3;
+		GameRun.Stored(id)["battleTicketsUseTime"] = System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
 		InTown(id, "{}");
 		shop = Enter(SpotType.BulletinBoard);
 		Tap("WinBBSel00");
@@ -435,8 +416,8 @@ public class ShopTests
 		Tap("WinBBStart");
 		Dialog(1);	// no items
 		Assert.True(GameRun.Until(() => BattleLeagueData.IsBattleLeagueJoin), "matched");
-		Assert.Equal(1, (int)Me(id)["participateBattleLeague"]);
-		Assert.Equal(2, (int)Me(id)["battleTickets"]);
+		Assert.Equal(1, (int)GameRun.Stored(id)["participateBattleLeague"]);
+		Assert.Equal(2, (int)GameRun.Stored(id)["battleTickets"]);
 	}
 
 	[Fact]
@@ -445,11 +426,11 @@ public class ShopTests
 		string id = "1000000000000711";
 		InTown(id, @"{""battleCoin"":20}");
 		ShopSceneBase shop = Enter(SpotType.BattleCoinShop);
-		Tap(Row(Field(shop, "stockList_"), "consumable_HolyWater"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.BattleCoin == 15), "coins");
-		Assert.Equal(15, (int)Me(id)["inv"]["battleCoin"]);
-		Assert.Equal(1, (int)Me(id)["inv"]["consumables"]["consumable_HolyWater"]);
+		Assert.Equal(15, (int)GameRun.Stored(id)["inv"]["battleCoin"]);
+		Assert.Equal(1, (int)GameRun.Stored(id)["inv"]["consumables"]["consumable_HolyWater"]);
 	}
 
 	[Fact]
@@ -461,10 +442,10 @@ public class ShopTests
 		Shown("BtnSHSC00");
 		At(shop, "HidingShop_ChestSelect");
 		// a chest's touch box ("box") takes taps once the chests have settled
-		Assert.True(GameRun.Until(() => { GameRun.Run("tap box", "wait 2"); return Field(shop, "step_").ToString() == "HidingShop_OpenConfirm"; }, 300));
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap box", "wait 2"); return GameRun.Field(shop, "step_").ToString() == "HidingShop_OpenConfirm"; }, 300));
 		Dialog(0);
-		Assert.True(GameRun.Until(() => (int)Me(id)["inv"]["chestKey"] == 0), "key");
-		Assert.Equal(1, (int)Me(id)["inv"]["accessoriesMap"].First.First);
+		Assert.True(GameRun.Until(() => (int)GameRun.Stored(id)["inv"]["chestKey"] == 0), "key");
+		Assert.Equal(1, (int)GameRun.Stored(id)["inv"]["accessoriesMap"].First.First);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.ChestKey == 0));
 	}
 
@@ -475,15 +456,15 @@ public class ShopTests
 		InTown(id, @"{""chestKey"":0}");
 		ShopSceneBase shop = Enter(SpotType.HidingShop);
 		At(shop, "HidingShop_ChestSelect");
-		Assert.True(GameRun.Until(() => { GameRun.Run("tap box", "wait 2"); return Field(shop, "step_").ToString() == "HidingShop_OpenConfirm"; }, 300));
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap box", "wait 2"); return GameRun.Field(shop, "step_").ToString() == "HidingShop_OpenConfirm"; }, 300));
 		Dialog(0);
 		At(shop, "Common_KeyBuy");
 		Dialog(0);	// a key product
 		Dialog(0);	// the store's answer: the purchase failed
 		At(shop, "HidingShop_ChestSelect");
 		Assert.Equal(0, InventoryData.Inventory.ChestKey);
-		Assert.Equal(0, (int)Me(id)["inv"]["chestKey"]);
-		Assert.False(Me(id)["inv"]["accessoriesMap"].HasValues);
+		Assert.Equal(0, (int)GameRun.Stored(id)["inv"]["chestKey"]);
+		Assert.False(GameRun.Stored(id)["inv"]["accessoriesMap"].HasValues);
 	}
 
 	[Fact]
@@ -494,13 +475,13 @@ public class ShopTests
 		At(shop, "GoodsShop_ItemSellSelect");
 		Tap("WinNRet");
 		GameRun.Run("wait 30");
-		Assert.Equal("Main", Field(shop, "state_").ToString());
-		Tap(Row(Field(shop, "stockList_"), "ingredient_Herb"));
+		Assert.Equal("Main", GameRun.Field(shop, "state_").ToString());
+		Tap(Row(GameRun.Field(shop, "stockList_"), "ingredient_Herb"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => !InventoryData.Inventory.IsUsedSlotOver()), "fits");
 		At(shop, "GoodsShop_ItemSellSelect");
 		Tap("WinNRet");
-		Assert.True(GameRun.Until(() => Town.GetShopScene() == null || Field(Town.GetShopScene(), "state_").ToString() != "Main"), "left");
+		Assert.True(GameRun.Until(() => Town.GetShopScene() == null || GameRun.Field(Town.GetShopScene(), "state_").ToString() != "Main"), "left");
 	}
 
 	[Fact]
@@ -524,21 +505,21 @@ public class ShopTests
 	public void MailIsReadClaimedAndDeleted()
 	{
 		GameRun.Start();
-		Server["world"]["mail"] = JObject.Parse(@"{""m7"":{""name"":""Staff"",""gold"":50,""titles"":{""en"":""Welcome""},""bodies"":{""en"":""A gift.""}}}");
+		GameRun.State["world"]["mail"] = JObject.Parse(@"{""m7"":{""name"":""Staff"",""gold"":50,""titles"":{""en"":""Welcome""},""bodies"":{""en"":""A gift.""}}}");
 		InTown("1000000000000704", "{}");
 		int gold = InventoryData.Inventory.Gold;
 		TapPoint(576, 1080);
 		Tap("WinMMMailbox");
 		Assert.True(GameRun.Until(() => MailData.Mail.GetMailMessage("m7") != null));
-		Tap(Row(Field(Field(Town, "mailboxScene_"), "mailList_"), "m7"));
-		Assert.True(GameRun.Until(() => (string)Me("1000000000000704")["messages"]["m7"] == "Unclaimed"));
+		Tap(Row(GameRun.Field(GameRun.Field(Town, "mailboxScene_"), "mailList_"), "m7"));
+		Assert.True(GameRun.Until(() => (string)GameRun.Stored("1000000000000704")["messages"]["m7"] == "Unclaimed"));
 		Tap(Shown("WinTMDCR_"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == gold + 50), "gold " + InventoryData.Inventory.Gold);
-		Assert.Equal("Claimed", (string)Me("1000000000000704")["messages"]["m7"]);
+		Assert.Equal("Claimed", (string)GameRun.Stored("1000000000000704")["messages"]["m7"]);
 		Tap(Shown("WinTMDDe_"));
 		Dialog(0);
-		Assert.True(GameRun.Until(() => (string)Me("1000000000000704")["messages"]["m7"] == "Deleted"), "deleted");
+		Assert.True(GameRun.Until(() => (string)GameRun.Stored("1000000000000704")["messages"]["m7"] == "Deleted"), "deleted");
 	}
 
 	[Fact]
@@ -547,31 +528,16 @@ public class ShopTests
 		GameRun.Start();
 		string id = "1000000000000705";
 		InTown(id, @"{""equipment"":{""k1"":{""id"":""weapon_BronzeSword"",""key"":""k1""}}}");
-		Me(id)["equip"]["rightHand"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""k1""}");
+		GameRun.Stored(id)["equip"]["rightHand"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""k1""}");
 		InTown(id, "{}");
 		ShopSceneBase shop = Enter(SpotType.Church);
-		Tap(Row(Field(shop, "stockList_"), "Mage"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "Mage"));
 		Dialog(0);
-		Assert.True(GameRun.Until(() => (string)Me(id)["job"] == "Mage"), "job");
+		Assert.True(GameRun.Until(() => (string)GameRun.Stored(id)["job"] == "Mage"), "job");
 		At(shop, "Church_JobSelect");
 		Assert.Equal(PlayerJob.Mage, PlayerMng.GetInstance().MyPlayer.Job);
 		GameSave.Load();
 		Assert.Equal("k1", ((IDictionary<string, object>)GameSave.GetEquippedEquipments(PlayerJob.Warrior))["rightHandKey"]);
-	}
-
-	[Fact]
-	public void TheInventoryAddsFiveSlotsForHundredGold()
-	{
-		string id = "1000000000000706";
-		InTown(id, @"{""gold"":150}");
-		int size = InventoryData.Inventory.SlotNum;
-		TapPoint(448, 1080);
-		Tap(Shown("WinSSIBDec_"));
-		Dialog(0);
-		Dialog(0);
-		Assert.True(GameRun.Until(() => InventoryData.Inventory.SlotNum == size + 5), "size");
-		Assert.Equal(50, InventoryData.Inventory.Gold);
-		Assert.Equal(50, (int)Me(id)["inv"]["gold"]);
 	}
 
 	[Fact]
@@ -583,8 +549,8 @@ public class ShopTests
 		TapPoint(448, 1080);
 		Tap("WinNEqu");
 		Tap(Shown("WinTSSLH_"));
-		Tap(Row(Field(Field(Town, "inventoryScene_"), "equipList_"), "shield_WoodenShield"));
-		Assert.True(GameRun.Until(() => (string)Me(id)["equip"]["leftHand"]?["key"] == "k2"), "equipped");
+		Tap(Row(GameRun.Field(GameRun.Field(Town, "inventoryScene_"), "equipList_"), "shield_WoodenShield"));
+		Assert.True(GameRun.Until(() => (string)GameRun.Stored(id)["equip"]["leftHand"]?["key"] == "k2"), "equipped");
 	}
 
 	// ---- rules

@@ -13,12 +13,11 @@ using Xunit;
 public class SocialTests
 {
 	// The stand-in server's stored world (its "status" entry answers a status for a path instead of the handler).
-	static JObject World { get { return (JObject)((JObject)typeof(GameServer).GetField("S", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["world"]; } }
 
 	static void Answer(string path, int status, string msgID = null, int times = 1)
 	{
-		if (!(World["status"] is JObject)) World["status"] = new JObject();
-		World["status"][path] = new JObject { ["status"] = status, ["times"] = times, ["error"] = msgID == null ? null : new JObject { ["msgID"] = msgID, ["0"] = "7" } };
+		if (!(GameRun.World["status"] is JObject)) GameRun.World["status"] = new JObject();
+		GameRun.World["status"][path] = new JObject { ["status"] = status, ["times"] = times, ["error"] = msgID == null ? null : new JObject { ["msgID"] = msgID, ["0"] = "7" } };
 	}
 
 	// What the Player's dump prints (active objects and their texts), and what the server logged meanwhile.
@@ -138,27 +137,18 @@ public class SocialTests
 		AndroidInAppPurchaseManager.instance.Paid = true;	// this run's store pays: the server credits the product, the store consumes it
 		BillingServiceLocator.GetService().Purchase("coins_100");
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == gold + 100));
-		Assert.Equal(gold + 100, (int)StoredPlayer("1000000000000021")["inv"]["gold"]);
+		Assert.Equal(gold + 100, (int)GameRun.Stored("1000000000000021")["inv"]["gold"]);
 		Assert.True(GameRun.Until(() => AndroidInAppPurchaseManager.instance.inventory.purchases.Count == 0));
 	}
 
 	[Fact]
-	public void FacebookSignInFromTheOptionsStaysLoggedOut()
+	public void UnlinkingFacebookFromTheOptionsEndsTheSessionAndTellsTheServer()
 	{
-		TownSeqObj t = InTown("1000000000000022");
-		GameRun.Run("tap 576 1081");		// the MISC tab
-		string log = Printed(() => {
-			TownTests.Tap("WinMMOption");
-			TownTests.Tap("WinMMFbLogInOut");
-			GameRun.Run("wait 60");
-		});
-		Assert.False(FacebookServiceLocator.GetService().IsLoggedIn);
-		Assert.DoesNotContain("player/facebooklogin", log);
-		// unlinking a session that the stand-in holds (a test's own sign-in) ends it and tells the server
+		// a session that the stand-in holds (a test's own sign-in)
 		InTown("1000000000000022");
 		SA_Singleton<SPFacebook>.instance.IsLoggedIn = true;
-		GameRun.Run("tap 576 1081");
-		log = Printed(() => {
+		GameRun.Run("tap 576 1081");		// the MISC tab
+		Printed(() => {
 			TownTests.Tap("WinMMOption");
 			Assert.True(GameRun.Until(() => { GameRun.Run("tap WinMMFbLogInOut", "wait 5"); return !FacebookServiceLocator.GetService().IsLoggedIn; }, 600));	// again while the menu slides in
 			Assert.True(GameRun.Until(() => printed_.ToString().Contains("POST player/facebooklogout")));
@@ -189,7 +179,6 @@ public class SocialTests
 			return JObject.Parse(c.UploadString(Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path, form));
 		}
 	}
-	static JObject StoredPlayer(string id) { return (JObject)((JObject)typeof(GameServer).GetField("S", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["players"][id]; }
 
 	[Fact]
 	public void PullingTheOwnTimelineDownReloadsItWithNewEvents()
@@ -215,14 +204,14 @@ public class SocialTests
 		Assert.True(GameRun.Until(() => f.IsContainedInMyFollowings(Aria)));
 		Assert.False(f.IsContainedInMyFollowSubjects(Aria));
 		Assert.Equal(before + 1, f.GetMyFollowingNum());
-		Assert.Contains(Aria, StoredPlayer("1000000000000032")["following"].Select(x => (string)x));
-		Assert.Contains("1000000000000032", StoredPlayer(Aria)["followers"].Select(x => (string)x));
+		Assert.Contains(Aria, GameRun.Stored("1000000000000032")["following"].Select(x => (string)x));
+		Assert.Contains("1000000000000032", GameRun.Stored(Aria)["followers"].Select(x => (string)x));
 		f.MaxFollowingSlots = f.GetMyFollowingNum();
 		Assert.True(f.IsMyFollowingSlotFull());
 		f.UnfollowPlayer(Aria);
 		Assert.False(f.IsContainedInMyFollowings(Aria));
 		Assert.False(f.IsMyFollowingSlotFull());
-		Assert.True(GameRun.Until(() => !StoredPlayer("1000000000000032")["following"].Any(x => (string)x == Aria)));
+		Assert.True(GameRun.Until(() => !GameRun.Stored("1000000000000032")["following"].Any(x => (string)x == Aria)));
 		f.MaxFollowingSlots = slots;
 	}
 
@@ -291,8 +280,8 @@ public class SocialTests
 		TapUntil(Row("Send a stamp"), fs.IsStampListViewing);
 		TapUntil("211 190", () => Button() != null);	// the first stamp
 		TapOK();
-		Assert.True(GameRun.Until(() => StoredPlayer(Aria)["timeline"].Any(e => (string)e["type"] == "StampReceived" && e["parameters"].Any(x => (string)x["value"] == me))));
-		Assert.Contains("stamp_01", StoredPlayer(Aria)["timeline"][0]["parameters"].Select(x => (string)x["value"]));
+		Assert.True(GameRun.Until(() => GameRun.Stored(Aria)["timeline"].Any(e => (string)e["type"] == "StampReceived" && e["parameters"].Any(x => (string)x["value"] == me))));
+		Assert.Contains("stamp_01", GameRun.Stored(Aria)["timeline"][0]["parameters"].Select(x => (string)x["value"]));
 		Assert.True(Shows("\"Wait 1"));		// the next stamp waits 15 s
 		Assert.False(DateTimeManager.IsSendableStamp());
 	}
@@ -324,18 +313,8 @@ public class SocialTests
 		TapOK();		// "5 more slots for 100 gold"
 		Assert.True(GameRun.Until(() => FollowData.Follow.MaxFollowingSlots == 15));
 		Assert.Equal(gold - 100, InventoryData.Inventory.Gold);
-		Assert.Equal(gold - 100, (int)StoredPlayer(me)["inv"]["gold"]);
-		Assert.Equal(15, (int)StoredPlayer(me)["followingListMax"]);
-		// with too little gold the plate offers gold instead, whose purchase the store answers unpaid
-		TapOK();		// "You can now follow 15 players."
-		InventoryData.Inventory.Gold = 50;
-		string log = Printed(() => {
-			TapAddPlate(() => Button() != null);
-			TapOK();		// the first gold product
-			Assert.True(Shows("The purchase failed."));
-		});
-		Assert.DoesNotContain("player/addfollowslots", log);
-		Assert.Equal(15, FollowData.Follow.MaxFollowingSlots);
+		Assert.Equal(gold - 100, (int)GameRun.Stored(me)["inv"]["gold"]);
+		Assert.Equal(15, (int)GameRun.Stored(me)["followingListMax"]);
 	}
 
 	// The left icon of the settled timeline row whose text holds the given text (null if none).

@@ -12,19 +12,9 @@ public class TitleTests
 {
 	const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-	// The stand-in server's stored world flags, as its state file would hold them (the server runs from the first start on).
-	static JObject World
-	{
-		get {
-			FieldInfo f = typeof(GameServer).GetField("S", Private);
-			if (((JObject)f.GetValue(null))["world"] == null) GameRun.Start();
-			return (JObject)((JObject)f.GetValue(null))["world"];
-		}
-	}
-
 	static JObject ServerPlayer(string id, string name, string job)
 	{
-		Assert.NotNull(World);	// the server has started
+		Assert.NotNull(GameRun.World);	// the server has started
 		JObject p = (JObject)typeof(GameServer).GetMethod("NewPlayer", Private).Invoke(null, new object[] { id, name, job, "Female" });
 		p["deviceID"] = "";	// logged in before: the town seed's returning-player defaults stay off
 		return p;
@@ -86,24 +76,24 @@ public class TitleTests
 	[Fact]
 	public void MaintenanceWithAnEndTimeBlocksTheTitleWithThatTime()
 	{
-		World["checkconnection"] = new JObject { ["canLogin"] = false, ["reason"] = "error_ServerMaintenance", ["maintenanceEndTime"] = "2099-01-01T10:00:00.000Z" };
+		GameRun.World["checkconnection"] = new JObject { ["canLogin"] = false, ["reason"] = "error_ServerMaintenance", ["maintenanceEndTime"] = "2099-01-01T10:00:00.000Z" };
 		try {
 			NewStart();
 			Assert.True(GameRun.Until(() => Dialogs().Contains("MES_error_ServerMaintenanceWithTime")));
 			Assert.False(GameRun.Until(() => Shown("WinTMSta"), 300));
 		}
-		finally { World.Remove("checkconnection"); }
+		finally { GameRun.World.Remove("checkconnection"); }
 	}
 
 	[Fact]
 	public void AfterUpdateRequiredTheTitleChecksTheConnectionAgain()
 	{
-		World["checkconnection"] = new JObject { ["canLogin"] = false, ["reason"] = "error_UpdateRequired_Android" };
+		GameRun.World["checkconnection"] = new JObject { ["canLogin"] = false, ["reason"] = "error_UpdateRequired_Android" };
 		try {
 			NewStart();
 			Assert.True(GameRun.Until(() => Shown(DialogButton("MES_error_UpdateRequired_Android"))));
 		}
-		finally { World.Remove("checkconnection"); }
+		finally { GameRun.World.Remove("checkconnection"); }
 		// OK opens the store page and the connection is checked again (the dialog takes taps once it has opened)
 		string ok = DialogButton("MES_error_UpdateRequired_Android");
 		Assert.True(GameRun.Until(() => { if (Shown(ok)) GameRun.Run("tap " + ok); return Shown("WinTMSta"); }));
@@ -255,7 +245,7 @@ public class TitleTests
 	[Fact]
 	public void TheTokenIsRefreshedFourHoursBeforeItExpires()
 	{
-		World["tokenSeconds"] = 4 * 3600 + 5;
+		GameRun.World["tokenSeconds"] = 4 * 3600 + 5;
 		try {
 			Fresh();
 			GameRun.StartReturning("1000000000000701");
@@ -263,6 +253,6 @@ public class TitleTests
 			Assert.True(GameRun.Until(() => NetServiceLocator.GetService().Token != first));
 			Assert.True(NetServiceLocator.GetService().TokenExpiration > DateTime.UtcNow.AddHours(4));
 		}
-		finally { World.Remove("tokenSeconds"); }
+		finally { GameRun.World.Remove("tokenSeconds"); }
 	}
 }

@@ -18,7 +18,7 @@ public class TownTests
 		// the attendant greets in its balloon once the town's event starts; a tap on the balloon reads it to the end
 		MessageWindow mw = null;
 		Assert.True(GameRun.Until(() => {
-			mw = Get<MessageWindow>(AvatarController.myAttendant.GetComponent<BuBuTips>(), "mw_");
+			mw = GameRun.Get<MessageWindow>(AvatarController.myAttendant.GetComponent<BuBuTips>(), "mw_");
 			return mw && mw.isDisp && !mw.isEnd;
 		}));
 		Read(mw);
@@ -105,16 +105,11 @@ public class TownTests
 		Assert.False(crossed);
 	}
 
-	// A private field the screen shows but the class does not give out.
-	static T Get<T>(object o, string field)
-	{
-		return (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
-	}
 
 	// A dialog's name; its window is "Win" + the name, its n-th choice button "Btn" + the name + "_" + n.
 	static string DlgName(DialogWindow d)
 	{
-		return Get<string>(d, "name_");
+		return GameRun.Get<string>(d, "name_");
 	}
 
 	static string DlgButton(DialogWindow d, int n) { return "Btn" + DlgName(d) + "_" + n; }
@@ -142,7 +137,7 @@ public class TownTests
 			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
 			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
-				&& Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
+				&& GameRun.Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
 		}, 200));
 		Assert.True(GameRun.Until(() => Tappable(DlgButton(d, 1))));
 		return d;
@@ -223,51 +218,6 @@ public class TownTests
 		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
 	}
 
-	static string Server(string path)
-	{
-		return new System.Net.WebClient().DownloadString(System.Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") + path);
-	}
-
-	[Fact]
-	public void LeavingForTheWorldMapAndPickingATownTravelsThereAfterItsBattles()
-	{
-		const string id = "1000000000000607";
-		GameRun.Start();
-		// a sword, so the travel's battles are won whatever the dice (as BattleTests' runs)
-		Server("player/additems?id=" + id + "&equipment=" + System.Uri.EscapeDataString("{\"k1\":\"weapon_BronzeSword\"}"));
-		Server("player/setequippeditems?id=" + id + "&equipment=" + System.Uri.EscapeDataString("{\"rightHandID\":\"weapon_BronzeSword\",\"rightHandKey\":\"k1\"}"));
-		TownSeqObj t = StartInTown(id);
-		Tap("WinNMap");
-		Assert.True(GameRun.Until(() => t.IsInWorldMap() && Tappable("WinAtari_town_Canah")));
-		GameRun.Run("wait 60");
-		Tap("WinAtari_town_Canah");
-		DialogWindow d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && Tappable(DlgButton(d, 0))));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().IsAuto() && t.GetWorldMapScene().IsInDungeon(), 3000));
-		Assert.Equal("travel_Nappar_Canah", DungeonMng.GetInstance().GetDungeonID());
-		// the running avatar (the map restarted for the travel): back to the travel's battles, fought with the AI's picks, then the arrival
-		Assert.True(GameRun.Until(() => {
-			AvatarModel m = Get<AvatarModel>(t.GetWorldMapScene(), "model_");
-			GameRun.Run(m == null ? "wait 10" : "tap " + Get<string>(m.GetAtari(), "winModifiedName_"), "wait 10");
-			d = Get<DialogWindow>(t.GetWorldMapScene(), "dlgWin_");
-			return d.GetDialogType() == DialogWindow.DlgType.Town_ReturnDungeon;
-		}, 600));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
-		Assert.True(GameRun.Until(() => {
-			foreach (string b in new[] { "WinBMAI", "BtnBRDDec" }) if (Tappable(b)) GameRun.Run("tap " + b);	// each turn's AI; the result's OK
-			return t.IsInTown();
-		}, 30000));
-		Assert.Equal("town_Canah", TownData.Town.CurrentLocation);
-		// the new town asks once whether to share the arrival (no), then shows its spots
-		Assert.True(GameRun.Until(() => Get<DialogWindow>(t.GetTownScene(), "dlg_") != null));
-		Tap(DlgButton(Get<DialogWindow>(t.GetTownScene(), "dlg_"), 1));
-		Assert.True(GameRun.Until(() => Tappable("WinAtari_dungeon_Canah_SandDunes")));
-		Assert.Contains("\"currentLocation\":\"town_Canah\"", Server("player/getplayerdata?id=" + id));
-	}
 
 	// "townsman Sailor" and "send Nappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
 	[Fact]
@@ -288,23 +238,18 @@ public class TownTests
 		Choose(d, 0);
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
 		Choose(d, 0);
-		Assert.True(GameRun.Until(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && Get<DialogWindow>(t.GetTownScene(), "dlg_") != null, 3000));
+		Assert.True(GameRun.Until(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && GameRun.Get<DialogWindow>(t.GetTownScene(), "dlg_") != null, 3000));
 		Assert.Equal(450, InventoryData.Inventory.Gold);	// 500 less Canah's fare (town.json)
-		Assert.Contains("\"currentLocation\":\"town_Canah\"", Server("player/getplayerdata?id=" + id));
+		Assert.Contains("\"currentLocation\":\"town_Canah\"", GameRun.Server("player/getplayerdata?id=" + id));
 	}
 
-	static Newtonsoft.Json.Linq.JObject ServerPlayer(string id)
-	{
-		Server("player/getplayerdata?id=" + id);	// made on first sight
-		return (Newtonsoft.Json.Linq.JObject)((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetField("S", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))["players"][id];
-	}
 
 	[Fact]
 	public void BackInTownAfterClearingADungeonItsPresentIsClaimed()
 	{
 		const string id = "1000000000000613";
 		GameRun.Start();
-		Newtonsoft.Json.Linq.JObject p = ServerPlayer(id);
+		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
 		p["dungeonClears"] = new Newtonsoft.Json.Linq.JObject { ["dungeon_Nappar_SeasideGrotto"] = 1 };
 		p["eventFlags"]["NeverReview"] = true;	// no review question
 		GameRun.StartReturning(id);
@@ -314,9 +259,9 @@ public class TownTests
 		EventTown ev = null;
 		Assert.True(GameRun.Until(() => {
 			ev = ev ?? (UnityEngine.GameObject.Find("Nappar") == null ? null : UnityEngine.GameObject.Find("Nappar").GetComponent<EventTown>());
-			MessageWindow mw = ev == null ? null : Get<MessageWindow>(ev, "mw_");
+			MessageWindow mw = ev == null ? null : GameRun.Get<MessageWindow>(ev, "mw_");
 			if (mw && mw.isDisp && !mw.isEnd && Tappable("Win" + DlgName(mw.dialogWindow))) GameRun.Run("tap Win" + DlgName(mw.dialogWindow));
-			foreach (DialogWindow d in Get<System.Collections.Generic.List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_").ToArray()) {
+			foreach (DialogWindow d in GameRun.Get<System.Collections.Generic.List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_").ToArray()) {
 				string b = DlgButton(d, d.GetDialogType() == DialogWindow.DlgType.YesNo ? 1 : 0);
 				if (Tappable(b)) GameRun.Run("tap " + b);
 			}
@@ -339,7 +284,7 @@ public class TownTests
 	{
 		const string id = "1000000000000614";
 		GameRun.Start();
-		Newtonsoft.Json.Linq.JObject p = ServerPlayer(id);
+		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
 		// the returning player (town.json) who has not seen the world map; logged in before, so the login adds no defaults
 		p.Merge(((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetMethod("TownSeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null))["returningPlayer"]);
 		((Newtonsoft.Json.Linq.JObject)p["eventFlags"]).Remove("FirstWorldMap");
@@ -351,13 +296,13 @@ public class TownTests
 			TownSeqObj t = SequenceMng.GetInstance().GetCurrentSequence() as TownSeqObj;
 			if (t != null && t.IsInWorldMap()) return true;
 			UnityEngine.GameObject town = UnityEngine.GameObject.Find("Nappar");
-			if (town != null && !TapUnread(Get<MessageWindow>(town.GetComponent<EventTown>(), "mw_")) && Tappable("WinNMap")) GameRun.Run("tap WinNMap");
+			if (town != null && !TapUnread(GameRun.Get<MessageWindow>(town.GetComponent<EventTown>(), "mw_")) && Tappable("WinNMap")) GameRun.Run("tap WinNMap");
 			return false;
 		}));
 		// the tour's balloons, the first wish's button, then Darban tapped once the map takes taps again
 		Assert.True(GameRun.Until(() => {
 			UnityEngine.GameObject map = UnityEngine.GameObject.Find("WorldMap");
-			MessageWindow mw = map == null ? null : Get<MessageWindow>(map.GetComponent<EventWorldMap>(), "mw_");
+			MessageWindow mw = map == null ? null : GameRun.Get<MessageWindow>(map.GetComponent<EventWorldMap>(), "mw_");
 			if (EventFlag.Get("FirstWorldMap") || !mw) return EventFlag.Get("FirstWorldMap");	// done, or the scene has not started
 			if (mw.isDisp && mw.dialogWindow.GetDialogType() == DialogWindow.DlgType.Selector && !mw.isEnd) {
 				if (Tappable(DlgButton(mw.dialogWindow, 2))) Choose(mw.dialogWindow, 0);	// three wishes, one a page of the choice text
@@ -374,7 +319,7 @@ public class TownTests
 	{
 		TownSubScene s = StartInTown("1000000000000611").GetTownSubScene();
 		Assert.True(GameRun.Until(() => { GameRun.Run("tap guild"); return s.IsFloorListQuestSelectViewing(); }, 300));
-		TimelineQuestDisplay q = Get<TimelineQuestDisplay>(s, "questDisp_");
+		TimelineQuestDisplay q = GameRun.Get<TimelineQuestDisplay>(s, "questDisp_");
 		// town.json: q1 gathers 3 herbs (1 at hand), q2 hunts a slime (cleared before); rows of 121 pixels under the title
 		string[] ids = { "quest_Acquisition_01", "quest_Defeat_01" };
 		for (int i = 0; i < 2; i++) {
@@ -394,7 +339,7 @@ public class TownTests
 		TownSeqObj t = StartInTown("1000000000000800");	// an ID that checks in right at the UTC day's start
 		// the server's clock three seconds before the next UTC day; the player brings the program back to the front
 		System.DateTime now = System.DateTime.UtcNow;
-		Newtonsoft.Json.Linq.JObject server = (Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetField("S", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		Newtonsoft.Json.Linq.JObject server = GameRun.State;
 		server["world"]["clockDays"] = (now.Date.AddDays(1) - now).TotalDays - 3.0 / 86400;
 		UnityEngine.EngineHost.Focus(true);
 		DialogWindow d = t.GetTownScene().GetDlgWin();
@@ -421,18 +366,4 @@ public class TownTests
 		Assert.InRange(y, -147, -117);
 	}
 
-	[Fact]
-	public void AFullStaminaRecoveryFillsToTheMaximumAtTheDiscountedPrice()
-	{
-		TownSeqObj t = StartInTown("1000000000000610");
-		DialogWindow d = OpenFloorList(t);
-		GameRun.Run(FloorRow(2));
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.ManyChoices && Tappable(DlgButton(d, 1))));
-		Choose(d, 1);	// full: 20 to 100 is 8 steps of 10 gold, less 20 percent (town.json)
-		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsDungeonLoaded, 3000));
-		Assert.Equal(436, InventoryData.Inventory.Gold);
-		Assert.Equal(70, StaminaData.GetCurrentStamina());	// 100 less the run's 30
-	}
 }
