@@ -296,6 +296,7 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 350), "bought");
 		Assert.Equal("weapon_BronzeSword", (string)GameRun.Stored(id)["inv"]["equipment"]["ks1"]["id"]);
 		Assert.True((bool)GameRun.State["exchange"]["xs1"]["sold"]);
+		At(shop, "Bazaar_ItemBidSelect");
 		// a listing of mine that another player bought (marked sold, as buyexchangeitem leaves it): its claim button pays its price
 		GameRun.State["exchange"]["xm"] = JObject.Parse(@"{""id"":""consumable_Potion"",""key"":"""",""quantity"":2,""price"":40,""sellerID"":""" + id + @""",""town"":""town_Nappar"",""sold"":true}");
 		Tap("WinNRet");

@@ -340,7 +340,7 @@ public class SocialTests
 		Assert.Contains("GET timeline/getsubevents", log);
 		Assert.Equal(2, tl.SearchTimelineByKey("c21").SubEventNum);
 		TapUntil(Icon("Met Slime"), ts.IsEnemyDetailViewing);
-		Assert.True(Shows("\"Slime\\nBattle power\\nHP: 20"));
+		Assert.True(Shows("\"Slime\\nNone\\nBattle power\\nHP: 20"));
 		TapUntil("WinNRet", ts.IsTimelineViewing);
 		TapUntil(Icon("Got Potion"), ts.IsItemDetailViewing);
 		Assert.True(Shows("Restores some HP"));

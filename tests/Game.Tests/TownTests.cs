@@ -249,6 +249,7 @@ public class TownTests
 	{
 		const string id = "1000000000000613";
 		GameRun.Start();
+		GameRun.Server("player/getplayerdata?id=" + id);	// made on first sight
 		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
 		p["dungeonClears"] = new Newtonsoft.Json.Linq.JObject { ["dungeon_Nappar_SeasideGrotto"] = 1 };
 		p["eventFlags"]["NeverReview"] = true;	// no review question
@@ -284,6 +285,7 @@ public class TownTests
 	{
 		const string id = "1000000000000614";
 		GameRun.Start();
+		GameRun.Server("player/getplayerdata?id=" + id);	// made on first sight
 		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
 		// the returning player (town.json) who has not seen the world map; logged in before, so the login adds no defaults
 		p.Merge(((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetMethod("TownSeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null))["returningPlayer"]);
