@@ -477,10 +477,11 @@ namespace Pelrania
                 }
                 break;
             case 10:
-                // Acquisition and quantity records are cleared only after both net sequences have
-                // used them.
+                // Acquisition and quantity records are cleared, and the battle data unloaded, only
+                // after both net sequences and the result screen (its floor count) have used them.
                 BattleQuantityData.ClearQuantityRecordAll();
                 BattleAcquisitionData.ClearAcquisitionAll();
+                DungeonMng.GetInstance().UnloadBattleData();
                 ChangeState(BattleScene.State.PartyLeaveCheck);
                 break;
             }
@@ -720,9 +721,8 @@ namespace Pelrania
                         }
                     }
                     // Local progress is deleted only after the server has confirmed the exit. Then
-                    // the next step is started.
+                    // the next step is started. The battle data stays until step 10 of ProcResult.
                     DeleteDungeonProgress(true);
-                    DungeonMng.GetInstance().UnloadBattleData();
                     ChangePrimaryStep(BattleScene.STEP_PRE);
                 };
                 NetServiceLocator.GetService().SendRequest(request);
