@@ -134,11 +134,14 @@ public class TownTests
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
 			UnityEngine.Vector3 p = AvatarController.FindWithPlayerID(playerId).transform.localPosition;
+			// the town places and walks its players at random: wait while this one is off the screen or under its menus
+			UnityEngine.Vector3 s = GameConst.worldCamera.WorldToScreenPoint(new UnityEngine.Vector3(p.x, p.y + 30, 0));
+			if (s.x < 150 || s.x > 600 || UnityEngine.Screen.height - s.y < 150 || UnityEngine.Screen.height - s.y > 950) return false;
 			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
 			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
 				&& GameRun.Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
-		}, 200));
+		}, 6000));
 		Assert.True(GameRun.Until(() => Tappable(DlgButton(d, 1))));
 		return d;
 	}
