@@ -9,9 +9,10 @@ public class TownTests
 
 	// A returning player (a new id for each test: the server's state lasts the test run) at the title taps Start and waits
 	// for the town.
-	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null)
+	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null, int? seed = null)
 	{
 		GameRun.StartReturning(playerId);
+		if (seed != null) UnityEngine.Random.seed = seed.Value;	// the engine seeds itself afresh; a test that taps a townsman where the town placed him seeds it
 		if (sceneLine != null) GameRun.Run(sceneLine);
 		Tap("WinTMSta");
 		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && Tappable("WinAtari_GoodsShop")));
@@ -134,14 +135,11 @@ public class TownTests
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
 			UnityEngine.Vector3 p = AvatarController.FindWithPlayerID(playerId).transform.localPosition;
-			// the town places and walks its players at random: wait while this one is off the screen or under its menus
-			UnityEngine.Vector3 s = GameConst.worldCamera.WorldToScreenPoint(new UnityEngine.Vector3(p.x, p.y + 30, 0));
-			if (s.x < 150 || s.x > 600 || UnityEngine.Screen.height - s.y < 150 || UnityEngine.Screen.height - s.y > 950) return false;
 			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
 			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
 				&& GameRun.Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
-		}, 6000));
+		}, 200));
 		Assert.True(GameRun.Until(() => Tappable(DlgButton(d, 1))));
 		return d;
 	}
@@ -150,7 +148,7 @@ public class TownTests
 	public void TappingAnotherPlayerAddsThemToTheSavedPartyAndRemovesThem()
 	{
 		const string mira = "2000000000000001";	// town.json's player in the first town
-		TownSeqObj t = StartInTown("1000000000000604");
+		TownSeqObj t = StartInTown("1000000000000604", null, 0);
 		Assert.True(GameRun.Until(() => AvatarController.FindWithPlayerID(mira) != null));
 		Tap(DlgButton(TapPlayer(t, mira), 1));
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().PartyPlayers.ContainsPlayer(mira)));
