@@ -46,7 +46,8 @@ public static class GameRun
 		Pelrania.GameSave.Clear();
 		Pelrania.GameMain.SetOperate(true);
 		if (!Pelrania.SoundManager.IsBGMOn) Pelrania.SoundManager.ToggleBGM();
-		Pelrania.BattleLeagueData.SetBattleTicketsNum(0);	// and the league tickets that a login without them leaves as they were
+		Pelrania.BattleLeagueData.IsBattleLeagueJoin = false;
+		Pelrania.BattleLeagueData.SetBattleTicketsNum(0);	// the league's entry, and the tickets that a login without them leaves as they were
 		typeof(Pelrania.BattleLeagueData).GetField("referenceDate_", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Pelrania.BattleLeagueData.BattleLeague, new DateTime(0));
 		// and the downloaded bundles' folder, which the loader keeps from the first start of the process
 		System.Reflection.BindingFlags f = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
