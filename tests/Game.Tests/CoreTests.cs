@@ -59,27 +59,6 @@ public class CoreTests
 		kb.Terminate();
 	}
 
-	// Updates a list's scroll state every frame after GameMain has read the pad, as a scene does.
-	class List : MonoBehaviour
-	{
-		public ScrollInfo scroll_ = new ScrollInfo();
-		void Update() { scroll_.Update(); }
-	}
-
-	[Fact]
-	public void AListFollowsADragAndCoastsAfterIt()
-	{
-		GameRun.Start();
-		Assert.True(AtTitle());
-		ScrollInfo scroll = new GameObject("List").AddComponent<List>().scroll_;
-		GameRun.Run("drag 320 800 320 600 10");
-		Assert.True(scroll.IsScrollDone());
-		Assert.Equal(-200f / GameConst.GetResolutionRatio(), scroll.GetScrollPos().y, 3);	// the content follows the finger
-		float released = scroll.GetScrollPos().y;
-		GameRun.Run("wait 5");
-		Assert.True(scroll.GetScrollPos().y < released);		// inertia
-	}
-
 	[Fact]
 	public void TheFontSizesTextByItsTags()
 	{

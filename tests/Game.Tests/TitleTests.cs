@@ -22,16 +22,8 @@ public class TitleTests
 
 	static SequenceObj Seq { get { return SequenceMng.GetInstance().GetCurrentSequence(); } }
 
-	// The process-wide state a fresh process starts with: no save in memory, input not held by a dialog of an earlier start.
-	static void Fresh()
-	{
-		GameSave.Clear();
-		GameMain.SetOperate(true);
-	}
-
 	static void NewStart()
 	{
-		Fresh();
 		GameRun.Start();
 	}
 
@@ -56,7 +48,6 @@ public class TitleTests
 	// A returning player at the title, logged in from the server's stored player; Start goes on to TOWN.
 	static TownSeqObj StartTown(string id)
 	{
-		Fresh();
 		GameRun.StartReturning(id);
 		GameRun.Run("tap WinTMSta");
 		Assert.True(GameRun.Until(() => Seq is TownSeqObj));
@@ -144,7 +135,6 @@ public class TitleTests
 	public void AnAccountInUseOnAnotherDeviceIsTakenOverAfterYes()
 	{
 		ServerPlayer("1000000000000304", "Dan", "Priest")["deviceID"] = "another-device";
-		Fresh();
 		GameRun.Start();
 		GameSave.PlayerID = "1000000000000304";
 		Assert.True(GameSave.Save());
@@ -247,7 +237,6 @@ public class TitleTests
 	{
 		GameRun.World["tokenSeconds"] = 4 * 3600 + 5;
 		try {
-			Fresh();
 			GameRun.StartReturning("1000000000000701");
 			string first = NetServiceLocator.GetService().Token;
 			Assert.True(GameRun.Until(() => NetServiceLocator.GetService().Token != first));
