@@ -206,20 +206,19 @@ public static class GameServer
 		{ p["staminaExp"] = N(p["staminaExp"]) - r; p["totalStaminaExp"] = N(p["totalStaminaExp"]) + r; }
 		p["staminaExpToNextLevel"] = sreq();
 	}
-	// The completed quests: each current quest whose condition (the shipped quest data's, QuestCondition's order) the stored state meets
-	static readonly Func<JObject, string, int>[] Progress = {
-		(p, c) => N(p["loginDays"]), (p, c) => (p["levels"] as JObject)?.Properties().Max(x => N(x.Value)) ?? 1, (p, c) => N(p["defeatedEnemies"]?[c]), (p, c) => 0,
-		(p, c) => Cat(c) == "equipment" ? p["inv"]["equipment"].Count(x => (string)x.First["id"] == c) : N(p["inv"][Cat(c) ?? "consumables"][c]),
-		(p, c) => p["following"].Count(), (p, c) => 0, (p, c) => (bool?)p["eventFlags"][c] == true ? 1 : 0, (p, c) => N(p["exchangeOffers"]),
-		(p, c) => N(p["exchangePurchases"]), (p, c) => N(p["goldSpentAtExchange"]), (p, c) => N(p["goldEarnedAtExchange"]), (p, c) => N(p["participateBattleLeague"]),
-		(p, c) => N(p["winBattleLeague"]), (p, c) => 0 };
+	// The completed quests: each current quest whose condition (the shipped quest data's: QuestCondition's KillMonster, GetItem and
+	// EventFlag, the ones it uses) the stored state meets
+	static readonly Dictionary<int, Func<JObject, string, int>> Progress = new Dictionary<int, Func<JObject, string, int>> {
+		[2] = (p, c) => N(p["defeatedEnemies"]?[c]),
+		[4] = (p, c) => Cat(c) == "equipment" ? p["inv"]["equipment"].Count(x => (string)x.First["id"] == c) : N(p["inv"][Cat(c) ?? "consumables"][c]),
+		[7] = (p, c) => (bool?)p["eventFlags"][c] == true ? 1 : 0 };
 	static void Done(JObject p)
 	{
 		var done = p["completedQuests"] as JArray ?? (JArray)(p["completedQuests"] = new JArray());
 		foreach (var q in (p["currentQuests"] as JObject)?.Properties().Select(x => (string)x.Value) ?? Enumerable.Empty<string>())
 		{
-			var d = Item(q);
-			if (d["_Condition"] != null && !done.Any(x => (string)x == q) && Progress[N(d["_Condition"])](p, (string)d["_ConditionId"] ?? "") >= Math.Max(N(d["_ConditionQuantity"]), 1)) done.Add(q);
+			var d = Item(q); Func<JObject, string, int> f;
+			if (Progress.TryGetValue(N(d["_Condition"]), out f) && !done.Any(x => (string)x == q) && f(p, (string)d["_ConditionId"] ?? "") >= Math.Max(N(d["_ConditionQuantity"]), 1)) done.Add(q);
 		}
 		R["completedQuests"] = done;
 	}
@@ -455,7 +454,7 @@ public static class GameServer
 			foreach (var id in JL("ids")) { var p = Find(id); if (p != null) AddSnap(o, p, (string)p["snapshotKey"]); }
 			R["snapshots"] = o;
 		},
-		["player/updateeventflags"] = me => ((JObject)me["eventFlags"]).Merge(JO("flagChanges")),
+		["player/updateeventflags"] = me => { ((JObject)me["eventFlags"]).Merge(JO("flagChanges")); Done(me); },	// a quest's flag completes it
 		["player/setequippeditems"] = me => { SetEquip(me, JO("equipment")); R["snapshotKey"] = NewSnap(me); },
 		["player/setequippedaccessories"] = me =>
 		{
