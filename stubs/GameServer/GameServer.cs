@@ -749,11 +749,14 @@ public static class GameServer
 			me["thisWeekBP"] = N(me["thisWeekBP"]) + bp; me["totalBP"] = N(me["totalBP"]) + bp;
 			me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); Done(me); League(me, "rank");
 		},
-		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set
+		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set, victory for a win
+		// and straightVictory for a straight victory only
 		["player/updatebattlepoint"] = me =>
 		{
 			((JArray)(me["battleLeagueResults"] ?? (me["battleLeagueResults"] = new JArray()))).Add(new JObject { ["orb"] = I("orb"), ["turn"] = I("turn"), ["isWin"] = P("isWin") });
 			if (W("battlePoints") is JObject) R.Merge(W("battlePoints"));
+			if (P("isWin") != "true") R.Remove("victory");
+			if (P("isStraightVic") != "true") R.Remove("straightVictory");
 		},
 		["player/getbattleleaguedata"] = me => { },
 		["world/getbattleleagueranking"] = me =>
