@@ -346,7 +346,7 @@ public static class GameServer
 	}
 	static void Give(JObject p, JToken l)
 	{
-		if ((string)l["key"] != "") p["inv"]["equipment"][(string)l["key"]] = new JObject { ["id"] = l["id"], ["key"] = l["key"] };
+		if ((string)l["key"] != "") p["inv"]["equipment"][(string)l["key"]] = new JObject(((JObject)l).Properties().Where(x => new[] { "id", "key", "level", "essence", "skills", "resistances" }.Contains(x.Name)));
 		else AddItem(p, (string)l["id"], N(l["quantity"]));
 	}
 	static void Trade(JObject p)
@@ -805,7 +805,7 @@ public static class GameServer
 		{
 			var l = new JObject { ["id"] = P("itemid"), ["key"] = P("key"), ["quantity"] = I("quantity"), ["price"] = I("price"), ["message"] = P("message"),
 				["sellerID"] = me["id"], ["sellerName"] = me["name"], ["town"] = P("townname"), ["offeredDate"] = Now(), ["sold"] = false };
-			if (P("key") != "") ((JObject)me["inv"]["equipment"]).Remove(P("key"));
+			if (P("key") != "") { l.Merge(me["inv"]["equipment"][P("key")]); ((JObject)me["inv"]["equipment"]).Remove(P("key")); }	// the piece as it is (level, skills)
 			else RemoveItem(me, P("itemid"), I("quantity"));
 			S["exchange"][Key(me, "x")] = l;
 			me["exchangeOffers"] = N(me["exchangeOffers"]) + 1;

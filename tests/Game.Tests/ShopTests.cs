@@ -275,8 +275,10 @@ public class ShopTests
 		Dialog(0);
 		Assert.True(GameRun.Until(() => (int?)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == 3), "withdrawn");
 		Assert.Null(GameRun.State["exchange"][mine.Name]);
-		// another player's two listings: sorted by attack (the sword's 3, the shield's none) down and up, then the sword bought for its price
-		GameRun.State["exchange"]["xs1"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""ks1"",""quantity"":1,""price"":100,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
+		// another player's two listings (his sword a +3, listed through the server): sorted by attack (the sword's, the shield's none) down and up,
+		// then the sword bought for its price
+		GameRun.Stored("1000000000000002")["inv"]["equipment"]["ks1"] = JObject.Parse(@"{""id"":""weapon_BronzeSword"",""key"":""ks1"",""level"":3}");
+		GameRun.Server("world/offerexchangeitem?id=1000000000000002&townname=town_Nappar&itemid=weapon_BronzeSword&key=ks1&quantity=1&price=100");
 		GameRun.State["exchange"]["xs2"] = JObject.Parse(@"{""id"":""shield_WoodenShield"",""key"":""ks2"",""quantity"":1,""price"":20,""sellerID"":""2000000000000001"",""town"":""town_Nappar"",""sold"":false}");
 		At(shop, "Bazaar_ItemOfferList");
 		Tap("WinNRet");
@@ -295,7 +297,9 @@ public class ShopTests
 		Dialog(0);
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 350), "bought");
 		Assert.Equal("weapon_BronzeSword", (string)GameRun.Stored(id)["inv"]["equipment"]["ks1"]["id"]);
-		Assert.True((bool)GameRun.State["exchange"]["xs1"]["sold"]);
+		Assert.Equal(3, (int)GameRun.Stored(id)["inv"]["equipment"]["ks1"]["level"]);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.SearchEquipmentData("weapon_BronzeSword", "ks1")?.Level == 3), "+3");
+		Assert.True((bool)((JObject)GameRun.State["exchange"]).Properties().Single(x => (string)x.Value["key"] == "ks1").Value["sold"]);
 		At(shop, "Bazaar_ItemBidSelect");
 		// a listing of mine that another player bought (marked sold, as buyexchangeitem leaves it): its claim button pays its price
 		GameRun.State["exchange"]["xm"] = JObject.Parse(@"{""id"":""consumable_Potion"",""key"":"""",""quantity"":2,""price"":40,""sellerID"":""" + id + @""",""town"":""town_Nappar"",""sold"":true}");
@@ -363,19 +367,24 @@ public class ShopTests
 	{
 		string id = "1000000000000716";
 		InTown(id, "{}");
-		GameRun.Stored(id)["completedQuests"] = new JArray("quest_Acquisition_01");	// town.json's current quests; this one done
+		// town.json's current quests, each done as its data says: 3 herbs, a slime defeated, the ingredient-detail flag; the login answers them
+		GameRun.Stored(id)["defeatedEnemies"] = JObject.Parse(@"{""enemy_Slime"":1}");
+		GameRun.Stored(id)["eventFlags"]["QuestIngredientDetail"] = true;
+		GameRun.Stored(id)["inv"]["ingredients"]["ingredient_Herb"] = 3;
 		InTown(id, "{}");
 		ShopSceneBase shop = Enter(SpotType.Guild);
 		object list = GameRun.Field(shop, "stockList_");
-		Row(list, "quest_Defeat_01");
-		Tap(Row(list, "quest_Acquisition_01"));
-		At(shop, "Common_QuestDetail");
-		Tap(Shown("WinTQDCR_"));
-		Assert.True(GameRun.Until(() => (int?)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"] == 1), "reward");
-		Assert.True(GameRun.Until(() => !PlayerMng.GetInstance().MyPlayer.CurrentQuests.ContainsValue("quest_Acquisition_01")), "current");
+		foreach (string q in new[] { "quest_Gather_01", "quest_Defeat_01", "quest_Acquisition_01" }) {
+			Tap(Row(list, q));
+			At(shop, "Common_QuestDetail");
+			Tap(Shown("WinTQDCR_"));
+			Assert.True(GameRun.Until(() => !PlayerMng.GetInstance().MyPlayer.CurrentQuests.ContainsValue(q)), q);
+			At(shop, "Common_QuestDetail");
+			Tap("WinNRet");
+		}
+		Assert.Equal(2, (int)GameRun.Stored(id)["inv"]["consumables"]["consumable_Potion"]);	// the quests' rewards
+		Assert.Equal(1, (int)GameRun.Stored(id)["inv"]["consumables"]["consumable_HolyWater"]);
 		Assert.Empty((JArray)GameRun.Stored(id)["completedQuests"]);
-		At(shop, "Common_QuestDetail");
-		Tap("WinNRet");
 		Tap("WinNClQ");
 		Row(list, "quest_Acquisition_01");
 	}

@@ -321,16 +321,16 @@ public class TownTests
 	public void TheQuestButtonListsTheCurrentQuestsAndARowShowsItsProgress()
 	{
 		TownSubScene s = StartInTown("1000000000000611").GetTownSubScene();
-		Assert.True(GameRun.Until(() => { GameRun.Run("tap guild"); return s.IsFloorListQuestSelectViewing(); }, 300));
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap guild", "wait 10"); return s.IsFloorListQuestSelectViewing(); }, 30));	// once open, the button lies under the third row
 		TimelineQuestDisplay q = GameRun.Get<TimelineQuestDisplay>(s, "questDisp_");
-		// town.json: q1 gathers 3 herbs (1 at hand), q2 hunts a slime (cleared before); rows of 121 pixels under the title
-		string[] ids = { "quest_Acquisition_01", "quest_Defeat_01" };
-		for (int i = 0; i < 2; i++) {
+		// town.json: q1 gathers 3 herbs (1 at hand), q2 hunts a slime, q3 looks at an ingredient's detail; rows of 121 pixels under the title
+		string[] ids = { "quest_Gather_01", "quest_Defeat_01", "quest_Acquisition_01" };
+		for (int i = 0; i < 3; i++) {
 			GameRun.Run("wait 30", "tap 320 " + (193 + 121 * i));
 			Assert.True(GameRun.Until(() => s.IsFloorListQuestDetailViewing()));
 			Assert.Equal(ids[i], q.GetQuestData().ID);
-			Assert.Equal(1 - i, q.GetProgressValue());
-			Assert.Equal(i == 1, q.IsCleared());
+			Assert.Equal(i == 0 ? 1 : 0, q.GetProgressValue());
+			Assert.False(q.IsCleared());
 			Tap("WinNRet");
 			Assert.True(GameRun.Until(() => s.IsFloorListQuestSelectViewing()));
 		}
