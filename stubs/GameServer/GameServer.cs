@@ -206,20 +206,19 @@ public static class GameServer
 		{ p["staminaExp"] = N(p["staminaExp"]) - r; p["totalStaminaExp"] = N(p["totalStaminaExp"]) + r; }
 		p["staminaExpToNextLevel"] = sreq();
 	}
-	// The completed quests: each current quest whose condition (the shipped quest data's, QuestCondition's order) the stored state meets
-	static readonly Func<JObject, string, int>[] Progress = {
-		(p, c) => N(p["loginDays"]), (p, c) => (p["levels"] as JObject)?.Properties().Max(x => N(x.Value)) ?? 1, (p, c) => N(p["defeatedEnemies"]?[c]), (p, c) => 0,
-		(p, c) => Cat(c) == "equipment" ? p["inv"]["equipment"].Count(x => (string)x.First["id"] == c) : N(p["inv"][Cat(c) ?? "consumables"][c]),
-		(p, c) => p["following"].Count(), (p, c) => 0, (p, c) => (bool?)p["eventFlags"][c] == true ? 1 : 0, (p, c) => N(p["exchangeOffers"]),
-		(p, c) => N(p["exchangePurchases"]), (p, c) => N(p["goldSpentAtExchange"]), (p, c) => N(p["goldEarnedAtExchange"]), (p, c) => N(p["participateBattleLeague"]),
-		(p, c) => N(p["winBattleLeague"]), (p, c) => 0 };
+	// The completed quests: each current quest whose condition (the shipped quest data's: QuestCondition's KillMonster, GetItem and
+	// EventFlag, the ones it uses) the stored state meets
+	static readonly Dictionary<int, Func<JObject, string, int>> Progress = new Dictionary<int, Func<JObject, string, int>> {
+		[2] = (p, c) => N(p["defeatedEnemies"]?[c]),
+		[4] = (p, c) => Cat(c) == "equipment" ? p["inv"]["equipment"].Count(x => (string)x.First["id"] == c) : N(p["inv"][Cat(c) ?? "consumables"][c]),
+		[7] = (p, c) => (bool?)p["eventFlags"][c] == true ? 1 : 0 };
 	static void Done(JObject p)
 	{
 		var done = p["completedQuests"] as JArray ?? (JArray)(p["completedQuests"] = new JArray());
 		foreach (var q in (p["currentQuests"] as JObject)?.Properties().Select(x => (string)x.Value) ?? Enumerable.Empty<string>())
 		{
-			var d = Item(q);
-			if (d["_Condition"] != null && !done.Any(x => (string)x == q) && Progress[N(d["_Condition"])](p, (string)d["_ConditionId"] ?? "") >= Math.Max(N(d["_ConditionQuantity"]), 1)) done.Add(q);
+			var d = Item(q); Func<JObject, string, int> f;
+			if (Progress.TryGetValue(N(d["_Condition"]), out f) && !done.Any(x => (string)x == q) && f(p, (string)d["_ConditionId"] ?? "") >= Math.Max(N(d["_ConditionQuantity"]), 1)) done.Add(q);
 		}
 		R["completedQuests"] = done;
 	}
@@ -347,7 +346,7 @@ public static class GameServer
 	}
 	static void Give(JObject p, JToken l)
 	{
-		if ((string)l["key"] != "") p["inv"]["equipment"][(string)l["key"]] = new JObject { ["id"] = l["id"], ["key"] = l["key"] };
+		if ((string)l["key"] != "") p["inv"]["equipment"][(string)l["key"]] = new JObject(((JObject)l).Properties().Where(x => new[] { "id", "key", "level", "essence", "skills", "resistances" }.Contains(x.Name)));
 		else AddItem(p, (string)l["id"], N(l["quantity"]));
 	}
 	static void Trade(JObject p)
@@ -455,7 +454,7 @@ public static class GameServer
 			foreach (var id in JL("ids")) { var p = Find(id); if (p != null) AddSnap(o, p, (string)p["snapshotKey"]); }
 			R["snapshots"] = o;
 		},
-		["player/updateeventflags"] = me => ((JObject)me["eventFlags"]).Merge(JO("flagChanges")),
+		["player/updateeventflags"] = me => { ((JObject)me["eventFlags"]).Merge(JO("flagChanges")); Done(me); },	// a quest's flag completes it
 		["player/setequippeditems"] = me => { SetEquip(me, JO("equipment")); R["snapshotKey"] = NewSnap(me); },
 		["player/setequippedaccessories"] = me =>
 		{
@@ -750,11 +749,14 @@ public static class GameServer
 			me["thisWeekBP"] = N(me["thisWeekBP"]) + bp; me["totalBP"] = N(me["totalBP"]) + bp;
 			me.Remove("currentBattleLeague"); me.Remove("battleLeagueProgress"); Done(me); League(me, "rank");
 		},
-		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set
+		// each battle's result as sent; the points are world.battlePoints ({victory, straightVictory, turn, orb}) if set, victory for a win
+		// and straightVictory for a straight victory only
 		["player/updatebattlepoint"] = me =>
 		{
 			((JArray)(me["battleLeagueResults"] ?? (me["battleLeagueResults"] = new JArray()))).Add(new JObject { ["orb"] = I("orb"), ["turn"] = I("turn"), ["isWin"] = P("isWin") });
 			if (W("battlePoints") is JObject) R.Merge(W("battlePoints"));
+			if (P("isWin") != "true") R.Remove("victory");
+			if (P("isStraightVic") != "true") R.Remove("straightVictory");
 		},
 		["player/getbattleleaguedata"] = me => { },
 		["world/getbattleleagueranking"] = me =>
@@ -803,7 +805,7 @@ public static class GameServer
 		{
 			var l = new JObject { ["id"] = P("itemid"), ["key"] = P("key"), ["quantity"] = I("quantity"), ["price"] = I("price"), ["message"] = P("message"),
 				["sellerID"] = me["id"], ["sellerName"] = me["name"], ["town"] = P("townname"), ["offeredDate"] = Now(), ["sold"] = false };
-			if (P("key") != "") ((JObject)me["inv"]["equipment"]).Remove(P("key"));
+			if (P("key") != "") { l.Merge(me["inv"]["equipment"][P("key")]); ((JObject)me["inv"]["equipment"]).Remove(P("key")); }	// the piece as it is (level, skills)
 			else RemoveItem(me, P("itemid"), I("quantity"));
 			S["exchange"][Key(me, "x")] = l;
 			me["exchangeOffers"] = N(me["exchangeOffers"]) + 1;
