@@ -1,13 +1,12 @@
 using System.Linq;
 using System.Collections.Generic;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Pelrania;
 using Xunit;
 
 public class ShopTests
 {
-	// ---- helpers: the stand-in server's stored state, the shop's own fields, taps that wait for the control
+	// ---- helpers: the shop's own fields, taps that wait for the control
 	static TownSeqObj Town { get { return (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence(); } }
 
 	// A returning player in town whose stored inventory gets the given additions; the client reads it back by getinventory.

@@ -3,10 +3,6 @@ using Xunit;
 
 public class TownTests
 {
-	// A tap on a dialog over the town or the map reaches the scene's ScrollBg in the same frame (the UI takes its touch
-	// after the sequence's Update), and the scene cancels the dialog: these run once the UI takes a touch first, as
-	// Unity's collider events come before Update.
-
 	// A returning player (a new id for each test: the server's state lasts the test run) at the title taps Start and waits
 	// for the town.
 	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null, int? seed = null)
@@ -105,7 +101,6 @@ public class TownTests
 		}));
 		Assert.False(crossed);
 	}
-
 
 	// A dialog's name; its window is "Win" + the name, its n-th choice button "Btn" + the name + "_" + n.
 	static string DlgName(DialogWindow d)
@@ -219,7 +214,6 @@ public class TownTests
 		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
 	}
 
-
 	// "townsman Sailor" and "send Nappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
 	[Fact]
 	public void TheSailorShipsThePlayerToAnotherTownForItsFare()
@@ -244,14 +238,11 @@ public class TownTests
 		Assert.Contains("\"currentLocation\":\"town_Canah\"", GameRun.Server("player/getplayerdata?id=" + id));
 	}
 
-
 	[Fact]
 	public void BackInTownAfterClearingADungeonItsPresentIsClaimed()
 	{
 		const string id = "1000000000000613";
-		GameRun.Start();
-		GameRun.Server("player/getplayerdata?id=" + id);	// made on first sight
-		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
+		Newtonsoft.Json.Linq.JObject p = MadeOnServer(id);
 		p["dungeonClears"] = new Newtonsoft.Json.Linq.JObject { ["dungeon_Nappar_SeasideGrotto"] = 1 };
 		p["eventFlags"]["NeverReview"] = true;	// no review question
 		GameRun.StartReturning(id);
@@ -273,6 +264,14 @@ public class TownTests
 		Assert.Equal(3, (int)p["inv"]["consumables"]["consumable_Potion"]);	// the present (town.json)
 	}
 
+	// A player whom the server makes on first sight, before the program starts over his save.
+	static Newtonsoft.Json.Linq.JObject MadeOnServer(string id)
+	{
+		GameRun.Start();
+		GameRun.Server("player/getplayerdata?id=" + id);
+		return GameRun.Stored(id);
+	}
+
 	// A balloon shown and not read yet is tapped; true when one was.
 	static bool TapUnread(MessageWindow mw)
 	{
@@ -285,9 +284,7 @@ public class TownTests
 	public void TheWorldMapsFirstVisitTakesAWishAndSavesItsFlag()
 	{
 		const string id = "1000000000000614";
-		GameRun.Start();
-		GameRun.Server("player/getplayerdata?id=" + id);	// made on first sight
-		Newtonsoft.Json.Linq.JObject p = GameRun.Stored(id);
+		Newtonsoft.Json.Linq.JObject p = MadeOnServer(id);
 		// the returning player (town.json) who has not seen the world map; logged in before, so the login adds no defaults
 		p.Merge(((Newtonsoft.Json.Linq.JObject)typeof(GameServer).GetMethod("TownSeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null))["returningPlayer"]);
 		((Newtonsoft.Json.Linq.JObject)p["eventFlags"]).Remove("FirstWorldMap");
@@ -344,12 +341,14 @@ public class TownTests
 		System.DateTime now = System.DateTime.UtcNow;
 		Newtonsoft.Json.Linq.JObject server = GameRun.State;
 		server["world"]["clockDays"] = (now.Date.AddDays(1) - now).TotalDays - 3.0 / 86400;
-		UnityEngine.EngineHost.Focus(true);
-		DialogWindow d = t.GetTownScene().GetDlgWin();
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.OK && Tappable(DlgButton(d, 0)), 3000));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TitleSeqObj));
-		server["world"]["clockDays"] = 0;
+		try {
+			UnityEngine.EngineHost.Focus(true);
+			DialogWindow d = t.GetTownScene().GetDlgWin();
+			Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.OK && Tappable(DlgButton(d, 0)), 3000));
+			Choose(d, 0);
+			Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TitleSeqObj));
+		}
+		finally { server["world"]["clockDays"] = 0; }
 	}
 
 	// ---- rules the jobs rest on
