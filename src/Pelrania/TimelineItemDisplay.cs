@@ -787,7 +787,7 @@ namespace Pelrania
 							// actually drawn.
 							strSize = font.GetStringDrawSize(str);
 							// Draw the message.
-							font.DrawString(str, new Vector2(strSize.x * -0.5f, newCanvasSize.y * -0.5f + g_msgPitch.y * 0.2f + offsetY));
+							font.DrawString(str, new Vector2(strSize.x * -0.5f, newCanvasSize.y * -0.5f + g_msgPitch.y * 0.2f + offsetY), true);
 						}
 
 						// Equip: Display the item-data's rarity.
@@ -814,7 +814,7 @@ namespace Pelrania
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x);
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(strSize.x * -0.5f, newCanvasSize.y * -0.5f + g_msgPitch.y * 1.5f + offsetY));
+								font.DrawString(str, new Vector2(strSize.x * -0.5f, newCanvasSize.y * -0.5f + g_msgPitch.y * 1.5f + offsetY), true);
 							}
 						}
 
@@ -842,7 +842,7 @@ namespace Pelrania
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f - offset.x);
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, pos + offset);
+								font.DrawString(str, pos + offset, true);
 
 								// Reconstruct/register the atari info.
 								essenceIconHeadPos_.x = baseDispPos_.x + pos.x * ratio;
@@ -884,7 +884,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * -0.5f + g_msgPitch.y * 3.4f + offsetY));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * -0.5f + g_msgPitch.y * 3.4f + offsetY), true);
 							}
 
 							// Equip: Display the item-data's equip level.
@@ -899,7 +899,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f), true);
 							}
 							// With no local player, no job is highlighted and every level counts
 							// as 0.
@@ -973,7 +973,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.85f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.6f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.6f), true);
 							}
 
 							// Equip: Display the item-data's battle-power.
@@ -988,7 +988,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.45f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -7.4f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -7.4f), true);
 							}
 
 							// Equip: Display the item-data's enhance-level.
@@ -1014,7 +1014,7 @@ namespace Pelrania
 								// edge of this line sits at the canvas centre (x = -width).
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.0f - strSize.x, newCanvasSize.y * 0.5f + g_msgPitch.y * -6.35f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.0f - strSize.x, newCanvasSize.y * 0.5f + g_msgPitch.y * -6.35f), true);
 							}
 
 							// Equip: Display the item-data's battle-power.
@@ -1031,7 +1031,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * (0.7f * 0.25f));
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -5.63125f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -5.63125f), true);
 							}
 							// The growth heading sits over the increment column at -0.175 of the
 							// width. That is 0.225 of the width right of the stat column at -0.4,
@@ -1049,7 +1049,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * (0.7f * 0.25f));
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -5.63125f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -5.63125f), true);
 							}
 
 							// Equip: Display the item-data's hp.
@@ -1069,7 +1069,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.8f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.8f), true);
 							}
 
 							// Equip: Display the item-data's attack.
@@ -1089,7 +1089,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.0f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.0f), true);
 							}
 
 							// Equip: Display the item-data's defense.
@@ -1109,7 +1109,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -3.2f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -3.2f), true);
 							}
 
 							// Equip: Display the item-data's magic.
@@ -1129,7 +1129,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -2.4f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -2.4f), true);
 							}
 
 							// Equip: Display the item-data's speed.
@@ -1149,7 +1149,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -1.6f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -1.6f), true);
 							}
 
 							// Equip: Display the item-data's hp_increment.
@@ -1173,7 +1173,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.8f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.8f), true);
 							}
 							// Equip: Display the item-data's attack_increment.
 							buff.Length = 0;
@@ -1194,7 +1194,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.0f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -4.0f), true);
 							}
 							// Equip: Display the item-data's defense_increment.
 							buff.Length = 0;
@@ -1215,7 +1215,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -3.2f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -3.2f), true);
 							}
 							// Equip: Display the item-data's magic_increment.
 							buff.Length = 0;
@@ -1236,7 +1236,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -2.4f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -2.4f), true);
 							}
 							// Equip: Display the item-data's speed_increment.
 							buff.Length = 0;
@@ -1257,7 +1257,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.7f * 0.25f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -1.6f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.17500001f, newCanvasSize.y * 0.5f + g_msgPitch.y * -1.6f), true);
 							}
 
 							// Equip: Display the item-data's skill.
@@ -1272,7 +1272,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.37f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.07999998f, newCanvasSize.y * 0.5f + g_msgPitch.y * -7.4f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.07999998f, newCanvasSize.y * 0.5f + g_msgPitch.y * -7.4f), true);
 							}
 							// Skill rows are 0.71875 pitch apart, starting at -6.35. The row is
 							// chosen by slot index, so an empty slot leaves a gap rather than
@@ -1299,7 +1299,7 @@ namespace Pelrania
 										// Set up the string size to the displayable area.
 										str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.32f);
 										// Draw the message.
-										font.DrawString(str, pos);
+										font.DrawString(str, pos, true);
 
 										// Register the atari info.
 										AtariInfo newInfo = new AtariInfo();
@@ -1354,7 +1354,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.37f);
 								// Draw the message.
-								font.DrawString(str, pos);
+								font.DrawString(str, pos, true);
 
 								// Reconstruct the resistance up icon information.
 								resistIconHeadPos_.x = baseDispPos_.x + pos.x * ratio;
@@ -1381,7 +1381,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f), true);
 							}
 							buff.Length = 0;
 							buff.Append("<size=" + 80 + ">");
@@ -1396,7 +1396,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.85f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f), true);
 							}
 						}
 						else if (IngredientItemData.IsValidID(equip_.EquipmentID))
@@ -1413,7 +1413,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f), true);
 							}
 							// Collect the informations.
 							IList<MonsterData> monsterDataAll = DataLoader.GetDataAll<MonsterData>();
@@ -1548,7 +1548,7 @@ namespace Pelrania
 									// Set up the string size to the displayable area.
 									str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.85f);
 									// Draw the message.
-									font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * (-8.2f + 0.8f * weight * cnt)));
+									font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * (-8.2f + 0.8f * weight * cnt)), true);
 								}
 								++cnt;
 							}
@@ -1569,7 +1569,7 @@ namespace Pelrania
 									// Set up the string size to the displayable area.
 									str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 									// Draw the message.
-									font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f));
+									font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f), true);
 								}
 							}
 						}
@@ -1587,7 +1587,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.45f, newCanvasSize.y * 0.5f + g_msgPitch.y * -9.5f), true);
 							}
 							buff.Length = 0;
 							buff.Append("<size=" + 80 + ">");
@@ -1602,7 +1602,7 @@ namespace Pelrania
 								// Set up the string size to the displayable area.
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.85f);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f));
+								font.DrawString(str, new Vector2(newCanvasSize.x * -0.4f, newCanvasSize.y * 0.5f + g_msgPitch.y * -8.2f), true);
 							}
 						}
 
@@ -1627,7 +1627,7 @@ namespace Pelrania
 								// below use the same rule.
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 5.5f + offsetY));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 5.5f + offsetY), true);
 							}
 
 							// Bazaar: Display the item-data's auction apply stock.
@@ -1659,7 +1659,7 @@ namespace Pelrania
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 6.2f + offsetY));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 6.2f + offsetY), true);
 							}
 							// Bazaar: Display the item-data's auction setter.
 							if (bazaarSellerPlayer != null)
@@ -1679,7 +1679,7 @@ namespace Pelrania
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 6.9f + offsetY));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 6.9f + offsetY), true);
 							}
 							// Bazaar: Display the item-data's auction setter comment.
 							if (!string.IsNullOrEmpty(equip_.Comment))
@@ -1696,7 +1696,7 @@ namespace Pelrania
 								str = TimelineDataHelper.GetSizeReducedString(str, strSize.x, newCanvasSize.x * 0.9f);
 								strSize = font.GetStringDrawSize(str);
 								// Draw the message.
-								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 7.5f + offsetY));
+								font.DrawString(str, new Vector2(newCanvasSize.x * 0.45f - strSize.x, newCanvasSize.y * -0.5f + g_msgPitch.y * 7.5f + offsetY), true);
 							}
 						}
 					}

@@ -343,7 +343,7 @@ public class SocialTests
 		Assert.True(Shows("\"Slime\\nNone\\nBattle power\\nHP: 20"));
 		TapUntil("WinNRet", ts.IsTimelineViewing);
 		TapUntil(Icon("Got Potion"), ts.IsItemDetailViewing);
-		Assert.True(Shows("Restores some HP"));
+		Assert.True(Shows("\"Potion\\n*\\nEffect\\nRestores some HP"));
 		TapUntil("WinNRet", ts.IsTimelineViewing);
 		TapUntil("WinNRet", ts.IsTopLevel);
 		Assert.True(GameRun.Until(() => Icon("sent you a stamp") != null));
