@@ -25,6 +25,7 @@ namespace Pelrania
 
 		public void SetupFollowings(List<string> playerIDs) { followings_ = new HashSet<string>(playerIDs); }
 		public void SetupFollowers(List<string> playerIDs) { followers_ = new HashSet<string>(playerIDs); }
+		public bool IsContainedInFollowings(string playerID) { return followings_.Contains(playerID); }
 		public bool IsContainedInMyFollowings(string playerID) { return followings_.Contains(playerID); }
 		public bool IsContainedInMyFollowSubjects(string playerID) { return subjects_.Contains(playerID); }
 		public int GetMyFollowingNum() { return followings_.Count; }

@@ -409,7 +409,7 @@ namespace Pelrania
 			// not change what is iterated.
 			var currentPlayerIDs = list_.GetPlayerIDs();
 			foreach (var playerID in currentPlayerIDs) {
-				if (!FollowData.Follow.IsContainedInMyFollowings(playerID)) {
+				if (!FollowData.Follow.IsContainedInFollowings(playerID)) {
 					// フォローしていない対象だったので、現在リストから取り除く.
 					list_.RemovePlayer(playerID);
 				}
