@@ -3,16 +3,11 @@ using UnityEngine;
 namespace Pelrania
 {
 	/// <summary>
-	/// デバッグ表示用の計測値 (値を保持するのみ)
+	/// The debug display's measures: the game hands them over; no display of this version shows them.
 	/// </summary>
 	public class DebugFpsCounter
 	{
 		static private DebugFpsCounter instance_;
-
-		private float   cpuTime_;
-		private Vector2 resolution_;
-		private float   dpi_;
-		private int     usedMemorySize_;
 
 		static public DebugFpsCounter GetInstance()
 		{
@@ -20,10 +15,10 @@ namespace Pelrania
 			return instance_;
 		}
 
-		public void SetCpuTime(float cpuTime)           { cpuTime_ = cpuTime; }
-		public void SetResolution(Vector2 resolution)   { resolution_ = resolution; }
-		public void SetDpi(float dpi)                   { dpi_ = dpi; }
-		public void SetUsedMemorySize(int size)         { usedMemorySize_ = size; }
+		public void SetCpuTime(float cpuTime) {}
+		public void SetResolution(Vector2 resolution) {}
+		public void SetDpi(float dpi) {}
+		public void SetUsedMemorySize(int size) {}
 
 		public void ManualUpdate() {}
 	}
