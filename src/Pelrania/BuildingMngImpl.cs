@@ -37,7 +37,7 @@ namespace Pelrania
 			if (asset_ != null) {
 				return;
 			}
-			BinaryReader reader = BuildingMngImpl.OpenData(g_dataPath, FORMAT_ID, FORMAT_VERSION, out asset_);
+			BinaryReader reader = OpenData(g_dataPath, FORMAT_ID, FORMAT_VERSION, out asset_);
 			if (reader == null) {
 				return;
 			}
@@ -68,7 +68,7 @@ namespace Pelrania
 		{
 			asset = DataLoader.GetAsset<TextAsset>(path);
 			if (asset == null) {
-				solritor.Debug.Warning("failed to load \"" + path + "\"");
+				solritor.Debug.Warning("BuildingMngImpl: failed to load \"" + path + "\"");
 				return null;
 			}
 			BinaryReader reader = new BinaryReader(asset.bytes);
