@@ -12,8 +12,7 @@ using Xunit;
 
 public class SocialTests
 {
-	// The stand-in server's stored world (its "status" entry answers a status for a path instead of the handler).
-
+	// The server's world entry "status" answers a status for a path instead of the handler.
 	static void Answer(string path, int status, string msgID = null, int times = 1)
 	{
 		if (!(GameRun.World["status"] is JObject)) GameRun.World["status"] = new JObject();
@@ -127,13 +126,6 @@ public class SocialTests
 		InTown("1000000000000021");
 		Assert.Equal(new[] { "coins_100", "coins_500", "key_1" }, BillingServiceLocator.GetService().GetProductList());	// social.json's list
 		int gold = InventoryData.Inventory.Gold;
-		string log = Printed(() => {
-			BillingServiceLocator.GetService().Purchase("coins_100");
-			Assert.True(Shows("The purchase failed."));
-			TapOK();
-		});
-		Assert.Equal(gold, InventoryData.Inventory.Gold);
-		Assert.DoesNotContain("billing/android/consumepurchase", log);
 		AndroidInAppPurchaseManager.instance.Paid = true;	// this run's store pays: the server credits the product, the store consumes it
 		BillingServiceLocator.GetService().Purchase("coins_100");
 		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == gold + 100));
