@@ -70,8 +70,8 @@ public static class Player
 		EngineHost.Language = lang == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
-		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its StartPosition,
-		// Hojhogg's with its river effect), and GameMain.
+		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its trigger
+		// collider and StartPosition, Nappar's with the opening's positions, Hojhogg's with its river effect), and GameMain.
 		Add(new GameObject("World"), "WorldController");
 		Add(new GameObject("DateTimeManager"), "DateTimeManager");
 		Add(new GameObject("Sleep"), "solritor.Sleep");
@@ -85,6 +85,15 @@ public static class Player
 			c.transform.parent = em.transform;
 			Add(c, s == "Battle" ? "EventDungeon" : "Event" + s);
 			if (s == "WorldMap" || s == "Battle") continue;
+			BoxCollider2D box = c.AddComponent<BoxCollider2D>();	// the trigger that a story scene moves onto where the avatar must walk (a placeholder size)
+			box.isTrigger = true;
+			box.size = new Vector2(100, 100);
+			if (s == "Nappar" && T("EventNappar") != null) {	// the opening's positions, at walkable places of the plaza (placeholders: the scene's own are not written)
+				Component ev = c.GetComponent(T("EventNappar"));
+				Set(ev, "myAvatarPos_", new[] { Pos(c, "myAvatarPos0", -60, -130) });
+				Set(ev, "myAttendantPos_", new[] { Pos(c, "myAttendantPos0", 0, -130), Pos(c, "myAttendantPos1", 0, -60), Pos(c, "myAttendantPos2", 160, 20), Pos(c, "myAttendantPos3", -100, 0), Pos(c, "myAttendantPos4", -180, 0) });
+				Set(ev, "grottoPos_", Pos(c, "grottoPos", -180, -140));
+			}
 			GameObject sp = new GameObject("StartPosition");	// the town's start position (its position markers are not written)
 			sp.transform.parent = c.transform;
 			Add(sp, "StartPosition");
@@ -98,6 +107,17 @@ public static class Player
 		new GameObject("GameMain").AddComponent(main);
 		return true;
 	}
+
+	// A plain position object under the event scene, at world X Y.
+	static GameObject Pos(GameObject scene, string name, float x, float y)
+	{
+		GameObject g = new GameObject(name);
+		g.transform.parent = scene.transform;
+		g.transform.localPosition = new Vector3(x, y, 0);
+		return g;
+	}
+
+	static void Set(object o, string field, object value) { o.GetType().GetField(field, All).SetValue(o, value); }
 
 	static string Opt(Dictionary<string, string> o, string k, string d) { return o.ContainsKey(k) ? o[k] : d; }
 

@@ -11,7 +11,7 @@
 //
 // Screen points are Unity's: pixels, origin at the bottom-left, y up. A tap is PointerDown(x, y) before frame n and
 // PointerUp(x, y) before frame n+1. The pointer is the mouse's button 0 and also touch 0.
-// RunFrame: Start (behaviours not yet started) -> Update -> coroutines -> LateUpdate -> WaitForEndOfFrame coroutines ->
+// RunFrame: Start (behaviours not yet started) -> 2D trigger messages -> Update -> coroutines -> LateUpdate -> WaitForEndOfFrame coroutines ->
 // objects destroyed during the frame go -> per-frame input is cleared -> Time advances 1/60 s (scaled by timeScale).
 using System.Linq;
 
@@ -31,6 +31,8 @@ namespace UnityEngine
 			MonoBehaviour.all_.Clear();
 			Coroutine.running_.Clear();
 			Object.pendingDestroy_.Clear();
+			BoxCollider2D.all_.Clear();
+			BoxCollider2D.touching_.Clear();
 			Time.frameCount = 0;
 			Random.seed = System.Guid.NewGuid().GetHashCode();	// seeded afresh at each start, as the engine does
 			Time.time = 0f;
@@ -64,8 +66,12 @@ namespace UnityEngine
 		// Text for Input.inputString ('\b' erases, '\n' ends a line).
 		public static void Type(string text) { Input.typed_ += text; }
 
-		// Key down for one frame.
-		public static void Key(KeyCode key) { Input.keysDown_.Add(key); }
+		// Key down for one frame; Backspace also puts its '\b' in Input.inputString, as Unity does.
+		public static void Key(KeyCode key)
+		{
+			Input.keysDown_.Add(key);
+			if (key == KeyCode.Backspace) Input.typed_ += "\b";
+		}
 
 		public static void RunFrame()
 		{
@@ -78,6 +84,7 @@ namespace UnityEngine
 					if (r != null) mb.StartCoroutine(r);
 				}
 			}
+			BoxCollider2D.Step();
 			foreach (MonoBehaviour mb in list) {
 				if (mb.Live && mb.started_) MonoBehaviour.Send(mb, "Update");
 			}
