@@ -89,7 +89,7 @@ public class AvatarTests
 
 		Tap("BtnNFrm");
 		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
-		GameRun.Run("type Alice", "key Return");
+		GameRun.Run("type Alicx", "key Backspace", "type e", "key Return");	// a typo erased
 		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
 		Tap("BtnG01");
 		Assert.True(GameRun.Until(() => prof.GetPlayerGender() == PlayerGender.Female));
@@ -120,6 +120,36 @@ public class AvatarTests
 		Tap("WinTMSta");
 		Assert.True(GameRun.Until(() => Seq is TownSeqObj && PlayerMng.GetInstance().MyPlayer != null));
 		Assert.Equal("Alice", PlayerMng.GetInstance().MyPlayer.Name);
+
+		// The opening: the attendant's lines are read, she asks to be walked up to, and taps on the ground where she
+		// stands bring the avatar to her, which her next line answers.
+		UnityEngine.GameObject nappar = null;
+		Assert.True(GameRun.Until(() => (nappar = UnityEngine.GameObject.Find("Nappar")) != null));
+		EventNappar ev = nappar.GetComponent<EventNappar>();
+		Read(ev, "MES_Opening_BuBu01");
+		Read(ev, "MES_Opening_BuBu02");
+		Assert.True(GameRun.Until(() => {
+			UnityEngine.Vector3 at = GameConst.worldCamera.WorldToScreenPoint(AvatarController.myAttendant.transform.position);
+			GameRun.Run("tap " + at.x + " " + (UnityEngine.Screen.height - at.y));
+			return Line(ev) == "MES_Opening_BuBu03";
+		}, 600));
+	}
+
+	// The line that the town event's attendant shows (null when none).
+	static string Line(EventTown ev)
+	{
+		MessageWindow mw = GameRun.Get<MessageWindow>(ev, "mw_");
+		return mw == null || mw.isEnd ? null : mw.GetMessage();
+	}
+
+	// Waits for the attendant's line and taps her window through its pages.
+	static void Read(EventTown ev, string id)
+	{
+		Assert.True(GameRun.Until(() => Line(ev) == id), id);
+		Assert.True(GameRun.Until(() => {
+			if (Line(ev) == id) GameRun.Run("tap Win" + GameRun.Field(GameRun.Get<MessageWindow>(ev, "mw_").dw, "name_"), "wait 20");
+			return Line(ev) != id;
+		}, 100), id);
 	}
 
 	[Fact]
