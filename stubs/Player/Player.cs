@@ -2,8 +2,9 @@
 // Usage: mono Player.exe [--resources DIR (src/Resources)] [--data DIR (~/.game_player)] [--server URL] [--script FILE]
 //                        [--frames N] [--lang en|ja (the system's)] [--fast (no 60 fps pacing)]
 // Script, one command a line ('#' starts a comment; points are screen pixels, y from the top):
-//   wait N | tap X Y | tap NAME | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
+//   wait N | tap X Y | tap NAME (or a path A/B, * any characters; the first collider under it, a marker's place) | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
 //   repeat N COMMAND; COMMAND...: runs the commands, separated by ';', N times
+//   when "TEXT" COMMAND, unless "TEXT" COMMAND: runs the command only while an active object shows TEXT (its lines joined by spaces), or none does
 //   townsman NAME: stands for a townsman of the scene, Townsman_NAME in each town's event scene (no script: its commands are Unity data, not written)
 //   send OBJECT MESSAGE [ARG]: stands for a townsman's Send command (the active OBJECT gets the message, as Townsman.ProcCommand sends it)
 //   marker NAME X Y: stands for a position marker of the scene (not written), an empty object NAME at world X Y that the story scenes walk to
@@ -17,6 +18,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 
@@ -92,7 +94,7 @@ public static class Player
 				Component ev = c.GetComponent(T("EventNappar"));
 				Set(ev, "myAvatarPos_", new[] { Pos(c, "myAvatarPos0", -60, -130) });
 				Set(ev, "myAttendantPos_", new[] { Pos(c, "myAttendantPos0", 0, -130), Pos(c, "myAttendantPos1", 0, -60), Pos(c, "myAttendantPos2", 160, 20), Pos(c, "myAttendantPos3", -100, 0), Pos(c, "myAttendantPos4", -180, 0) });
-				Set(ev, "grottoPos_", Pos(c, "grottoPos", -180, -140));
+				Set(ev, "grottoPos_", Pos(c, "grottoPos", -100, -100));
 			}
 			GameObject sp = new GameObject("StartPosition");	// the town's start position (its position markers are not written)
 			sp.transform.parent = c.transform;
@@ -108,11 +110,11 @@ public static class Player
 		return true;
 	}
 
-	// A plain position object under the event scene, at world X Y.
+	// A plain position object beside the event scene (which a story scene moves onto such a place), at world X Y.
 	static GameObject Pos(GameObject scene, string name, float x, float y)
 	{
 		GameObject g = new GameObject(name);
-		g.transform.parent = scene.transform;
+		g.transform.parent = scene.transform.parent;
 		g.transform.localPosition = new Vector3(x, y, 0);
 		return g;
 	}
@@ -192,6 +194,13 @@ public static class Player
 			Wait(1);
 			break;
 		}
+		case "when":
+		case "unless": {	// when/unless "TEXT" COMMAND: the command only while an active object shows TEXT, or none does
+			int q = rest.IndexOf('"', 1);
+			string text = rest.Substring(1, q - 1);
+			if (Texts().Any(t => t.Key.activeInHierarchy && t.Value.Replace("\n", " ").Contains(text)) == (a[0] == "when")) return Run(rest.Substring(q + 1).Trim());
+			break;
+		}
 		case "repeat": for (int i = 0; i < (int)n[0] && !Stop(); i++) foreach (string c in rest.Substring(a[1].Length).Split(';')) Run(c.Trim()); break;
 		case "quit": return false;
 		default: Console.WriteLine("Player: unknown command: " + line); break;
@@ -230,15 +239,54 @@ public static class Player
 		return true;
 	}
 
+	// NAME may be a path (World/root: an object root right under World), '*' any run of characters (BtnDlg*_1); an object without a collider of
+	// its own stands for the first active one under it (tapped where no other collider covers it), and an empty one (a position marker) for its place as the world camera draws it.
 	static bool Find(string name, out Vector2 p)
 	{
 		p = Vector2.zero;
+		string[] path = name.Split('/');
 		foreach (GameObject g in Scene()) {
-			Collider c = g.name == name && g.activeInHierarchy ? g.GetComponent<Collider>() : null;
+			if (!g.activeInHierarchy || !Named(g.transform, path, path.Length - 1)) continue;
+			Collider c = g.GetComponent<Collider>();
+			if (c == null || !c.enabled) c = Under(g.transform);
 			Vector2 min, max;
-			if (c != null && c.enabled && OnScreen(c, out min, out max)) { p = (min + max) * 0.5f; return true; }
+			if (c != null && c.enabled && OnScreen(c, out min, out max)) { p = Uncovered(c, min, max); return true; }
+			Camera w = c == null && g.transform.childCount == 0 ? Cam((int)T("GameConst").GetField("WORLD_LAYER").GetValue(null)) : null;	// a marker: its place in the town
+			if (w != null) { p = w.WorldToScreenPoint(g.transform.position); return true; }
 		}
 		return false;
+	}
+
+	// A point of the collider's rectangle that no other collider on screen covers (a town's walkers pass in front of doors and of each other),
+	// else its centre.
+	static Vector2 Uncovered(Collider c, Vector2 min, Vector2 max)
+	{
+		List<Rect> others = new List<Rect>();
+		foreach (GameObject g in Scene()) {
+			Collider o = g.activeInHierarchy ? g.GetComponent<Collider>() : null;
+			Vector2 a, b;
+			if (o != null && o != c && o.enabled && OnScreen(o, out a, out b)) others.Add(Rect.MinMaxRect(a.x, a.y, b.x, b.y));
+		}
+		float[] f = { 0.5f, 0.3f, 0.7f, 0.1f, 0.9f };
+		foreach (float fy in f) foreach (float fx in f) {
+			Vector2 q = new Vector2(Mathf.Lerp(min.x, max.x, fx), Mathf.Lerp(min.y, max.y, fy));
+			if (!others.Any(r => r.Contains(q))) return q;
+		}
+		return (min + max) * 0.5f;
+	}
+
+	static Collider Under(Transform t)
+	{
+		foreach (Transform ch in t) {
+			Collider c = ch.gameObject.activeInHierarchy ? ch.GetComponent<Collider>() : null;
+			if (c != null && c.enabled || (c = Under(ch)) != null) return c;
+		}
+		return null;
+	}
+
+	static bool Named(Transform t, string[] path, int i)
+	{
+		return t != null && Regex.IsMatch(t.name, "^" + Regex.Escape(path[i]).Replace("\\*", ".*") + "$") && (i == 0 || Named(t.parent, path, i - 1));
 	}
 
 	static object Call(object o, string name)
