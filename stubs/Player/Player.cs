@@ -267,7 +267,7 @@ public static class Player
 			Vector2 a, b;
 			if (o != null && o != c && o.enabled && OnScreen(o, out a, out b)) others.Add(Rect.MinMaxRect(a.x, a.y, b.x, b.y));
 		}
-		float[] f = { 0.5f, 0.3f, 0.7f, 0.1f, 0.9f };
+		float[] f = { 0.5f, 0.4f, 0.6f, 0.3f, 0.7f, 0.2f, 0.8f, 0.1f, 0.9f, 0.03f, 0.97f };
 		foreach (float fy in f) foreach (float fx in f) {
 			Vector2 q = new Vector2(Mathf.Lerp(min.x, max.x, fx), Mathf.Lerp(min.y, max.y, fy));
 			if (!others.Any(r => r.Contains(q))) return q;
