@@ -245,14 +245,15 @@ public static class Player
 	{
 		p = Vector2.zero;
 		string[] path = name.Split('/');
-		foreach (GameObject g in Scene()) {
-			if (!g.activeInHierarchy || !Named(g.transform, path, path.Length - 1)) continue;
-			Collider c = g.GetComponent<Collider>();
-			if (c == null || !c.enabled) c = Under(g.transform);
-			Vector2 min, max;
-			if (c != null && c.enabled && OnScreen(c, out min, out max)) { p = Uncovered(c, min, max); return true; }
-			Camera w = c == null && g.transform.childCount == 0 ? Cam((int)T("GameConst").GetField("WORLD_LAYER").GetValue(null)) : null;	// a marker: its place in the town
-			if (w != null) { p = w.WorldToScreenPoint(g.transform.position); return true; }
+		for (int pass = 0; pass < 3; pass++) {	// an object's own collider, else the first under it, else a marker's place
+			foreach (GameObject g in Scene()) {
+				if (!g.activeInHierarchy || !Named(g.transform, path, path.Length - 1)) continue;
+				Collider c = pass == 0 ? g.GetComponent<Collider>() : pass == 1 ? Under(g.transform) : null;
+				Vector2 min, max;
+				if (c != null && c.enabled && OnScreen(c, out min, out max)) { p = Uncovered(c, min, max); return true; }
+				Camera w = pass == 2 && g.GetComponent<Collider>() == null && g.transform.childCount == 0 ? Cam((int)T("GameConst").GetField("WORLD_LAYER").GetValue(null)) : null;
+				if (w != null) { p = w.WorldToScreenPoint(g.transform.position); return true; }
+			}
 		}
 		return false;
 	}
