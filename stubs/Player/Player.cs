@@ -2,7 +2,7 @@
 // Usage: mono Player.exe [--resources DIR (src/Resources)] [--data DIR (~/.game_player)] [--server URL] [--script FILE]
 //                        [--frames N] [--lang en|ja (the system's)] [--fast (no 60 fps pacing)]
 // Script, one command a line ('#' starts a comment; points are screen pixels, y from the top):
-//   wait N | tap X Y | tap NAME (or a path A/B, * any characters; the first collider under it, a marker's place) | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
+//   wait N | tap X Y | tap NAME (where no other collider covers it; or a path A/B, * any characters; the first collider under it, a marker's place) | drag X1 Y1 X2 Y2 N | type TEXT | key NAME | dump | quit
 //   repeat N COMMAND; COMMAND...: runs the commands, separated by ';', N times
 //   when "TEXT" COMMAND, unless "TEXT" COMMAND: runs the command only while an active object shows TEXT (its lines joined by spaces), or none does
 //   townsman NAME: stands for a townsman of the scene, Townsman_NAME in each town's event scene (no script: its commands are Unity data, not written)
@@ -240,7 +240,7 @@ public static class Player
 	}
 
 	// NAME may be a path (World/root: an object root right under World), '*' any run of characters (BtnDlg*_1); an object without a collider of
-	// its own stands for the first active one under it (tapped where no other collider covers it), and an empty one (a position marker) for its place as the world camera draws it.
+	// its own stands for the first active one under it, and an empty one (a position marker) for its place as the world camera draws it.
 	static bool Find(string name, out Vector2 p)
 	{
 		p = Vector2.zero;
