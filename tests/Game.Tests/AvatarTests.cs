@@ -128,11 +128,22 @@ public class AvatarTests
 		EventNappar ev = nappar.GetComponent<EventNappar>();
 		Read(ev, "MES_Opening_BuBu01");
 		Read(ev, "MES_Opening_BuBu02");
+		WalkUp(ev, "MES_Opening_BuBu03");
+		// the second walk-up, to where she shows the town, ends the first part of the opening, which the server keeps
+		Read(ev, "MES_Opening_BuBu03");
+		WalkUp(ev, "MES_Opening_BuBu04");
+		Read(ev, "MES_Opening_BuBu04");
+		Assert.True(GameRun.Until(() => (bool?)p["eventFlags"]["Opening1"] == true));
+	}
+
+	// Taps on the ground where the attendant stands until the avatar reaches her and her next line shows.
+	static void WalkUp(EventTown ev, string id)
+	{
 		Assert.True(GameRun.Until(() => {
 			UnityEngine.Vector3 at = GameConst.worldCamera.WorldToScreenPoint(AvatarController.myAttendant.transform.position);
 			GameRun.Run("tap " + at.x + " " + (UnityEngine.Screen.height - at.y));
-			return Line(ev) == "MES_Opening_BuBu03";
-		}, 600));
+			return Line(ev) == id;
+		}, 600), id);
 	}
 
 	// The line that the town event's attendant shows (null when none).
