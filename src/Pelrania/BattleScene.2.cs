@@ -993,8 +993,8 @@ namespace Pelrania
 								// at zero.
 								isExceedTurnLimit_ = !(GetAllyAliveNum() == 0 && GetAllyFleeNum() == 0);
 							}
-							// Only a loss defers the network step on the result screen.
-							isDeferNet_ = GetBattleResult() == BattleResult.Lose;
+							// The result's network step waits until the screen has read the values before the run.
+							isDeferNet_ = true;
 							ChangeState(State.Result);
 						}
 					} else if (IsRestorableReservedActionFromDungeonProgress()) {

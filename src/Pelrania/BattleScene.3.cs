@@ -397,10 +397,9 @@ namespace Pelrania
                             {
                                 NetServiceLocator.GetService().SendRequest(NetRequestFactory.BuildSaveDungeonProgressRequest(false));
                             }
-                            // A win lets the exit-dungeon and town queries start at once. A loss
-                            // sets isDeferNet_, which holds ProcResultNet step 30 and
-                            // ProcResultNet2 step 10 until something else clears it.
-                            isDeferNet_ = false;
+                            // isDeferNet_ holds ProcResultNet step 30 and ProcResultNet2 step 10
+                            // until the result screen has read the values before the run.
+                            isDeferNet_ = true;
                             ChangeState(BattleScene.State.Result);
                         }
                         else

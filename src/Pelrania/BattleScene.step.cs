@@ -40,10 +40,8 @@ public partial class BattleScene {
 					ChangeTertiaryStep( 10 );
 				} else {
 					// A give-up or turn-limit loss skips the results and the continue offer and
-					// goes straight to STEP_ENFEEBLE. It clears isDeferNet_ the same way the
-					// declined-continue path in step 70 does.
+					// goes straight to STEP_ENFEEBLE.
 					if( isGiveUp_ || isExceedTurnLimit_ ) {
-						isDeferNet_ = false;
 						ChangeTertiaryStep( STEP_ENFEEBLE );
 					} else {
 						ChangeTertiaryStep( 30 );
@@ -66,6 +64,8 @@ public partial class BattleScene {
 				}
 				resultDisp_.SetMode( BattleResultDisplay.Mode.Win_Exp );
 				resultDisp_.InitMove();
+				// The display has read the values before the run: the exit request may now bring those after it.
+				isDeferNet_ = false;
 				if( ! String.IsNullOrEmpty( townID ) ) {
 					TownDataHelper.TownInfo townInfo = TownDataHelper.SearchTownInfoByTownID( townID );
 					string shopID = ShopDataHelper.GetShopID( townInfo.townType, SpotType.Blacksmith );
@@ -227,9 +227,6 @@ public partial class BattleScene {
 			break;
 
 		case 70:
-			if( ! isContinue_ ) {
-				isDeferNet_ = false;
-			}
 			// The BGM is only stopped when continuing. When not continuing, the BGM is left as it
 			// is on the way to STEP_ENFEEBLE.
 			if( isContinue_ ) {
@@ -298,6 +295,7 @@ public partial class BattleScene {
 		case 80:
 			resultDisp_.SetMode( BattleResultDisplay.Mode.Lose_Exp );
 			resultDisp_.InitMove();
+			isDeferNet_ = false;
 			resultDisp_.StartMove();
 			isResultViewing_ = true;
 			((TownSeqObj) SequenceMng.GetInstance().GetCurrentSequence()).PlayBGM( true );
@@ -586,6 +584,10 @@ public partial class BattleScene {
 			break;
 		
 		case 10:
+			// Held until the final result (its step 10) has read the points from before the league.
+			if( secStep_ <= 10 ) {
+				break;
+			}
 			// Device sleep is disabled while the exit request is in flight, and allowed again
 			// after 30 when it returns.
 			solritor.Sleep.Disable( 0.0f );
