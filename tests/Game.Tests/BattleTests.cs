@@ -230,6 +230,22 @@ public class BattleTests
 		// player/exitdungeon with the log: the server ends the run and answers with the experience, which the client takes
 		Assert.True(GameRun.Until(() => RunEnded(id)));
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 40));
+		// the result counts up from the values before the run to those the server holds after it, each gain once
+		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Win_Exp));
+		JObject me = GameRun.Stored(id);
+		Assert.Equal((long)me["levels"][(string)me["job"]], Shown(0, "level"));
+		Assert.Equal((long)me["expToNextLevel"][(string)me["job"]], Shown(0, "valueToNextLevel"));
+		Assert.Equal((long)me["maxStamina"], Shown(1, "level"));
+		Assert.Equal((long)me["staminaExpToNextLevel"] - (long)me["staminaExp"], Shown(1, "valueToNextLevel"));
+	}
+
+	static BattleResultDisplay Disp() { return GameRun.Get<BattleResultDisplay>(Battle(), "resultDisp_"); }
+
+	// A value that the result screen shows once its count-up has ended, of its level, stamina, points or rank row (0-3).
+	static long Shown(int row, string value)
+	{
+		Assert.True(GameRun.Until(() => Disp().IsMoveEnd()));
+		return Convert.ToInt64(GameRun.Field(((Array)GameRun.Field(Disp(), "msgInfoes_")).GetValue(row), value));
 	}
 
 	static bool RunEnded(string id) { return GameRun.Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
@@ -379,6 +395,7 @@ public class BattleTests
 		GameRun.Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
 		((JObject)GameRun.Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
 		GameRun.World["battlePointToNextRank"] = JObject.Parse("{'Hope':100,'Winner':300,'Noble':600,'Baron':1000,'Lord':1500,'Royal':2100,'King':2800,'Tycoon':3600,'Emperor':4500}");	// the server's rank table, which the result counts against
+		GameRun.World["battlePoints"] = JObject.Parse("{'victory':30,'straightVictory':10,'turn':5,'orb':2}");		// what a match earns
 		TownSeqObj t = TownTests.StartInTown(id);
 		// the bulletin board's entry, its league, its start and no items: the server matches another player's party
 		TownTests.Tap("WinAtari_BulletinBoard");
@@ -395,10 +412,16 @@ public class BattleTests
 		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
 			Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
 		Finish(true);
-		Through(() => GameRun.Stored(id)["currentBattleLeague"] == null);		// the result, then player/exitbattleleague
+		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Battle && Disp().IsMoveEnd()));
+		TownTests.Tap("BtnBRDDec");		// the match's result, then the league's
+		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Final && GameRun.Stored(id)["currentBattleLeague"] == null));		// and player/exitbattleleague
 		JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
 		Assert.Single(sent);
 		Assert.Equal("true", (string)sent[0]["isWin"]);
+		// the rank row counts the match's points onto the week's total once
+		JObject me = GameRun.Stored(id);
+		Assert.Equal((long)me["thisWeekBP"], Shown(3, "totalValue"));
+		Assert.Equal(100 - (long)me["totalBP"], Shown(3, "valueToNextLevel"));
 	}
 
 	[Fact]
