@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Net;
 using System.Reflection;
 using Pelrania;
 using Xunit;
@@ -210,7 +209,6 @@ public class BattleTests
 	public void J1_AManualTurnResolvesWithTheAIsPicks()
 	{
 		EnterDungeon("1000000000000801");
-		BattleScene b = Battle();
 		GameRun.Run("tap WinBMAI");
 		// the turn resolves (hits and misses are the dice's) and the next turn's selection opens
 		Assert.True(GameRun.Until(() => BattleMng.GetInstance().GetTurn() == 1 && Select()));
@@ -302,13 +300,12 @@ public class BattleTests
 		GameRun.Run("tap WinBMSkp", "wait 2");
 	}
 
-	// Wins each battle of the run up to the result; with an ingredient, each battle also leaves one.
-	internal static void WinRun(string ingredient = null)
+	// Wins each battle of the run up to the result.
+	internal static void WinRun()
 	{
 		while (!Battle().IsResult()) {
 			Assert.True(GameRun.Until(() => Select() || Battle().IsResult()));
 			if (Battle().IsResult()) break;
-			if (ingredient != null) BattleAcquisitionData.Acquisition.IngredientItems.Add(ingredient);
 			Finish(true);
 		}
 	}
@@ -396,32 +393,35 @@ public class BattleTests
 		((JObject)GameRun.Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
 		GameRun.World["battlePointToNextRank"] = JObject.Parse("{'Hope':100,'Winner':300,'Noble':600,'Baron':1000,'Lord':1500,'Royal':2100,'King':2800,'Tycoon':3600,'Emperor':4500}");	// the server's rank table, which the result counts against
 		GameRun.World["battlePoints"] = JObject.Parse("{'victory':30,'straightVictory':10,'turn':5,'orb':2}");		// what a match earns
-		TownSeqObj t = TownTests.StartInTown(id);
-		// the bulletin board's entry, its league, its start and no items: the server matches another player's party
-		TownTests.Tap("WinAtari_BulletinBoard");
-		Answer(t.GetTownScene().GetDlgWin(), 0);
-		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBSel00") != null));
-		TownTests.Tap("WinBBSel00");
-		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBStart") != null));
-		TownTests.Tap("WinBBStart");
-		Answer(Newest(), 1);
-		Assert.True(GameRun.Until(() => Battle() != null && Select()));
-		Assert.True(DungeonMng.GetInstance().IsBattleLeague());
-		Assert.Equal("Aria", Foe(0).GetActorName());
-		// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
-		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
-			Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
-		Finish(true);
-		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Battle && Disp().IsMoveEnd()));
-		TownTests.Tap("BtnBRDDec");		// the match's result, then the league's
-		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Final && GameRun.Stored(id)["currentBattleLeague"] == null));		// and player/exitbattleleague
-		JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
-		Assert.Single(sent);
-		Assert.Equal("true", (string)sent[0]["isWin"]);
-		// the rank row counts the match's points onto the week's total once
-		JObject me = GameRun.Stored(id);
-		Assert.Equal((long)me["thisWeekBP"], Shown(3, "totalValue"));
-		Assert.Equal(100 - (long)me["totalBP"], Shown(3, "valueToNextLevel"));
+		try {
+			TownSeqObj t = TownTests.StartInTown(id);
+			// the bulletin board's entry, its league, its start and no items: the server matches another player's party
+			TownTests.Tap("WinAtari_BulletinBoard");
+			Answer(t.GetTownScene().GetDlgWin(), 0);
+			Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBSel00") != null));
+			TownTests.Tap("WinBBSel00");
+			Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBStart") != null));
+			TownTests.Tap("WinBBStart");
+			Answer(Newest(), 1);
+			Assert.True(GameRun.Until(() => Battle() != null && Select()));
+			Assert.True(DungeonMng.GetInstance().IsBattleLeague());
+			Assert.Equal("Aria", Foe(0).GetActorName());
+			// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
+			foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
+				Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
+			Finish(true);
+			Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Battle && Disp().IsMoveEnd()));
+			TownTests.Tap("BtnBRDDec");		// the match's result, then the league's
+			Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Final && GameRun.Stored(id)["currentBattleLeague"] == null));		// and player/exitbattleleague
+			JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
+			Assert.Single(sent);
+			Assert.Equal("true", (string)sent[0]["isWin"]);
+			// the rank row counts the match's points onto the week's total once
+			JObject me = GameRun.Stored(id);
+			Assert.Equal((long)me["thisWeekBP"], Shown(3, "totalValue"));
+			Assert.Equal(100 - (long)me["totalBP"], Shown(3, "valueToNextLevel"));
+		}
+		finally { GameRun.World.Remove("battlePointToNextRank"); GameRun.World.Remove("battlePoints"); }
 	}
 
 	[Fact]
@@ -442,6 +442,10 @@ public class BattleTests
 		GameRun.Run("tap " + icon.name);
 		Assert.True(GameRun.Until(() => GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 		Assert.Equal(drop, GameRun.Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
+		Assert.True(SocialTests.Shows("\\n*\\nDropped by\\nSlime\""));		// the name's line, the rarity and the heading before the last line
+		// town.json's ingredient-detail quest: the detail sends its flag and the server answers it done, beside the slime hunt that the run's exit answered
+		Assert.True(GameRun.Until(() => GameRun.Stored("1000000000000809")["completedQuests"].ToString().Contains("quest_Acquisition_01")));
+		Assert.Contains("quest_Defeat_01", GameRun.Stored("1000000000000809")["completedQuests"].ToString());
 		TownTests.Tap("WinNRet");
 		Assert.True(GameRun.Until(() => !GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 	}

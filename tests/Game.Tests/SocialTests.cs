@@ -30,7 +30,7 @@ public class SocialTests
 		return w.ToString();
 	}
 	static string Screen() { return Printed(Player.Dump); }
-	static bool Shows(string text) { return GameRun.Until(() => Screen().Contains(text)); }
+	internal static bool Shows(string text) { return GameRun.Until(() => Screen().Contains(text)); }
 	// A returning player taps Start and waits in the town.
 	static TownSeqObj InTown(string playerId)
 	{
