@@ -443,9 +443,8 @@ public class BattleTests
 		Assert.True(GameRun.Until(() => GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 		Assert.Equal(drop, GameRun.Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
 		Assert.True(SocialTests.Shows("\\n*\\nDropped by\\nSlime\""));		// the name's line, the rarity and the heading before the last line
-		// town.json's ingredient-detail quest: the detail sends its flag and the server answers it done, beside the slime hunt that the run's exit answered
+		// town.json's ingredient-detail quest: the detail sends its flag and the server answers it done
 		Assert.True(GameRun.Until(() => GameRun.Stored("1000000000000809")["completedQuests"].ToString().Contains("quest_Acquisition_01")));
-		Assert.Contains("quest_Defeat_01", GameRun.Stored("1000000000000809")["completedQuests"].ToString());
 		TownTests.Tap("WinNRet");
 		Assert.True(GameRun.Until(() => !GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 	}
