@@ -5,10 +5,9 @@ public class TownTests
 {
 	// A returning player (a new id for each test: the server's state lasts the test run) at the title taps Start and waits
 	// for the town.
-	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null, int? seed = null)
+	public static TownSeqObj StartInTown(string playerId = "1000000000000001", string sceneLine = null)
 	{
 		GameRun.StartReturning(playerId);
-		if (seed != null) UnityEngine.Random.seed = seed.Value;	// the engine seeds itself afresh; a test that taps a townsman where the town placed him seeds it
 		if (sceneLine != null) GameRun.Run(sceneLine);
 		Tap("WinTMSta");
 		Assert.True(GameRun.Until(() => SequenceMng.GetInstance().GetCurrentSequence() is TownSeqObj && Tappable("WinAtari_GoodsShop")));
@@ -129,7 +128,9 @@ public class TownTests
 	{
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
-			UnityEngine.Vector3 p = AvatarController.FindWithPlayerID(playerId).transform.localPosition;
+			// the town walks its players at random, also in front of doors: the test stands this one beside the own avatar
+			UnityEngine.Transform a = AvatarController.FindWithPlayerID(playerId).transform;
+			UnityEngine.Vector3 p = a.localPosition = new UnityEngine.Vector3(MyAvatarPos().x + 120, MyAvatarPos().y, a.localPosition.z);
 			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
 			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
@@ -143,7 +144,7 @@ public class TownTests
 	public void TappingAnotherPlayerAddsThemToTheSavedPartyAndRemovesThem()
 	{
 		const string mira = "2000000000000001";	// town.json's player in the first town
-		TownSeqObj t = StartInTown("1000000000000604", null, 0);
+		TownSeqObj t = StartInTown("1000000000000604");
 		Assert.True(GameRun.Until(() => AvatarController.FindWithPlayerID(mira) != null));
 		Tap(DlgButton(TapPlayer(t, mira), 1));
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().PartyPlayers.ContainsPlayer(mira)));
