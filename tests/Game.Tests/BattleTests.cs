@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Net;
 using System.Reflection;
 using Pelrania;
 using Xunit;
@@ -210,7 +209,6 @@ public class BattleTests
 	public void J1_AManualTurnResolvesWithTheAIsPicks()
 	{
 		EnterDungeon("1000000000000801");
-		BattleScene b = Battle();
 		GameRun.Run("tap WinBMAI");
 		// the turn resolves (hits and misses are the dice's) and the next turn's selection opens
 		Assert.True(GameRun.Until(() => BattleMng.GetInstance().GetTurn() == 1 && Select()));
@@ -230,6 +228,22 @@ public class BattleTests
 		// player/exitdungeon with the log: the server ends the run and answers with the experience, which the client takes
 		Assert.True(GameRun.Until(() => RunEnded(id)));
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 40));
+		// the result counts up from the values before the run to those the server holds after it, each gain once
+		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Win_Exp));
+		JObject me = GameRun.Stored(id);
+		Assert.Equal((long)me["levels"][(string)me["job"]], Shown(0, "level"));
+		Assert.Equal((long)me["expToNextLevel"][(string)me["job"]], Shown(0, "valueToNextLevel"));
+		Assert.Equal((long)me["maxStamina"], Shown(1, "level"));
+		Assert.Equal((long)me["staminaExpToNextLevel"] - (long)me["staminaExp"], Shown(1, "valueToNextLevel"));
+	}
+
+	static BattleResultDisplay Disp() { return GameRun.Get<BattleResultDisplay>(Battle(), "resultDisp_"); }
+
+	// A value that the result screen shows once its count-up has ended, of its level, stamina, points or rank row (0-3).
+	static long Shown(int row, string value)
+	{
+		Assert.True(GameRun.Until(() => Disp().IsMoveEnd()));
+		return Convert.ToInt64(GameRun.Field(((Array)GameRun.Field(Disp(), "msgInfoes_")).GetValue(row), value));
 	}
 
 	static bool RunEnded(string id) { return GameRun.Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
@@ -286,13 +300,12 @@ public class BattleTests
 		GameRun.Run("tap WinBMSkp", "wait 2");
 	}
 
-	// Wins each battle of the run up to the result; with an ingredient, each battle also leaves one.
-	internal static void WinRun(string ingredient = null)
+	// Wins each battle of the run up to the result.
+	internal static void WinRun()
 	{
 		while (!Battle().IsResult()) {
 			Assert.True(GameRun.Until(() => Select() || Battle().IsResult()));
 			if (Battle().IsResult()) break;
-			if (ingredient != null) BattleAcquisitionData.Acquisition.IngredientItems.Add(ingredient);
 			Finish(true);
 		}
 	}
@@ -379,26 +392,36 @@ public class BattleTests
 		GameRun.Stored(id)["battleTicketsUseTime"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
 		((JObject)GameRun.Stored(id)["eventFlags"]).Merge(JObject.Parse("{'OpenBattleLeague':true,'ReadBattleLeagueGuide':true}"));
 		GameRun.World["battlePointToNextRank"] = JObject.Parse("{'Hope':100,'Winner':300,'Noble':600,'Baron':1000,'Lord':1500,'Royal':2100,'King':2800,'Tycoon':3600,'Emperor':4500}");	// the server's rank table, which the result counts against
-		TownSeqObj t = TownTests.StartInTown(id);
-		// the bulletin board's entry, its league, its start and no items: the server matches another player's party
-		TownTests.Tap("WinAtari_BulletinBoard");
-		Answer(t.GetTownScene().GetDlgWin(), 0);
-		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBSel00") != null));
-		TownTests.Tap("WinBBSel00");
-		Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBStart") != null));
-		TownTests.Tap("WinBBStart");
-		Answer(Newest(), 1);
-		Assert.True(GameRun.Until(() => Battle() != null && Select()));
-		Assert.True(DungeonMng.GetInstance().IsBattleLeague());
-		Assert.Equal("Aria", Foe(0).GetActorName());
-		// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
-		foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
-			Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
-		Finish(true);
-		Through(() => GameRun.Stored(id)["currentBattleLeague"] == null);		// the result, then player/exitbattleleague
-		JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
-		Assert.Single(sent);
-		Assert.Equal("true", (string)sent[0]["isWin"]);
+		GameRun.World["battlePoints"] = JObject.Parse("{'victory':30,'straightVictory':10,'turn':5,'orb':2}");		// what a match earns
+		try {
+			TownSeqObj t = TownTests.StartInTown(id);
+			// the bulletin board's entry, its league, its start and no items: the server matches another player's party
+			TownTests.Tap("WinAtari_BulletinBoard");
+			Answer(t.GetTownScene().GetDlgWin(), 0);
+			Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBSel00") != null));
+			TownTests.Tap("WinBBSel00");
+			Assert.True(GameRun.Until(() => UIMng.GetInstance().SearchControlByName("WinBBStart") != null));
+			TownTests.Tap("WinBBStart");
+			Answer(Newest(), 1);
+			Assert.True(GameRun.Until(() => Battle() != null && Select()));
+			Assert.True(DungeonMng.GetInstance().IsBattleLeague());
+			Assert.Equal("Aria", Foe(0).GetActorName());
+			// the roulette's one bonus (ai/AISkills: one of three stat ups) is on everyone
+			foreach (IBattleActor a in new[] { BattleMng.GetInstance().GetAllyPartyActor(0), Foe(0), Foe(1) })
+				Assert.True(a.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
+			Finish(true);
+			Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Battle && Disp().IsMoveEnd()));
+			TownTests.Tap("BtnBRDDec");		// the match's result, then the league's
+			Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Arena_Final && GameRun.Stored(id)["currentBattleLeague"] == null));		// and player/exitbattleleague
+			JArray sent = (JArray)GameRun.Stored(id)["battleLeagueResults"];		// player/updatebattlepoint, once
+			Assert.Single(sent);
+			Assert.Equal("true", (string)sent[0]["isWin"]);
+			// the rank row counts the match's points onto the week's total once
+			JObject me = GameRun.Stored(id);
+			Assert.Equal((long)me["thisWeekBP"], Shown(3, "totalValue"));
+			Assert.Equal(100 - (long)me["totalBP"], Shown(3, "valueToNextLevel"));
+		}
+		finally { GameRun.World.Remove("battlePointToNextRank"); GameRun.World.Remove("battlePoints"); }
 	}
 
 	[Fact]
@@ -419,6 +442,9 @@ public class BattleTests
 		GameRun.Run("tap " + icon.name);
 		Assert.True(GameRun.Until(() => GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 		Assert.Equal(drop, GameRun.Get<EquipmentData>(Battle(), "selectEquip_").EquipmentID);
+		Assert.True(SocialTests.Shows("\\n*\\nDropped by\\nSlime\""));		// the name's line, the rarity and the heading before the last line
+		// town.json's ingredient-detail quest: the detail sends its flag and the server answers it done
+		Assert.True(GameRun.Until(() => GameRun.Stored("1000000000000809")["completedQuests"].ToString().Contains("quest_Acquisition_01")));
 		TownTests.Tap("WinNRet");
 		Assert.True(GameRun.Until(() => !GameRun.Get<bool>(Battle(), "isItemDisplayUse_")));
 	}
