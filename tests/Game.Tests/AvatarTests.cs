@@ -73,7 +73,6 @@ public class AvatarTests
 	[Fact]
 	public void ANewPlayerMakesAnAvatarAndTheServerKeepsIt()
 	{
-		GameSave.Clear();	// a fresh save folder leaves the id of an earlier start in memory
 		GameRun.Start();
 		Tap("WinTMSta");
 		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
@@ -222,7 +221,6 @@ public class AvatarTests
 	[Fact]
 	public void ForbiddenNamesMatchAnyCaseAnywhere()
 	{
-		GameSave.Clear();
 		GameRun.Start();
 		Tap("WinTMSta");
 		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);

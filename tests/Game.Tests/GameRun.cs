@@ -50,7 +50,7 @@ public static class GameRun
 		Pelrania.BattleLeagueData.SetBattleTicketsNum(0);	// the league's entry, and the tickets that a login without them leaves as they were
 		typeof(Pelrania.BattleLeagueData).GetField("referenceDate_", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Pelrania.BattleLeagueData.BattleLeague, new DateTime(0));
 		// and the downloaded bundles' folder, which the loader keeps from the first start of the process
-		System.Reflection.BindingFlags f = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		BindingFlags f = BindingFlags.Static | BindingFlags.NonPublic;
 		typeof(Pelrania.PhoneDataLoader).GetField("assetFolder", f).SetValue(null, Path.Combine(Data, "assets"));
 		typeof(Pelrania.PhoneDataLoader).GetField("checksumFilePath", f).SetValue(null, Path.Combine(Data, "assets/hashes.json"));
 		Assert.True(Player.Setup(Path.Combine(Repo, "src/Resources"), Data, "en"));
