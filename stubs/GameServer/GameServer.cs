@@ -427,6 +427,7 @@ public static class GameServer
 			var p = NewPlayer(id, (string)r["name"] ?? "Player", (string)r["job"] ?? "Warrior", (string)r["gender"] ?? "Male");
 			p["deviceID"] = r["deviceID"]; p["facebookID"] = r["facebookID"];
 			p["avatarParts"] = r["avatarParts"] as JObject ?? new JObject();
+			foreach (var e in TownSeed()["starterEquipment"] ?? new JArray()) AddItem(p, (string)e, 1);	// each job's first pieces, which the first battles put on the party
 			Ev(p, "MakeCharacter", "PlayerName", (string)p["name"]);
 			R["player"] = new JObject { ["id"] = id };
 			Token();
@@ -692,7 +693,7 @@ public static class GameServer
 		// dungeons and battle league
 		["world/getdungeoninstance"] = me =>
 		{
-			R["dungeon"] = Dungeon(me, P("dungeonid"), W("dungeons")?[P("dungeonid")], "currentDungeon");
+			R["dungeon"] = Dungeon(me, P("dungeonid"), W("dungeons")?[P("dungeonid")] ?? TownSeed()["dungeons"]?[P("dungeonid")], "currentDungeon");	// the world's, else town.json's (the grotto's first floor, whose second battle the tutorial reads as two foes)
 			Stamina(me, -I("stamina"));
 			R["event"] = Ev(me, "GoToDungeon", "DungeonName", P("dungeonid"));
 		},

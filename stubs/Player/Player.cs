@@ -85,16 +85,18 @@ public static class Player
 			GameObject c = new GameObject(s);
 			c.SetActive(false);
 			c.transform.parent = em.transform;
-			Add(c, s == "Battle" ? "EventDungeon" : "Event" + s);
+			GameObject e = new GameObject(s == "Battle" ? "EventDungeon" : "Event" + s);	// the scene's behaviour sits below it: hiding the scene ends its story (OnDisable)
+			e.transform.parent = c.transform;
+			Add(e, e.name);
 			if (s == "WorldMap" || s == "Battle") continue;
-			BoxCollider2D box = c.AddComponent<BoxCollider2D>();	// the trigger that a story scene moves onto where the avatar must walk (a placeholder size)
+			BoxCollider2D box = e.AddComponent<BoxCollider2D>();	// the trigger that a story scene moves onto where the avatar must walk (a placeholder size)
 			box.isTrigger = true;
 			box.size = new Vector2(100, 100);
 			if (s == "Nappar" && T("EventNappar") != null) {	// the opening's positions, at walkable places of the plaza (placeholders: the scene's own are not written)
-				Component ev = c.GetComponent(T("EventNappar"));
-				Set(ev, "myAvatarPos_", new[] { Pos(c, "myAvatarPos0", -60, -130) });
-				Set(ev, "myAttendantPos_", new[] { Pos(c, "myAttendantPos0", 0, -130), Pos(c, "myAttendantPos1", 0, -60), Pos(c, "myAttendantPos2", 160, 20), Pos(c, "myAttendantPos3", -100, 0), Pos(c, "myAttendantPos4", -180, 0) });
-				Set(ev, "grottoPos_", Pos(c, "grottoPos", -100, -100));
+				Component ev = e.GetComponent(T("EventNappar"));
+				Set(ev, "myAvatarPos_", new[] { Pos(e, "myAvatarPos0", -60, -130) });
+				Set(ev, "myAttendantPos_", new[] { Pos(e, "myAttendantPos0", 0, -130), Pos(e, "myAttendantPos1", 0, -60), Pos(e, "myAttendantPos2", 160, 20), Pos(e, "myAttendantPos3", -100, 0), Pos(e, "myAttendantPos4", -180, 0) });
+				Set(ev, "grottoPos_", Pos(e, "grottoPos", -100, -100));
 			}
 			GameObject sp = new GameObject("StartPosition");	// the town's start position (its position markers are not written)
 			sp.transform.parent = c.transform;

@@ -123,7 +123,7 @@ public class AvatarTests
 		// The opening: the attendant's lines are read, she asks to be walked up to, and taps on the ground where she
 		// stands bring the avatar to her, which her next line answers.
 		UnityEngine.GameObject nappar = null;
-		Assert.True(GameRun.Until(() => (nappar = UnityEngine.GameObject.Find("Nappar")) != null));
+		Assert.True(GameRun.Until(() => (nappar = UnityEngine.GameObject.Find("EventNappar")) != null));
 		EventNappar ev = nappar.GetComponent<EventNappar>();
 		Read(ev, "MES_Opening_BuBu01");
 		Read(ev, "MES_Opening_BuBu02");

@@ -221,13 +221,13 @@ public class BattleTests
 		EnterDungeon(id);
 		FightWithAI(() => DungeonMng.GetInstance().GetCurrentBattleIndex() == 1);
 		Assert.True(GameRun.Until(Select));
-		Assert.Equal("enemy_Golem", Foe(0).GetActorName());
+		Assert.Equal("enemy_Bat", Foe(0).GetActorName());	// town.json's grotto
 		Assert.Equal("1", GameSave.DungeonProgress["battleIndex"].ToString());		// saved, and sent to the server
 		FightWithAI(() => Battle().IsResult());
 		Assert.Equal(BattleResult.Win, Battle().GetBattleResult());
 		// player/exitdungeon with the log: the server ends the run and answers with the experience, which the client takes
 		Assert.True(GameRun.Until(() => RunEnded(id)));
-		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 40));
+		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer.GetCurrentJobTotalExp() >= 10 + 12 + 12 + 10));
 		// the result counts up from the values before the run to those the server holds after it, each gain once
 		Assert.True(GameRun.Until(() => Disp().GetMode() == BattleResultDisplay.Mode.Win_Exp));
 		JObject me = GameRun.Stored(id);

@@ -215,7 +215,7 @@ public class TownTests
 		Assert.True(GameRun.Until(() => t.IsInBattle(), 3000));
 	}
 
-	// "townsman Sailor" and "send Nappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
+	// "townsman Sailor" and "send EventNappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
 	[Fact]
 	public void TheSailorShipsThePlayerToAnotherTownForItsFare()
 	{
@@ -223,7 +223,7 @@ public class TownTests
 		TownSeqObj t = StartInTown(id, "townsman Sailor");
 		MessageWindow mw = UnityEngine.GameObject.Find("Townsman_Sailor").GetComponent<Townsman>().mw;
 		for (int talk = 0; talk < 2; talk++) {	// the first talk opens the ship, the second offers it
-			GameRun.Run("send Nappar UseShip");
+			GameRun.Run("send EventNappar UseShip");
 			Assert.True(GameRun.Until(() => mw.isDisp && !mw.isEnd));
 			Read(mw);
 			Assert.True(EventFlag.Get("TutoShip"));
@@ -252,7 +252,7 @@ public class TownTests
 		// the town's event: its clear scene's messages, the present's OK, no to sharing
 		EventTown ev = null;
 		Assert.True(GameRun.Until(() => {
-			ev = ev ?? (UnityEngine.GameObject.Find("Nappar") == null ? null : UnityEngine.GameObject.Find("Nappar").GetComponent<EventTown>());
+			ev = ev ?? (UnityEngine.GameObject.Find("EventNappar") == null ? null : UnityEngine.GameObject.Find("EventNappar").GetComponent<EventTown>());
 			MessageWindow mw = ev == null ? null : GameRun.Get<MessageWindow>(ev, "mw_");
 			if (mw && mw.isDisp && !mw.isEnd && Tappable("Win" + DlgName(mw.dialogWindow))) GameRun.Run("tap Win" + DlgName(mw.dialogWindow));
 			foreach (DialogWindow d in GameRun.Get<System.Collections.Generic.List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_").ToArray()) {
@@ -296,13 +296,13 @@ public class TownTests
 		Assert.True(GameRun.Until(() => {
 			TownSeqObj t = SequenceMng.GetInstance().GetCurrentSequence() as TownSeqObj;
 			if (t != null && t.IsInWorldMap()) return true;
-			UnityEngine.GameObject town = UnityEngine.GameObject.Find("Nappar");
+			UnityEngine.GameObject town = UnityEngine.GameObject.Find("EventNappar");
 			if (town != null && !TapUnread(GameRun.Get<MessageWindow>(town.GetComponent<EventTown>(), "mw_")) && Tappable("WinNMap")) GameRun.Run("tap WinNMap");
 			return false;
 		}));
 		// the tour's balloons, the first wish's button, then Darban tapped once the map takes taps again
 		Assert.True(GameRun.Until(() => {
-			UnityEngine.GameObject map = UnityEngine.GameObject.Find("WorldMap");
+			UnityEngine.GameObject map = UnityEngine.GameObject.Find("EventWorldMap");
 			MessageWindow mw = map == null ? null : GameRun.Get<MessageWindow>(map.GetComponent<EventWorldMap>(), "mw_");
 			if (EventFlag.Get("FirstWorldMap") || !mw) return EventFlag.Get("FirstWorldMap");	// done, or the scene has not started
 			if (mw.isDisp && mw.dialogWindow.GetDialogType() == DialogWindow.DlgType.Selector && !mw.isEnd) {
