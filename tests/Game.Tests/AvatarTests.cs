@@ -135,12 +135,11 @@ public class AvatarTests
 		Assert.True(GameRun.Until(() => (bool?)p["eventFlags"]["Opening1"] == true));
 	}
 
-	// Taps on the ground where the attendant stands until the avatar reaches her and her next line shows.
+	// Taps the attendant until the avatar reaches her and her next line shows.
 	static void WalkUp(EventTown ev, string id)
 	{
 		Assert.True(GameRun.Until(() => {
-			UnityEngine.Vector3 at = GameConst.worldCamera.WorldToScreenPoint(AvatarController.myAttendant.transform.position);
-			GameRun.Run("tap " + at.x + " " + (UnityEngine.Screen.height - at.y));
+			GameRun.Run("tap World/root");	// the attendant, where no walking player covers her
 			return Line(ev) == id;
 		}, 600), id);
 	}
