@@ -72,8 +72,8 @@ public static class Player
 		EngineHost.Language = lang == "ja" ? SystemLanguage.Japanese : SystemLanguage.English;
 		Console.WriteLine("Player: resources " + res + ", data " + data + ", server " + Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL"));
 
-		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each town's with its trigger
-		// collider and StartPosition, Nappar's with the opening's positions, Hojhogg's with its river effect), and GameMain.
+		// The scene: World, the scene behaviours, EffectManager, EventManager with its (inactive) event scenes (each with its event script on an object below it,
+		// each town's script with its trigger collider, and StartPosition; Nappar's with the opening's positions, Hojhogg's with its river effect), and GameMain.
 		Add(new GameObject("World"), "WorldController");
 		Add(new GameObject("DateTimeManager"), "DateTimeManager");
 		Add(new GameObject("Sleep"), "solritor.Sleep");
@@ -112,7 +112,7 @@ public static class Player
 		return true;
 	}
 
-	// A plain position object beside the event scene (which a story scene moves onto such a place), at world X Y.
+	// A plain position object beside the event script's object (which a story scene moves onto such a place), at world X Y.
 	static GameObject Pos(GameObject scene, string name, float x, float y)
 	{
 		GameObject g = new GameObject(name);

@@ -120,8 +120,8 @@ public class AvatarTests
 		Assert.True(GameRun.Until(() => Seq is TownSeqObj && PlayerMng.GetInstance().MyPlayer != null));
 		Assert.Equal("Alice", PlayerMng.GetInstance().MyPlayer.Name);
 
-		// The opening: the attendant's lines are read, she asks to be walked up to, and taps on the ground where she
-		// stands bring the avatar to her, which her next line answers.
+		// The opening: the attendant's lines are read, she asks to be walked up to, and taps on her bring the
+		// avatar to her, which her next line answers.
 		UnityEngine.GameObject nappar = null;
 		Assert.True(GameRun.Until(() => (nappar = UnityEngine.GameObject.Find("EventNappar")) != null));
 		EventNappar ev = nappar.GetComponent<EventNappar>();
