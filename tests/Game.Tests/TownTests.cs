@@ -121,18 +121,19 @@ public class TownTests
 		Assert.Equal("GoodsShop", EventFlag.Get<string>("EnterSpotType"));
 	}
 
-	// Taps another player's avatar where it walks now (until its touch box is built) and waits for the player dialog.
-	// Other players walk in the town too: a dialog open for another one is closed by a tap on the
-	// ground before the next tap.
+	// Taps another player's avatar (until its touch box is built) and waits for the player dialog.
+	// The town walks its players at random, also in front of doors: the test stands this one beside the own avatar and
+	// the attendant and the other players (every test's player stays in the first town) off screen, since one in front
+	// takes the tap.
 	static DialogWindow TapPlayer(TownSeqObj t, string playerId)
 	{
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
-			// the town walks its players at random, also in front of doors: the test stands this one beside the own avatar
-			UnityEngine.Transform a = AvatarController.FindWithPlayerID(playerId).transform;
-			UnityEngine.Vector3 p = a.localPosition = new UnityEngine.Vector3(MyAvatarPos().x + 120, MyAvatarPos().y, a.localPosition.z);
-			if (t.GetTownScene().IsDialogSelecting()) GameRun.Run("tap " + At(p.x, p.y - 150), "wait 10");
-			GameRun.Run("tap " + At(p.x, p.y + 30), "wait 10");
+			UnityEngine.Vector2 me = MyAvatarPos();
+			foreach (AvatarController a in AvatarController.avatarControllers)
+				if (a.tag != "MyAvatar")
+					a.transform.localPosition = new UnityEngine.Vector3(me.x + (a.playerID == playerId ? 120 : -2000), me.y, a.transform.localPosition.z);
+			GameRun.Run("tap " + At(me.x + 120, me.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
 				&& GameRun.Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
 		}, 200));
