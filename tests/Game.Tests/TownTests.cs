@@ -122,18 +122,19 @@ public class TownTests
 	}
 
 	// Taps another player's avatar (until its touch box is built) and waits for the player dialog.
-	// The town walks its players at random, also in front of doors: the test stands this one beside the own avatar and
-	// the attendant and the other players (every test's player stays in the first town) off screen, since one in front
-	// takes the tap.
+	// The town walks its players at random, also in front of doors, and the camera need not follow the own avatar: the test
+	// stands this one at the screen's centre on the side away from the own avatar, and the attendant and the other players
+	// (every test's player stays in the first town) off screen, since one in front takes the tap.
 	static DialogWindow TapPlayer(TownSeqObj t, string playerId)
 	{
 		DialogWindow d = t.GetTownScene().GetDlgWin();
 		Assert.True(GameRun.Until(() => {
-			UnityEngine.Vector2 me = MyAvatarPos();
+			UnityEngine.Vector3 c = GameConst.worldCamera.transform.position;	// the screen's centre
+			float x = c.x + (MyAvatarPos().x <= c.x ? 120 : -120);
 			foreach (AvatarController a in AvatarController.avatarControllers)
 				if (a.tag != "MyAvatar")
-					a.transform.localPosition = new UnityEngine.Vector3(me.x + (a.playerID == playerId ? 120 : -2000), me.y, a.transform.localPosition.z);
-			GameRun.Run("tap " + At(me.x + 120, me.y + 30), "wait 10");
+					a.transform.localPosition = new UnityEngine.Vector3(a.playerID == playerId ? x : c.x - 2000, c.y, a.transform.localPosition.z);
+			GameRun.Run("tap " + At(x, c.y + 30), "wait 10");
 			return t.GetTownScene().IsDialogSelecting() && d.GetDialogType() == DialogWindow.DlgType.Town_Player
 				&& GameRun.Get<string>(t.GetTownScene(), "dlgAtariID_") == playerId;
 		}, 200));
