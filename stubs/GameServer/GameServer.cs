@@ -158,7 +158,7 @@ public static class GameServer
 		var d = new JObject { ["latestSnapshot"] = new JObject { ["key"] = p["snapshotKey"] }, ["inventory"] = Inv(p), ["searchID"] = p["id"] };
 		foreach (var k in new[] { "id", "name", "job", "gender", "avatarParts", "eventFlags", "followingListMax", "presentFlags", "messages", "maxStamina",
 			"stamina", "staminaUseTime", "exchangeSlotMap", "exchangeOffers", "exchangePurchases", "goldEarnedAtExchange", "goldSpentAtExchange",
-			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague", "highestFloors", "dungeonClears",
+			"currentDungeon", "dungeonProgress", "currentBattleLeague", "battleLeagueProgress", "participateBattleLeague", "highestFloors", "dungeonClears", "friendshipLevels", "bestFriend",
 			"currentQuests", "clearedQuests", "battleTickets", "battleTicketsUseTime" })
 			if (p[k] != null) d[k] = p[k];
 		Level(p, 0);
@@ -722,7 +722,8 @@ public static class GameServer
 			// the floors cleared as the result screen counts them: the floor of the battle reached, less one unless won
 			int floor = 0, bi = N(pr?["battleIndex"]);
 			foreach (var f in me["currentDungeon"]?["battles"] as JArray ?? new JArray()) if (bi >= 0) { floor++; bi -= f.Count(); }
-			Level(me, Math.Max(0, floor - ((bool?)pr?["win"] == true ? 0 : 1)));
+			floor = Math.Max(0, floor - ((bool?)pr?["win"] == true ? 0 : 1));
+			Level(me, floor);
 			foreach (var k in new[] { "level:levels", "experience:experience", "expToNextLevel:expToNextLevel", "totalExperience:totalExperience" }) R[k.Split(':')[0]] = me[k.Split(':')[1]][job];
 			foreach (var k in new[] { "staminaExp", "staminaExpToNextLevel", "totalStaminaExp" }) R[k] = me[k];
 			// the enemies defeated (the log's EnemyDefeat records), kept for the kill quests
@@ -734,7 +735,18 @@ public static class GameServer
 			foreach (var id in (acq["ingredientItems"] as JArray ?? new JArray()).Select(x => (string)x)) { items[id] = N(items[id]) + 1; AddItem(me, id, 1); }
 			R["items"] = items;
 			R["clear"] = pr != null && (bool?)pr["finish"] == true && (bool?)pr["win"] == true;
-			if (pr?["highestFloor"] != null) R["highestFloor"] = pr["highestFloor"];
+			// kept by the dungeon's id as the client counts them: one more clear on a cleared run, the highest floor the larger of the stored one and the run's
+			// (the progress's highestFloor is the town's before the run, the stored one or every floor once cleared; the run's is the floors it cleared)
+			var did = (string)me["currentDungeon"]?["id"];
+			foreach (var k in new[] { "dungeonClears", "highestFloors", "friendshipLevels" }) if (!(me[k] is JObject)) me[k] = new JObject();
+			if (did != null) { if ((bool)R["clear"]) me["dungeonClears"][did] = N(me["dungeonClears"][did]) + 1; R["highestFloor"] = me["highestFloors"][did] = Math.Max(N(me["highestFloors"][did]), floor); }
+			// each other player of the run's party one friendship step closer, up to the top; the best friend is the one of the highest level
+			var fl = new[] { "None", "Bronze", "Silver", "Gold", "Platinum" };
+			foreach (var id in ((me["party"] as JObject)?.Properties().Select(x => x.Name) ?? new string[0]).Where(x => x != (string)me["id"]))
+				me["friendshipLevels"][id] = fl[Math.Min(fl.Length - 1, Array.IndexOf(fl, (string)me["friendshipLevels"][id] ?? "None") + 1)];
+			var best = ((JObject)me["friendshipLevels"]).Properties().OrderByDescending(x => Array.IndexOf(fl, (string)x.Value)).FirstOrDefault();
+			if (best != null) { R["bestFriend"] = me["bestFriend"] = best.Name; R["bestFriendLevel"] = best.Value; }
+			R["friendshipLevels"] = me["friendshipLevels"];
 			R["dungeonID"] = me["currentDungeon"]?["id"]; R["numFloors"] = N(pr?["highestFloor"]); R["victory"] = R["clear"];
 			me["exitLog"] = J("log");
 			me["inv"]["selectedConsumables"] = new JArray();
