@@ -448,6 +448,27 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void J11_AClearedRunsClearHighestFloorAndThePartysFriendshipComeBackAtTheNextLogin()
+	{
+		const string id = "1000000000000811";
+		EnterDungeon(id);
+		JObject me = GameRun.Stored(id);
+		me.Remove("highestFloors");		// the returning player's default holds the grotto's third floor
+		me["party"] = new JObject { [id] = me["snapshotKey"], ["1000000000000002"] = "" };		// as player/setparty keeps it, with Aria (social.json)
+		WinRun();
+		Through(() => RunEnded(id));
+		PlayerData before = PlayerMng.GetInstance().MyPlayer;
+		GameRun.StartReturning(id);
+		GameRun.Run("tap WinTMSta");
+		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer != before));		// the login's own player
+		PlayerData p = PlayerMng.GetInstance().MyPlayer;
+		Assert.Equal(1, p.GetDungeonClearTimes("dungeon_Nappar_SeasideGrotto"));
+		Assert.Equal(1, p.GetDungeonHighestFloor("dungeon_Nappar_SeasideGrotto"));		// town.json's grotto: one floor
+		Assert.Equal(FriendshipLevel.Bronze, p.FriendshipLevels["1000000000000002"]);
+		Assert.Equal("1000000000000002", p.BestFriendID);
+	}
+
+	[Fact]
 	public void J9_AnIconOfTheResultShowsTheItemsDetail()
 	{
 		EnterDungeon("1000000000000809");
