@@ -722,6 +722,7 @@ public static class GameServer
 			// the floors cleared as the result screen counts them: the floor of the battle reached, less one unless won
 			int floor = 0, bi = N(pr?["battleIndex"]);
 			foreach (var f in me["currentDungeon"]?["battles"] as JArray ?? new JArray()) if (bi >= 0) { floor++; bi -= f.Count(); }
+			R["numFloors"] = floor;	// the floor reached, which the story's exit flags read (EventManager)
 			floor = Math.Max(0, floor - ((bool?)pr?["win"] == true ? 0 : 1));
 			Level(me, floor);
 			foreach (var k in new[] { "level:levels", "experience:experience", "expToNextLevel:expToNextLevel", "totalExperience:totalExperience" }) R[k.Split(':')[0]] = me[k.Split(':')[1]][job];
@@ -747,7 +748,7 @@ public static class GameServer
 			var best = ((JObject)me["friendshipLevels"]).Properties().OrderByDescending(x => Array.IndexOf(fl, (string)x.Value)).FirstOrDefault();
 			if (best != null) { R["bestFriend"] = me["bestFriend"] = best.Name; R["bestFriendLevel"] = best.Value; }
 			R["friendshipLevels"] = me["friendshipLevels"];
-			R["dungeonID"] = me["currentDungeon"]?["id"]; R["numFloors"] = N(pr?["highestFloor"]); R["victory"] = R["clear"];
+			R["dungeonID"] = me["currentDungeon"]?["id"]; R["victory"] = R["clear"];
 			me["exitLog"] = J("log");
 			me["inv"]["selectedConsumables"] = new JArray();
 			Stamina(me, 0);
