@@ -246,6 +246,44 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void NapparsWorkshopMakesTheBucklerOfCoalAndIronOre()
+	{
+		string id = "1000000000000720";
+		InTown(id, @"{""gold"":80,""ingredients"":{""ingredient_Coal"":1,""ingredient_IronOre"":1}}");
+		ShopSceneBase shop = Enter(SpotType.Blacksmith);
+		Tap("WinSMSel00");
+		Tap(Row(GameRun.Field(shop, "stockList_"), "shield_Buckler"));	// the Warrior's piece that TutoWorkShop asks for
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == 50), "made");	// its price of 30
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_Coal"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_IronOre"]);
+		HurryAndClaim(shop, "WinSMSel00", 0);
+		Assert.True(GameRun.Until(() => ((JObject)GameRun.Stored(id)["inv"]["equipment"]).Properties().Any(x => (string)x.Value["id"] == "shield_Buckler")), "claimed");
+	}
+
+	[Fact]
+	public void WhileTheBucklerIsMadeTheAttendantsPresentGivesTheFiftyGoldOfAHurry()
+	{
+		string id = "1000000000000721";
+		InTown(id, @"{""gold"":0}");
+		// the story up to TutoWorkShop, and the Buckler in the workshop's first slot for an hour
+		foreach (string f in new[] { "TutoWorkShopMaking", "TutoWorkShopComplete", "TutoEquip" }) ((JObject)GameRun.Stored(id)["eventFlags"]).Remove(f);
+		GameRun.Stored(id)["inv"]["synthesisResults"]["shop_Nappar_WorkShop_Synthesis_1"] = JObject.Parse(@"{""resultID"":""shield_Buckler"",""quantity"":1,""equipment"":[],""endTime"":""" +
+			System.DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'") + @"""}");
+		GameRun.StartReturning(id);
+		TownTests.Tap("WinTMSta");
+		// her lines, "I want it now", the present's OK
+		string now = TextMng.GetTextObj("MES_Tuto_WorkShop_choice").GetDispText(1), got = TextMng.GetTextObj("MES_ReceiveGold").GetDispText(0).Split('$')[0];
+		Assert.True(GameRun.Until(() => {
+			GameRun.Run("when \"" + now + "\" tap BtnDlg*_1", "when \"" + got + "\" tap BtnDlg*_0", "unless \"" + now + "\" tap MessageWindow/DialogWindow/WinDlg*", "wait 10");
+			return EventFlag.Get("TutoWorkShopMaking");
+		}, 600), "scene");
+		Assert.Equal(50, InventoryData.Inventory.Gold);
+		Assert.Equal(50, (int)GameRun.Stored(id)["inv"]["gold"]);
+		Assert.Contains("present_TutoReduction", PlayerMng.GetInstance().MyPlayer.PresentFlags);
+	}
+
+	[Fact]
 	public void TheBazaarListsAnItemWithdrawsItBuysAnotherPlayersListingAndASlot()
 	{
 		string id = "1000000000000714";
