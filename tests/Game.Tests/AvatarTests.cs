@@ -139,7 +139,10 @@ public class AvatarTests
 	static void WalkUp(EventTown ev, string id)
 	{
 		Assert.True(GameRun.Until(() => {
-			GameRun.Run("tap World/root");	// the attendant, where no walking player covers her
+			foreach (AvatarController a in AvatarController.avatarControllers)	// every test's player stays in the first town: the others off screen
+				if (a.tag != "MyAvatar" && a != AvatarController.myAttendant)
+					a.transform.localPosition = new UnityEngine.Vector3(GameConst.worldCamera.transform.position.x - 2000, a.transform.localPosition.y, a.transform.localPosition.z);
+			GameRun.Run("tap World/root");	// the attendant
 			return Line(ev) == id;
 		}, 600), id);
 	}
