@@ -185,6 +185,26 @@ public class ShopTests
 		Assert.False(GameRun.Stored(id)["inv"]["synthesisResults"].HasValues);
 	}
 
+	// TutoAlchemist gathers a Holy Extract and an Ocean Droplet for Holy Water: the alchemist's recipe step lists the two, and
+	// its craft uses them up
+	[Fact]
+	public void TheAlchemistMakesHolyWaterOfAHolyExtractAndAnOceanDroplet()
+	{
+		string id = "1000000000000621";
+		InTown(id, @"{""ingredients"":{""ingredient_HolyExtract"":1,""ingredient_OceanDroplet"":1}}");
+		ShopSceneBase shop = Enter(SpotType.Alchemist);
+		Tap("WinSMSel00");
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater"));
+		Tap(Row(GameRun.Field(shop, "stockList_"), "consumable_HolyWater", 1));
+		At(shop, "Make_ItemRecipe");
+		ShopStockItem[] rows = (ShopStockItem[])GameRun.Field(GameRun.Field(shop, "stockList_"), "items_");
+		Assert.Equal(new[] { "ingredient_HolyExtract", "ingredient_OceanDroplet" }, new[] { rows[0].GetItemID(), rows[1].GetItemID() });
+		Dialog(0);
+		Assert.True(GameRun.Until(() => GameRun.Stored(id)["inv"]["synthesisResults"].HasValues), "started");
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_HolyExtract"]);
+		Assert.Null(GameRun.Stored(id)["inv"]["ingredients"]["ingredient_OceanDroplet"]);
+	}
+
 	// The list's n-th row (a fusion's two material slots).
 	static string RowAt(object list, int n)
 	{

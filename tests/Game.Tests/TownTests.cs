@@ -370,47 +370,6 @@ public class TownTests
 		Assert.Equal("MES_SecondaryArmor_needIngre2", mw.GetMessage());
 	}
 
-	// The shop list's row of the item (with that quantity in a quantity list), its name to tap.
-	static string ShopRow(ShopSceneBase shop, string itemID, int quantity = 0)
-	{
-		string name = null;
-		Assert.True(GameRun.Until(() => {
-			foreach (ShopStockItem i in (ShopStockItem[])GameRun.Field(GameRun.Field(shop, "stockList_"), "items_"))
-				if (i.GetItemID() == itemID && (quantity == 0 || i.GetItemQuantity() == quantity)) name = (string)GameRun.Field(i, "winModifiedName_");
-			return name != null;
-		}), itemID);
-		return name;
-	}
-
-	// TutoAlchemist gathers a Holy Extract and an Ocean Droplet for Holy Water: the alchemist's recipe step lists the two, and
-	// its craft uses them up
-	[Fact]
-	public void TheAlchemistMakesHolyWaterOfAHolyExtractAndAnOceanDroplet()
-	{
-		const string id = "1000000000000621";
-		Newtonsoft.Json.Linq.JObject p = MadeOnServer(id);
-		p["eventFlags"]["TutoAlchemist"] = true;	// the alchemist open, as the scene leaves it
-		p["inv"]["ingredients"] = Newtonsoft.Json.Linq.JObject.Parse(@"{""ingredient_HolyExtract"":1,""ingredient_OceanDroplet"":1}");
-		TownSeqObj t = StartInTown(id);
-		Tap("WinAtari_Alchemist");
-		DialogWindow d = t.GetTownScene().GetDlgWin();
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && Tappable(DlgButton(d, 0))));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => t.IsInShop() && GameRun.Field(t.GetShopScene(), "state_").ToString() == "Main"));
-		ShopSceneBase shop = t.GetShopScene();
-		Tap("WinSMSel00");
-		Tap(ShopRow(shop, "consumable_HolyWater"));
-		Assert.True(GameRun.Until(() => GameRun.Field(shop, "step_").ToString() == "Make_ItemQuantity"));
-		Tap(ShopRow(shop, "consumable_HolyWater", 1));
-		Assert.True(GameRun.Until(() => GameRun.Field(shop, "step_").ToString() == "Make_ItemRecipe"));
-		ShopStockItem[] rows = (ShopStockItem[])GameRun.Field(GameRun.Field(shop, "stockList_"), "items_");
-		Assert.Equal(new[] { "ingredient_HolyExtract", "ingredient_OceanDroplet" }, new[] { rows[0].GetItemID(), rows[1].GetItemID() });
-		Tap(DlgButton(GameRun.Get<DialogWindow>(shop, "dlgWin_"), 0));
-		Assert.True(GameRun.Until(() => p["inv"]["synthesisResults"].HasValues));
-		Assert.Null(p["inv"]["ingredients"]["ingredient_HolyExtract"]);
-		Assert.Null(p["inv"]["ingredients"]["ingredient_OceanDroplet"]);
-	}
-
 	// ---- rules the jobs rest on
 
 	[Fact]
