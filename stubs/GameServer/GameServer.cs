@@ -131,6 +131,14 @@ public static class GameServer
 		return new JObject { ["key"] = p["snapshotKey"], ["id"] = p["id"], ["name"] = p["name"], ["job"] = p["job"], ["gender"] = p["gender"],
 			["equipment"] = eq, ["isBodyEquipDisp"] = p["isBodyEquipDisp"] };
 	}
+	// Gives a job's first pieces (town.json's starterEquipment); those of the player's own job are worn, in its snapshot too
+	static void Outfit(JObject p, string job)
+	{
+		foreach (var e in TownSeed()["starterEquipment"][job])
+			foreach (var x in (JArray)AddItem(p, (string)e, 1))
+				if (job == (string)p["job"]) p["equip"][Slots[Array.FindIndex(new[] { "weapon_", "shield_", "armor_" }, h => ((string)e).StartsWith(h))]] = x;
+		p["snapshots"][(string)p["snapshotKey"]] = Snap(p);
+	}
 	static string NewSnap(JObject p) { var k = Key(p, "s"); p["snapshotKey"] = k; p["snapshots"][k] = Snap(p); return k; }
 	static JObject Entry(JObject p, string snapKey = null)
 	{
@@ -427,7 +435,7 @@ public static class GameServer
 			var p = NewPlayer(id, (string)r["name"] ?? "Player", (string)r["job"] ?? "Warrior", (string)r["gender"] ?? "Male");
 			p["deviceID"] = r["deviceID"]; p["facebookID"] = r["facebookID"];
 			p["avatarParts"] = r["avatarParts"] as JObject ?? new JObject();
-			foreach (var e in TownSeed()["starterEquipment"] ?? new JArray()) AddItem(p, (string)e, 1);	// each job's first pieces, which the first battles put on the party
+			foreach (var j in (TownSeed()["starterEquipment"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()) Outfit(p, j.Name);	// each job's first pieces, its own job's worn
 			Ev(p, "MakeCharacter", "PlayerName", (string)p["name"]);
 			R["player"] = new JObject { ["id"] = id };
 			Token();
@@ -507,7 +515,11 @@ public static class GameServer
 		{
 			var loc = P("location") != "" ? P("location") : (string)me["location"];
 			foreach (var x in (TownSeed()["townsfolk"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())	// town.json's other players
-				if (Find(x.Name) == null) NewPlayer(x.Name, (string)x.Value["name"], (string)x.Value["job"], (string)x.Value["gender"])["location"] = x.Value["location"];
+			{
+				var p = Find(x.Name);
+				if (p == null) { p = NewPlayer(x.Name, (string)x.Value["name"], (string)x.Value["job"], (string)x.Value["gender"]); p["location"] = x.Value["location"]; }
+				if (!p["equip"].HasValues) Outfit(p, (string)p["job"]);	// they wear their job's first pieces
+			}
 			R["players"] = Entries(All().Where(p => p != me && (string)p["location"] == loc).Select(p => (string)p["id"]));
 		},
 		// timeline
@@ -735,7 +747,7 @@ public static class GameServer
 			var items = new JObject();
 			foreach (var id in (acq["ingredientItems"] as JArray ?? new JArray()).Select(x => (string)x)) { items[id] = N(items[id]) + 1; AddItem(me, id, 1); }
 			R["items"] = items;
-			R["clear"] = pr != null && (bool?)pr["finish"] == true && (bool?)pr["win"] == true;
+			R["clear"] = pr != null && (bool?)pr["finish"] == true && (bool?)pr["win"] == true && floor == (me["currentDungeon"]?["battles"] as JArray)?.Count;	// won on the last floor
 			// kept by the dungeon's id as the client counts them: one more clear on a cleared run, the highest floor the larger of the stored one and the run's
 			// (the progress's highestFloor is the town's before the run, the stored one or every floor once cleared; the run's is the floors it cleared)
 			var did = (string)me["currentDungeon"]?["id"];
@@ -748,7 +760,7 @@ public static class GameServer
 			var best = ((JObject)me["friendshipLevels"]).Properties().OrderByDescending(x => Array.IndexOf(fl, (string)x.Value)).FirstOrDefault();
 			if (best != null) { R["bestFriend"] = me["bestFriend"] = best.Name; R["bestFriendLevel"] = best.Value; }
 			R["friendshipLevels"] = me["friendshipLevels"];
-			R["dungeonID"] = me["currentDungeon"]?["id"]; R["victory"] = R["clear"];
+			R["dungeonID"] = me["currentDungeon"]?["id"]; R["victory"] = (bool?)pr?["win"] == true;
 			me["exitLog"] = J("log");
 			me["inv"]["selectedConsumables"] = new JArray();
 			Stamina(me, 0);

@@ -135,6 +135,28 @@ public class AvatarTests
 		Assert.True(GameRun.Until(() => (bool?)p["eventFlags"]["Opening1"] == true));
 	}
 
+	[Fact]
+	public void ANewPlayerAndItsPartyOfTownsfolkWearTheirJobsFirstPieces()
+	{
+		GameRun.Start();
+		string id = (string)JObject.Parse(GameRun.Server("player/createplayer?newPlayerRequest=" + Uri.EscapeDataString("{\"name\":\"Ann\",\"job\":\"Mage\"}")))["player"]["id"];
+		JObject p = GameRun.Stored(id);
+		p["deviceID"] = ""; p["location"] = "town_Nappar";
+		GameRun.Server("world/getplayersinlocation?id=" + id);	// town.json's townsfolk
+		p["party"] = new JArray(id, "2000000000000004");	// Ilsa the Warrior
+		GameRun.StartReturning(id);
+		Tap("WinTMSta");
+		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().PartyPlayers.GetPlayerNum() == 2));
+		PlayerData me = PlayerMng.GetInstance().MyPlayer, ilsa = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(1);
+		Assert.Equal(new[] { "armor_ApprenticesArmor", "", "weapon_ApprenticesStaff" }, Worn(me));
+		Assert.Equal(new[] { "armor_AdventurersArmor", "shield_WoodenShield", "weapon_BronzeSword" }, Worn(ilsa));
+	}
+
+	static string[] Worn(PlayerData p)
+	{
+		return new[] { PlayerEquipSlot.Body, PlayerEquipSlot.LeftHand, PlayerEquipSlot.RightHand }.Select(s => p.GetEquip(s) == null ? "" : p.GetEquip(s).EquipmentID ?? "").ToArray();
+	}
+
 	// Taps the attendant until the avatar reaches her and her next line shows.
 	static void WalkUp(EventTown ev, string id)
 	{

@@ -169,7 +169,7 @@ public class BattleTests
 
 	// The player has a sword (its skills come from the equipment) and the server's run
 	// of the dungeon, with the progress the town saves on entering (extra: keys of that progress, e.g. auto-pilot).
-	static void EnterDungeon(string id, string extra = "")
+	static void EnterDungeon(string id, string extra = "", int floor = 1)
 	{
 		if (Environment.GetEnvironmentVariable("PELRANIA_SERVER_URL") == null) GameRun.Start();
 		BattleMng.Destroy();	// a battle left open by an earlier start in this process (a quit ends the process)
@@ -179,7 +179,7 @@ public class BattleTests
 		// the progress the town saves on entering: the run and the floor picked, with the dungeon as the server wrote it
 		// (its start time is matched as text of 24 characters, which a parsed date loses when its milliseconds end in 0)
 		JToken dungeon = JsonConvert.DeserializeObject<JObject>(d, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })["dungeon"];
-		GameRun.Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":1,\"dungeon\":" + dungeon + "}"));
+		GameRun.Server("player/savedungeonprogress?id=" + id + "&dungeon=" + Uri.EscapeDataString("{" + extra + "\"targetFloor\":" + floor + ",\"dungeon\":" + dungeon + "}"));
 		GameRun.StartReturning(id);
 		GameRun.Run("tap WinTMSta");
 		if (extra == "") Assert.True(GameRun.Until(() => Battle() != null && Select()));
@@ -451,7 +451,7 @@ public class BattleTests
 	public void J11_AClearedRunsClearHighestFloorAndThePartysFriendshipComeBackAtTheNextLogin()
 	{
 		const string id = "1000000000000811";
-		EnterDungeon(id);
+		EnterDungeon(id, "", 3);	// town.json's grotto: three floors, all won
 		JObject me = GameRun.Stored(id);
 		me.Remove("highestFloors");		// the returning player's default holds the grotto's third floor
 		me["party"] = new JObject { [id] = me["snapshotKey"], ["1000000000000002"] = "" };		// as player/setparty keeps it, with Aria (social.json)
@@ -463,9 +463,24 @@ public class BattleTests
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().MyPlayer != before));		// the login's own player
 		PlayerData p = PlayerMng.GetInstance().MyPlayer;
 		Assert.Equal(1, p.GetDungeonClearTimes("dungeon_Nappar_SeasideGrotto"));
-		Assert.Equal(1, p.GetDungeonHighestFloor("dungeon_Nappar_SeasideGrotto"));		// town.json's grotto: one floor
+		Assert.Equal(3, p.GetDungeonHighestFloor("dungeon_Nappar_SeasideGrotto"));
 		Assert.Equal(FriendshipLevel.Bronze, p.FriendshipLevels["1000000000000002"]);
 		Assert.Equal("1000000000000002", p.BestFriendID);
+	}
+
+	[Fact]
+	public void J12_AWonSecondFloorOfTheGrottoStoresClearSecondFloorAndIsNoClear()
+	{
+		const string id = "1000000000000812";
+		EnterDungeon(id, "", 2);
+		JObject me = GameRun.Stored(id);
+		((JObject)me["eventFlags"]).Remove("ClearSecondFloor");		// the returning player's default holds it
+		EventFlag.Set("ClearSecondFloor", false);
+		WinRun();
+		Through(() => RunEnded(id));
+		Assert.True(GameRun.Until(() => (bool?)me["eventFlags"]["ClearSecondFloor"] == true));		// the exit's flag for two floors won
+		Assert.Null(me["eventFlags"]["LoseSecondFloor"]);
+		Assert.Null(me["dungeonClears"]["dungeon_Nappar_SeasideGrotto"]);		// its third floor is left
 	}
 
 	[Fact]
