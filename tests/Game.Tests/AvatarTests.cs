@@ -138,13 +138,7 @@ public class AvatarTests
 	[Fact]
 	public void ANewPlayerAndItsPartyOfTownsfolkWearTheirJobsFirstPieces()
 	{
-		GameRun.Start();
-		string id = (string)JObject.Parse(GameRun.Server("player/createplayer?newPlayerRequest=" + Uri.EscapeDataString("{\"name\":\"Ann\",\"job\":\"Mage\"}")))["player"]["id"];
-		JObject p = GameRun.Stored(id);
-		p["deviceID"] = ""; p["location"] = "town_Nappar";
-		GameRun.Server("world/getplayersinlocation?id=" + id);	// town.json's townsfolk
-		p["party"] = new JArray(id, "2000000000000004");	// Ilsa the Warrior
-		GameRun.StartReturning(id);
+		GameRun.StartReturning((string)GameRun.NewMageInNappar("2000000000000004")["id"]);	// with Ilsa the Warrior
 		Tap("WinTMSta");
 		Assert.True(GameRun.Until(() => PlayerMng.GetInstance().PartyPlayers.GetPlayerNum() == 2));
 		PlayerData me = PlayerMng.GetInstance().MyPlayer, ilsa = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(1);

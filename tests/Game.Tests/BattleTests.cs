@@ -427,13 +427,9 @@ public class BattleTests
 	[Fact]
 	public void J10_ANewPlayersFirstBattleArmsTheOpeningsPartyForItsTutorialAndLeavingItEndsTheTutorial()
 	{
-		GameRun.Start();
-		string id = (string)JObject.Parse(GameRun.Server("player/createplayer?newPlayerRequest=" + Uri.EscapeDataString("{\"name\":\"Ann\",\"job\":\"Mage\"}")))["player"]["id"];
-		JObject p = GameRun.Stored(id);
-		p["deviceID"] = ""; p["location"] = "town_Nappar";
+		JObject p = GameRun.NewMageInNappar("2000000000000004", "2000000000000002", "2000000000000003");	// Ilsa, Osk and Tam join as in the opening
+		string id = (string)p["id"];
 		p["eventFlags"] = JObject.Parse("{'Opening1':true,'Opening2':true,'Opening3':true}");
-		GameRun.Server("world/getplayersinlocation?id=" + id);	// town.json's townsfolk: Ilsa, Osk and Tam join as in the opening
-		p["party"] = new JArray(id, "2000000000000004", "2000000000000002", "2000000000000003");
 		EnterDungeon(id);
 		// each job's first pieces, from the new player's own inventory, carry the skill that the tutorial asks of it
 		var asks = new Dictionary<PlayerJob, string> { [PlayerJob.Mage] = "skill_Fire", [PlayerJob.Warrior] = "skill_Cover", [PlayerJob.Priest] = "skill_HealingI", [PlayerJob.Thief] = "skill_Collect" };

@@ -95,6 +95,19 @@ public static class GameRun
 	public static JObject World { get { return (JObject)State["world"]; } }
 	public static JObject Stored(string id) { return (JObject)State["players"][id]; }
 
+	// A new Mage made by player/createplayer, not signed in elsewhere and in Nappar, with town.json's townsfolk made
+	// (Ilsa 2000000000000004, Osk 2000000000000002, Tam 2000000000000003) and its party: itself, then the ids given.
+	public static JObject NewMageInNappar(params string[] party)
+	{
+		Start();
+		string id = (string)JObject.Parse(Server("player/createplayer?newPlayerRequest=" + Uri.EscapeDataString("{\"name\":\"Ann\",\"job\":\"Mage\"}")))["player"]["id"];
+		JObject p = Stored(id);
+		p["deviceID"] = ""; p["location"] = "town_Nappar";
+		Server("world/getplayersinlocation?id=" + id);
+		p["party"] = new JArray(id, party);
+		return p;
+	}
+
 	// A GET to the stand-in server as a client would send it.
 	public static string Server(string path)
 	{
