@@ -249,12 +249,14 @@ public class BattleTests
 	static bool RunEnded(string id) { return GameRun.Server("player/getcurrentdungeon?id=" + id).Contains("\"dungeon\":null"); }
 
 	[Fact]
-	public void J5_OverdueBattlesOfAnAutoRunAreFoughtOffScreen()
+	public void J5_OverdueBattlesOfAnAutoRunAreFoughtOffScreenAndWonByAPartyOfTownsfolk()
 	{
-		// on auto-pilot, with the stamina spent that makes both battles due now
-		EnterDungeon("1000000000000806", "\"auto\":true,\"autoPilotFloor\":1,\"spentStamina\":5,");
-		bool finished = GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 20000);	// won or lost, as the dice fall
+		// a new Mage with Ilsa, Osk and Tam, on auto-pilot, with the stamina spent that makes both battles due now
+		string id = (string)GameRun.NewMageInNappar("2000000000000004", "2000000000000002", "2000000000000003")["id"];
+		EnterDungeon(id, "\"auto\":true,\"autoPilotFloor\":1,\"spentStamina\":5,");
+		bool finished = GameRun.Until(() => DungeonMng.GetInstance().IsFinish(), 20000);
 		Assert.True(finished, "battle " + DungeonMng.GetInstance().GetCurrentBattleIndex() + ", overdue " + DungeonMng.GetInstance().IsCurrentBattleOverdue());
+		Assert.True(DungeonMng.GetInstance().IsWin());		// the Warrior's Cover waits its charge, so the others attack
 		Assert.True(GameRun.Until(() => GameSave.DungeonProgress.ContainsKey("finish") && GameSave.DungeonProgress["finish"].ToString() == "True"));
 	}
 

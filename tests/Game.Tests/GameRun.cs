@@ -73,10 +73,12 @@ public static class GameRun
 		foreach (string line in lines) Player.Run(line);
 	}
 
-	// Runs frames until the condition holds (true) or the frames run out (false).
+	// Runs frames until the condition holds (true) or the frames run out (false); they run out no faster than 600 a
+	// second, so that on a busy machine the server's replies, which take real time, still come within them.
 	public static bool Until(Func<bool> condition, int maxFrames = 6000)
 	{
-		for (int i = 0; i < maxFrames; i++) {
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; i < maxFrames || clock.Elapsed.TotalSeconds * 600 < maxFrames; i++) {
 			if (condition()) return true;
 			Player.Run("wait 1");
 		}

@@ -288,8 +288,9 @@ public class ShopTests
 		InTown(id, @"{""gold"":0}");
 		// the story up to TutoWorkShop, and the Buckler in the workshop's first slot for an hour
 		foreach (string f in new[] { "TutoWorkShopMaking", "TutoWorkShopComplete", "TutoEquip" }) ((JObject)GameRun.Stored(id)["eventFlags"]).Remove(f);
-		GameRun.Stored(id)["inv"]["synthesisResults"]["shop_Nappar_WorkShop_Synthesis_1"] = JObject.Parse(@"{""resultID"":""shield_Buckler"",""quantity"":1,""equipment"":[],""endTime"":""" +
-			System.DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'") + @"""}");
+		// (its end time as text: a parsed date loses its milliseconds' trailing 0s, and the client reads a time not of 24 characters as none, a finished Buckler)
+		GameRun.Stored(id)["inv"]["synthesisResults"]["shop_Nappar_WorkShop_Synthesis_1"] = new JObject { ["resultID"] = "shield_Buckler", ["quantity"] = 1, ["equipment"] = new JArray(),
+			["endTime"] = System.DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'") };
 		GameRun.StartReturning(id);
 		TownTests.Tap("WinTMSta");
 		// her lines, "I want it now", the present's OK
