@@ -137,7 +137,7 @@ public static class GameServer
 		foreach (var e in TownSeed()["starterEquipment"][job])
 			foreach (var x in (JArray)AddItem(p, (string)e, 1))
 				if (job == (string)p["job"]) p["equip"][Slots[Array.FindIndex(new[] { "weapon_", "shield_", "armor_" }, h => ((string)e).StartsWith(h))]] = x;
-		p["snapshots"][(string)p["snapshotKey"]] = Snap(p);
+		if (job == (string)p["job"]) p["snapshots"][(string)p["snapshotKey"]] = Snap(p);
 	}
 	static string NewSnap(JObject p) { var k = Key(p, "s"); p["snapshotKey"] = k; p["snapshots"][k] = Snap(p); return k; }
 	static JObject Entry(JObject p, string snapKey = null)
