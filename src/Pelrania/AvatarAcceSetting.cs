@@ -329,6 +329,7 @@ namespace Pelrania
 			// シーン遷移した場合、ここが複数呼ばれることがあるので、
 			// array not initialized がスローしないよう、
 			// 警告が出るのを承知の上で、Member.btnInfoes_ をnewした挙動にする。
+			this.DestroyAccessory();
 			this.btnInfoes_ = new BtnInfo[( int )BTN_ID.NUM];
 
 			for( int i = 0; i < ( int )BTN_ID.NUM; ++i )
