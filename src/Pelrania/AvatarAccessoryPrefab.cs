@@ -109,17 +109,26 @@ namespace Pelrania {
 		/// <param name="player">参照するプレイヤーデータ</param>
 		/// <param name="parentObj">親となるオブジェクト</param>
 		public AvatarAccessoryPrefab(PlayerData player, GameObject parentObj) {
-			// The parentObj argument is never used, so no root is found, and parts built here are
-			// attached with a null root.
+			// The parentObj transform is used as the root that parts built here are attached to.
+			SetRootObject(parentObj);
 			Init(player, null, null, null);
 		}
 
 		public AvatarAccessoryPrefab(PlayerData player, GameObject parentObj, AvatarAccessoryPrefab shareAccessory) {
+			SetRootObject(parentObj);
 			Init(player, null, shareAccessory, null);
 		}
 		
 		public AvatarAccessoryPrefab(PlayerData player, GameObject parentObj, solritor.Sprite shareSpr) {
+			SetRootObject(parentObj);
 			Init(player, null, null, shareSpr);
+		}
+
+		private void SetRootObject(GameObject parentObj) {
+			if(parentObj != null) {
+				spriteRootTransform_ = parentObj.transform;
+				layer_ = parentObj.layer;
+			}
 		}
 
 		/// <summary>
@@ -223,9 +232,9 @@ namespace Pelrania {
 		/// <param name="player">参照するプレイヤーデータ</param>
 		/// <param name="parentSpr">親となるスプライト</param>
 		private void CreateParts(PlayerData player, solritor.Sprite parentSpr) {
-			layer_ = 0;
-			spriteRootTransform_ = null;
 			if(parentSpr != null) {
+				layer_ = 0;
+				spriteRootTransform_ = null;
 				GameObject rootObj = parentSpr.FindGameObject("root");
 				if(rootObj != null) {
 					spriteRootTransform_ = rootObj.transform;
