@@ -44,9 +44,13 @@ public class AvatarEquipmentManager : MonoBehaviour {
 	public static void LoadEquipmentAssetBundles(IEnumerable<string> equipIDs, Action callback = null) {
 		solritor.Debug.Assert(equipIDs != null);
 
-		// Only IDs not yet loaded get a load call, so already loaded IDs in the group do not have
-		// their counters raised here.
-		var loadList = (from id in equipIDs
+		// Only IDs not yet loaded get a load call with the group callback; already loaded IDs in the
+		// group only have their counters raised here.
+		var ids = equipIDs.ToList();
+		foreach (var loadedID in ids.Where((x) => instance_.loadedEquips_.Contains(x))) {
+			LoadEquipmentAssetBundle(loadedID);
+		}
+		var loadList = (from id in ids
 			where (instance_.loadedEquips_.Contains(id) == false)
 			select id).ToList();
 		if (loadList.Count <= 0) // already loaded
