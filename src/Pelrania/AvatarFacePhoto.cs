@@ -215,10 +215,32 @@ namespace Pelrania
 			if (setupCameraCount_ <= 0) {
 				// 独自に生成したカメラが居れば削除する
 				if (isCreatedCamera_ && preRenderCamera_) {
+					RenderTexture rt = preRenderCamera_.targetTexture;
+					if (rt) {
+						preRenderCamera_.targetTexture = null;
+						rt.Release();
+						Destroy(rt);
+					}
 					Destroy(preRenderCamera_.gameObject);
 					preRenderCamera_ = null;
 					isCreatedCamera_ = false;
 				}
+			}
+		}
+
+		void OnDestroy()
+		{
+			MeshRenderer mr = GetComponent<MeshRenderer>();
+			if (mr && mr.sharedMaterial) {
+				Destroy(mr.sharedMaterial);
+			}
+			if (faceTex_) {
+				Destroy(faceTex_);
+				faceTex_ = null;
+			}
+			if (faceRoot_) {
+				Destroy(faceRoot_);
+				faceRoot_ = null;
 			}
 		}
 

@@ -30,5 +30,8 @@ namespace UnityEngine
 		public static RenderTexture active;
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
+
+		// Nothing is rendered, so there is no GPU memory to free.
+		public void Release() { }
 	}
 }
