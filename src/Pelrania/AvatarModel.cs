@@ -224,8 +224,8 @@ namespace Pelrania
 		/*--------------------------------------------------------------------------------------------*/
 		public override void SetDisp(bool isDisp, bool isImmediately)
 		{
-			// The model counts as shown only when both async loads have finished; a true request
-			// before then stays false.
+			// The parts are shown only when both async loads have finished; the requested flag is
+			// kept so later frames show them once loaded.
 			isDisp_ = isDisp && IsEquipmentLoaded() && IsAccessoryLoaded();
 			
 			if( spr_ != null ) {
@@ -256,6 +256,8 @@ namespace Pelrania
 				// The item icon also needs its own flag, which starts false.
 				itemIcon_.SetDisp(isDisp_ && isItemIconDisp_, isImmediately);
 			}
+
+			isDisp_ = isDisp;
 		}
 
 		/*--------------------------------------------------------------------------------------------*/
