@@ -336,12 +336,11 @@ namespace Pelrania
 			case FIT_TYPE.FULL_EXC_HOME_BANNER:
 				{
 					// 画面いっぱい、ナビバーとホームタブとバナーで余白したサイズにフィットさせる
-					Vector2 reso = GameConst.GetResolution();
-					float ratio = GameConst.GetResolutionRatio();
 					Vector2 navSize = HomeNaviBar.GetSuitableDispSize();
+					Vector2 homeTabSize = HomeTab.GetSuitableDispSize();
 					Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
-					// With reso.y 1600, ratio 1, nav 100 and banner 60, y = 800 - 160 = 640.
-					ret.y = ( reso.y * 0.5f / ratio ) - ( navSize.y + bannerSize.y );
+					// With nav 100, banner 60 and home tab 140, y = ( 160 - 140 ) * -0.5 = -10.
+					ret.y = ( navSize.y + bannerSize.y - homeTabSize.y ) * -0.5f;
 				}
 				break;
 			}
