@@ -196,7 +196,7 @@ public class BattleActor : IBattleActor {
 		total_val = (int)((total_val + bonus_val)* magnify_ratio);
 		// A fixed-value status overrides the whole computed result, including the bonus and the
 		// ratio.
-		if (GetBattleStatus() != null && GetBattleStatus().HasStatus<Parameter>(StatusEffect.ParamFixed, parameter)) {
+		if (GetBattleStatus() != null && GetBattleStatus().HasStatus<Parameter>(StatusEffect.ParamFixed, reference_param)) {
 			total_val = GetStatusParameterFixedValue(parameter);
 		}
 		// Combined reductions larger than the stat can drive the total below zero, so it is
