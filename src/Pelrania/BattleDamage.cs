@@ -41,6 +41,7 @@ namespace Pelrania
 		//	変数郡.
 		//	メッセージ情報.
 		private	UIMessageCtrl	msgCtrl_;		//	移動メッセージ制御.		
+		private	bool			isUIEnable_ = true;	//	UI有効.
 		//	ベース表示情報.
 		private	Vector3			baseDispPos_;	//	基本表示位置.
 		private	Vector2			baseDispSize_;	//	基本表示サイズ.
@@ -97,6 +98,7 @@ namespace Pelrania
 		 */
 		public void SetUIEnable( bool isUIEnable )
 		{
+			isUIEnable_ = isUIEnable;
 			if( msgCtrl_ != null )
 			{
 				msgCtrl_.SetEnable( isUIEnable );
@@ -319,7 +321,7 @@ namespace Pelrania
 			//	スケール.
 			Vector3 dispScale	=	new Vector3( rowResSize, rowResSize, 1.0f );
 			//	描画.
-			ctrl.SetEnable( true );
+			ctrl.SetEnable( isUIEnable_ );
 			ctrl.SetDisp( isDisp_ && IsMoving() );
 			ctrl.SetPos( dispPos );
 			ctrl.SetScale( dispScale );
