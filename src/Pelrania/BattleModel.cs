@@ -73,12 +73,12 @@ namespace Pelrania
 
 
         /// <summary>
-        /// This is the animation frame rate; SetupSpriteDisp advances the sprite at a hard-coded 60
-        /// per second, not from this field.
+        /// This is the animation frame rate; SetupSpriteDisp advances the sprite at this rate,
+        /// scaled by animSpeedRatio_.
         /// </summary>
         protected float fps_ = 60.0f;
         /// <summary>
-        /// Stored only; the sprite advance shown here does not apply it.
+        /// Applied to the sprite advance in SetupSpriteDisp.
         /// </summary>
         protected float animSpeedRatio_ = 1.0f; //アニメーション速度の割合
 
@@ -552,7 +552,7 @@ namespace Pelrania
             spr_.SetFlipH(dir_.x < 0);
 
             // アニメ進行
-            spr_.TickAnim(60.0f * Time.deltaTime, false);
+            spr_.TickAnim(fps_ * animSpeedRatio_ * Time.deltaTime, false);
 
             // 更新
             spr_.Update();
