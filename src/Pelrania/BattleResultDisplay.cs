@@ -1039,6 +1039,15 @@ namespace Pelrania
                 break;
             }
 
+            // テロップ表示フラグを下げる
+            if (telopInfoes_ != null)
+            {
+                for (int telopIndex = 0; telopIndex < (int)TELOP_ID.NUM; telopIndex++)
+                {
+                    telopInfoes_[telopIndex].isDisp = false;
+                }
+            }
+
             // 背景のレイアウトタイプを変更
             if (bg_ != null)
             {
