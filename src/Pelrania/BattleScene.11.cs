@@ -534,7 +534,11 @@ namespace Pelrania {
 				return;
 			}
 
+			int basePartyIndex = partyIndex;
+			int baseCharaIndex = charaIndex;
 			foreach (EffectInfo info in effectInfoes) {
+				partyIndex = basePartyIndex;
+				charaIndex = baseCharaIndex;
 				// 効果反射・かばうを考慮して状態異常付与対象を更新する
 				StatusEffect effect = info.Effect;
 				IBattleActor actor = GetActorByIndex (partyIndex, charaIndex);
@@ -573,7 +577,7 @@ namespace Pelrania {
 					float seccessRate = (effectSuccessRate / 100f) * ratio;
 					bool success = UnityEngine.Random.Range(0f, 100f) < (seccessRate * 100f);
 					if (!success) {
-						return;
+						continue;
 					}
 				}
 
