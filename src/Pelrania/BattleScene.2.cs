@@ -1080,7 +1080,7 @@ namespace Pelrania
 						ChangeStep(1);
 					}
 					// EEAF
-					if (IsTrainingPeriod()) {
+					if (step_ == 1 && IsTrainingPeriod()) {
 						if (currentFloor == 1 && currentBattle == 1) {
 							eeafPlugin.CPA(GameConst.EEAFId, "1", GameSave.PlayerID ?? string.Empty, string.Empty);
 						}
