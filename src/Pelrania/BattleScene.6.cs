@@ -264,9 +264,9 @@ namespace Pelrania {
 									} else if (inducion_effect == InductionEffect.ActionsMultiply) {
 										int action_num_multiplied = (int)info.GetValue();
 										actionInfo_.actionNum *= action_num_multiplied;
-									} else if (inducion_effect == InductionEffect.AccuracyFixed) {
-										int accuracy_fixed = (int)info.GetValue();
-										action_num_fixed = accuracy_fixed;
+									} else if (inducion_effect == InductionEffect.ActionsFixed) {
+										int action_num_fixed_value = (int)info.GetValue();
+										action_num_fixed = action_num_fixed_value;
 									}
 								}
 							}
