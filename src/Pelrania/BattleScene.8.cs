@@ -65,9 +65,9 @@ namespace Pelrania
             // and every other skill looks among living ones.
             case SkillTarget.OneAlly:
                 battleActor.GetActionStatus().ActionTargetPartyIndex = (ally ? 0 : 1);
-                // The revive branch does not break. Line 70 then overwrites its matched candidates
-                // with living members, and line 71 may override its target with a living marked
-                // member. Any change here must keep that fall-through in view.
+                // The revive branch does not break. The living-member matched candidates and the
+                // living marked-member override below are skipped for revive skills. Any change
+                // here must keep that fall-through in view.
                 if (BattleUty.IsReviveSkillID(skillID))
                 {
                     battleActor.GetActionStatus().ActionTargetCharacterIndex = ((!ally) ? this.GetEnemyTargetIndexByRandom(BattleScene.g_knockoutConds, null, null, null, null) : this.GetAllyTargetIndexByRandom(BattleScene.g_knockoutConds, null, null, null, null));
@@ -92,8 +92,11 @@ namespace Pelrania
                         battleActor.GetActionStatus().ActionTargetCharacterIndex = ((!ally) ? this.GetEnemyTargetIndexByRandom(BattleScene.g_aliveConds, null, null, null, null) : this.GetAllyTargetIndexByRandom(BattleScene.g_aliveConds, null, null, null, null));
                     }
                 }
-                battleActor.GetActionStatus().SetupActionMatchedCharacterCandidates(ally ? this.GetAllyTargetCandidates(BattleScene.g_aliveConds, null, null, null, null) : this.GetEnemyTargetCandidates(BattleScene.g_aliveConds, null, null, null, null));
-                if (ally && isApplyMarking && !isConfusion && actionInfo_.markedPartyIndex == 0 && actionInfo_.markedCharaIndex >= 0 && this.IsAllyBeableTarget(actionInfo_.markedCharaIndex, BattleScene.g_aliveConds, null, null, null, null))
+                if (!BattleUty.IsReviveSkillID(skillID))
+                {
+                    battleActor.GetActionStatus().SetupActionMatchedCharacterCandidates(ally ? this.GetAllyTargetCandidates(BattleScene.g_aliveConds, null, null, null, null) : this.GetEnemyTargetCandidates(BattleScene.g_aliveConds, null, null, null, null));
+                }
+                if (ally && isApplyMarking && !isConfusion && !BattleUty.IsReviveSkillID(skillID) && actionInfo_.markedPartyIndex == 0 && actionInfo_.markedCharaIndex >= 0 && this.IsAllyBeableTarget(actionInfo_.markedCharaIndex, BattleScene.g_aliveConds, null, null, null, null))
                 {
                     battleActor.GetActionStatus().ActionTargetCharacterIndex = actionInfo_.markedCharaIndex;
                 }
