@@ -492,8 +492,8 @@ namespace Pelrania
         }
 
         /// <summary>
-        /// Unlike the ally pass, this calls the model unconditionally, so every enemy must have a
-        /// model, which does not hold in auto battle.
+        /// Like the ally pass, this skips the model calls when an enemy has no model, as in auto
+        /// battle.
         /// </summary>
         private void SetupEnemyDisp()
         {
@@ -547,26 +547,29 @@ namespace Pelrania
                     // Whichever fade is further along wins. Example: vanishRatio 0.6 and fleeRatio
                     // 0.2 give alpha 0.4.
                     float alpha = 1f - Mathf.Max(enemyInfoes_[i].vanishRatio, enemyInfoes_[i].fleeRatio);
-                    enemyInfoes_[i].model.SetDisp(isDisp_ && IsBattleViewing() && disp);
-                    enemyInfoes_[i].model.SetOperate(isOperate_ && !isForbidOperate_ && !IsDialogSelecting());
-                    enemyInfoes_[i].model.SetPos(base_pos + forward_pos + flee_pos);
-                    enemyInfoes_[i].model.SetDir(dir);
-                    enemyInfoes_[i].model.SetScale(new Vector3(scale, scale, 1f));
-                    enemyInfoes_[i].model.SetHeadPos(base_pos + forward_pos + head_ofs);
-                    enemyInfoes_[i].model.SetBodyPos(base_pos + forward_pos + body_ofs);
-                    enemyInfoes_[i].model.GetSprite().SetVertexAlpha(alpha);
-                    // An enemy model may have no shadow, unlike the ally path, which calls it
-                    // directly.
-                    if (enemyInfoes_[i].model.GetShadow() != null) {
-                        enemyInfoes_[i].model.GetShadow().SetAlpha(alpha);
-                    }
-                    enemyInfoes_[i].model.SetItemIconDisp(itemDisp);
-                    if ((enemyInfoes_[i].model.GetItemIcon() != null) && itemDisp)
+                    if (enemyInfoes_[i].model != null)
                     {
-                        enemyInfoes_[i].model.GetItemIcon().SetPos(enemyInfoes_[i].itemPos);
-                        enemyInfoes_[i].model.GetItemIcon().SetAlpha(enemyInfoes_[i].itemRatio);
+                        enemyInfoes_[i].model.SetDisp(isDisp_ && IsBattleViewing() && disp);
+                        enemyInfoes_[i].model.SetOperate(isOperate_ && !isForbidOperate_ && !IsDialogSelecting());
+                        enemyInfoes_[i].model.SetPos(base_pos + forward_pos + flee_pos);
+                        enemyInfoes_[i].model.SetDir(dir);
+                        enemyInfoes_[i].model.SetScale(new Vector3(scale, scale, 1f));
+                        enemyInfoes_[i].model.SetHeadPos(base_pos + forward_pos + head_ofs);
+                        enemyInfoes_[i].model.SetBodyPos(base_pos + forward_pos + body_ofs);
+                        enemyInfoes_[i].model.GetSprite().SetVertexAlpha(alpha);
+                        // An enemy model may have no shadow, unlike the ally path, which calls it
+                        // directly.
+                        if (enemyInfoes_[i].model.GetShadow() != null) {
+                            enemyInfoes_[i].model.GetShadow().SetAlpha(alpha);
+                        }
+                        enemyInfoes_[i].model.SetItemIconDisp(itemDisp);
+                        if ((enemyInfoes_[i].model.GetItemIcon() != null) && itemDisp)
+                        {
+                            enemyInfoes_[i].model.GetItemIcon().SetPos(enemyInfoes_[i].itemPos);
+                            enemyInfoes_[i].model.GetItemIcon().SetAlpha(enemyInfoes_[i].itemRatio);
+                        }
+                        enemyInfoes_[i].model.Update();
                     }
-                    enemyInfoes_[i].model.Update();
 
                     enemyInfoes_[i].actor.GetStatusDisplay().SetDisp(isDisp_ && IsBattleViewing() && disp);
                     enemyInfoes_[i].actor.GetStatusDisplay().SetDispPos(statusPos);
