@@ -808,6 +808,9 @@ public partial class BattleScene {
 				List<PlayerData> tmpList1 = new List<PlayerData>();
 				List<PlayerData> tmpList2 = new List<PlayerData>();
 				foreach( PlayerData player in playerList ) {
+					if( myPlayer != null && player.PlayerID == myPlayer.PlayerID ) {
+						continue;
+					}
 					if( PlayerMng.GetInstance().TownPlayers.ContainsPlayer( player.PlayerID ) ) {
 						tmpList1.Add( player );
 						PlayerMng.GetInstance().TownPlayers.DeletePlayer( player, true );
