@@ -16,6 +16,7 @@ namespace Pelrania {
 		private string msgModifiedName_;
 		private UIMessageCtrl msgCtrl_;
 		private TextTagParser parser_;
+		private bool isUIEnable_;
 
 		private Vector3 baseDispPos_;
 		private Vector2 baseDispSize_;
@@ -53,6 +54,7 @@ namespace Pelrania {
 
 		public void SetUIEnable( bool isUIEnable )
 		{
+			isUIEnable_ = isUIEnable;
 			if ( msgCtrl_ != null ) {
 				msgCtrl_.SetEnable( isUIEnable );
 			}
@@ -78,6 +80,7 @@ namespace Pelrania {
 			// Shared counter gives each instance a unique control name for the lookup below.
 			int num = totalIndex_ ++;
 			isDisp_ = false;
+			isUIEnable_ = true;
 
 			// UIMessageオブジェクトの生成
 			msgModifiedName_ = g_msgInfoList[ 0 ].name_ + "_" + num;
@@ -152,7 +155,7 @@ namespace Pelrania {
 			Vector3 dispScale = new Vector3( resMng2PokupokuScale, resMng2PokupokuScale, 1.0f );
 			// Only the alpha of the display colour is used, as a fade on the fixed message colour.
 			Color dispColor = new Color( g_msgColor.r, g_msgColor.g, g_msgColor.b, g_msgColor.a * dispColor_.a );
-			msgCtrl.SetEnable( true );
+			msgCtrl.SetEnable( isUIEnable_ );
 			msgCtrl.SetDisp( isDisp_ );
 			msgCtrl.SetPos( dispPos );
 			msgCtrl.SetScale( dispScale );
