@@ -682,9 +682,10 @@ namespace Pelrania
               Debug.Assert(enemyData != null);
               opponent = new DungeonOpponentData(enemyData);
             } else {
-              // In the league, SetupPlayerData returns null when "snapshotKey" is missing. The
-              // null is still added and wrapped, and the snapshot loop below reads its PlayerID.
+              // In the league, SetupPlayerData returns null when "snapshotKey" is missing. Such
+              // an enemy is skipped and not added to the battle.
               PlayerData enemyData = SetupPlayerData(enemy, enemyID);
+              if (enemyData == null) continue;
               Debug.Assert(enemyData != null);
               enemyPlayerInFloor.Add(enemyData);
               opponent = new DungeonOpponentData(enemyData);
