@@ -214,8 +214,9 @@ namespace Pelrania
 		}
 		static IEnumerator TelopTownStart_coroutine (Object prefab)
 		{
-			obj_ = Object.Instantiate (prefab) as GameObject;
-			obj_.transform.localPosition = new Vector3 (0, 0, -19.25f);
+			GameObject obj = Object.Instantiate (prefab) as GameObject;
+			obj_ = obj;
+			obj.transform.localPosition = new Vector3 (0, 0, -19.25f);
 			// The base scale of 96 is reduced on narrow screens the same way as the other banners.
 			float scale = 96f;
 			
@@ -224,7 +225,7 @@ namespace Pelrania
 			if (ratio < 0.625f) {
 				scale *= ratio / 0.625f;
 			}			
-			obj_.transform.localScale = new Vector3 (scale, scale, 1f);
+			obj.transform.localScale = new Vector3 (scale, scale, 1f);
 			yield return new WaitForSeconds (0.2f);
 			while (!tonwTelopEnd_) {
 				yield return null;
@@ -232,12 +233,14 @@ namespace Pelrania
 			
 			// フェードアウト
 			for (int fade = 1; fade <= 16; ++fade) {
-				SpriteRenderer sp = obj_.GetComponent<SpriteRenderer> ();
+				SpriteRenderer sp = obj.GetComponent<SpriteRenderer> ();
 				sp.color = new Color (1, 1, 1, 1 - (fade / 16.0f));
 				yield return null;
 			}
-			Object.Destroy (obj_);
-			obj_ = null;
+			Object.Destroy (obj);
+			if (obj_ == obj) {
+				obj_ = null;
+			}
 		}
 	}
 }
