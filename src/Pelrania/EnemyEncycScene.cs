@@ -50,6 +50,9 @@ namespace Pelrania
 		//------------------------------------------------------------------------------
 		public void Term()
 		{
+			if (!string.IsNullOrEmpty(loadEnemyID_)) {
+				DataLoader.UnloadAssetBundleFromMemory(loadEnemyID_, true);
+			}
 			DestroyEnemyDisplay();
 			DestroyStockList();
 			scrollInfo_ = null;
