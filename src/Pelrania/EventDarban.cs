@@ -90,7 +90,7 @@ namespace Pelrania
 			// ramparts, the ramparts unlock the back alley, and so on up to the mansion unlocking
 			// the temple. The scenarios turn each spot back on at the same point where they set
 			// that flag.
-			if (!EventFlag.Get("WelcomeDarban") && Spot_dungeon_Darban_CastleRamparts) {
+			if (!EventFlag.Get("WelcomeDarban2") && Spot_dungeon_Darban_CastleRamparts) {
 				Spot_dungeon_Darban_CastleRamparts.SetActive(false);
 			}
 			if (!EventFlag.Get("ClearCastleRamparts") && Spot_dungeon_Darban_BackAlley) {
