@@ -556,6 +556,11 @@ namespace Pelrania
 					((TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence()).SetHomeOperate(true);
 				}
 			};
+			req.ErrorCallback += delegate(IDictionary<string, object> response) {
+				FadeMng.GetInstance().StartFade(0.0f, 16);
+				EventManager.SetTownOperate(true);
+				((TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence()).SetHomeOperate(true);
+			};
 			NetServiceLocator.GetService().SendRequest(req);
 
 			// The default step resumes at once, before the town response arrives.
@@ -571,6 +576,9 @@ namespace Pelrania
 				PlayerDataHelper.ParseGetPlayersInLocation(data);
 				ProcPartyLeaveCheck();
 
+				ChangeStep(Step.STEP_USESHIP_TOWNMOVE);
+			};
+			req.ErrorCallback += delegate(IDictionary<string, object> data) {
 				ChangeStep(Step.STEP_USESHIP_TOWNMOVE);
 			};
 			NetServiceLocator.GetService().SendRequest(req);
