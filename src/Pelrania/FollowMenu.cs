@@ -148,6 +148,7 @@ public class FollowMenu : CommonPartsBase
 	//==============================
 	public void SetUIEnable( bool isUIEnable )
 	{
+		isOperate_	= isUIEnable;
 		//------------
 		// 対象判定
 		//------------
@@ -572,7 +573,8 @@ solritor.Debug.Assert( this.btnInfoes_ != null );
 			//------------
 			// パーツの状態設定
 			//------------
-			btnCtrl.SetEnable( true );
+			bool	isEnable	= isOperate_ && btnInfoes_[ i ].isOperate;
+			btnCtrl.SetEnable( isEnable );
 			btnCtrl.SetDisp( isDisp );
 			//------------
 			// ボタンの表示状態設定
@@ -588,7 +590,7 @@ solritor.Debug.Assert( this.btnInfoes_ != null );
 			//------------
 			float		rate			= suitableSize.y / MSG_RES_SIZE_Y;
 
-			msgCtrl.SetEnable( true );
+			msgCtrl.SetEnable( isEnable );
 			msgCtrl.SetDisp( isDisp );
 			msgCtrl.SetPos( new Vector3( suitablePos.x, suitablePos.y, MSG_POS_Z ) );
 			msgCtrl.SetScale( new Vector3( rate, rate, 1.0f ) );
