@@ -1224,10 +1224,13 @@ namespace Pelrania
 										}
 									}
 
-									// The step goes back to idle only on success. Neither request
-									// sets an error callback here, so after a failed fetch the
-									// step stays at 1 and no further reloads or page requests are
-									// made.
+									// The step goes back to idle once the response is handled.
+									// A failed fetch also returns it to idle, so later reloads
+									// and page requests can still be made.
+									timelineQueryStep_ = 0;
+								};
+								request.ErrorCallback += (response) =>
+								{
 									timelineQueryStep_ = 0;
 								};
 								NetServiceLocator.GetService().SendRequest(request);
@@ -1286,6 +1289,10 @@ namespace Pelrania
 
 									FollowData.Follow.SetupPlayerTimelineCacheData(playerID, tlContainer.GetTimelineList());
 
+									timelineQueryStep_ = 0;
+								};
+								request.ErrorCallback += (response) =>
+								{
 									timelineQueryStep_ = 0;
 								};
 								NetServiceLocator.GetService().SendRequest(request);
