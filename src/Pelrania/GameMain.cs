@@ -155,6 +155,11 @@ namespace Pelrania
         /// </summary>
         private void OnDestroy()
         {
+            if (instance_ != this)
+            {
+                return;
+            }
+
 			// Restores the system sleep setting so the device can sleep again after this object
 			// goes away.
 			Screen.sleepTimeout = SleepTimeout.SystemSetting;
