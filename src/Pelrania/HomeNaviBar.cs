@@ -752,7 +752,7 @@ namespace Pelrania
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.FOLLOW_LIST) | ((ulong)BTN_FLAG.FOLLOW) | ((ulong)BTN_FLAG.BAR)), // フォロー・最愛と周囲の人々のタイムライン（ステータス送信可能・フォロー可能）
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.BAR)), // フォロー・最愛と周囲の人々のタイムライン（スタンプ送信可能）
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.FOLLOWING) | ((ulong)BTN_FLAG.BAR)), // フォロー・最愛と周囲の人々のタイムライン（スタンプ送信可能・フォロー中）
-			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.BAR)), // フォロー・最愛と周囲の人々のタイムライン（スタンプ送信可能・フォロー可能）
+			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.FOLLOW) | ((ulong)BTN_FLAG.BAR)), // フォロー・最愛と周囲の人々のタイムライン（スタンプ送信可能・フォロー可能）
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.BAR)), // フォロー・検索
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.BAR)), // フォロー・コメント一覧
 			new ModeInfo(((ulong)BTN_FLAG.RETURN) | ((ulong)BTN_FLAG.MANUAL_GUIDE) | ((ulong)BTN_FLAG.BAR)), // フォロー・現在地情報
