@@ -17,11 +17,18 @@ namespace Pelrania
 
 	private IdentificationManager() {
 			// Only the Android implementation is constructed here, so every identifier value comes
-			// from IdentificationAndroid.
+			// from IdentificationAndroid. Where the Android Java bridge is missing its setup throws;
+			// identification_ is then dropped and the getters return an empty string.
 			identification_ = new IdentificationAndroid();
 
 			// 通信対象を特定するための情報を生成・取得する
-			SetupIdentifier();
+			try {
+				SetupIdentifier();
+			}
+			catch (System.Exception e) {
+				solritor.Debug.Print("IdentificationManager.SetupIdentifier: " + e.Message);
+				identification_ = null;
+			}
 		}	
 
 		/// <summary>
