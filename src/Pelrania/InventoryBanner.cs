@@ -230,8 +230,10 @@ namespace Pelrania
 				{
 					if( moneyIcon_[ i ] == null )
 						continue;
-					// Icons follow only the overall flag, not SUB_BAR_2's own flag.
-					moneyIcon_[ i ].SetDisp( isDisp_, isImmediately );
+					// Icons follow the overall flag, SUB_BAR_2's own flag and the shop mode.
+					bool isIconDisp = isDisp_ && bannerMessageMode_ != BannerMessageMode.InventoryShop &&
+									  ( btnInfoes_ == null || btnInfoes_[ ( int )BTN_ID.SUB_BAR_2 ].isDisp );
+					moneyIcon_[ i ].SetDisp( isIconDisp, isImmediately );
 				}
 			}
 		}
@@ -514,6 +516,14 @@ namespace Pelrania
 				Vector2 msgCanvasSize = msgSizeRevise / fontSize;
 				msgCtrl.SetEnable( true );
 				msgCtrl.SetDisp( isDisp );
+				if( i == (int)( BTN_ID.SUB_BAR_2 ) && moneyIcon_ != null )
+				{
+					for( int j = 0; j < ( int )MONEY.Num; j++ )
+					{
+						if( moneyIcon_[ j ] != null )
+							moneyIcon_[ j ].SetDisp( isDisp, false );
+					}
+				}
 				msgCtrl.SetPos( msgPosRevise );
 				msgCtrl.SetScale( new Vector3( fontSize, fontSize, 1.0f ) );
 				// メッセージ表示を更新
