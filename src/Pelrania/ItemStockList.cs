@@ -404,7 +404,7 @@ public class ItemStockList : CommonPartsBase
         for (int i = 0; i < titleElemNum_; ++i) {
             totalHeight += titleDispSize_.y;
             // A folded title adds only its own height, not the height of its items.
-            if (titles_[i] != null && !titles_[i].IsFold()) {
+            if (i >= TITLE_NUM || (titles_[i] != null && !titles_[i].IsFold())) {
                 totalHeight += itemDispSize_.y * titleInfoes_[i].itemNum;
             }
         }
@@ -570,7 +570,7 @@ public class ItemStockList : CommonPartsBase
                     // hidden.
                     int count = 0;
                     for (int j = 0; j < itemElemNum_; ++j) {
-                        if (!titles_[itemInfoes_[j].titleIndex].IsFold()) {
+                        if (itemInfoes_[j].titleIndex >= TITLE_NUM || !titles_[itemInfoes_[j].titleIndex].IsFold()) {
                             if (count == itemIndex) {
                                 itemInfoIndex = j;
                                 break;
@@ -584,7 +584,7 @@ public class ItemStockList : CommonPartsBase
                 // タイトルに折りたたまれているかどうかも考慮する
                 bool isFoldByTitle = false;
                 if (isExistItem) {
-                    isFoldByTitle = titles_[itemInfoes_[itemInfoIndex].titleIndex].IsFold();
+                    isFoldByTitle = itemInfoes_[itemInfoIndex].titleIndex < TITLE_NUM && titles_[itemInfoes_[itemInfoIndex].titleIndex].IsFold();
                 }
 
                 // 描画位置を算出する
