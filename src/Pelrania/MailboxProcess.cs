@@ -181,6 +181,10 @@ namespace Pelrania
 							isProcDecide_ = true;
 							ChangeStep(Step.Idle);
 						};
+						request.ErrorCallback += delegate(IDictionary<string, object> response)
+						{
+							ChangeStep(Step.Idle);
+						};
 						NetServiceLocator.GetService().SendRequest(request);
 						// Sub-step 1 sends nothing, so the request goes out once; the callback
 						// moves the step on.
@@ -329,6 +333,10 @@ namespace Pelrania
 							// The step moves to the notice dialog, not straight to Idle, so the
 							// player sees what was received.
 							ChangeStep(Step.ClaimRewardNotify);
+						};
+						request.ErrorCallback += delegate(IDictionary<string, object> response)
+						{
+							ChangeStep(Step.Idle);
 						};
 						NetServiceLocator.GetService().SendRequest(request);
 						ChangeSubStep(1);
