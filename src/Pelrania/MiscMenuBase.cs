@@ -189,8 +189,8 @@ namespace Pelrania
             if (btnInfos_ != null && btnInfos_.ContainsKey(id))
             {
                 btnInfos_[id].isToggle = isToggle;
-                if (btnInfos_[id].msgCtrl != null) btnInfos_[id].msgCtrl.SetDisp((!isToggle && btnInfos_[id].isDisp), true);
-                if (btnInfos_[id].secondaryMsgCtrl != null) btnInfos_[id].secondaryMsgCtrl.SetDisp((isToggle && btnInfos_[id].isDisp), true);
+                if (btnInfos_[id].msgCtrl != null) btnInfos_[id].msgCtrl.SetDisp((isDisp_ && !isToggle && btnInfos_[id].isDisp), true);
+                if (btnInfos_[id].secondaryMsgCtrl != null) btnInfos_[id].secondaryMsgCtrl.SetDisp((isDisp_ && isToggle && btnInfos_[id].isDisp), true);
             }
         }
         public bool IsButtonDecide(MiscMenuBase.BTN_ID id)
