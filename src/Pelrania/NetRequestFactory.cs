@@ -90,10 +90,9 @@ namespace Pelrania
       // device.
       request.Builder.AddParam("deviceid", deviceID ?? SystemInfo.deviceUniqueIdentifier);
 
-      // Dungeon records are attached only when the caller passes this device's own identifier.
-      // With the default null, deviceID never equals a non-null device identifier, so a logout
-      // without an argument sends no dungeon records even if a dungeon is loaded.
-      if (deviceID == SystemInfo.deviceUniqueIdentifier && DungeonMng.GetInstance().IsDungeonLoaded)
+      // Dungeon records are attached only when the logged-out device is this device, whether
+      // passed explicitly or by the default null, and a dungeon is loaded.
+      if ((deviceID ?? SystemInfo.deviceUniqueIdentifier) == SystemInfo.deviceUniqueIdentifier && DungeonMng.GetInstance().IsDungeonLoaded)
       {
         request.Builder.AddParam("dungeon", DungeonMng.GetInstance().Recorder.Records);
       }
