@@ -93,9 +93,9 @@ namespace Pelrania
         /// <typeparam name="T"></typeparam>
         public static void RegisterService<T>() where T : NetService
         {
-            // Object.Destroy takes effect at the end of the frame. GetComponent returns the first
-            // NetService on the object, which on the first registration is the NullNetService.
-            UnityEngine.Object.Destroy(gameObject.GetComponent<NetService>());
+            // Object.Destroy takes effect at the end of the frame. Only the previously registered
+            // service is destroyed; the NullNetService is kept as the fallback.
+            if (Service != null) UnityEngine.Object.Destroy(Service);
             Service = gameObject.AddComponent<T>();
         }
 
