@@ -741,7 +741,7 @@ namespace Pelrania
 			{
 				skillPercent = skillData.GetStatusEffectSuccessRate();
 			}
-			return CalcStatusSuccessRateImpl(GetActor(), GetTargetActor(), skillData.Element, skillPercent);
+			return CalcStatusSuccessRateImpl(GetActor(), GetTargetActor(), GetAttackTypeForStatus(), skillPercent);
 		}
 
 		/// <summary>
