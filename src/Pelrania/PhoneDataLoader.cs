@@ -155,7 +155,9 @@ namespace Pelrania {
 				AssetBundleCounters.Add(bundleID);
 				assetContainer[0] = bundle.LoadAll(typeof(T)).Cast<T>().ToList();
 				solritor.Debug.AssertMsg(assetContainer[0] != null, bundleID + "contents were null");
-				bundle.Unload(false);
+				if(AssetBundles[bundleID] != bundle) {
+					bundle.Unload(false);
+				}
 				yield return null;
 			}
 			else {
@@ -225,6 +227,7 @@ namespace Pelrania {
 						using(WWW www = new WWW(url)) {
 							yield return www;
 							if(www.error != null) {
+								LoadingAssetBundles.Remove(bundleID);
 								throw new Exception("WWW download (" + www.url + "):" + www.error);
 							}
 
@@ -244,7 +247,7 @@ namespace Pelrania {
 				}
 			}
 
-			while(!AssetBundles.ContainsKey(bundleID)) {
+			while(!AssetBundles.ContainsKey(bundleID) && LoadingAssetBundles.Contains(bundleID)) {
 				yield return null;
 			}
 
@@ -481,7 +484,9 @@ namespace Pelrania {
 				UnityEngine.Debug.Log("Hash check fail for: " + bundleFileName);
 			}
 
-			www.assetBundle.Unload(false);
+			if(www.assetBundle != null) {
+				www.assetBundle.Unload(false);
+			}
 			if(Downloads.ContainsKey(www.url)) {
 				Downloads.Remove(www.url);
 				CompletedDownloads++;
