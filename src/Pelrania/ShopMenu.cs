@@ -570,9 +570,12 @@ public class ShopMenu : ShopPartsBase {
 			bool isActive = ( ( UIMng.GetInstance().GetFocusControl() == btnCtrl ) || this.btnInfoes_[index].isPress ) ;
 
 			// SetEnable(true) is applied here every frame, so a SetUIEnable(false) lasts only
-			// until the next Update.
+			// until the next Update. Input follows the menu flag set by SetOperate and the slot
+			// flag set by SetButtonOperate.
+			bool isOperate = ( this.isOperate_ && this.btnInfoes_[index].isOperate ) ;
 			btnCtrl.SetEnable( true ) ;
 			btnCtrl.SetDisp( isDisp ) ;
+			btnCtrl.SetInput( isOperate ) ;
 			Vector3 btnPos = this.GetButtonSuitableDispPos( (BTN_ID)index ) ;
 			Vector2 btnSize = this.GetButtonSuitableDispSize( (BTN_ID)index ) ;
 			btnCtrl.SetPos( btnPos ) ;
