@@ -1059,10 +1059,14 @@ namespace Pelrania
                       }
                     }
                   }
-                  // The callback moves on to 10 even when no snapshot was returned. No error
-                  // callback is attached, so a failed request leaves the step waiting in sub-step
-                  // 1.
+                  // The callback moves on to 10 even when no snapshot was returned. A failed
+                  // request restores the fade and returns to the step that pushed this flow.
                   this.ChangeSubStep(10);
+                };
+                netRequest6.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+                {
+                  FadeMng.GetInstance().StartFade(0f, 8);
+                  this.SetupStep(this.prevStepsForSnapshot_.Pop());
                 };
                 NetServiceLocator.GetService().SendRequest(netRequest6);
                 this.ChangeSubStep(1);
