@@ -572,6 +572,7 @@ namespace Pelrania
 									if (dictionary10 != null)
 									{
 										IDictionary<string, object> dictionary11 = dictionary10[current6] as IDictionary<string, object>;
+										if (dictionary11 != null)
 										foreach (KeyValuePair<string, object> current7 in dictionary11)
 										{
 											playerData3.SetAccessory((PlayerAccessorySlot)((int)Enum.Parse(typeof(PlayerAccessorySlot), current7.Key.ToString())), current7.Value.ToString());
