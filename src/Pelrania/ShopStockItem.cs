@@ -690,6 +690,8 @@ namespace Pelrania {
 			solritor.Debug.Assert(icon_ != null);
 			button_ = new ShopStockItemButton(parentObj);
 			solritor.Debug.Assert(button_ != null);
+			radioButton_ = new ShopStockItemRadioButton(parentObj);
+			solritor.Debug.Assert(radioButton_ != null);
 
 			// The shared info is cloned so that renaming it for this row does not rename the
 			// static template used by later rows.
