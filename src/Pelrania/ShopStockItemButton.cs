@@ -473,6 +473,18 @@ namespace Pelrania
 						UIMng.GetInstance().DeleteControl( btnInfoes_[i].btnCtrl );
 						btnInfoes_[i].btnCtrl = null;
 					}
+
+					// 作成情報のリストから追加されたメッセージとボタンを破棄
+					UIMessageCtrl listMsgCtrl
+						= (UIMessageCtrl)UIMng.GetInstance().SearchControlByName( g_msgInfoList[i].name_ );
+					if( listMsgCtrl != null ){
+						UIMng.GetInstance().DeleteControl( listMsgCtrl );
+					}
+					UIWindowButtonCtrl listBtnCtrl
+						= (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName( g_winInfoList[i].name_ );
+					if( listBtnCtrl != null ){
+						UIMng.GetInstance().DeleteControl( listBtnCtrl );
+					}
 				}
 				// Once cleared, every public setter and query on this object does nothing or
 				// returns false.
