@@ -575,6 +575,7 @@ namespace Pelrania
 										// Only this lambda's item ID is applied. If the ID changed
 										// while loading, the cached icon ID is cleared so the next
 										// Update rebuilds the icon for the current ID.
+										if( base_ == null ){ return; }	// 待ち時間で削除済みなら何もしない.
 										if( itemID_ == loadItemID ){	// 非同期待ちの間に違うアイテムIDにされる可能性あるので、確認.
 											if( DataLoader.IsAssetBundleLoadedAndAssetValid( resName, sprPath ) ){
 												CreateAndLoadSprite( sprPath, prefabPath );
