@@ -1011,7 +1011,8 @@ public class ShopStockList : ShopPartsBase
 		case Mode.Make_ItemSelect:		// 錬金：道具選択画面
 		case Mode.GoodsShop_ItemBuySelect:		// ショップ：道具購入：道具選択画面
 		{
-			// With no shop data the list stays null and both counts stay 0, so nothing is shown.
+			// With no shop data the list stays empty and both counts stay 0, so nothing is shown.
+			itemInfoes_ = new List<ItemInfo>();
 			if (tShopData != null) {
 				itemElemNum_ =
 					tShopData.EquipmentItems.Count
@@ -2501,7 +2502,7 @@ public class ShopStockList : ShopPartsBase
 					} else if (a.playerData.GetTotalExp(a.playerData.Job) == b.playerData.GetTotalExp(b.playerData.Job)) {
 						return UnityEngine.Random.Range(0, 1);
 					}
-						return 0;
+						return 1;
 				} else {
 					return 1;
 				}
