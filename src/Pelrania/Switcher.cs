@@ -42,7 +42,7 @@ public class Switcher : MonoBehaviour
 	{
 		// Set before anything else so further colliders entering cannot repeat the switch until
 		// exit resets it (only when deleteThisObject_ is false).
-		if( used_)
+		if( used_ || (playerOnly_ && !c.CompareTag("MyAvatar")))
 		{
 			return;
 		}
@@ -96,6 +96,10 @@ public class Switcher : MonoBehaviour
 	// 外れたら消える
 	public void OnTriggerExit2D( Collider2D c)
 	{
+		if( playerOnly_ && !c.CompareTag("MyAvatar"))
+		{
+			return;
+		}
 		if( deleteThisObject_)
 		{
 			// アニメ中だったら消さない

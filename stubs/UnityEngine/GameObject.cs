@@ -229,6 +229,7 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go_; } }
 		public Transform transform { get { return go_ != null ? go_.transform : null; } }
 		public string tag { get { return go_.tag; } set { go_.tag = value; } }
+		public bool CompareTag(string tag) { return go_.tag == tag; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
 		public T GetComponent<T>() { return go_.GetComponent<T>(); }
