@@ -287,7 +287,7 @@ namespace Pelrania {
 				var reduceRatio = limitLength * 100 / strLength;
 				builder.Length = 0;
 				builder.Append("<size=");
-				builder.Append(reduceRatio);
+				builder.Append(reduceRatio.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				builder.Append(",100>");
 				builder.Append(orgStr);
 				builder.Append("</size>");
@@ -707,6 +707,9 @@ namespace Pelrania {
 			// with ToString, so either form round-trips through ParseEventToTimeline.
 			ev["type"] = tl.EventType; 
 			ev["date"] = GetDateTimeNetString(tl.Date); 
+			if (!string.IsNullOrEmpty(tl.SnapshotKey)) {
+				ev["snapshotKey"] = tl.SnapshotKey;
+			}
 
             if (tl.ParamNum > 0) {
                 IList paramList = new List<IDictionary>();
@@ -1440,10 +1443,10 @@ namespace Pelrania {
 						foreach (var pair in oppDic) {
 							var puid = pair.Key;
 							var opp = pair.Value as IDictionary;
-							// Each opponent entry is read by index here, so every stored opponent
-							// dictionary must contain "snapshotKey" and "name".
-							var snapshotKey = opp["snapshotKey"].ToString();
-							var name = opp["name"].ToString();
+							// Each opponent entry is read by index here. A missing "snapshotKey"
+							// or "name" reads as an empty string.
+							var snapshotKey = Convert.ToString(opp["snapshotKey"]);
+							var name = Convert.ToString(opp["name"]);
 							subEv = new Dictionary<string, object>();
 							subEvList.Add(subEv);
 							subEv.Add("type", TimelineEventType.MeetOpponent.ToString());
