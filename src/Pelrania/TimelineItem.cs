@@ -696,12 +696,13 @@ namespace Pelrania
         private void SetupIconDisp()
         {
             // Same retry rule as the message: icon data is rebuilt when the entry or mode changes,
-            // or when a required player or face player was not found yet. Once found, the lookups
-            // are skipped on later frames.
+            // or when a required player or face player was not found yet, or while a found face
+            // player still shows the "question" placeholder. Otherwise the lookups are skipped.
             if (tlData_ != iconTlData_
                 || mode_ != iconMode_
                 || iconPlayerResult_ < iconPlayerRequired_
                 || iconFacePlayerResult_ < iconFacePlayerRequired_
+                || (iconFacePlayer_ != null && iconItemID_ == "question")
                 )
             {
                 iconPlayer_ = null;
