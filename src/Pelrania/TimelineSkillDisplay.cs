@@ -53,6 +53,7 @@ public class TimelineSkillDisplay : TimelinePartsBase {
 
 	// UI表示状態
 	public void SetUIEnable(bool isUIEnable) {
+		isUIEnable_ = isUIEnable;
 
 		// 背景
 		if(bg_ != null) {
@@ -130,6 +131,7 @@ public class TimelineSkillDisplay : TimelinePartsBase {
 		// メッセージ
 		msgSkill_		= null;
 		msgCanvasSize_	= Vector2.zero;
+		isUIEnable_		= true;
 		// Gives each instance its own control name, e.g. "MsgTSD_0", "MsgTSD_1", because the
 		// control is fetched back by name. totalIndex_ only ever grows.
 		msgModifiedName_                    = g_msgInfoList[0].name_ + "_" + time;
@@ -561,7 +563,7 @@ public class TimelineSkillDisplay : TimelinePartsBase {
 		}
 
 		// 設定
-        msgCtrl.SetEnable(true);
+        msgCtrl.SetEnable(isUIEnable_);
         // Position, scale and visibility are reapplied every frame, even without a redraw.
         msgCtrl.SetDisp(isDisp_);
 		msgCtrl.SetPos(basePos);
@@ -664,6 +666,7 @@ public class TimelineSkillDisplay : TimelinePartsBase {
 
 	// メッセージ
 	UIMessageCtrl msgCtrl_;
+	bool isUIEnable_;	// UI操作の有効状態
 
 	// カテゴリアイコン
 	solritor.Sprite categoryIcon_;
