@@ -1106,7 +1106,7 @@ namespace Pelrania
 			}
 			// The panel text is rebuilt only when something it shows has changed: another player,
 			// friendship level, best friend name, total or friendship battle power, canvas size,
-			// or a Refresh() request. Otherwise the glyphs drawn last time stay in the font and
+			// a Refresh() request, or a return from ranking. Otherwise the glyphs drawn last time stay in the font and
 			// nothing is redrawn this frame.
 			if( ( player_ != null && player_ != msgPlayer_ )
 			 || friendshipLevel != msgFriendshipLevel_ 
@@ -2121,6 +2121,9 @@ namespace Pelrania
 		//! 状態変更
 		public void ChangeState( State next )
 		{
+			if( next == State.Snapshot && state_ != next ){
+				isMsgRefresh_ = true;
+			}
 			state_ = next;
 		}
 		//! 状態取得
