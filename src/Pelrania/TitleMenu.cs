@@ -77,6 +77,8 @@ namespace Pelrania {
 
     private float dispOfsRatio_;
 
+    private bool isUIEnable_ = true;
+
     private BtnInfo[] btnInfoes_; 
 
     public TitleMenu()
@@ -99,6 +101,7 @@ namespace Pelrania {
 
     public void SetUIEnable(bool isUIEnable)
     {
+      isUIEnable_ = isUIEnable;
       if (btnInfoes_ == null)
       {
         return;
@@ -361,9 +364,9 @@ namespace Pelrania {
         bool isOperateThis = isOperate_ && btnInfoes_[i].isOperate;
 				bool isFocus = (UIMng.GetInstance().GetFocusControl() == btnCtrl || btnInfoes_[i].isPress);
         
-				// This runs on every Update, so it undoes any SetUIEnable(false) from the previous
+				// This runs on every Update, so it reapplies the value from the last SetUIEnable
 				// call.
-				btnCtrl.SetEnable(true);
+				btnCtrl.SetEnable(isUIEnable_);
         btnCtrl.SetDisp(isDispThis);
         btnCtrl.SetInput(isOperateThis);
 
@@ -380,7 +383,7 @@ namespace Pelrania {
         float ratio = msgSize.y / MSG_RES_SIZE_Y;
         Vector2 msgCanvasSize = msgSize / ratio;
 
-				msgCtrl.SetEnable(true);
+				msgCtrl.SetEnable(isUIEnable_);
         msgCtrl.SetDisp(isDispThis);
         msgCtrl.SetPos(msgPos);
         msgCtrl.SetScale(new Vector3(ratio, ratio, 1.0f));
@@ -400,7 +403,7 @@ namespace Pelrania {
             
             msgCtrl.StartMessage(msgStr);
 
-            btnInfoes_[i].msgText = msgStr;
+            btnInfoes_[i].msgText = btnInfoes_[i].text;
             btnInfoes_[i].msgCanvasSize = msgCanvasSize;
             btnInfoes_[i].msgDrawSize = drawSize;
           }
