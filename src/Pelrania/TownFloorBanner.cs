@@ -380,13 +380,14 @@ namespace Pelrania
                         winInfo.uvs_ = GameConst.CommonInventoryBarUvs;
                     }
                     // ダンジョンバナーのアセットバンドルをロードしてから再設定
-                    DataLoader.LoadAssetBundleIntoMemory(dungeonID_,
+                    string loadedDungeonID = dungeonID_;
+                    DataLoader.LoadAssetBundleIntoMemory(loadedDungeonID,
                         () =>
                         {
                             // Reload runs only after the bundle is in memory. The bundle is
                             // released right after, with false passed to the unload call.
                             btnCtrl.Reload(winInfo);
-                            DataLoader.UnloadAssetBundleFromMemory(dungeonID_, false);
+                            DataLoader.UnloadAssetBundleFromMemory(loadedDungeonID, false);
                         }
                     );
                 }
