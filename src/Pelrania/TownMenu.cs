@@ -49,6 +49,7 @@ namespace Pelrania
     //------------------------------------------------
 
     private BtnInfo[] btnInfoes_; // ボタン群
+    private bool isUIEnable_ = true; // UI有効か
 
 
     //------------------------------------------------
@@ -120,6 +121,7 @@ namespace Pelrania
     /// <param name="isUIEnable">UI有効か</param>
     public void SetUIEnable( bool isUIEnable )
     {
+      isUIEnable_ = isUIEnable;
       if ( btnInfoes_ != null ) {
         for ( int i=0;i<(int)BTN_ID.NUM;i++ ) {
           {
@@ -345,7 +347,7 @@ namespace Pelrania
         bool isOperate = (isOperate_ && btnInfoes_[i].isOperate);
           
         // 表示状態設定
-        btnCtrl.SetEnable( true );
+        btnCtrl.SetEnable( isUIEnable_ );
         btnCtrl.SetDisp( isDisp );
         btnCtrl.SetInput( isOperate );
 
@@ -365,7 +367,7 @@ namespace Pelrania
                                            btnPosition.y + (btnSize.y*ICON_OFS_RATIO_Y),
                                            ICON_POS_Z );
 
-        icoCtrl.SetEnable( true );
+        icoCtrl.SetEnable( isUIEnable_ );
         icoCtrl.SetDisp( icoIsDisp);
         icoCtrl.SetPos( icoPosition );
         icoCtrl.SetScale( btnScale);
