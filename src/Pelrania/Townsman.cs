@@ -645,7 +645,7 @@ namespace Pelrania
 							aC = AvatarController.myAvatar;
 						}
 					}
-					aC.Walk(aC.transform.localPosition + new Vector3(-25.0f, 0.0f, 0.0f), true);
+					if (aC) aC.Walk(aC.transform.localPosition + new Vector3(-25.0f, 0.0f, 0.0f), true);
 					++index_;
 					break;
 				case TownsmanCommand.Type.TurnRight:
@@ -657,7 +657,7 @@ namespace Pelrania
 							aC = AvatarController.myAvatar;
 						}
 					}
-					aC.Walk(aC.transform.localPosition + new Vector3( 25.0f, 0.0f, 0.0f), true);
+					if (aC) aC.Walk(aC.transform.localPosition + new Vector3( 25.0f, 0.0f, 0.0f), true);
 					++index_;
 					break;
 				// An unknown type is skipped but ends this frame's run.
