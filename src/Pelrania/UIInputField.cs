@@ -103,8 +103,8 @@ namespace Pelrania
 		{
 		    get
 		    {
-		    	// Returns the displayed Text component's string, not inputField_.text.
-		    	return dispText_.text;
+		    	// Returns the entered string from inputField_.text, not the displayed Text component's string.
+		    	return inputField_.text;
 		    }
 			set
 			{
