@@ -64,7 +64,7 @@ public class UISpriteCtrl : UICtrl
 			spr_.SetScale(scale_);
 		}
 
-		animNo_ = spr_.SearchAnimNoByName(buildInfo.animName_);
+		animNo_ = (spr_ != null) ? spr_.SearchAnimNoByName(buildInfo.animName_) : -1;
 		isAutoTickAnim_ = true;
 	}
 
