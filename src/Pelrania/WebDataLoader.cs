@@ -232,7 +232,7 @@ namespace Pelrania
             // ToList snapshots the keys because Downloads is changed inside the loop.
             foreach (string url in (
                 from pair in (Downloads).Where (delegate(KeyValuePair<string, WWW> pair) {
-                    return pair.Value == null;
+                    return pair.Value == null && filenameMap.ContainsKey (pair.Key);
                 })
                 select pair.Key).ToList ()) {
                 // Entries leave Downloads only when DownloadAssetBundleToDisk finishes, which is
@@ -250,7 +250,7 @@ namespace Pelrania
                     crc = Convert.ToUInt32 (ServerChecksumDictionary [filename], 16);
                 }
                 Downloads [url] = WWW.LoadFromCacheOrDownload (url, PlayerPrefs.GetInt (filename + "_version"), crc);
-                base.StartCoroutine (DownloadAssetBundleToDisk (Downloads [url]));
+                base.StartCoroutine (DownloadAssetBundleToDisk (Downloads [url], filename, crc));
             }
             yield break;
         }
@@ -258,14 +258,14 @@ namespace Pelrania
         /// <summary>
         /// Waits for one download and retries the same URL without limit until it succeeds.
         /// </summary>
-        private IEnumerator DownloadAssetBundleToDisk (WWW www)
+        private IEnumerator DownloadAssetBundleToDisk (WWW www, string filename, uint crc)
         {
             yield return www;
             if (www.error != null) {
                 Debug.Log ("Retrying download: " + www.url);
-                WWW retry = new WWW (www.url);
+                WWW retry = WWW.LoadFromCacheOrDownload (www.url, PlayerPrefs.GetInt (filename + "_version"), crc);
                 www.Dispose ();
-                yield return base.StartCoroutine (DownloadAssetBundleToDisk (retry));
+                yield return base.StartCoroutine (DownloadAssetBundleToDisk (retry, filename, crc));
                 yield break;
             }
             // Here the bundle only needs to reach the cache, so it is unloaded right away.
