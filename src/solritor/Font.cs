@@ -1150,6 +1150,10 @@ namespace solritor
               // 処理した文字列分進める
               byteIndex = nextIndex;
             }
+            else
+            {
+              byteIndex = nextIndex;
+            }
             break;
           default:// 通常文字
             if (inputStr[byteIndex] < 0x80)
@@ -1468,6 +1472,8 @@ END:
       // and reserve state are untouched. With null drawing, character slots and charNum are not
       // written.
       Font font = Clone();
+      font.meshBuf_.linkInfoes = null;
+      font.meshBuf_.linkMax = 0;
       font.SetNullDraw(true);
       font.SetWaitFrame(0);
       font.DrawStringSjis(inputStr, Vector2.zero);
@@ -1508,8 +1514,8 @@ END:
       }
 
       // Sequential display is complete once the read position reaches the end of the reserved
-      // bytes. It is also complete when nothing is reserved.
-      if (rsvByteIndex_ >= rsvStr_.Length)
+      // bytes or a terminator. It is also complete when nothing is reserved.
+      if (rsvByteIndex_ >= rsvStr_.Length || rsvStr_[rsvByteIndex_] == '\0')
       {
         return true;
       }
@@ -1956,7 +1962,7 @@ END:
           }
 
           // エッジカラー
-          if (meshBuf_.charInfoes[i].isCharEdge <= 0 && !isEdge_)
+          if (meshBuf_.charInfoes[i].isCharEdge == 0 || (meshBuf_.charInfoes[i].isCharEdge < 0 && !isEdge_))
           {
             charColor = noEdgeColor_;
           }
