@@ -561,6 +561,7 @@ namespace solritor {
             // it was.
             if (cellNo < 0) {
                 mesh.Clear();
+                meshBuf_.CacheCellNo(-1);
                 return;
             }
             MeshRenderer meshRenderer = dispObj_.GetMeshRenderer();
@@ -599,8 +600,8 @@ namespace solritor {
                     int oamReadPos = readPos + (UAS_UCE_CELL_OAM.SizeOf * oamReadOrder);
                     UAS_UCE_CELL_OAM cellOam = new UAS_UCE_CELL_OAM(asset_.bytes, oamReadPos);
                     Vector2 oamPos;
-                    oamPos.x = cellOam.PositionX + animTranslate.x;
-                    oamPos.y = cellOam.PositionY + animTranslate.y;
+                    oamPos.x = cellOam.PositionX;
+                    oamPos.y = cellOam.PositionY;
                     Vector2 oamSize;
                     oamSize.x = cellOam.SizeX;
                     oamSize.y = cellOam.SizeY;
@@ -713,6 +714,7 @@ namespace solritor {
                 System.Array.Copy(meshBuf_.uv, uv, 4 * oamObjs);
                 System.Array.Copy(meshBuf_.colors, colors, 4 * oamObjs);
                 System.Array.Copy(meshBuf_.triangles, triangles, 6 * oamObjs);
+                mesh.Clear();
                 mesh.vertices = vertices;
                 mesh.uv = uv;
                 mesh.colors = colors;
