@@ -281,6 +281,7 @@ namespace solritor
 			if( bIsPinchOn )
 			{
 				pinchInfo_.distOn = pinchInfo_.distCur;
+				pinchInfo_.distPrev = pinchInfo_.distCur;
 				pinchInfo_.centerOn = centerOn;
 			}
 			// On the release frame distCur is not updated, so distOff is the last two-finger
