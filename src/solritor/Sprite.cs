@@ -42,7 +42,7 @@ public class Sprite
 
 		// Copy param.
 		cln.layer_ = this.layer_;
-		cln.isByShare_ = this.isByShare_;
+		cln.isByShare_ = true;
 		cln.asset_ = null;
 		cln.assetDataSize_ = 0;
 		cln.assetPath_ = null;
@@ -415,7 +415,7 @@ public class Sprite
 					// Eval vertex color.
 					bool isHasColorAttr = false;
 					SpriteBlendType blendType = SpriteBlendType.Mix;
-					if(updateCount_ <= 0 || (attrFlags & AttrFlag.Color) != 0)
+					if(updateCount_ <= 0 || (attrFlags & (AttrFlag.Color | AttrFlag.Cell)) != 0)
 					{
 						Color col = Color.white;
 						if(GetCurrentColorValue(nno, ref blendType, ref col))
