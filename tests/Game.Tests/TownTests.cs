@@ -241,6 +241,52 @@ public class TownTests
 		Assert.Contains("\"currentLocation\":\"town_Canah\"", GameRun.Server("player/getplayerdata?id=" + id));
 	}
 
+	// As above, up to the fare's question for Canah, with the server answering the path given an error (400) once.
+	static TownSeqObj ShipToCanahFailing(string id, string path)
+	{
+		TownSeqObj t = StartInTown(id, "townsman Sailor");
+		MessageWindow mw = UnityEngine.GameObject.Find("Townsman_Sailor").GetComponent<Townsman>().mw;
+		for (int talk = 0; talk < 2; talk++) {
+			GameRun.Run("send EventNappar UseShip");
+			Assert.True(GameRun.Until(() => mw.isDisp && !mw.isEnd));
+			Read(mw);
+		}
+		DialogWindow d = t.GetTownScene().GetDlgWin();
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Selector && Tappable(DlgButton(d, 0))));
+		Choose(d, 0);
+		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		if (!(GameRun.World["status"] is Newtonsoft.Json.Linq.JObject)) GameRun.World["status"] = new Newtonsoft.Json.Linq.JObject();
+		GameRun.World["status"][path] = new Newtonsoft.Json.Linq.JObject { ["status"] = 400, ["times"] = 1, ["error"] = new Newtonsoft.Json.Linq.JObject { ["msgID"] = "error_Unknown" } };
+		Choose(d, 0);
+		return t;
+	}
+
+	// Until the condition holds, the error's OK is tapped when shown.
+	static bool UntilPastError(System.Func<bool> condition)
+	{
+		return GameRun.Until(() => {
+			foreach (DialogWindow w in GameRun.Get<System.Collections.Generic.List<DialogWindow>>(DialogWindowMng.GetInstance(), "windows_").ToArray())
+				if (w.GetDialogType() == DialogWindow.DlgType.OK && Tappable(DlgButton(w, 0))) GameRun.Run("tap " + DlgButton(w, 0));
+			return condition();
+		}, 3000);
+	}
+
+	[Fact]
+	public void AFailedPlayerListAfterThePaidShipMoveStillBringsThePlayerToTheTown()
+	{
+		TownSeqObj t = ShipToCanahFailing("1000000000000615", "world/getplayersinlocation");
+		Assert.True(UntilPastError(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && GameRun.Get<DialogWindow>(t.GetTownScene(), "dlg_") != null));
+		Assert.Equal(450, InventoryData.Inventory.Gold);
+	}
+
+	[Fact]
+	public void AFailedTownRequestAfterTheShipMoveGivesBackTheScreenAndControl()
+	{
+		TownSeqObj t = ShipToCanahFailing("1000000000000616", "world/gettown");
+		Assert.True(UntilPastError(() => TownData.Town.CurrentLocation == "town_Canah" && (string)GameRun.World["status"]["world/gettown"]["times"] == "0"
+			&& !GameRun.Get<bool>(t.GetTownScene(), "isForbidOperate_") && FadeMng.GetInstance().GetFadeRatio() == 0));
+	}
+
 	[Fact]
 	public void BackInTownAfterClearingADungeonItsPresentIsClaimed()
 	{
