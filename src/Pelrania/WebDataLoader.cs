@@ -269,7 +269,9 @@ namespace Pelrania
                 yield break;
             }
             // Here the bundle only needs to reach the cache, so it is unloaded right away.
-            www.assetBundle.Unload (false);
+            if (www.assetBundle != null) {
+                www.assetBundle.Unload (false);
+            }
             if (Downloads.ContainsKey (www.url)) {
                 Downloads.Remove (www.url);
                 CompletedDownloads++;
