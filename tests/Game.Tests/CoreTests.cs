@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Pelrania;
 using UnityEngine;
@@ -85,6 +86,20 @@ public class CoreTests
 		Tap("DialogWindow_Choices", 1);
 		Assert.True(GameRun.Until(() => choices.IsDialogEnd()));
 		Assert.Equal(1, choices.GetDialogResultChoiceIndex());
+	}
+
+	[Fact]
+	public void AStoredBundleThatIsNoBundleStillAnswersItsLoad()
+	{
+		GameRun.Start();
+		Assert.True(AtTitle());
+		Assert.True(GameRun.Until(() => !DataLoader.IsDownloading(true)));
+		Assert.False(DataLoader.IsAssetBundleLoaded("accessory_Scarf"));
+		Directory.CreateDirectory(Path.Combine(GameRun.Data, "assets"));
+		File.WriteAllText(Path.Combine(GameRun.Data, "assets/accessory_Scarf.unity3d"), "not a bundle");
+		bool answered = false;
+		DataLoader.LoadAssetBundleIntoMemory("accessory_Scarf", () => answered = true);
+		Assert.True(GameRun.Until(() => answered, 600));
 	}
 
 	// Taps a dialog's button (0 first) once the dialog has faded in and takes input.
