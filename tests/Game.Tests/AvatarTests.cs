@@ -257,6 +257,20 @@ public class AvatarTests
 	}
 
 	[Fact]
+	public void ANameWithAnUnclosedAngleBracketIsTypedAndShown()
+	{
+		GameRun.Start();
+		Tap("WinTMSta");
+		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
+		AvatarProfileScene prof = (AvatarProfileScene)GameRun.Field(s, "profScene_");
+		Tap("BtnNFrm");
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
+		GameRun.Run("type Al<ice", "key Return");	// a '<' that no '>' closes, shown as it is typed
+		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
+		Assert.Equal("Al<ice", GameRun.Get<AvatarProfileName>(prof, "name_").GetPlayerName());
+	}
+
+	[Fact]
 	public void AFaceSurvivesTheServersFormat()
 	{
 		AFLFaceData a = new AFLFaceData();
