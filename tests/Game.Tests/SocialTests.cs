@@ -345,4 +345,36 @@ public class SocialTests
 		Assert.Null(tl.SearchTimelineByKey("c1"));
 		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 200 320 900 30"); return tl.SearchTimelineByKey("c1") != null; }, 600));		// the next page
 	}
+
+	[Fact]
+	public void AFailedReloadOfAFollowedPlayersTimelineLetsTheNextPullReloadIt()
+	{
+		FollowScene fs = FollowTab(InTown("1000000000000037"));
+		TapUntil("320 243", fs.IsSearchViewing);
+		Assert.True(GameRun.Until(() => { GameRun.Run("tap 384 128", "wait 5"); return typeof(FollowScene).GetField("keyboard_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fs) != null; }, 300));
+		GameRun.Run("type Aria", "key Return");
+		Assert.True(GameRun.Until(() => Row("Aria\\n") != null));
+		TapUntil(Row("Aria\\n"), fs.IsTimelineListViewing);
+		Answer("timeline/gettimeline", 400, "error_PlayerDataNotFound");
+		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return Button() != null; }, 600));	// the reload fails
+		TapOK();
+		Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return printed_.ToString().Contains("GET timeline/gettimeline"); }, 600)));
+	}
+
+	[Fact]
+	public void ALeagueRunsRecordKeepsAnOpponentWhoseEntryHasNoSnapshotKey()
+	{
+		InTown("1000000000000038");
+		var records = new List<object> { new List<object> { new List<object>() } };	// one floor, one battle
+		var opponents = new List<object> {
+			new Dictionary<string, object> { ["id"] = Aria, ["name"] = "Aria" },
+			new Dictionary<string, object> { ["id"] = Borin, ["snapshotKey"] = "s3", ["name"] = "Borin" },
+		};
+		var dungeon = new Dictionary<string, object> { ["id"] = "battle_league", ["floorList"] = new List<object> { new List<object> { opponents } } };
+		TimelineData tl = new TimelineData();
+		TimelineDataHelper.ParseRecordsToTimeline(tl, records, true, dungeon, null, "k1", DateTime.UtcNow);
+		TimelineData battle = tl.SubEvents.First(e => e.EventType == TimelineEventType.StartBattleLeagueBattle);
+		Assert.Equal(new[] { Aria, Borin }, battle.SubEvents.Select(e => e.SearchParam(TimelineParamType.OpponentId).Value));
+		Assert.Equal("s3", battle.SubEvents[1].SnapshotKey);
+	}
 }
