@@ -715,6 +715,9 @@ public class TimelineScene {
 
 					timelineQueryStep_ = STEP_INIT;
 				};
+				timelineRequest.ErrorCallback += (data) => {
+					timelineQueryStep_ = STEP_INIT;
+				};
 				NetServiceLocator.GetService().SendRequest(timelineRequest);
 				
 				timelineQueryStep_ = STEP_WAIT;
@@ -744,6 +747,9 @@ public class TimelineScene {
 								lists_[0].ResetScrollBarButton();	//スクロールバーボタンを表示させる
 								scrollInfoes_[0].ResetTouchState();		// スクロール初期化
 								
+								timelineQueryStep_ = STEP_INIT;
+							};
+							timelineRequest.ErrorCallback += (data) => {
 								timelineQueryStep_ = STEP_INIT;
 							};
 							NetServiceLocator.GetService().SendRequest(timelineRequest);
