@@ -239,6 +239,8 @@ namespace Pelrania {
 						btnInfoes_[buttonIndex].btnCtrl	= null;
 					}
 				}
+				// ウィンドウシステムから登録を外す
+				UIMng.GetInstance().DeleteWindowButtonList(g_winInfoList);
 				btnInfoes_		= null;
 			}
 		}
