@@ -100,6 +100,13 @@ public class ShopTests
 		return text;
 	}
 
+	// The server answers the path with that error status (once) instead of its handler.
+	static void Refuse(string path)
+	{
+		if (!(GameRun.World["status"] is JObject)) GameRun.World["status"] = new JObject();
+		GameRun.World["status"][path] = new JObject { ["status"] = 400, ["times"] = 1, ["error"] = new JObject { ["msgID"] = "error_UnknownError" } };
+	}
+
 	// ---- jobs
 
 	[Fact]
@@ -489,6 +496,26 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ARefusedSnapshotReturnsToTheRankingAndASecondTapOpensIt()
+	{
+		string id = "1000000000000731";
+		InTown(id, "{}");
+		ShopSceneBase shop = Enter(SpotType.BulletinBoard);
+		object list = GameRun.Field(shop, "stockList_");
+		At(shop, "Board_WeeklyWorldRanking");
+		Row(list, "2000000000000001");
+		ShopStockItem row = ((ShopStockItem[])GameRun.Field(list, "items_")).First(i => i.GetItemID() == "2000000000000001");
+		Assert.True(GameRun.Until(() => row.GetPlayerData() != null && row.GetPlayerData().FaceDataReceived), "face");
+		string icon = (string)GameRun.Field(GameRun.Field(GameRun.Field(row, "icon_"), "btnCtrl_"), "name_");
+		Refuse("player/getsnapshot");
+		Tap(icon);
+		Dialog(0);	// the error's OK
+		At(shop, "Board_WeeklyWorldRanking");
+		Tap(icon);
+		At(shop, "Common_Snapshot");
+	}
+
+	[Fact]
 	public void BattleCoinsAreExchangedForAnItem()
 	{
 		string id = "1000000000000711";
@@ -588,6 +615,30 @@ public class ShopTests
 		Tap(Shown("WinTMDDe_"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => (string)GameRun.Stored("1000000000000704")["messages"]["m7"] == "Deleted"), "deleted");
+	}
+
+	[Fact]
+	public void ARefusedClaimEndsTheClaimAndASecondClaimPays()
+	{
+		GameRun.Start();
+		GameRun.State["world"]["mail"] = JObject.Parse(@"{""m9"":{""name"":""Staff"",""gold"":50,""titles"":{""en"":""Welcome""},""bodies"":{""en"":""A gift.""}}}");
+		string id = "1000000000000732";
+		InTown(id, "{}");
+		int gold = InventoryData.Inventory.Gold;
+		TapPoint(576, 1080);
+		Tap("WinMMMailbox");
+		Assert.True(GameRun.Until(() => MailData.Mail.GetMailMessage("m9") != null));
+		Tap(Row(GameRun.Field(GameRun.Field(Town, "mailboxScene_"), "mailList_"), "m9"));
+		Assert.True(GameRun.Until(() => (string)GameRun.Stored(id)["messages"]["m9"] == "Unclaimed"));
+		Refuse("player/updatemessages");
+		Tap(Shown("WinTMDCR_"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => (int)GameRun.World["status"]["player/updatemessages"]["times"] == 0), "refused");
+		Assert.Equal("Unclaimed", (string)GameRun.Stored(id)["messages"]["m9"]);
+		Tap(Shown("WinTMDCR_"));
+		Dialog(0);
+		Assert.True(GameRun.Until(() => InventoryData.Inventory.Gold == gold + 50), "gold " + InventoryData.Inventory.Gold);
+		Assert.Equal("Claimed", (string)GameRun.Stored(id)["messages"]["m9"]);
 	}
 
 	[Fact]
