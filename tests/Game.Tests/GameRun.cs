@@ -95,6 +95,13 @@ public static class GameRun
 		}
 	}
 	public static JObject World { get { return (JObject)State["world"]; } }
+
+	// The server's world entry "status" answers a status for a path instead of the handler.
+	public static void Answer(string path, int status, string msgID = null, int times = 1)
+	{
+		if (!(World["status"] is JObject)) World["status"] = new JObject();
+		World["status"][path] = new JObject { ["status"] = status, ["times"] = times, ["error"] = msgID == null ? null : new JObject { ["msgID"] = msgID, ["0"] = "7" } };
+	}
 	public static JObject Stored(string id) { return (JObject)State["players"][id]; }
 
 	// A new Mage made by player/createplayer, not signed in elsewhere and in Nappar, with town.json's townsfolk made

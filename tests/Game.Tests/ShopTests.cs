@@ -100,13 +100,6 @@ public class ShopTests
 		return text;
 	}
 
-	// The server answers the path with that error status (once) instead of its handler.
-	static void Refuse(string path)
-	{
-		if (!(GameRun.World["status"] is JObject)) GameRun.World["status"] = new JObject();
-		GameRun.World["status"][path] = new JObject { ["status"] = 400, ["times"] = 1, ["error"] = new JObject { ["msgID"] = "error_UnknownError" } };
-	}
-
 	// ---- jobs
 
 	[Fact]
@@ -507,7 +500,7 @@ public class ShopTests
 		ShopStockItem row = ((ShopStockItem[])GameRun.Field(list, "items_")).First(i => i.GetItemID() == "2000000000000001");
 		Assert.True(GameRun.Until(() => row.GetPlayerData() != null && row.GetPlayerData().FaceDataReceived), "face");
 		string icon = (string)GameRun.Field(GameRun.Field(GameRun.Field(row, "icon_"), "btnCtrl_"), "name_");
-		Refuse("player/getsnapshot");
+		GameRun.Answer("player/getsnapshot", 400, "error_UnknownError");
 		Tap(icon);
 		Dialog(0);	// the error's OK
 		At(shop, "Board_WeeklyWorldRanking");
@@ -630,7 +623,7 @@ public class ShopTests
 		Assert.True(GameRun.Until(() => MailData.Mail.GetMailMessage("m9") != null));
 		Tap(Row(GameRun.Field(GameRun.Field(Town, "mailboxScene_"), "mailList_"), "m9"));
 		Assert.True(GameRun.Until(() => (string)GameRun.Stored(id)["messages"]["m9"] == "Unclaimed"));
-		Refuse("player/updatemessages");
+		GameRun.Answer("player/updatemessages", 400, "error_UnknownError");
 		Tap(Shown("WinTMDCR_"));
 		Dialog(0);
 		Assert.True(GameRun.Until(() => (int)GameRun.World["status"]["player/updatemessages"]["times"] == 0), "refused");

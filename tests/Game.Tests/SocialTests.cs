@@ -12,13 +12,6 @@ using Xunit;
 
 public class SocialTests
 {
-	// The server's world entry "status" answers a status for a path instead of the handler.
-	static void Answer(string path, int status, string msgID = null, int times = 1)
-	{
-		if (!(GameRun.World["status"] is JObject)) GameRun.World["status"] = new JObject();
-		GameRun.World["status"][path] = new JObject { ["status"] = status, ["times"] = times, ["error"] = msgID == null ? null : new JObject { ["msgID"] = msgID, ["0"] = "7" } };
-	}
-
 	// What the Player's dump prints (active objects and their texts), and what the server logged meanwhile.
 	static StringWriter printed_;
 	static string Printed(Action a)
@@ -59,7 +52,7 @@ public class SocialTests
 	public void AServerErrorOffersARetryThatResends()
 	{
 		GameRun.Start();
-		Answer("session/checkconnection", 500);
+		GameRun.Answer("session/checkconnection", 500);
 		Assert.True(Shows("\"A network error occurred.\""));
 		Assert.False(AtMenu());
 		TapOK();
@@ -70,7 +63,7 @@ public class SocialTests
 	public void UnauthorizedReturnsToTheTitle()
 	{
 		GameRun.Start();
-		Answer("session/checkconnection", 401);
+		GameRun.Answer("session/checkconnection", 401);
 		Assert.True(Shows("another device"));
 		SequenceObj first = SequenceMng.GetInstance().GetCurrentSequence();
 		TapOK();
@@ -83,7 +76,7 @@ public class SocialTests
 	public void AnErrorCodeShowsItsMessageAndCallsTheErrorCallback()
 	{
 		InTown("1000000000000024");
-		Answer("player/followplayer", 400, "error_MaxFollowingSizeExceeded");
+		GameRun.Answer("player/followplayer", 400, "error_MaxFollowingSizeExceeded");
 		FollowData.Follow.FollowPlayer("1000000000000002");
 		Assert.True(FollowData.Follow.IsContainedInMyFollowSubjects("1000000000000002"));
 		Assert.True(GameRun.Until(() => !FollowData.Follow.IsContainedInMyFollowSubjects("1000000000000002")));
@@ -355,7 +348,7 @@ public class SocialTests
 		GameRun.Run("type Aria", "key Return");
 		Assert.True(GameRun.Until(() => Row("Aria\\n") != null));
 		TapUntil(Row("Aria\\n"), fs.IsTimelineListViewing);
-		Answer("timeline/gettimeline", 400, "error_PlayerDataNotFound");
+		GameRun.Answer("timeline/gettimeline", 400, "error_PlayerDataNotFound");
 		Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return Button() != null; }, 600));	// the reload fails
 		TapOK();
 		Printed(() => Assert.True(GameRun.Until(() => { GameRun.Run("drag 320 900 320 200 30"); return printed_.ToString().Contains("GET timeline/gettimeline"); }, 600)));

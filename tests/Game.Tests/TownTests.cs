@@ -255,8 +255,7 @@ public class TownTests
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Selector && Tappable(DlgButton(d, 0))));
 		Choose(d, 0);
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
-		if (!(GameRun.World["status"] is Newtonsoft.Json.Linq.JObject)) GameRun.World["status"] = new Newtonsoft.Json.Linq.JObject();
-		GameRun.World["status"][path] = new Newtonsoft.Json.Linq.JObject { ["status"] = 400, ["times"] = 1, ["error"] = new Newtonsoft.Json.Linq.JObject { ["msgID"] = "error_Unknown" } };
+		GameRun.Answer(path, 400, "error_Unknown");
 		Choose(d, 0);
 		return t;
 	}
