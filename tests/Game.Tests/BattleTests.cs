@@ -164,6 +164,60 @@ public class BattleTests
 		Assert.Equal(185, bat.GetHp());		// 200*10*0.75/100
 	}
 
+	static void AddStatus(IBattleActor a, StatusEffect effect, params object[] param)
+	{
+		EffectInfo e = new EffectInfo { Effect = effect, EffectTurns = 3 };
+		for (int i = 0; i < param.Length; i += 2) e.Params.Add((SkillParameter)param[i], param[i + 1]);
+		a.GetBattleStatus().AddStatus(new StatusInfo(e));
+	}
+
+	[Fact]
+	public void UnderChangeAFixedStatTakesThePlaceOfTheStatItStandsFor()
+	{
+		LoadData();
+		EnemyData a = Enemy("enemy_Slime", b => { b.Attack = 100; b.Defense = 0; });
+		AddStatus(a, StatusEffect.Change);		// Attack reads the Defense sources
+		AddStatus(a, StatusEffect.ParamFixed, SkillParameter.Stat, "Defense", SkillParameter.Value, 60);
+		Assert.Equal(60, a.GetTotalParameterValue(Parameter.Attack));
+		Assert.Equal(100, a.GetTotalParameterValue(Parameter.Defense));		// no Attack is fixed
+	}
+
+	[Fact]
+	public void AFailedRollOrAReflectedEffectLeavesTheRestOfTheListOnTheTarget()
+	{
+		LoadData();
+		EnemyData ally = Enemy("enemy_Slime"), foe = Enemy("enemy_Slime");
+		AddStatus(foe, StatusEffect.Bounce);
+		BattleScene s = Scene(ally, foe, "skill_Slash");
+		Func<StatusEffect, EffectInfo> e = x => new EffectInfo { Effect = x, EffectTurns = 3 };
+		EffectInfo never = e(StatusEffect.Poison);		// a roll that always fails
+		never.CalcSuccessRate = true;
+		never.Params.Add(SkillParameter.EffectSuccessRate, 0);
+		EffectInfo poison = e(StatusEffect.Poison), up = e(StatusEffect.ParamUp);
+		poison.Params.Add(SkillParameter.Percent, 10);
+		up.Params.Add(SkillParameter.Stat, "Attack");
+		up.Params.Add(SkillParameter.Percent, 50);
+		typeof(BattleScene).GetMethod("ApplyAdditionalEffect", F).Invoke(s, new object[] { 1, 0, new List<EffectInfo> { never, poison, up }, 0, 0, -1, -1, true, true });
+		Assert.True(ally.GetBattleStatus().HasStatus(StatusEffect.Poison));		// bounced back on the user
+		Assert.False(foe.GetBattleStatus().HasStatus(StatusEffect.Poison));
+		Assert.True(foe.GetBattleStatus().HasStatus(StatusEffect.ParamUp));		// the good effect stays on the target
+		Assert.False(ally.GetBattleStatus().HasStatus(StatusEffect.ParamUp));
+	}
+
+	[Fact]
+	public void ALeagueOpponentWithoutASnapshotKeyIsLeftOutAndTheLeagueLoads()
+	{
+		TownTests.StartInTown("1000000000000821");		// a player signed in, as a league entry has
+		string key = (string)GameRun.Stored("1000000000000002")["snapshotKey"];
+		string now = TimelineDataHelper.GetDateTimeNetString(DateTime.UtcNow);
+		DungeonMng.GetInstance().SetupBattleData((System.Collections.IDictionary)MiniJSON.Json.Deserialize("{\"id\":\"" + GameConst.BATTLE_LEAGUE_DUNGEON_ID + "\",\"travelTime\":0,\"floorTime\":1,\"currentFloor\":1,\"startTime\":\"" + now + "\","
+			+ "\"floorList\":[[[{\"id\":\"1000000000000002\",\"snapshotKey\":\"" + key + "\",\"name\":\"Aria\"},{\"id\":\"1000000000000003\",\"snapshotKey\":null,\"name\":\"Bo\"}]]]}"));
+		Assert.True(DungeonMng.GetInstance().IsDungeonLoaded);
+		Assert.Equal(1, DungeonMng.GetInstance().GetBattleData(0).GetOpponentNum());
+		Assert.True(GameRun.Until(() => DungeonMng.GetInstance().IsBattleLeagueAvatarLoaded));
+		Assert.Equal("1000000000000002", DungeonMng.GetInstance().GetBattleData(0).Opponents[0].Player.PlayerID);
+	}
+
 	// ---- jobs, from the start command: a returning player whose server holds a dungeon run goes from the title into its battle
 
 
