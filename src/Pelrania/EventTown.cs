@@ -597,6 +597,9 @@ namespace Pelrania
 			List<PlayerData> restPlayerWhoIsInPartyList = new List<PlayerData>();	// townから返ってきたパーティメンバー
 			List<PlayerData> playerWhoIsOutOfPartyList = new List<PlayerData>();		// 返ってこなかったパーティメンバー
 			foreach(PlayerData player in playerWhoIsInPartyList) {
+				if (myPlayerData_ != null && player.PlayerID == myPlayerData_.PlayerID) {
+					continue;
+				}
 				if (PlayerMng.GetInstance().TownPlayers.ContainsPlayer(player.PlayerID)) {
 					restPlayerWhoIsInPartyList.Add(player);
 
