@@ -347,7 +347,7 @@ namespace Pelrania
 			this.baseDispSize_ = this.GetSuitableDispSize();
 			// Vertical centring offset for a line inside the message pitch. With the pitch at 40
 			// and a 32-high glyph, it is (40 - 32) * 0.5 = 4.
-			float num = (this.g_msgPitch.y - 32f) * 0.5f;
+			float lineOfsY = (this.g_msgPitch.y - 32f) * 0.5f;
 			int subStep=this.subStep_;
 
 			switch (this.step_)
@@ -370,25 +370,25 @@ namespace Pelrania
 					// Three requests are sent in the same frame: ranking, following and rewards.
 					// Substep 2 waits until all three have finished, whether they succeeded or
 					// failed.
-					NetRequest netRequest = NetRequestFactory.BuildGetBattleLeagueRankingRequest(100, false);
-					netRequest.Callback += delegate(IDictionary<string, object> response)
+					NetRequest rankingRequest = NetRequestFactory.BuildGetBattleLeagueRankingRequest(100, false);
+					rankingRequest.Callback += delegate(IDictionary<string, object> response)
 					{
 						if (response.ContainsKey("battleLeagueRanking") && response["battleLeagueRanking"] != null)
 						{
-							IDictionary dictionary = response["battleLeagueRanking"] as IDictionary;
-							foreach (string current2 in dictionary.Keys)
+							IDictionary rankingDic = response["battleLeagueRanking"] as IDictionary;
+							foreach (string playerID in rankingDic.Keys)
 							{
 								// Players already in this week's ranking are skipped, so a
 								// repeated response adds no duplicates to the ranking, player data
 								// or id list.
-								if (!battleLeague.RankingDataDic_ThisWeek.ContainsKey(current2))
+								if (!battleLeague.RankingDataDic_ThisWeek.ContainsKey(playerID))
 								{
-									IDictionary dictionary2 = dictionary[current2] as IDictionary;
-									IDictionary dictionary3 = dictionary2["battlePoints"] as IDictionary;
-									BattleLeagueData.AddRangkingData(current2, dictionary2["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), dictionary2["job"].ToString())), int.Parse(dictionary2["level"].ToString()), int.Parse(dictionary3["ThisWeek"].ToString()), int.Parse(dictionary3["LastWeek"].ToString()), int.Parse(dictionary3["Total"].ToString()));
+									IDictionary rankingEntry = rankingDic[playerID] as IDictionary;
+									IDictionary battlePoints = rankingEntry["battlePoints"] as IDictionary;
+									BattleLeagueData.AddRangkingData(playerID, rankingEntry["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), rankingEntry["job"].ToString())), int.Parse(rankingEntry["level"].ToString()), int.Parse(battlePoints["ThisWeek"].ToString()), int.Parse(battlePoints["LastWeek"].ToString()), int.Parse(battlePoints["Total"].ToString()));
 									PlayerData playerData = new PlayerData();
-									BattleLeagueData.AddPlayerData(current2, playerData);
-									this.ids_.Add(current2);
+									BattleLeagueData.AddPlayerData(playerID, playerData);
+									this.ids_.Add(playerID);
 								}
 							}
 						}
@@ -396,25 +396,25 @@ namespace Pelrania
 						// does not change during the week.
 						if (BattleLeagueData.BattleLeague.RankingDataDic_LastWeek.Count == 0 && response.ContainsKey("battleLeagueLastWeekRanking") && response["battleLeagueLastWeekRanking"] != null)
 						{
-							IDictionary dictionary4 = response["battleLeagueLastWeekRanking"] as IDictionary;
-							foreach (string current3 in dictionary4.Keys)
+							IDictionary lastWeekRankingDic = response["battleLeagueLastWeekRanking"] as IDictionary;
+							foreach (string lastWeekPlayerID in lastWeekRankingDic.Keys)
 							{
-								if (!battleLeague.RankingDataDic_LastWeek.ContainsKey(current3))
+								if (!battleLeague.RankingDataDic_LastWeek.ContainsKey(lastWeekPlayerID))
 								{
-									IDictionary dictionary5 = dictionary4[current3] as IDictionary;
-									IDictionary dictionary6 = dictionary5["battlePoints"] as IDictionary;
-									BattleLeagueData.AddRangkingData_LastWeek(current3, dictionary5["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), dictionary5["job"].ToString())), int.Parse(dictionary5["level"].ToString()), int.Parse(dictionary6["ThisWeek"].ToString()), int.Parse(dictionary6["LastWeek"].ToString()), int.Parse(dictionary6["Total"].ToString()));
-									PlayerData playerData2 = new PlayerData();
+									IDictionary lastWeekEntry = lastWeekRankingDic[lastWeekPlayerID] as IDictionary;
+									IDictionary lastWeekBattlePoints = lastWeekEntry["battlePoints"] as IDictionary;
+									BattleLeagueData.AddRangkingData_LastWeek(lastWeekPlayerID, lastWeekEntry["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), lastWeekEntry["job"].ToString())), int.Parse(lastWeekEntry["level"].ToString()), int.Parse(lastWeekBattlePoints["ThisWeek"].ToString()), int.Parse(lastWeekBattlePoints["LastWeek"].ToString()), int.Parse(lastWeekBattlePoints["Total"].ToString()));
+									PlayerData lastWeekPlayerData = new PlayerData();
 									// A player can be in both rankings. Player data and ids are
 									// added only once, so the avatar batch requests below fetch
 									// each player a single time.
-									if (!battleLeague.PlayerDataDic.ContainsKey(current3))
+									if (!battleLeague.PlayerDataDic.ContainsKey(lastWeekPlayerID))
 									{
-										BattleLeagueData.AddPlayerData(current3, playerData2);
+										BattleLeagueData.AddPlayerData(lastWeekPlayerID, lastWeekPlayerData);
 									}
-									if (!this.ids_.Contains(current3))
+									if (!this.ids_.Contains(lastWeekPlayerID))
 									{
-										this.ids_.Add(current3);
+										this.ids_.Add(lastWeekPlayerID);
 									}
 								}
 							}
@@ -423,11 +423,11 @@ namespace Pelrania
 						// always ends.
 						ShopSceneBoard.isRankingRequestFinish_ = true;
 					};
-					netRequest.ErrorCallback += delegate(IDictionary<string, object> response)
+					rankingRequest.ErrorCallback += delegate(IDictionary<string, object> response)
 					{
 						ShopSceneBoard.isRankingRequestFinish_ = true;
 					};
-					NetServiceLocator.GetService().SendRequest(netRequest);
+					NetServiceLocator.GetService().SendRequest(rankingRequest);
 					// Following data is fetched only when nothing is held in memory. A valid cache
 					// is used first, and the network is the last resort. Either way the finish
 					// flag gets set.
@@ -438,11 +438,11 @@ namespace Pelrania
 							IDictionary<string, object> playerFollowingCacheData = FollowData.Follow.GetPlayerFollowingCacheData(GameSave.PlayerID);
 							if (playerFollowingCacheData != null)
 							{
-								foreach (KeyValuePair<string, object> current4 in playerFollowingCacheData)
+								foreach (KeyValuePair<string, object> cacheEntry in playerFollowingCacheData)
 								{
-									if (!FollowData.Follow.MyFollowingData.ContainsKey(current4.Key))
+									if (!FollowData.Follow.MyFollowingData.ContainsKey(cacheEntry.Key))
 									{
-										FollowData.Follow.MyFollowingData.Add(current4.Key, current4.Value);
+										FollowData.Follow.MyFollowingData.Add(cacheEntry.Key, cacheEntry.Value);
 									}
 								}
 							}
@@ -450,75 +450,75 @@ namespace Pelrania
 						}
 						else
 						{
-							NetRequest netRequest2 = NetRequestFactory.BuildGetFollowingListRequest(GameSave.PlayerID, false);
-							netRequest2.Callback += delegate(IDictionary<string, object> response)
+							NetRequest followingRequest = NetRequestFactory.BuildGetFollowingListRequest(GameSave.PlayerID, false);
+							followingRequest.Callback += delegate(IDictionary<string, object> response)
 							{
 								if (response.ContainsKey("following") && response["following"] != null)
 								{
-									IDictionary<string, object> dictionary7 = response["following"] as IDictionary<string, object>;
-									if (dictionary7 != null)
+									IDictionary<string, object> followingDic = response["following"] as IDictionary<string, object>;
+									if (followingDic != null)
 									{
-										foreach (KeyValuePair<string, object> current5 in dictionary7)
+										foreach (KeyValuePair<string, object> followingEntry in followingDic)
 										{
-											if (!FollowData.Follow.MyFollowingData.ContainsKey(current5.Key))
+											if (!FollowData.Follow.MyFollowingData.ContainsKey(followingEntry.Key))
 											{
-												FollowData.Follow.MyFollowingData.Add(current5.Key, current5.Value);
+												FollowData.Follow.MyFollowingData.Add(followingEntry.Key, followingEntry.Value);
 											}
 										}
 										// The received list is written to the cache, so the next
 										// visit can take the cache branch.
-										FollowData.Follow.SetupPlayerFollowingCacheData(GameSave.PlayerID, dictionary7);
+										FollowData.Follow.SetupPlayerFollowingCacheData(GameSave.PlayerID, followingDic);
 									}
 								}
 								this.isFollowingDataRequestFinish_ = true;
 							};
-							netRequest2.ErrorCallback += delegate(IDictionary<string, object> response)
+							followingRequest.ErrorCallback += delegate(IDictionary<string, object> response)
 							{
 								this.isFollowingDataRequestFinish_ = true;
 							};
-							NetServiceLocator.GetService().SendRequest(netRequest2);
+							NetServiceLocator.GetService().SendRequest(followingRequest);
 						}
 					}
 					else
 					{
 						this.isFollowingDataRequestFinish_ = true;
 					}
-					NetRequest netRequest3 = NetRequestFactory.BuildGetRankingRewardsRequest();
-					netRequest3.Callback += delegate(IDictionary<string, object> response)
+					NetRequest rewardsRequest = NetRequestFactory.BuildGetRankingRewardsRequest();
+					rewardsRequest.Callback += delegate(IDictionary<string, object> response)
 					{
 						if (response.ContainsKey("rankingRewards") && response["rankingRewards"] != null)
 						{
-							IList list = response["rankingRewards"] as IList;
+							IList rewardList = response["rankingRewards"] as IList;
 							// A reward takes the first kind that applies, in this order: an item
 							// id, then gold above zero, then chest keys above zero, and otherwise
 							// battle coins.
-							foreach (IDictionary dictionary8 in list)
+							foreach (IDictionary reward in rewardList)
 							{
-								if (!string.IsNullOrEmpty(dictionary8["itemID"].ToString()))
+								if (!string.IsNullOrEmpty(reward["itemID"].ToString()))
 								{
-									BattleLeagueData.AddRewardData(dictionary8["itemID"].ToString(), int.Parse(dictionary8["itemQuantity"].ToString()), int.Parse(dictionary8["rank"].ToString()));
+									BattleLeagueData.AddRewardData(reward["itemID"].ToString(), int.Parse(reward["itemQuantity"].ToString()), int.Parse(reward["rank"].ToString()));
 								}
-								else if (int.Parse(dictionary8["gold"].ToString()) > 0)
+								else if (int.Parse(reward["gold"].ToString()) > 0)
 								{
-									BattleLeagueData.AddRewardData(GameConst.GOLD_ITEM_ID, int.Parse(dictionary8["gold"].ToString()), int.Parse(dictionary8["rank"].ToString()));
+									BattleLeagueData.AddRewardData(GameConst.GOLD_ITEM_ID, int.Parse(reward["gold"].ToString()), int.Parse(reward["rank"].ToString()));
 								}
-								else if (int.Parse(dictionary8["chestKey"].ToString()) > 0)
+								else if (int.Parse(reward["chestKey"].ToString()) > 0)
 								{
-									BattleLeagueData.AddRewardData(GameConst.KEY_ITEM_ID, int.Parse(dictionary8["chestKey"].ToString()), int.Parse(dictionary8["rank"].ToString()));
+									BattleLeagueData.AddRewardData(GameConst.KEY_ITEM_ID, int.Parse(reward["chestKey"].ToString()), int.Parse(reward["rank"].ToString()));
 								}
 								else
 								{
-									BattleLeagueData.AddRewardData(GameConst.BATTLE_COIN_ITEM_ID, int.Parse(dictionary8["battleCoin"].ToString()), int.Parse(dictionary8["rank"].ToString()));
+									BattleLeagueData.AddRewardData(GameConst.BATTLE_COIN_ITEM_ID, int.Parse(reward["battleCoin"].ToString()), int.Parse(reward["rank"].ToString()));
 								}
 							}
 						}
 						this.isRankingRewardsRequestFinish_ = true;
 					};
-					netRequest3.ErrorCallback += delegate(IDictionary<string, object> response)
+					rewardsRequest.ErrorCallback += delegate(IDictionary<string, object> response)
 					{
 						this.isRankingRewardsRequestFinish_ = true;
 					};
-					NetServiceLocator.GetService().SendRequest(netRequest3);
+					NetServiceLocator.GetService().SendRequest(rewardsRequest);
 					this.ChangeSubStep(2);
 					break;
 				}
@@ -533,55 +533,55 @@ namespace Pelrania
 					break;
 				case 3:
 				{
-					List<string> list2 = new List<string>();
+					List<string> batchIDs = new List<string>();
 					// Ids are sent in batches of 10. For example, 23 ids produce three requests of
-					// 10, 10 and 3. list2 is reused, so BuildGetAvatarsRequest must take what it
+					// 10, 10 and 3. batchIDs is reused, so BuildGetAvatarsRequest must take what it
 					// needs before the next Clear.
 					for (int i = 0; i < this.ids_.Count<string>(); i += 10)
 					{
-						list2.Clear();
+						batchIDs.Clear();
 						for (int j = 0; j < 10; j++)
 						{
 							if (i + j >= this.ids_.Count<string>())
 							{
 								break;
 							}
-							list2.Add(this.ids_[i + j]);
+							batchIDs.Add(this.ids_[i + j]);
 						}
-						NetRequest netRequest4 = NetRequestFactory.BuildGetAvatarsRequest(list2, true);
-						netRequest4.Callback += delegate(IDictionary<string, object> response)
+						NetRequest avatarsRequest = NetRequestFactory.BuildGetAvatarsRequest(batchIDs, true);
+						avatarsRequest.Callback += delegate(IDictionary<string, object> response)
 						{
 							// Only players already in PlayerDataDic get face and accessory data.
 							// Ids in the response that are unknown are ignored.
-							IDictionary dictionary9 = response["avatars"] as IDictionary;
-							IDictionary dictionary10 = null;
+							IDictionary avatarDic = response["avatars"] as IDictionary;
+							IDictionary accessoryDic = null;
 							if (response.ContainsKey("accessories") && response["accessories"] != null)
 							{
-								dictionary10 = (response["accessories"] as IDictionary);
+								accessoryDic = (response["accessories"] as IDictionary);
 							}
-							foreach (string current6 in dictionary9.Keys)
+							foreach (string playerID in avatarDic.Keys)
 							{
-								if (BattleLeagueData.BattleLeague.PlayerDataDic.ContainsKey(current6))
+								if (BattleLeagueData.BattleLeague.PlayerDataDic.ContainsKey(playerID))
 								{
-									PlayerData playerData3 = BattleLeagueData.BattleLeague.PlayerDataDic[current6];
-									if (playerData3 != null)
+									PlayerData rankedPlayer = BattleLeagueData.BattleLeague.PlayerDataDic[playerID];
+									if (rankedPlayer != null)
 									{
-										PlayerDataHelper.ParseFace(playerData3.FaceData, dictionary9[current6] as IDictionary);
-										playerData3.FaceDataReceived = true;
+										PlayerDataHelper.ParseFace(rankedPlayer.FaceData, avatarDic[playerID] as IDictionary);
+										rankedPlayer.FaceDataReceived = true;
 									}
-									if (dictionary10 != null)
+									if (accessoryDic != null)
 									{
-										IDictionary<string, object> dictionary11 = dictionary10[current6] as IDictionary<string, object>;
-										if (dictionary11 != null)
-										foreach (KeyValuePair<string, object> current7 in dictionary11)
+										IDictionary<string, object> playerAccessories = accessoryDic[playerID] as IDictionary<string, object>;
+										if (playerAccessories != null)
+										foreach (KeyValuePair<string, object> accessory in playerAccessories)
 										{
-											playerData3.SetAccessory((PlayerAccessorySlot)((int)Enum.Parse(typeof(PlayerAccessorySlot), current7.Key.ToString())), current7.Value.ToString());
+											rankedPlayer.SetAccessory((PlayerAccessorySlot)((int)Enum.Parse(typeof(PlayerAccessorySlot), accessory.Key.ToString())), accessory.Value.ToString());
 										}
 									}
 								}
 							}
 						};
-						NetServiceLocator.GetService().SendRequest(netRequest4);
+						NetServiceLocator.GetService().SendRequest(avatarsRequest);
 					}
 					// Avatar responses are not awaited. The ranking shows at once, and face data
 					// arrives later; SetupAndChangeStepToSnapshot refuses players whose face is
@@ -626,14 +626,14 @@ namespace Pelrania
 				// Guide text is laid out on a 640-high canvas and then scaled to the real area.
 				// For example, a 960-high area gives a scale of 1.5 and a canvas 1/1.5 of the
 				// message size.
-				float num2 = this.baseDispSize_.y / 640f;
+				float guideScale = this.baseDispSize_.y / 640f;
 				Vector3 pos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * 0f, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
-				Vector3 scale = new Vector3(num2, num2, 1f);
-				Vector2 vector = this.GetMessageSuitableDispSize();
-				Vector2 vector2 = vector / num2;
+				Vector3 scale = new Vector3(guideScale, guideScale, 1f);
+				Vector2 msgSize = this.GetMessageSuitableDispSize();
+				Vector2 canvasSize = msgSize / guideScale;
 				// Text is redrawn only when the canvas size, the guide page or the refresh flag
 				// has changed. This avoids rebuilding the font every frame.
-				if (!(vector2 != this.msgCanvasSize_) && this.msgGuideNum_ == this.guideNum_ && !this.isMsgRefresh_)
+				if (!(canvasSize != this.msgCanvasSize_) && this.msgGuideNum_ == this.guideNum_ && !this.isMsgRefresh_)
 				{
 					break;
 				}
@@ -648,14 +648,14 @@ namespace Pelrania
 					Vector2 stringDrawSize = font.GetStringDrawSize(text);
 					float x = stringDrawSize.x;
 					// Text is shrunk to fit 85% of the canvas width and 80% of its height.
-					float b = vector2.x * 0.85f;
-					text = TimelineDataHelper.GetSizeReducedString(text, new Vector2(x, stringDrawSize.y), new Vector2(b, vector2.y * 0.8f));
+					float b = canvasSize.x * 0.85f;
+					text = TimelineDataHelper.GetSizeReducedString(text, new Vector2(x, stringDrawSize.y), new Vector2(b, canvasSize.y * 0.8f));
 					stringDrawSize = font.GetStringDrawSize(text);
-					font.DrawString(text, new Vector2(-stringDrawSize.x * 0.5f, vector2.y * -0.5f + this.g_msgPitch.y * 0.5f + num), true);
+					font.DrawString(text, new Vector2(-stringDrawSize.x * 0.5f, canvasSize.y * -0.5f + this.g_msgPitch.y * 0.5f + lineOfsY), true);
 				}
 				this.msgCtrl_.SetPos(pos);
 				this.msgCtrl_.SetScale(scale);
-				this.msgCanvasSize_ = vector2;
+				this.msgCanvasSize_ = canvasSize;
 				this.msgGuideNum_ = this.guideNum_;
 				this.isMsgRefresh_ = false;
 				break;
@@ -664,182 +664,182 @@ namespace Pelrania
 			{
 				// The status page uses a 768-high design canvas. All positions below are in canvas
 				// units, offset from the canvas top by multiples of the pitch.
-				float num3 = this.baseDispSize_.y / 768f;
-				Vector3 pos2 = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * 0f, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
-				Vector3 scale2 = new Vector3(num3, num3, 1f);
-				Vector2 vector3 = this.GetMessageSuitableDispSize();
-				Vector2 vector4 = vector3 / num3;
+				float statusScale = this.baseDispSize_.y / 768f;
+				Vector3 msgPos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * 0f, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
+				Vector3 msgScale = new Vector3(statusScale, statusScale, 1f);
+				Vector2 msgSize = this.GetMessageSuitableDispSize();
+				Vector2 canvasSize = msgSize / statusScale;
 				// Besides a size change or a refresh, only a change in the hour or minute of the
 				// ticket countdown forces a redraw. Seconds are not shown.
-				if (!(vector4 != this.msgCanvasSize_) && this.msgTimeLeft_.Hours == timeLeft.Hours && this.msgTimeLeft_.Minutes == timeLeft.Minutes && !this.isMsgRefresh_)
+				if (!(canvasSize != this.msgCanvasSize_) && this.msgTimeLeft_.Hours == timeLeft.Hours && this.msgTimeLeft_.Minutes == timeLeft.Minutes && !this.isMsgRefresh_)
 				{
 					break;
 				}
-				solritor.Font font2 = this.msgCtrl_.GetMessage().GetFont();
-				font2.ClearDraw();
-				font2.SetScale(Vector3.one);
-				StringBuilder strBld2 = new StringBuilder();
+				solritor.Font font = this.msgCtrl_.GetMessage().GetFont();
+				font.ClearDraw();
+				font.SetScale(Vector3.one);
+				StringBuilder strBld = new StringBuilder();
 				PlayerData myPlayer = PlayerMng.GetInstance().MyPlayer;
 				// Ranks are zero-based, so this is shown one-based against a fixed 10, as in
 				// "(3/10)" for rank 2.
-				int num4 = (int)(myPlayer.GetRank() + 1);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(TextMng.GetTextObj("MES_Snapshot_RankingDetailRank").GetDispText(0) + "：");
-				strBld2.Append("</size>");
-				string text2 = strBld2.ToString();
-				Vector2 stringDrawSize2 = font2.GetStringDrawSize(text2);
-				text2 = TimelineDataHelper.GetSizeReducedString(text2, stringDrawSize2.x, vector4.x * 0.2f);
-				stringDrawSize2 = font2.GetStringDrawSize(text2);
-				Vector2 vector5 = new Vector2(vector4.x * -0.2f, vector4.y * -0.5f + this.g_msgPitch.y * 0.9f + num);
-				font2.DrawString(text2, vector5, true);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(TextMng.GetTextObj("MES_Rank_" + myPlayer.GetRank().ToString()).GetDispText(0));
-				strBld2.Append("</size>");
-				text2 = strBld2.ToString();
-				stringDrawSize2 = font2.GetStringDrawSize(text2);
-				text2 = TimelineDataHelper.GetSizeReducedString(text2, stringDrawSize2.x, vector4.x * 0.3f);
-				stringDrawSize2 = font2.GetStringDrawSize(text2);
-				Vector2 vector6 = new Vector2((vector4.x * 0.375f) + stringDrawSize2.x * -1.1f, vector4.y * -0.5f + this.g_msgPitch.y * 0.9f + num);
-				font2.DrawString(text2, vector6, true);
+				int rankNo = (int)(myPlayer.GetRank() + 1);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(TextMng.GetTextObj("MES_Snapshot_RankingDetailRank").GetDispText(0) + "：");
+				strBld.Append("</size>");
+				string rankText = strBld.ToString();
+				Vector2 rankDrawSize = font.GetStringDrawSize(rankText);
+				rankText = TimelineDataHelper.GetSizeReducedString(rankText, rankDrawSize.x, canvasSize.x * 0.2f);
+				rankDrawSize = font.GetStringDrawSize(rankText);
+				Vector2 rankLabelPos = new Vector2(canvasSize.x * -0.2f, canvasSize.y * -0.5f + this.g_msgPitch.y * 0.9f + lineOfsY);
+				font.DrawString(rankText, rankLabelPos, true);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(TextMng.GetTextObj("MES_Rank_" + myPlayer.GetRank().ToString()).GetDispText(0));
+				strBld.Append("</size>");
+				rankText = strBld.ToString();
+				rankDrawSize = font.GetStringDrawSize(rankText);
+				rankText = TimelineDataHelper.GetSizeReducedString(rankText, rankDrawSize.x, canvasSize.x * 0.3f);
+				rankDrawSize = font.GetStringDrawSize(rankText);
+				Vector2 rankNamePos = new Vector2((canvasSize.x * 0.375f) + rankDrawSize.x * -1.1f, canvasSize.y * -0.5f + this.g_msgPitch.y * 0.9f + lineOfsY);
+				font.DrawString(rankText, rankNamePos, true);
 				// The small "(n/10)" text starts where the rank name ends.
-				Vector2 vector7 = new Vector2(vector6.x + stringDrawSize2.x, vector6.y);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 50 + ">");
-				strBld2.Append(string.Concat(new object[]
+				Vector2 rankNameEnd = new Vector2(rankNamePos.x + rankDrawSize.x, rankNamePos.y);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 50 + ">");
+				strBld.Append(string.Concat(new object[]
 				{
 					"(",
-					num4,
+					rankNo,
 					"/",
 					10,
 					")"
 				}));
-				strBld2.Append("</size>");
-				text2 = strBld2.ToString();
-				stringDrawSize2 = font2.GetStringDrawSize(text2);
-				text2 = TimelineDataHelper.GetSizeReducedString(text2, stringDrawSize2.x, vector4.x * 0.1f);
-				stringDrawSize2 = font2.GetStringDrawSize(text2);
-				Vector2 vector8 = new Vector2(vector7.x, vector4.y * -0.5f + this.g_msgPitch.y * 1f + num);
-				font2.DrawString(text2, vector8, true);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_BattleRound").GetDispText(0) + "：");
-				strBld2.Append("</size>");
-				string text3 = strBld2.ToString();
-				Vector2 stringDrawSize3 = font2.GetStringDrawSize(text3);
-				text3 = TimelineDataHelper.GetSizeReducedString(text3, stringDrawSize3.x, vector4.x * 0.3f);
-				stringDrawSize3 = font2.GetStringDrawSize(text3);
-				Vector2 vector9 = new Vector2(vector4.x * -0.2f, vector4.y * -0.5f + this.g_msgPitch.y * 2.3f + num);
-				font2.DrawString(text3, vector9, true);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
+				strBld.Append("</size>");
+				rankText = strBld.ToString();
+				rankDrawSize = font.GetStringDrawSize(rankText);
+				rankText = TimelineDataHelper.GetSizeReducedString(rankText, rankDrawSize.x, canvasSize.x * 0.1f);
+				rankDrawSize = font.GetStringDrawSize(rankText);
+				Vector2 rankNoPos = new Vector2(rankNameEnd.x, canvasSize.y * -0.5f + this.g_msgPitch.y * 1f + lineOfsY);
+				font.DrawString(rankText, rankNoPos, true);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_BattleRound").GetDispText(0) + "：");
+				strBld.Append("</size>");
+				string roundText = strBld.ToString();
+				Vector2 roundDrawSize = font.GetStringDrawSize(roundText);
+				roundText = TimelineDataHelper.GetSizeReducedString(roundText, roundDrawSize.x, canvasSize.x * 0.3f);
+				roundDrawSize = font.GetStringDrawSize(roundText);
+				Vector2 roundLabelPos = new Vector2(canvasSize.x * -0.2f, canvasSize.y * -0.5f + this.g_msgPitch.y * 2.3f + lineOfsY);
+				font.DrawString(roundText, roundLabelPos, true);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
 				// A rank with no entry in the matching table shows "?" in place of the round
 				// count.
 				if (BattleLeagueData.BattleLeague.MatchingCountTable.ContainsKey(myPlayer.GetRank().ToString()))
 				{
-					strBld2.Append(BattleLeagueData.BattleLeague.MatchingCountTable[myPlayer.GetRank().ToString()]);
+					strBld.Append(BattleLeagueData.BattleLeague.MatchingCountTable[myPlayer.GetRank().ToString()]);
 				}
 				else
 				{
-					strBld2.Append("?");
+					strBld.Append("?");
 				}
-				strBld2.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_BattleRoundUnit").GetDispText(0));
-				strBld2.Append("</size>");
-				text3 = strBld2.ToString();
-				stringDrawSize3 = font2.GetStringDrawSize(text3);
-				text3 = TimelineDataHelper.GetSizeReducedString(text3, stringDrawSize3.x, vector4.x * 0.3f);
-				stringDrawSize3 = font2.GetStringDrawSize(text3);
-				Vector2 pos3 = new Vector2(vector4.x * 0.4f + stringDrawSize3.x * -0.85f, vector4.y * -0.5f + this.g_msgPitch.y * 2.3f + num);
-				font2.DrawString(text3, pos3, true);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(TextMng.GetTextObj("MES_Snapshot_RankingDetailThisWeekBattlePoint").GetDispText(0) + "：");
-				strBld2.Append("</size>");
-				string text4 = strBld2.ToString();
-				Vector2 stringDrawSize4 = font2.GetStringDrawSize(text4);
-				text4 = TimelineDataHelper.GetSizeReducedString(text4, stringDrawSize4.x, vector4.x * 0.325f);
-				stringDrawSize4 = font2.GetStringDrawSize(text4);
-				Vector2 vector10 = new Vector2(vector4.x * -0.2f, vector4.y * -0.5f + this.g_msgPitch.y * 3.6f + num);
-				font2.DrawString(text4, vector10, true);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(PlayerMng.GetInstance().MyPlayer.GetBattlePoint(BattleLeagueData.BPKind.ThisWeek));
-				strBld2.Append("</size>");
-				text4 = strBld2.ToString();
-				stringDrawSize4 = font2.GetStringDrawSize(text4);
-				text4 = TimelineDataHelper.GetSizeReducedString(text4, stringDrawSize4.x, vector4.x * 0.2f);
-				stringDrawSize4 = font2.GetStringDrawSize(text4);
-				Vector2 vector11 = new Vector2((vector4.x * 0.4f) + stringDrawSize4.x * -0.85f, vector4.y * -0.5f + this.g_msgPitch.y * 3.6f + num);
-				font2.DrawString(text4, vector11, true);
-				Vector2 vector12 = new Vector2(vector11.x + stringDrawSize4.x, vector11.y);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 60 + ">");
-				strBld2.Append("BP");
-				strBld2.Append("</size>");
-				if (strBld2.Length > 0)
+				strBld.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_BattleRoundUnit").GetDispText(0));
+				strBld.Append("</size>");
+				roundText = strBld.ToString();
+				roundDrawSize = font.GetStringDrawSize(roundText);
+				roundText = TimelineDataHelper.GetSizeReducedString(roundText, roundDrawSize.x, canvasSize.x * 0.3f);
+				roundDrawSize = font.GetStringDrawSize(roundText);
+				Vector2 roundNumPos = new Vector2(canvasSize.x * 0.4f + roundDrawSize.x * -0.85f, canvasSize.y * -0.5f + this.g_msgPitch.y * 2.3f + lineOfsY);
+				font.DrawString(roundText, roundNumPos, true);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(TextMng.GetTextObj("MES_Snapshot_RankingDetailThisWeekBattlePoint").GetDispText(0) + "：");
+				strBld.Append("</size>");
+				string bpText = strBld.ToString();
+				Vector2 bpDrawSize = font.GetStringDrawSize(bpText);
+				bpText = TimelineDataHelper.GetSizeReducedString(bpText, bpDrawSize.x, canvasSize.x * 0.325f);
+				bpDrawSize = font.GetStringDrawSize(bpText);
+				Vector2 bpLabelPos = new Vector2(canvasSize.x * -0.2f, canvasSize.y * -0.5f + this.g_msgPitch.y * 3.6f + lineOfsY);
+				font.DrawString(bpText, bpLabelPos, true);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(PlayerMng.GetInstance().MyPlayer.GetBattlePoint(BattleLeagueData.BPKind.ThisWeek));
+				strBld.Append("</size>");
+				bpText = strBld.ToString();
+				bpDrawSize = font.GetStringDrawSize(bpText);
+				bpText = TimelineDataHelper.GetSizeReducedString(bpText, bpDrawSize.x, canvasSize.x * 0.2f);
+				bpDrawSize = font.GetStringDrawSize(bpText);
+				Vector2 bpValuePos = new Vector2((canvasSize.x * 0.4f) + bpDrawSize.x * -0.85f, canvasSize.y * -0.5f + this.g_msgPitch.y * 3.6f + lineOfsY);
+				font.DrawString(bpText, bpValuePos, true);
+				Vector2 bpValueEnd = new Vector2(bpValuePos.x + bpDrawSize.x, bpValuePos.y);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 60 + ">");
+				strBld.Append("BP");
+				strBld.Append("</size>");
+				if (strBld.Length > 0)
 				{
-					text4 = strBld2.ToString();
-					stringDrawSize4 = font2.GetStringDrawSize(text4);
-					text4 = TimelineDataHelper.GetSizeReducedString(text4, stringDrawSize4.x, vector4.x * 0.05f);
-					Vector2 pos4 = new Vector2(vector12.x, vector4.y * -0.5f + this.g_msgPitch.y * 3.7f + num);
-					font2.DrawString(text4, pos4, true);
+					bpText = strBld.ToString();
+					bpDrawSize = font.GetStringDrawSize(bpText);
+					bpText = TimelineDataHelper.GetSizeReducedString(bpText, bpDrawSize.x, canvasSize.x * 0.05f);
+					Vector2 bpUnitPos = new Vector2(bpValueEnd.x, canvasSize.y * -0.5f + this.g_msgPitch.y * 3.7f + lineOfsY);
+					font.DrawString(bpText, bpUnitPos, true);
 				}
-				// This is converted from canvas units back to screen units by num3. The rank icon
+				// This is converted from canvas units back to screen units by statusScale. The rank icon
 				// is placed from this value, and it stays hidden while rankPos_ is zero.
-				this.rankPos_ = new Vector2(vector4.x * -0.35f * num3, this.baseDispPos_.y + -(vector4.y * -0.5f + this.g_msgPitch.y * 2.35f + num + 16f) * num3);
-				strBld2.Length = 0;
-				strBld2.Append("<size=" + 100 + ">");
-				strBld2.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_Ticket").GetDispText(0) + "：");
-				strBld2.Append(BattleLeagueData.BattleLeague.BattleTicketsNum + "／" + BattleLeagueData.BattleLeague.BattleTicketsMax);
-				strBld2.Append("</size>");
-				string text5 = strBld2.ToString();
-				Vector2 stringDrawSize5 = font2.GetStringDrawSize(text5);
-				text5 = TimelineDataHelper.GetSizeReducedString(text5, stringDrawSize5.x, vector4.x * 0.4f);
-				stringDrawSize5 = font2.GetStringDrawSize(text5);
-				Vector2 pos5 = new Vector2(vector4.x * -0.43f, vector4.y * -0.5f + this.g_msgPitch.y * 5.7f + num);
-				font2.DrawString(text5, pos5, true);
+				this.rankPos_ = new Vector2(canvasSize.x * -0.35f * statusScale, this.baseDispPos_.y + -(canvasSize.y * -0.5f + this.g_msgPitch.y * 2.35f + lineOfsY + 16f) * statusScale);
+				strBld.Length = 0;
+				strBld.Append("<size=" + 100 + ">");
+				strBld.Append(TextMng.GetTextObj("MES_Board_Battle_League_Status_Ticket").GetDispText(0) + "：");
+				strBld.Append(BattleLeagueData.BattleLeague.BattleTicketsNum + "／" + BattleLeagueData.BattleLeague.BattleTicketsMax);
+				strBld.Append("</size>");
+				string ticketText = strBld.ToString();
+				Vector2 ticketDrawSize = font.GetStringDrawSize(ticketText);
+				ticketText = TimelineDataHelper.GetSizeReducedString(ticketText, ticketDrawSize.x, canvasSize.x * 0.4f);
+				ticketDrawSize = font.GetStringDrawSize(ticketText);
+				Vector2 ticketLabelPos = new Vector2(canvasSize.x * -0.43f, canvasSize.y * -0.5f + this.g_msgPitch.y * 5.7f + lineOfsY);
+				font.DrawString(ticketText, ticketLabelPos, true);
 				// The ticket icons on the status page use this position, and they are hidden until
 				// it has been set once, because its magnitude is then nonzero.
-				this.ticketPos_ = new Vector2(0f, this.baseDispPos_.y + -(vector4.y * -0.5f + this.g_msgPitch.y * 7.5f + num + 16f) * num3);
-				strBld2.Length = 0;
+				this.ticketPos_ = new Vector2(0f, this.baseDispPos_.y + -(canvasSize.y * -0.5f + this.g_msgPitch.y * 7.5f + lineOfsY + 16f) * statusScale);
+				strBld.Length = 0;
 				// The countdown to the next ticket shows only while tickets are below the maximum.
 				// At the maximum the right-hand text is empty.
 				if (BattleLeagueData.BattleLeague.BattleTicketsNum < BattleLeagueData.BattleLeague.BattleTicketsMax)
 				{
 					TextTagParser textTagParser = new TextTagParser();
-					strBld2.Append("<size=" + 100 + ">");
-					strBld2.Append(string.Empty);
+					strBld.Append("<size=" + 100 + ">");
+					strBld.Append(string.Empty);
 					// Only nonzero parts are shown. For example, 2h15m uses the hours-and-minutes
 					// text, 2h0m uses hours only, 0h15m uses minutes only, and 0h0m (under one
 					// minute) shows nothing.
 					if (timeLeft.Hours > 0 && timeLeft.Minutes > 0)
 					{
-						TextObj textObj = TextMng.GetTextObj("MES_Board_Battle_League_HoursMinutesLeft");
+						TextObj hoursMinutesText = TextMng.GetTextObj("MES_Board_Battle_League_HoursMinutesLeft");
 						textTagParser.SetPresetText(0, timeLeft.Hours.ToString());
 						textTagParser.SetPresetText(1, timeLeft.Minutes.ToString());
-						strBld2.Append(textTagParser.ParseText(textObj.GetDispText(0)));
+						strBld.Append(textTagParser.ParseText(hoursMinutesText.GetDispText(0)));
 					}
 					else if (timeLeft.Hours > 0)
 					{
-						TextObj textObj2 = TextMng.GetTextObj("MES_Board_Battle_League_HoursLeft");
+						TextObj hoursText = TextMng.GetTextObj("MES_Board_Battle_League_HoursLeft");
 						textTagParser.SetPresetText(0, timeLeft.Hours.ToString());
-						strBld2.Append(textTagParser.ParseText(textObj2.GetDispText(0)));
+						strBld.Append(textTagParser.ParseText(hoursText.GetDispText(0)));
 					}
 					else if (timeLeft.Minutes > 0)
 					{
-						TextObj textObj3 = TextMng.GetTextObj("MES_Board_Battle_League_MinutesLeft");
+						TextObj minutesText = TextMng.GetTextObj("MES_Board_Battle_League_MinutesLeft");
 						textTagParser.SetPresetText(0, timeLeft.Minutes.ToString());
-						strBld2.Append(textTagParser.ParseText(textObj3.GetDispText(0)));
+						strBld.Append(textTagParser.ParseText(minutesText.GetDispText(0)));
 					}
-					strBld2.Append("</size>");
+					strBld.Append("</size>");
 				}
-				text5 = strBld2.ToString();
-				stringDrawSize5 = font2.GetStringDrawSize(text5);
-				text5 = TimelineDataHelper.GetSizeReducedString(text5, stringDrawSize5.x, vector4.x * 0.4f);
-				stringDrawSize5 = font2.GetStringDrawSize(text5);
-				Vector2 pos6 = new Vector2((vector4.x * 0.4f) + stringDrawSize5.x * -0.85f, vector4.y * -0.5f + this.g_msgPitch.y * 5.7f + num);
-				font2.DrawString(text5, pos6, true);
+				ticketText = strBld.ToString();
+				ticketDrawSize = font.GetStringDrawSize(ticketText);
+				ticketText = TimelineDataHelper.GetSizeReducedString(ticketText, ticketDrawSize.x, canvasSize.x * 0.4f);
+				ticketDrawSize = font.GetStringDrawSize(ticketText);
+				Vector2 ticketTimePos = new Vector2((canvasSize.x * 0.4f) + ticketDrawSize.x * -0.85f, canvasSize.y * -0.5f + this.g_msgPitch.y * 5.7f + lineOfsY);
+				font.DrawString(ticketText, ticketTimePos, true);
 				// When a dialog closes, the list decisions are cleared and the substep returns to
 				// 0, so a tap made under the dialog has no effect.
 				if (this.dlgWin_.IsDialogEnd())
@@ -847,9 +847,9 @@ namespace Pelrania
 					this.stockList_.ResetAllDecide();
 					this.ChangeSubStep(0);
 				}
-				this.msgCtrl_.SetPos(pos2);
-				this.msgCtrl_.SetScale(scale2);
-				this.msgCanvasSize_ = vector4;
+				this.msgCtrl_.SetPos(msgPos);
+				this.msgCtrl_.SetScale(msgScale);
+				this.msgCanvasSize_ = canvasSize;
 				this.msgTimeLeft_ = timeLeft;
 				this.isMsgRefresh_ = false;
 				break;
@@ -940,37 +940,37 @@ namespace Pelrania
 					break;
 				case 1:
 				{
-					NetRequest netRequest5 = NetRequestFactory.BuildSetPartyRequest(PlayerDataHelper.MakePartySnapshots());
-					netRequest5.Callback += delegate(IDictionary<string, object> obj)
+					NetRequest partyRequest = NetRequestFactory.BuildSetPartyRequest(PlayerDataHelper.MakePartySnapshots());
+					partyRequest.Callback += delegate(IDictionary<string, object> partyResponse)
 					{
 						PlayerDataHelper.SetupAndSetupReplicaParty();
 						if (this.isUseItem_)
 						{
-							List<string> list4 = new List<string>();
-							solritor.Debug.Assert(list4 != null);
+							List<string> selectedItemIDs = new List<string>();
+							solritor.Debug.Assert(selectedItemIDs != null);
 							// Empty slots are dropped, so only real item ids are sent.
 							int count = InventoryData.Inventory.SelectedConsumableItemList.Count;
 							for (int k = 0; k < count; k++)
 							{
-								string text6 = InventoryData.Inventory.SelectedConsumableItemList[k];
-								if (!string.IsNullOrEmpty(text6))
+								string itemID = InventoryData.Inventory.SelectedConsumableItemList[k];
+								if (!string.IsNullOrEmpty(itemID))
 								{
-									list4.Add(text6);
+									selectedItemIDs.Add(itemID);
 								}
 							}
-							NetRequest netRequest6 = NetRequestFactory.BuildSetSelectedConsumablesRequest(GameSave.PlayerID, list4);
-							netRequest6.Callback += delegate(IDictionary<string, object> consObj)
+							NetRequest consumablesRequest = NetRequestFactory.BuildSetSelectedConsumablesRequest(GameSave.PlayerID, selectedItemIDs);
+							consumablesRequest.Callback += delegate(IDictionary<string, object> consumablesResponse)
 							{
 								this.ChangeSubStep(2);
 							};
-							NetServiceLocator.GetService().SendRequest(netRequest6);
+							NetServiceLocator.GetService().SendRequest(consumablesRequest);
 						}
 						else
 						{
 							this.ChangeSubStep(2);
 						}
 					};
-                    NetServiceLocator.GetService().SendRequest(netRequest5);
+                    NetServiceLocator.GetService().SendRequest(partyRequest);
 					// Substep 9 is an idle wait. Each request callback moves on to the next
 					// substep, so a request with no success callback leaves the screen here.
 					this.ChangeSubStep(9);
@@ -1001,20 +1001,20 @@ namespace Pelrania
 					}
 					DungeonMng.GetInstance().SetTargetFloor(1);
 					PlayerDataHelper.SaveInitialDungeonProgress();
-					NetRequest netRequest7 = NetRequestFactory.BuildSaveBattleLeagueProgressRequest(true);
-					netRequest7.Callback += delegate(IDictionary<string, object> response)
+					NetRequest initialProgressRequest = NetRequestFactory.BuildSaveBattleLeagueProgressRequest(true);
+					initialProgressRequest.Callback += delegate(IDictionary<string, object> response)
 					{
 						this.ChangeSubStep(3);
 					};
-                    NetServiceLocator.GetService().SendRequest(netRequest7);
+                    NetServiceLocator.GetService().SendRequest(initialProgressRequest);
 					this.ChangeSubStep(9);
 					break;
 				case 3:
 				{
-					NetRequest netRequest8 = NetRequestFactory.BuildMatchingForBattleLeagueRequest(this.isUseItem_, InventoryData.Inventory.SelectedConsumableItemList);
+					NetRequest matchingRequest = NetRequestFactory.BuildMatchingForBattleLeagueRequest(this.isUseItem_, InventoryData.Inventory.SelectedConsumableItemList);
 					// A blocking request.
-					netRequest8.Block = true;
-					netRequest8.Callback += delegate(IDictionary<string, object> response)
+					matchingRequest.Block = true;
+					matchingRequest.Callback += delegate(IDictionary<string, object> response)
 					{
 						if (response.ContainsKey("participateBattleLeague") && response["participateBattleLeague"] != null)
 						{
@@ -1024,13 +1024,13 @@ namespace Pelrania
 						string key = string.Empty;
 						if (response.ContainsKey("event") && response["event"] != null)
 						{
-							IDictionary dic = response["event"] as IDictionary;
-							if (dic != null)
+							IDictionary eventDic = response["event"] as IDictionary;
+							if (eventDic != null)
 							{
-								TimelineDataHelper.AddTimelineToReceiveTimelines(dic, false);
-								if (dic.Contains("key") && dic["key"] != null)
+								TimelineDataHelper.AddTimelineToReceiveTimelines(eventDic, false);
+								if (eventDic.Contains("key") && eventDic["key"] != null)
 								{
-									key = dic["key"].ToString();
+									key = eventDic["key"].ToString();
 								}
 							}
 						}
@@ -1049,7 +1049,7 @@ namespace Pelrania
 					// Only a NotMatchingParty error confirmed with Decide returns to the status
 					// page and re-enables the back button. Any other error leaves the screen
 					// waiting in substep 9.
-					netRequest8.ErrorResultCallback += delegate(IDictionary<string, object> response, DialogWindow.DlgResult result)
+					matchingRequest.ErrorResultCallback += delegate(IDictionary<string, object> response, DialogWindow.DlgResult result)
 					{
 						if (response.ContainsKey("error") && response["error"] != null && response["error"].Equals(NetErrorMessage.NotMatchingParty) && result == DialogWindow.DlgResult.Decide)
 						{
@@ -1057,24 +1057,24 @@ namespace Pelrania
 							this.SetupStep(ShopSceneBase.Step.Board_BattleLeagueStatus);
 						}
 					};
-                    NetServiceLocator.GetService().SendRequest(netRequest8);
+                    NetServiceLocator.GetService().SendRequest(matchingRequest);
 					this.ChangeSubStep(9);
 					break;
 				}
 				case 4:
 				{
-					NetRequest netRequest9 = NetRequestFactory.BuildSaveBattleLeagueProgressRequest(false);
-					netRequest9.Callback += delegate(IDictionary<string, object> response)
+					NetRequest battleProgressRequest = NetRequestFactory.BuildSaveBattleLeagueProgressRequest(false);
+					battleProgressRequest.Callback += delegate(IDictionary<string, object> response)
 					{
 						NetServiceLocator.GetService().EndNetDialog();
 						FadeMng.GetInstance().StartFade(-1f, 16);
 						this.ChangeSubStep(10);
 					};
-					netRequest9.ErrorCallback += delegate(IDictionary<string, object> response)
+					battleProgressRequest.ErrorCallback += delegate(IDictionary<string, object> response)
 					{
 						NetServiceLocator.GetService().EndNetDialog();
 					};
-                    NetServiceLocator.GetService().SendRequest(netRequest9);
+                    NetServiceLocator.GetService().SendRequest(battleProgressRequest);
 					this.ChangeSubStep(9);
 					break;
 				}
