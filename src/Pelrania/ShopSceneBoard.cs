@@ -170,19 +170,19 @@ namespace Pelrania
 			UIMng.GetInstance().AddWindowButtonList(g_infoList);
 			for (int j = 0; j < 4; j++)
 			{
-				UIWindowButtonCtrl uIWindowButtonCtrl = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName(g_infoList[j].name_);
-				if (uIWindowButtonCtrl != null)
+				UIWindowButtonCtrl btnCtrl = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName(g_infoList[j].name_);
+				if (btnCtrl != null)
 				{
-					this.btnInfoes_[j].btnCtrl = uIWindowButtonCtrl;
+					this.btnInfoes_[j].btnCtrl = btnCtrl;
 				}
 			}
 			UIMng.GetInstance().AddMessageList(g_buttonMsgInfoList);
 			for (int k = 0; k < 4; k++)
 			{
-				UIMessageCtrl uIMessageCtrl = (UIMessageCtrl)UIMng.GetInstance().SearchControlByName(g_buttonMsgInfoList[k].name_);
-				if (uIMessageCtrl != null)
+				UIMessageCtrl msgCtrl = (UIMessageCtrl)UIMng.GetInstance().SearchControlByName(g_buttonMsgInfoList[k].name_);
+				if (msgCtrl != null)
 				{
-					this.btnInfoes_[k].msgCtrl = uIMessageCtrl;
+					this.btnInfoes_[k].msgCtrl = msgCtrl;
 				}
 				this.btnInfoes_[k].text = string.Empty;
 				this.btnInfoes_[k].msgText = string.Empty;
@@ -275,11 +275,11 @@ namespace Pelrania
 			}
 			if (this.avatarInfoes_ != null)
 			{
-				foreach (ShopSceneBoard.AvatarInfo current in this.avatarInfoes_)
+				foreach (ShopSceneBoard.AvatarInfo avatarInfo in this.avatarInfoes_)
 				{
-					if (current != null)
+					if (avatarInfo != null)
 					{
-						current.model.GetGameObject().SetActive(isDisp && current.isDisp && this.IsAvatarUse() && current.model.IsEquipmentLoaded() && current.model.IsAccessoryLoaded());
+						avatarInfo.model.GetGameObject().SetActive(isDisp && avatarInfo.isDisp && this.IsAvatarUse() && avatarInfo.model.IsEquipmentLoaded() && avatarInfo.model.IsAccessoryLoaded());
 					}
 				}
 			}
@@ -1298,12 +1298,12 @@ namespace Pelrania
 			}
 			base.DoHomeNaviBarButtonCommand(id);
 		}
-		private void MenuButtonDecideProc(int num)
+		private void MenuButtonDecideProc(int btnIndex)
 		{
 			// The button is reset before acting, so one press is handled only once.
-			this.btnInfoes_[num].btnCtrl.Reset();
+			this.btnInfoes_[btnIndex].btnCtrl.Reset();
 			SoundManager.Play("KET02", null, 0f);
-			switch ((ShopSceneBoard.BTN_ID)num)
+			switch ((ShopSceneBoard.BTN_ID)btnIndex)
 			{
 			case ShopSceneBoard.BTN_ID.JOIN_BATTLE_LEAGUE:
 				this.isBattleLeagueEnter_ = true;
@@ -1729,23 +1729,23 @@ namespace Pelrania
 				Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize((ShopSceneBoard.BTN_ID)i);
 				// Button text is laid out at a height of 64 and then scaled. For example, a
 				// 57.6-high button gives a scale of 0.9 and a canvas of size / 0.9.
-				float num = messageSuitableDispSize.y / 64f;
-				Vector2 vector = messageSuitableDispSize / num;
+				float msgScale = messageSuitableDispSize.y / 64f;
+				Vector2 canvasSize = messageSuitableDispSize / msgScale;
 				msgCtrl.SetEnable(true);
 				msgCtrl.SetDisp(dispFlag);
 				msgCtrl.SetPos(messageSuitableDispPos);
-				msgCtrl.SetScale(new Vector3(num, num, 1f));
+				msgCtrl.SetScale(new Vector3(msgScale, msgScale, 1f));
 				msgCtrl.SetColor(isOn ? GameConst.HOME_MSG_COLOR_ON : GameConst.HOME_MSG_COLOR);
 				// The message is rebuilt only when the text or the canvas size changes.
-				if (this.btnInfoes_[i].text != this.btnInfoes_[i].msgText || vector != this.btnInfoes_[i].msgCanvasSize)
+				if (this.btnInfoes_[i].text != this.btnInfoes_[i].msgText || canvasSize != this.btnInfoes_[i].msgCanvasSize)
 				{
 					solritor.Font font = msgCtrl.GetMessage().GetFont();
 					string text = this.btnInfoes_[i].text;
-					Vector2 vector2 = font.GetStringDrawSize(text);
-					text = TimelineDataHelper.GetSizeReducedString(text, vector2.x, vector.x);
+					Vector2 stringDrawSize = font.GetStringDrawSize(text);
+					text = TimelineDataHelper.GetSizeReducedString(text, stringDrawSize.x, canvasSize.x);
 					msgCtrl.StartMessage(text);
 					this.btnInfoes_[i].msgText = this.btnInfoes_[i].text;
-					this.btnInfoes_[i].msgCanvasSize = vector;
+					this.btnInfoes_[i].msgCanvasSize = canvasSize;
 				}
 			}
 		}
@@ -1848,8 +1848,8 @@ namespace Pelrania
 						Vector2 scrollBarDraggingPosRatio = this.consList_.GetScrollBarDraggingPosRatio();
 						// The drag ratio is clamped to [-1, 0] and mapped linearly: -1 gives yMin,
 						// 0 gives yMax, and -0.5 gives the midpoint.
-						float num = Mathf.Clamp(scrollBarDraggingPosRatio.y, -1f, 0f);
-						this.consScrollInfo_.SetScrollPos(new Vector2(0f, scrollLimit.yMin + (scrollLimit.yMax - scrollLimit.yMin) * (num + 1f)));
+						float dragRatioY = Mathf.Clamp(scrollBarDraggingPosRatio.y, -1f, 0f);
+						this.consScrollInfo_.SetScrollPos(new Vector2(0f, scrollLimit.yMin + (scrollLimit.yMax - scrollLimit.yMin) * (dragRatioY + 1f)));
 					}
 					if (this.consScrollInfo_.IsScrollDone())
 					{
@@ -1864,30 +1864,30 @@ namespace Pelrania
 						this.consList_.ResetDecide();
 						SoundManager.Play("KET02", null, 0f);
 						List<string> selectedConsumableItemList = InventoryData.Inventory.SelectedConsumableItemList;
-						List<object> list = new List<object>();
+						List<object> newSelection = new List<object>();
 						// Selections always have two slots. The chosen item replaces the slot
 						// picked in the item list, so consSelectIndex_ must be 0 or 1.
 						for (int i = 0; i < 2; i++)
 						{
 							if (i < selectedConsumableItemList.Count)
 							{
-								list.Add(selectedConsumableItemList[i]);
+								newSelection.Add(selectedConsumableItemList[i]);
 							}
 							else
 							{
-								list.Add(string.Empty);
+								newSelection.Add(string.Empty);
 							}
 						}
-						list[this.consSelectIndex_] = this.consList_.GetResultItemID();
-						InventoryData.SetupSelectedConsumables(list);
+						newSelection[this.consSelectIndex_] = this.consList_.GetResultItemID();
+						InventoryData.SetupSelectedConsumables(newSelection);
 						int playerNum = PlayerMng.GetInstance().PartyPlayers.GetPlayerNum();
 						// Party stats and battle power are recalculated for the new consumables
 						// before returning to the list.
 						for (int i = 0; i < playerNum; i++)
 						{
-							PlayerData playerByIndex = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(i);
-							playerByIndex.SetupEquipAndConsumableStatus(true);
-							BattleLeagueData.BattleLeague.AddCorrectBattlePower(playerByIndex);
+							PlayerData partyPlayer = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(i);
+							partyPlayer.SetupEquipAndConsumableStatus(true);
+							BattleLeagueData.BattleLeague.AddCorrectBattlePower(partyPlayer);
 						}
 						TownSeqObj townSeqObj = (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
 						townSeqObj.SetupInventoryList();
@@ -1933,10 +1933,10 @@ namespace Pelrania
 			// of the same player if that instance has it.
 			if (playerData != null && !playerData.FaceDataReceived)
 			{
-				PlayerData playerData2 = PlayerMng.GetInstance().SearchPlayerByPlayerID(this.stockList_.GetItems(resultItemLineIndex).GetPlayerData().PlayerID, string.Empty, false, true);
-				if (playerData2 != null && playerData2.FaceDataReceived)
+				PlayerData samePlayer = PlayerMng.GetInstance().SearchPlayerByPlayerID(this.stockList_.GetItems(resultItemLineIndex).GetPlayerData().PlayerID, string.Empty, false, true);
+				if (samePlayer != null && samePlayer.FaceDataReceived)
 				{
-					playerData.FaceData = playerData2.FaceData;
+					playerData.FaceData = samePlayer.FaceData;
 					playerData.FaceDataReceived = true;
 				}
 			}
@@ -1963,27 +1963,27 @@ namespace Pelrania
 		}
 		private Vector3 GetSuitableDispPos()
 		{
-			Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-			Vector2 suitableDispSize2 = ShopBanner.GetSuitableDispSize();
-            Vector2 suitableDispSize3 = HomeTab.GetSuitableDispSize();
+			Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+			Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 tabSize = HomeTab.GetSuitableDispSize();
             return new Vector3
 			{
 				x = 0f,
-				y = (suitableDispSize3.y - suitableDispSize.y - suitableDispSize2.y) * 0.5f,
+				y = (tabSize.y - naviBarSize.y - bannerSize.y) * 0.5f,
 				z = -17f
 			};
 		}
 		private Vector2 GetSuitableDispSize()
 		{
-			Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-			Vector2 suitableDispSize2 = ShopBanner.GetSuitableDispSize();
-			Vector2 suitableDispSize3 = HomeTab.GetSuitableDispSize();
-			Vector2 vector = GameConst.GetResolution();
+			Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+			Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+			Vector2 tabSize = HomeTab.GetSuitableDispSize();
+			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
 			return new Vector2
 			{
-				x = vector.x / resolutionRatio,
-				y = vector.y / resolutionRatio - (suitableDispSize.y + suitableDispSize2.y + suitableDispSize3.y)
+				x = resolution.x / resolutionRatio,
+				y = resolution.y / resolutionRatio - (naviBarSize.y + bannerSize.y + tabSize.y)
 			};
 		}
 		private Vector2 GetMessageSuitableDispSize()
@@ -2005,55 +2005,55 @@ namespace Pelrania
 		}
 		private Vector3 GetButtonSuitableDispPos(ShopSceneBoard.BTN_ID id)
 		{
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-			Vector2 suitableDispSize2 = ShopBanner.GetSuitableDispSize();
-			Vector2 vector = GameConst.GetResolution();
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+			Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
 			Vector3 result = default(Vector3);
 			result.z = -10.570001f;
 			if (id == ShopSceneBoard.BTN_ID.JOIN_BATTLE_LEAGUE)
 			{
 				// Join sits centred vertically on the banner, just below the navi bar.
-				float num = vector.y * 0.5f / resolutionRatio - suitableDispSize.y;
+				float naviBarBottomY = resolution.y * 0.5f / resolutionRatio - naviBarSize.y;
 				result.x = 0f;
-				result.y = num - suitableDispSize2.y * 0.5f;
+				result.y = naviBarBottomY - bannerSize.y * 0.5f;
 			}
 			else if (id == ShopSceneBoard.BTN_ID.OK || id == ShopSceneBoard.BTN_ID.NEXT || id == ShopSceneBoard.BTN_ID.START)
 			{
-				Vector2 suitableDispSize3 = HomeTab.GetSuitableDispSize();
-				float num2 = vector.y * -0.5f / resolutionRatio + suitableDispSize3.y;
+				Vector2 tabSize = HomeTab.GetSuitableDispSize();
+				float tabTopY = resolution.y * -0.5f / resolutionRatio + tabSize.y;
 				if (this.step_ != ShopSceneBase.Step.Board_BattleLeagueItemList)
 				{
 					result.x = 0f;
 					// Bottom buttons sit just above the tab: at 90% of that height normally, and
 					// 30% on the item list, where the list takes the space.
-					result.y = num2 * 0.9f;
+					result.y = tabTopY * 0.9f;
 				}
 				else
 				{
 					result.x = 0f;
-					result.y = num2 * 0.3f;
+					result.y = tabTopY * 0.3f;
 				}
 			}
 			return result;
 		}
 		private Vector2 GetButtonSuitableDispSize(ShopSceneBoard.BTN_ID id)
 		{
-			Vector2 vector = GameConst.GetResolution();
+			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
-			float num = this.baseDispSize_.y / 64f;
+			float heightScale = this.baseDispSize_.y / 64f;
 			Vector2 result = default(Vector2);
             if (id == ShopSceneBoard.BTN_ID.JOIN_BATTLE_LEAGUE)
 			{
-				result.x = vector.x * 0.48999998f / resolutionRatio;
+				result.x = resolution.x * 0.48999998f / resolutionRatio;
 				result.y = this.baseDispSize_.y * this.g_msgPitch.y;
 				// The width is 49% of the screen, and the height is clamped to at most 0.6 * 64 =
 				// 38.4 (the 0.6 * size / (size / 64) reduces to this).
-				result.y = Mathf.Clamp(result.y, 0f, this.baseDispSize_.y * 0.6f / num);
+				result.y = Mathf.Clamp(result.y, 0f, this.baseDispSize_.y * 0.6f / heightScale);
 			}
 			else if (id == ShopSceneBoard.BTN_ID.OK || id == ShopSceneBoard.BTN_ID.NEXT || id == ShopSceneBoard.BTN_ID.START)
 			{
-				result.x = vector.x * 0.35f / resolutionRatio;
+				result.x = resolution.x * 0.35f / resolutionRatio;
 				// 35% of the screen width, capped at 287, with a fixed height of 57.6.
 				result.x = Mathf.Clamp(result.x, 0f, 287f);
 				result.y = 57.6f;
@@ -2074,12 +2074,12 @@ namespace Pelrania
 				y = buttonSuitableDispSize.y
 			};
 		}
-		private Vector3 GetTicketIconSuitableDispPos(int num)
+		private Vector3 GetTicketIconSuitableDispPos(int index)
 		{
-			Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-			Vector2 vector = GameConst.GetResolution();
+			Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
-			int num2 = 0;
+			int iconCount = 0;
 			// Counts the icons built, stopping at the first null; this equals the number of built
 			// entries only because they fill from index 0.
 			for (int i = 0; i < g_ticketsIconInfoList.Length; i++)
@@ -2088,25 +2088,25 @@ namespace Pelrania
 				{
 					break;
 				}
-				num2++;
+				iconCount++;
 			}
 			Vector3 result;
 			if (this.IsRankingView() || this.step_ == ShopSceneBase.Step.Board_RewardsList)
 			{
-				float num3 = this.GetTicketIconSuitableDispSize().x;
-				float num4 = vector.y * 0.5f / resolutionRatio - suitableDispSize.y;
+				float iconScale = this.GetTicketIconSuitableDispSize().x;
+				float naviBarBottomY = resolution.y * 0.5f / resolutionRatio - naviBarSize.y;
 				// On list pages the row is anchored from the right edge of the screen and steps by
 				// 120 * scale per icon.
-				result.x = vector.x * 0.5f / resolutionRatio - 120f * num3 * 1.5f * num2 * 0.6f + 120f * num3 * num;
-				result.y = num4 - this.GetTicketIconSuitableDispSize().y * 64f;
+				result.x = resolution.x * 0.5f / resolutionRatio - 120f * iconScale * 1.5f * iconCount * 0.6f + 120f * iconScale * index;
+				result.y = naviBarBottomY - this.GetTicketIconSuitableDispSize().y * 64f;
 				result.z = this.baseDispPos_.z + this.dispRangeZ_ * 0.4f;
 			}
 			else
 			{
-				float num3 = this.GetTicketIconSuitableDispSize().x;
+				float iconScale = this.GetTicketIconSuitableDispSize().x;
 				// On the status page the row is centred near ticketPos_.x and steps by 120 * scale
 				// per icon.
-				result.x = this.ticketPos_.x - 120f * num3 * num2 * 0.4f + 120f * num3 * num;
+				result.x = this.ticketPos_.x - 120f * iconScale * iconCount * 0.4f + 120f * iconScale * index;
 				result.y = this.ticketPos_.y;
 				result.z = this.baseDispPos_.z + this.dispRangeZ_ * 0.4f;
 			}
@@ -2115,43 +2115,43 @@ namespace Pelrania
 		private Vector2 GetTicketIconSuitableDispSize()
 		{
 			Vector2 result;
-			int num = 0;
+			int iconCount = 0;
 			for (int i = 0; i < g_ticketsIconInfoList.Length; i++)
 			{
 				if (g_ticketsIconInfoList[i] == null)
 				{
 					break;
 				}
-				num++;
+				iconCount++;
 			}
-			float num2 = 64f;
+			float iconResSize = 64f;
 			// The base scale is 24 / 64 = 0.375. If count * 64 exceeds 40% of the screen width
 			// (45% on the status page), the scale shrinks by that ratio.
-			float num3 = 24f / num2;
-			float num4 = 1f;
+			float baseScale = 24f / iconResSize;
+			float fitRatio = 1f;
 			if (this.IsRankingView() || this.step_ == ShopSceneBase.Step.Board_RewardsList)
 			{
-				float num5 = GameConst.GetResolution().x * 0.4f / GameConst.GetResolutionRatio();
-				if (num2 * (float)num > num5)
+				float maxRowWidth = GameConst.GetResolution().x * 0.4f / GameConst.GetResolutionRatio();
+				if (iconResSize * (float)iconCount > maxRowWidth)
 				{
-					num4 = num5 / (num2 * (float)num);
+					fitRatio = maxRowWidth / (iconResSize * (float)iconCount);
 				}
-				result.x = num3 * num4;
-				result.y = num3 * num4;
+				result.x = baseScale * fitRatio;
+				result.y = baseScale * fitRatio;
 			}
 			else
 			{
-				float num5 = GameConst.GetResolution().x * 0.45f / GameConst.GetResolutionRatio();
-				if (num2 * (float)num > num5)
+				float maxRowWidth = GameConst.GetResolution().x * 0.45f / GameConst.GetResolutionRatio();
+				if (iconResSize * (float)iconCount > maxRowWidth)
 				{
-					num4 = num5 / (num2 * (float)num);
+					fitRatio = maxRowWidth / (iconResSize * (float)iconCount);
 				}
-				result.x = num3 * num4;
-				result.y = num3 * num4;
+				result.x = baseScale * fitRatio;
+				result.y = baseScale * fitRatio;
 			}
 			return result;
 		}
-		private Vector3 GetRankIconSuitableDispPos(int num)
+		private Vector3 GetRankIconSuitableDispPos(int index)
 		{
 			return new Vector3
 			{
@@ -2162,7 +2162,7 @@ namespace Pelrania
 		}
 		private Vector2 GetRankIconSuitableDispSize()
 		{
-			Vector2 vector = new Vector2(64f, 64f);
+			Vector2 scaledSize = new Vector2(64f, 64f);
 			switch (PlayerMng.GetInstance().MyPlayer.GetRank())
 			{
 			case BattleLeagueData.Rank.Noble:
@@ -2173,24 +2173,24 @@ namespace Pelrania
 			case BattleLeagueData.Rank.Tycoon:
 				// Higher ranks get larger divisors, so their icon is drawn smaller. For example, a
 				// 1.5 factor gives 64 / 96 ≈ 0.67.
-				vector *= 1.5f;
+				scaledSize *= 1.5f;
 				break;
 			case BattleLeagueData.Rank.Emperor:
-				vector *= 1.8f;
+				scaledSize *= 1.8f;
 				break;
 			default:
-				vector *= 1.3f;
+				scaledSize *= 1.3f;
 				break;
 			}
-			float num = 1f;
-			float num2 = GameConst.GetResolution().x * 0.1f / GameConst.GetResolutionRatio();
+			float screenFit = 1f;
+			float maxIconWidth = GameConst.GetResolution().x * 0.1f / GameConst.GetResolutionRatio();
 			// Scales down further when 10% of the screen width is under 64.
-			if (64f > num2)
+			if (64f > maxIconWidth)
 			{
-				num = num2 / 64f;
+				screenFit = maxIconWidth / 64f;
 			}
-			Vector2 result = new Vector2(64f / vector.x, 64f / vector.y);
-			result *= num;
+			Vector2 result = new Vector2(64f / scaledSize.x, 64f / scaledSize.y);
+			result *= screenFit;
 			return result;
 		}
 		private void SetupAvatarDisp()
@@ -2207,9 +2207,9 @@ namespace Pelrania
 				{
 					continue;
 				}
-				bool flag = this.isDisp_ && this.avatarInfoes_[i].isDisp;
-				model.SetDisp(flag);
-				if (flag)
+				bool isAvatarDisp = this.isDisp_ && this.avatarInfoes_[i].isDisp;
+				model.SetDisp(isAvatarDisp);
+				if (isAvatarDisp)
 				{
 					Vector3 avatarSuitableDispPos = this.GetAvatarSuitableDispPos(i);
 					model.SetPos(avatarSuitableDispPos);
@@ -2230,10 +2230,10 @@ namespace Pelrania
 			for (int i = 0; i < playerNum; i++)
 			{
 				ShopSceneBoard.AvatarInfo avatarInfo = new ShopSceneBoard.AvatarInfo(true);
-				PlayerData playerByIndex = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(i);
-				AvatarModel avatarModel = new AvatarModel(playerByIndex, null, 0);
+				PlayerData partyPlayer = PlayerMng.GetInstance().PartyPlayers.GetPlayerByIndex(i);
+				AvatarModel avatarModel = new AvatarModel(partyPlayer, null, 0);
 				solritor.Debug.Assert(avatarModel != null);
-				avatarModel.SetFaceData(playerByIndex.FaceData);
+				avatarModel.SetFaceData(partyPlayer.FaceData);
 				avatarModel.StartAnim(BattleModel.AnimType.BattleWait);
 				// A random start frame, so party members' idle animations are out of step.
 				avatarModel.GetSprite().TickAnim(UnityEngine.Random.Range(0, 60), false);
@@ -2261,17 +2261,17 @@ namespace Pelrania
 		}
 		private Vector3 GetAvatarSuitableDispPos(int index)
 		{
-			Vector2 suitableDispSize = HomeTab.GetSuitableDispSize();
-			Vector2 vector = GameConst.GetResolution();
+			Vector2 tabSize = HomeTab.GetSuitableDispSize();
+			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
-			float num;
-			float num2;
-			this.GetAvatarOffsetRatio(index, (this.avatarInfoes_ == null) ? 0 : this.avatarInfoes_.Count, out num, out num2);
-			float num3 = vector.y * -0.5f / resolutionRatio + suitableDispSize.y;
+			float ofsRatioX;
+			float ofsRatioY;
+			this.GetAvatarOffsetRatio(index, (this.avatarInfoes_ == null) ? 0 : this.avatarInfoes_.Count, out ofsRatioX, out ofsRatioY);
+			float tabTopY = resolution.y * -0.5f / resolutionRatio + tabSize.y;
 			return new Vector3
 			{
-				x = 500f * num,
-				y = num3 * 0.75f,
+				x = 500f * ofsRatioX,
+				y = tabTopY * 0.75f,
 				z = -10.31f
 			};
 		}
