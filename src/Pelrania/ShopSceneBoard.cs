@@ -385,7 +385,7 @@ namespace Pelrania
 								{
 									IDictionary rankingEntry = rankingDic[playerID] as IDictionary;
 									IDictionary battlePoints = rankingEntry["battlePoints"] as IDictionary;
-									BattleLeagueData.AddRangkingData(playerID, rankingEntry["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), rankingEntry["job"].ToString())), int.Parse(rankingEntry["level"].ToString()), int.Parse(battlePoints["ThisWeek"].ToString()), int.Parse(battlePoints["LastWeek"].ToString()), int.Parse(battlePoints["Total"].ToString()));
+									BattleLeagueData.AddRangkingData(playerID, rankingEntry["name"].ToString(), (PlayerJob)Enum.Parse(typeof(PlayerJob), rankingEntry["job"].ToString()), int.Parse(rankingEntry["level"].ToString()), int.Parse(battlePoints["ThisWeek"].ToString()), int.Parse(battlePoints["LastWeek"].ToString()), int.Parse(battlePoints["Total"].ToString()));
 									PlayerData playerData = new PlayerData();
 									BattleLeagueData.AddPlayerData(playerID, playerData);
 									this.ids_.Add(playerID);
@@ -403,7 +403,7 @@ namespace Pelrania
 								{
 									IDictionary lastWeekEntry = lastWeekRankingDic[lastWeekPlayerID] as IDictionary;
 									IDictionary lastWeekBattlePoints = lastWeekEntry["battlePoints"] as IDictionary;
-									BattleLeagueData.AddRangkingData_LastWeek(lastWeekPlayerID, lastWeekEntry["name"].ToString(), (PlayerJob)((int)Enum.Parse(typeof(PlayerJob), lastWeekEntry["job"].ToString())), int.Parse(lastWeekEntry["level"].ToString()), int.Parse(lastWeekBattlePoints["ThisWeek"].ToString()), int.Parse(lastWeekBattlePoints["LastWeek"].ToString()), int.Parse(lastWeekBattlePoints["Total"].ToString()));
+									BattleLeagueData.AddRangkingData_LastWeek(lastWeekPlayerID, lastWeekEntry["name"].ToString(), (PlayerJob)Enum.Parse(typeof(PlayerJob), lastWeekEntry["job"].ToString()), int.Parse(lastWeekEntry["level"].ToString()), int.Parse(lastWeekBattlePoints["ThisWeek"].ToString()), int.Parse(lastWeekBattlePoints["LastWeek"].ToString()), int.Parse(lastWeekBattlePoints["Total"].ToString()));
 									PlayerData lastWeekPlayerData = new PlayerData();
 									// A player can be in both rankings. Player data and ids are
 									// added only once, so the avatar batch requests below fetch
@@ -575,7 +575,7 @@ namespace Pelrania
 										if (playerAccessories != null)
 										foreach (KeyValuePair<string, object> accessory in playerAccessories)
 										{
-											rankedPlayer.SetAccessory((PlayerAccessorySlot)((int)Enum.Parse(typeof(PlayerAccessorySlot), accessory.Key.ToString())), accessory.Value.ToString());
+											rankedPlayer.SetAccessory((PlayerAccessorySlot)Enum.Parse(typeof(PlayerAccessorySlot), accessory.Key.ToString()), accessory.Value.ToString());
 										}
 									}
 								}
@@ -626,8 +626,8 @@ namespace Pelrania
 				// Guide text is laid out on a 640-high canvas and then scaled to the real area.
 				// For example, a 960-high area gives a scale of 1.5 and a canvas 1/1.5 of the
 				// message size.
-				float guideScale = this.baseDispSize_.y / 640f;
-				Vector3 pos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * 0f, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
+				float guideScale = this.baseDispSize_.y / GUIDE_MSG_RES_SIZE_Y;
+				Vector3 pos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * MSG_DISP_OFS_RATIO_X, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
 				Vector3 scale = new Vector3(guideScale, guideScale, 1f);
 				Vector2 msgSize = this.GetMessageSuitableDispSize();
 				Vector2 canvasSize = msgSize / guideScale;
@@ -646,10 +646,8 @@ namespace Pelrania
 				{
 					string text = strBld.ToString();
 					Vector2 stringDrawSize = font.GetStringDrawSize(text);
-					float x = stringDrawSize.x;
 					// Text is shrunk to fit 85% of the canvas width and 80% of its height.
-					float b = canvasSize.x * 0.85f;
-					text = TimelineDataHelper.GetSizeReducedString(text, new Vector2(x, stringDrawSize.y), new Vector2(b, canvasSize.y * 0.8f));
+					text = TimelineDataHelper.GetSizeReducedString(text, stringDrawSize, new Vector2(canvasSize.x * 0.85f, canvasSize.y * 0.8f));
 					stringDrawSize = font.GetStringDrawSize(text);
 					font.DrawString(text, new Vector2(-stringDrawSize.x * 0.5f, canvasSize.y * -0.5f + this.g_msgPitch.y * 0.5f + lineOfsY), true);
 				}
@@ -664,8 +662,8 @@ namespace Pelrania
 			{
 				// The status page uses a 768-high design canvas. All positions below are in canvas
 				// units, offset from the canvas top by multiples of the pitch.
-				float statusScale = this.baseDispSize_.y / 768f;
-				Vector3 msgPos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * 0f, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
+				float statusScale = this.baseDispSize_.y / STATUS_MSG_RES_SIZE_Y;
+				Vector3 msgPos = new Vector3(this.baseDispPos_.x + this.baseDispSize_.x * MSG_DISP_OFS_RATIO_X, this.baseDispPos_.y, this.baseDispPos_.z + this.dispRangeZ_ * 0.7f);
 				Vector3 msgScale = new Vector3(statusScale, statusScale, 1f);
 				Vector2 msgSize = this.GetMessageSuitableDispSize();
 				Vector2 canvasSize = msgSize / statusScale;
@@ -1729,7 +1727,7 @@ namespace Pelrania
 				Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize((ShopSceneBoard.BTN_ID)i);
 				// Button text is laid out at a height of 64 and then scaled. For example, a
 				// 57.6-high button gives a scale of 0.9 and a canvas of size / 0.9.
-				float msgScale = messageSuitableDispSize.y / 64f;
+				float msgScale = messageSuitableDispSize.y / BTN_MSG_RES_SIZE_Y;
 				Vector2 canvasSize = messageSuitableDispSize / msgScale;
 				msgCtrl.SetEnable(true);
 				msgCtrl.SetDisp(dispFlag);
@@ -2070,7 +2068,7 @@ namespace Pelrania
 			Vector2 buttonSuitableDispSize = this.GetButtonSuitableDispSize(id);
 			return new Vector2
 			{
-				x = buttonSuitableDispSize.x - 32f / GameConst.GetResolutionRatio() * GameConst.GetDpiRatio(),
+				x = buttonSuitableDispSize.x - BTN_INSIDE_MARGIN_X / GameConst.GetResolutionRatio() * GameConst.GetDpiRatio(),
 				y = buttonSuitableDispSize.y
 			};
 		}
@@ -2132,9 +2130,9 @@ namespace Pelrania
 			if (this.IsRankingView() || this.step_ == ShopSceneBase.Step.Board_RewardsList)
 			{
 				float maxRowWidth = GameConst.GetResolution().x * 0.4f / GameConst.GetResolutionRatio();
-				if (iconResSize * (float)iconCount > maxRowWidth)
+				if (iconResSize * iconCount > maxRowWidth)
 				{
-					fitRatio = maxRowWidth / (iconResSize * (float)iconCount);
+					fitRatio = maxRowWidth / (iconResSize * iconCount);
 				}
 				result.x = baseScale * fitRatio;
 				result.y = baseScale * fitRatio;
@@ -2142,9 +2140,9 @@ namespace Pelrania
 			else
 			{
 				float maxRowWidth = GameConst.GetResolution().x * 0.45f / GameConst.GetResolutionRatio();
-				if (iconResSize * (float)iconCount > maxRowWidth)
+				if (iconResSize * iconCount > maxRowWidth)
 				{
-					fitRatio = maxRowWidth / (iconResSize * (float)iconCount);
+					fitRatio = maxRowWidth / (iconResSize * iconCount);
 				}
 				result.x = baseScale * fitRatio;
 				result.y = baseScale * fitRatio;
@@ -2214,7 +2212,7 @@ namespace Pelrania
 					Vector3 avatarSuitableDispPos = this.GetAvatarSuitableDispPos(i);
 					model.SetPos(avatarSuitableDispPos);
 					model.SetDir(new Vector2(-1f, 0f));
-					model.SetScale(new Vector3(0.5f, 0.5f, 1f));
+					model.SetScale(new Vector3(AVATAR_SCALE_STD, AVATAR_SCALE_STD, 1f));
 				}
 				model.Update();
 			}
@@ -2272,7 +2270,7 @@ namespace Pelrania
 			{
 				x = 500f * ofsRatioX,
 				y = tabTopY * 0.75f,
-				z = -10.31f
+				z = AVATAR_POS_Z
 			};
 		}
 		private bool IsAvatarUse()
@@ -2289,15 +2287,15 @@ namespace Pelrania
 			}
 			else if (totalNum <= 2)
 			{
-				ofsRatioX = 0.2f * ((float)index - 0.5f);
+				ofsRatioX = 0.2f * (index - 0.5f);
 			}
 			else if (totalNum <= 3)
 			{
-				ofsRatioX = 0.2f * ((float)index - 1f);
+				ofsRatioX = 0.2f * (index - 1f);
 			}
 			else
 			{
-				ofsRatioX = 0.2f * ((float)index - 1.5f);
+				ofsRatioX = 0.2f * (index - 1.5f);
 			}
 			ofsRatioY = 0.0625f;
 			return true;
