@@ -443,7 +443,7 @@ namespace Pelrania {
             this.baseDispPos_ = this.GetSuitableDispPos();
             this.baseDispSize_ = this.GetSuitableDispSize();
             // (40 − 32) × 0.5 = 4: extra vertical offset used for the guide text.
-            float num2 = (this.g_msgPitch.y - BTN_INSIDE_MARGIN_X) * 0.5f;
+            float guideTextOfsY = (this.g_msgPitch.y - BTN_INSIDE_MARGIN_X) * 0.5f;
             switch (this.step_) {
                 case Step.HidingShop_Prepare:
                     // The screen is held fully faded every frame while the prize data loads.
@@ -465,17 +465,17 @@ namespace Pelrania {
                                 // unload. An empty list shows the error dialog and leaves the shop
                                 // through sub-step 3.
                                 if (response.ContainsKey("prizeList") && (response["prizeList"] != null)) {
-                                    IList list = response["prizeList"] as IList;
-                                    if (list.Count > 0) {
+                                    IList prizeListJson = response["prizeList"] as IList;
+                                    if (prizeListJson.Count > 0) {
                                         prizeLists_ = new List<List<string>>();
                                         // MiniJSON returns arrays as List<object>, so each stage's
                                         // prizes are converted to strings here.
-                                        foreach (List<object> list2 in list) {
-                                            List<string> item = new List<string>();
-                                            foreach (object obj2 in list2) {
-                                                item.Add(obj2.ToString());
+                                        foreach (List<object> stagePrizes in prizeListJson) {
+                                            List<string> stagePrizeIDs = new List<string>();
+                                            foreach (object prizeID in stagePrizes) {
+                                                stagePrizeIDs.Add(prizeID.ToString());
                                             }
-                                            prizeLists_.Add(item);
+                                            prizeLists_.Add(stagePrizeIDs);
                                         }
                                     }
                                     else {
@@ -488,12 +488,12 @@ namespace Pelrania {
                                 // path stays fully dark.
                                 FadeMng.GetInstance().StartFade(0f, 8);
                                 if (response.ContainsKey("stage") && (response["stage"] != null)) {
-                                    IDictionary dictionary = response["stage"] as IDictionary;
+                                    IDictionary stageDict = response["stage"] as IDictionary;
                                     this.stages_ = new Dictionary<int, int>();
                                     // Stage keys and values must both parse as integers; int.Parse
                                     // throws otherwise. Arrow buttons appear only when there is
                                     // more than one stage.
-                                    foreach (KeyValuePair<string, object> pair in dictionary as Dictionary<string, object>) {
+                                    foreach (KeyValuePair<string, object> pair in stageDict as Dictionary<string, object>) {
                                         this.stages_.Add(int.Parse(pair.Key.ToString()), int.Parse(pair.Value.ToString()));
                                     }
                                 }
@@ -503,27 +503,27 @@ namespace Pelrania {
                                 this.banner_.ResetEnter();
                                 this.BannerChange();
                                 this.chestBtnInfoes_ = new ChestBtnInfo[5];
-                                List<List<int>> list3 = new List<List<int>>();
+                                List<List<int>> prizeOrders = new List<List<int>>();
                                 for (int i = 0; i < this.stages_.Keys.Count; i++) {
                                     // Builds one random order of the five chest slots for each
                                     // stage. Every chest draws a key from 0..4, and ties keep
                                     // their source order, so the result is always a permutation of
                                     // 0..4. Example: keys [3,0,3,1,0] give [1,4,3,0,2]. No two
                                     // chests in a stage can point at the same prize index.
-                                    list3.Add(Enumerable.ToList<int>(Enumerable.OrderBy<int, int>(Enumerable.Range(0, 5), delegate(int x) {
+                                    prizeOrders.Add(Enumerable.ToList<int>(Enumerable.OrderBy<int, int>(Enumerable.Range(0, 5), delegate(int x) {
                                         return UnityEngine.Random.Range(0, 5);
                                     })));
                                 }
                                 for (int j = 0; j < 5; j++) {
-                                    this.chestBtnInfoes_[j] = new ChestBtnInfo(true, true, false, j, list3);
+                                    this.chestBtnInfoes_[j] = new ChestBtnInfo(true, true, false, j, prizeOrders);
                                 }
                                 // Chest controls are created only after the prize data arrives;
                                 // before that chestBtnInfoes_ is null and all chest code skips.
                                 UIMng.GetInstance().AddSpriteButtonList(g_chestInfoList);
                                 for (int k = 0; k < 5; k++) {
-                                    UISpriteButtonCtrl ctrl = (UISpriteButtonCtrl) UIMng.GetInstance().SearchControlByName(g_chestInfoList[k].name_);
-                                    if (ctrl != null) {
-                                        this.chestBtnInfoes_[k].btnCtrl = ctrl;
+                                    UISpriteButtonCtrl chestCtrl = (UISpriteButtonCtrl) UIMng.GetInstance().SearchControlByName(g_chestInfoList[k].name_);
+                                    if (chestCtrl != null) {
+                                        this.chestBtnInfoes_[k].btnCtrl = chestCtrl;
                                         this.chestBtnInfoes_[k].btnCtrl.GetSprite().SetPosZIntervalPerIndex(-0.0001f);
                                         this.chestBtnInfoes_[k].btnCtrl.GetSprite().SetPosZIntervalPerPriority(-0.002f);
                                         this.chestBtnInfoes_[k].btnCtrl.IsTickAnimeFPS = true;
@@ -532,10 +532,10 @@ namespace Pelrania {
                                 this.CreateBannerAcceIcon();
                                 // The preview avatar starts wearing the stage's prizes. Only empty
                                 // slots are filled, so the first prize per accessory slot wins.
-                                foreach (string str in prizeLists_[stageKey_]) {
-                                    PlayerAccessorySlot accessorySlot = (PlayerAccessorySlot) DataLoader.GetData<AccessoryItemData>(str).Type;
+                                foreach (string prizeID in prizeLists_[stageKey_]) {
+                                    PlayerAccessorySlot accessorySlot = (PlayerAccessorySlot) DataLoader.GetData<AccessoryItemData>(prizeID).Type;
                                     if (this.mannequinPlayer_.GetAccessory(accessorySlot).Equals(string.Empty)) {
-                                        this.mannequinPlayer_.SetAccessory(accessorySlot, str);
+                                        this.mannequinPlayer_.SetAccessory(accessorySlot, prizeID);
                                     }
                                 }
                                 this.mannequin_.RefreshAccessory(this.mannequinPlayer_);
@@ -557,21 +557,21 @@ namespace Pelrania {
                     break;
 
                 case Step.HidingShop_ChestSelect: {
-                        // The guide text resource is 640 high, so num scales the 640-high canvas
+                        // The guide text resource is 640 high, so msgScale scales the 640-high canvas
                         // to the available height. Example: 480 available gives 0.75.
-                        float num = this.baseDispSize_.y / 640f;
-                        Vector2 suitableDispSize = HomeTab.GetSuitableDispSize();
-                        Vector2 vector3 = GameConst.GetResolution();
+                        float msgScale = this.baseDispSize_.y / 640f;
+                        Vector2 tabSize = HomeTab.GetSuitableDispSize();
+                        Vector2 resolution = GameConst.GetResolution();
                         float resolutionRatio = GameConst.GetResolutionRatio();
                         // The prompt sits above the bottom tab, 50 scaled units from the bottom
                         // edge.
-                        Vector3 pos = new Vector3(0f, (((vector3.y * -0.5f) / resolutionRatio) + suitableDispSize.y) + (50f * num), this.baseDispPos_.z + (this.dispRangeZ_ * 0.7f));
-                        Vector3 scale = new Vector3(num, num, 1f);
+                        Vector3 pos = new Vector3(0f, (((resolution.y * -0.5f) / resolutionRatio) + tabSize.y) + (50f * msgScale), this.baseDispPos_.z + (this.dispRangeZ_ * 0.7f));
+                        Vector3 scale = new Vector3(msgScale, msgScale, 1f);
                         Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize();
-                        Vector2 vector5 = messageSuitableDispSize / num;
+                        Vector2 msgCanvasSize = messageSuitableDispSize / msgScale;
                         // The prompt is redrawn only when the canvas size changes or Refresh() was
                         // called, such as on entering the step.
-                        if (vector5.Equals(this.msgCanvasSize_) && !this.isMsgRefresh_) {
+                        if (msgCanvasSize.Equals(this.msgCanvasSize_) && !this.isMsgRefresh_) {
                             break;
                         }
                         StringBuilder builder = new StringBuilder();
@@ -581,18 +581,18 @@ namespace Pelrania {
                         builder.Append(TextMng.GetTextObj("MES_HidingShop_PleaseTouchChest").GetDispText(0));
                         if (builder.Length > 0) {
                             string msg = builder.ToString();
-                            Vector2 vector7 = font.GetStringDrawSize(msg);
-                            float x = vector7.x;
-                            float num5 = vector5.x * 0.85f;
+                            Vector2 drawSize = font.GetStringDrawSize(msg);
+                            float drawWidth = drawSize.x;
+                            float maxWidth = msgCanvasSize.x * 0.85f;
                             // The text is shrunk to fit 85% of the canvas width and 80% of its
                             // height, then centred horizontally.
-                            msg = TimelineDataHelper.GetSizeReducedString(msg, new Vector2(x, vector7.y), new Vector2(num5, vector5.y * 0.8f));
-                            vector7 = font.GetStringDrawSize(msg);
-                            font.DrawString(msg, new Vector2(-vector7.x * 0.5f, 0f), true);
+                            msg = TimelineDataHelper.GetSizeReducedString(msg, new Vector2(drawWidth, drawSize.y), new Vector2(maxWidth, msgCanvasSize.y * 0.8f));
+                            drawSize = font.GetStringDrawSize(msg);
+                            font.DrawString(msg, new Vector2(-drawSize.x * 0.5f, 0f), true);
                         }
                         this.msgCtrl_.SetPos(pos);
                         this.msgCtrl_.SetScale(scale);
-                        this.msgCanvasSize_ = vector5;
+                        this.msgCanvasSize_ = msgCanvasSize;
                         this.isMsgRefresh_ = false;
                         break;
                     }
@@ -631,20 +631,20 @@ namespace Pelrania {
                     }
                     switch (this.subStep_) {
                         case 0: {
-                            Dictionary<string, int> dictionary = new Dictionary<string, int>();
-                            foreach (string str2 in this.selectItemIDList_) {
-                                if (!EquipmentData.IsValidID(str2)) {
-                                    dictionary.Add(str2, 1);
+                            Dictionary<string, int> prizeCounts = new Dictionary<string, int>();
+                            foreach (string itemID in this.selectItemIDList_) {
+                                if (!EquipmentData.IsValidID(itemID)) {
+                                    prizeCounts.Add(itemID, 1);
                                 }
                             }
                             // stageKey_ is used as a key into stages_, and the arrow buttons wrap
                             // it over 0..Count-1. The server's stage keys therefore have to be
                             // 0..Count-1. Only IDs that are not equipment are sent, each with
                             // count 1.
-                            request = NetRequestFactory.BuildBuyHidingShopPrizeRequest(GameSave.PlayerID, this.stages_[stageKey_], dictionary, TownData.Town.CurrentLocation);
+                            request = NetRequestFactory.BuildBuyHidingShopPrizeRequest(GameSave.PlayerID, this.stages_[stageKey_], prizeCounts, TownData.Town.CurrentLocation);
                             request.Block = true;
                             request.Callback += delegate(IDictionary<string, object> response) {
-                                NetRequest request2;
+                                NetRequest inventoryRequest;
                                 if (response.ContainsKey("event") && (response["event"] != null)) {
                                     TimelineDataHelper.AddTimelineToReceiveTimelines(response["event"] as IDictionary, true);
                                 }
@@ -655,11 +655,11 @@ namespace Pelrania {
                                 // shown as opened. The chest is marked opened and animated only
                                 // after this second response. A failed purchase leaves every chest
                                 // closed.
-                                request2 = NetRequestFactory.BuildGetInventoryRequest(GameSave.PlayerID);
-                                request2.Block = true;
-                                request2.Callback += delegate(IDictionary<string, object> invResponse) {
-                                    IDictionary<string, object> dictionary2 = invResponse["inventory"] as IDictionary<string, object>;
-                                    InventoryData.Inventory.ChestKey = int.Parse(dictionary2["chestKey"].ToString());
+                                inventoryRequest = NetRequestFactory.BuildGetInventoryRequest(GameSave.PlayerID);
+                                inventoryRequest.Block = true;
+                                inventoryRequest.Callback += delegate(IDictionary<string, object> invResponse) {
+                                    IDictionary<string, object> inventory = invResponse["inventory"] as IDictionary<string, object>;
+                                    InventoryData.Inventory.ChestKey = int.Parse(inventory["chestKey"].ToString());
                                     TownSeqObj currentSequence = (TownSeqObj) SequenceMng.GetInstance().GetCurrentSequence();
                                     currentSequence.SetupInventoryList();
                                     currentSequence.GetHomeScene().GetHomeNaviBar().SetOperate(false);
@@ -689,15 +689,15 @@ namespace Pelrania {
                                     }
                                     this.SetupStep(Step.HidingShop_OpenDemo);
                                 };
-                                NetServiceLocator.GetService().SendRequest(request2);
+                                NetServiceLocator.GetService().SendRequest(inventoryRequest);
                             };
                             // Errors are handled only when the error dialog ends with Decide. A
                             // missing prize stage leaves the shop. Any other error returns to
                             // chest selection, keeping the current selection lists.
                             request.ErrorResultCallback += delegate(IDictionary<string, object> response, DialogWindow.DlgResult result) {
                                 if ((response.ContainsKey("error") && (response["error"] != null)) && (result == DialogWindow.DlgResult.Decide)) {
-                                    IDictionary dictionary2 = (IDictionary) response["error"];
-                                    if (dictionary2["msgID"].ToString().Equals(NetErrorMessage.MissingHidingShopPrizeStage)) {
+                                    IDictionary error = (IDictionary) response["error"];
+                                    if (error["msgID"].ToString().Equals(NetErrorMessage.MissingHidingShopPrizeStage)) {
                                         this.ChangeState(State.Leave);
                                     }
                                     else {
@@ -715,53 +715,46 @@ namespace Pelrania {
                     break;
 
                 case Step.HidingShop_OpenDemo: {
-                        int num7;
-                        for (num7 = 0; num7 < this.prizeInfoList_.Count; num7++) {
-                            PrizeInfo info2 = this.prizeInfoList_[num7];
-                            if (info2.chestBtnInfo.btnCtrl.GetSprite().IsAnimEnd()) {
-                                PrizeInfo info3 = this.prizeInfoList_[num7];
+                        int prizeIndex;
+                        for (prizeIndex = 0; prizeIndex < this.prizeInfoList_.Count; prizeIndex++) {
+                            PrizeInfo prize = this.prizeInfoList_[prizeIndex];
+                            if (prize.chestBtnInfo.btnCtrl.GetSprite().IsAnimEnd()) {
                                 // Once a chest's one-shot animation ends on frame set 2, it
                                 // switches to the looping "open" animation.
-                                if (info3.chestBtnInfo.btnCtrl.GetSprite().GetAnimNo() == 2) {
-                                    PrizeInfo info4 = this.prizeInfoList_[num7];
-                                    info4.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open");
-                                    PrizeInfo info5 = this.prizeInfoList_[num7];
-                                    info5.chestBtnInfo.btnCtrl.SetOffAnimNo("open");
-                                    PrizeInfo info6 = this.prizeInfoList_[num7];
-                                    info6.chestBtnInfo.btnCtrl.SetOnAnimNo("open");
-                                    PrizeInfo info7 = this.prizeInfoList_[num7];
-                                    info7.chestBtnInfo.btnCtrl.SetDisableAnimNo("open");
-                                    PrizeInfo info8 = this.prizeInfoList_[num7];
-                                    info8.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(true);
-                                    PrizeInfo info9 = this.prizeInfoList_[num7];
-                                    info9.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
+                                if (prize.chestBtnInfo.btnCtrl.GetSprite().GetAnimNo() == 2) {
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open");
+                                    prize.chestBtnInfo.btnCtrl.SetOffAnimNo("open");
+                                    prize.chestBtnInfo.btnCtrl.SetOnAnimNo("open");
+                                    prize.chestBtnInfo.btnCtrl.SetDisableAnimNo("open");
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(true);
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
                                 }
                             }
                         }
-                        bool flag = true;
+                        bool isFadeDone = true;
                         switch (this.subStep_) {
                             case 0: {
                                     for (int i = 0; i < this.prizeInfoList_.Count; i++) {
-                                        PrizeInfo info10 = this.prizeInfoList_[i];
-                                        info10.prizeIconPos = info10.chestBtnInfo.btnCtrl.GetSprite().FindGameObject("effect").transform.position;
-                                        info10.prizeIconPos.z = -10.515f;
+                                        PrizeInfo prize = this.prizeInfoList_[i];
+                                        prize.prizeIconPos = prize.chestBtnInfo.btnCtrl.GetSprite().FindGameObject("effect").transform.position;
+                                        prize.prizeIconPos.z = -10.515f;
                                         // The List indexer returns a copy of the struct. Every
                                         // change has to be stored back, both here and again after
                                         // the alpha update below.
-                                        this.prizeInfoList_[i] = info10;
+                                        this.prizeInfoList_[i] = prize;
                                         // 0.01666667 is 1/60, so the fade-in takes 60 ProcMain
-                                        // calls to reach alpha 1. flag stays true only once every
+                                        // calls to reach alpha 1. isFadeDone stays true only once every
                                         // prize icon has reached it.
-                                        info10.prizeIconAlpha += 0.01666667f;
-                                        if (info10.prizeIconAlpha < 1f) {
-                                            flag = false;
+                                        prize.prizeIconAlpha += 0.01666667f;
+                                        if (prize.prizeIconAlpha < 1f) {
+                                            isFadeDone = false;
                                         }
                                         else {
-                                            info10.prizeIconAlpha = 1f;
+                                            prize.prizeIconAlpha = 1f;
                                         }
-                                        this.prizeInfoList_[i] = info10;
+                                        this.prizeInfoList_[i] = prize;
                                     }
-                                    if (flag) {
+                                    if (isFadeDone) {
                                         this.ChangeSubStep(1);
                                     }
                                     break;
@@ -769,44 +762,44 @@ namespace Pelrania {
                             case 1:
                                 // subStepCount_ rises by one per ProcMain call. The threshold
                                 // scales with the frame time: at 60 fps it is 7200 × 1/60 = 120
-                                // calls; at 30 fps it is 240 calls. While in this sub-step flag
+                                // calls; at 30 fps it is 240 calls. While in this sub-step isFadeDone
                                 // stays true, so touches below do not skip the hold.
                                 if (this.subStepCount_ >= (7200f * UnityEngine.Time.deltaTime)) {
                                     this.ChangeSubStep(2);
                                     for (int j = 0; j < this.prizeInfoList_.Count; j++) {
-                                        PrizeInfo info11 = this.prizeInfoList_[j];
-                                        info11.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_end");
-                                        info11.chestBtnInfo.btnCtrl.SetOffAnimNo("open_end");
-                                        info11.chestBtnInfo.btnCtrl.SetOnAnimNo("open_end");
-                                        info11.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_end");
-                                        info11.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(false);
-                                        info11.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
+                                        PrizeInfo prize = this.prizeInfoList_[j];
+                                        prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_end");
+                                        prize.chestBtnInfo.btnCtrl.SetOffAnimNo("open_end");
+                                        prize.chestBtnInfo.btnCtrl.SetOnAnimNo("open_end");
+                                        prize.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_end");
+                                        prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(false);
+                                        prize.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
                                     }
                                 }
                                 break;
 
                             case 2: {
                                     for (int k = 0; k < this.prizeInfoList_.Count; k++) {
-                                        PrizeInfo info12 = this.prizeInfoList_[k];
+                                        PrizeInfo prize = this.prizeInfoList_[k];
                                         // Fades out by 0.025 per call: 40 calls from 1 to 0. The
                                         // value is clamped at 0 so the check below can complete.
-                                        info12.prizeIconAlpha = this.prizeInfoList_[k].prizeIconAlpha - 0.025f;
-                                        if (info12.prizeIconAlpha > 0f) {
-                                            flag = false;
+                                        prize.prizeIconAlpha = this.prizeInfoList_[k].prizeIconAlpha - 0.025f;
+                                        if (prize.prizeIconAlpha > 0f) {
+                                            isFadeDone = false;
                                         }
                                         else {
-                                            info12.prizeIconAlpha = 0f;
+                                            prize.prizeIconAlpha = 0f;
                                         }
-                                        this.prizeInfoList_[k] = info12;
+                                        this.prizeInfoList_[k] = prize;
                                     }
-                                    if (flag) {
+                                    if (isFadeDone) {
                                         for (int m = 0; m < this.prizeInfoList_.Count; m++) {
-                                            PrizeInfo info13 = this.prizeInfoList_[m];
+                                            PrizeInfo prize = this.prizeInfoList_[m];
                                             // All prizes are stacked at one spot below the centre.
                                             // GetPrizeDemo then shows them one by one at the
                                             // enlarged 1.75 size.
-                                            info13.prizeIconPos = new Vector3(0f, -this.GetPrizeIconSuitableDispSize().y * 1.3f, -10.515f);
-                                            this.prizeInfoList_[m] = info13;
+                                            prize.prizeIconPos = new Vector3(0f, -this.GetPrizeIconSuitableDispSize().y * 1.3f, -10.515f);
+                                            this.prizeInfoList_[m] = prize;
                                         }
                                         FadeMng.GetInstance().SetPosZOffSet(7.7f);
                                         FadeMng.GetInstance().SetFadeRatio(-0.5f);
@@ -819,45 +812,38 @@ namespace Pelrania {
                         // A touch during a fade (sub-steps 0 or 2) jumps to sub-step 2 with alpha
                         // already 0. The next call then finishes at once and moves on to
                         // GetPrizeDemo. Chests go straight to the blank opened frame.
-                        if (!flag && solritor.Pad.IsTouched()) {
+                        if (!isFadeDone && solritor.Pad.IsTouched()) {
                             this.ChangeSubStep(2);
                             for (int n = 0; n < this.prizeInfoList_.Count; n++) {
-                                PrizeInfo info14 = this.prizeInfoList_[n];
-                                info14.prizeIconAlpha = 0f;
-                                this.prizeInfoList_[n] = info14;
+                                PrizeInfo prize = this.prizeInfoList_[n];
+                                prize.prizeIconAlpha = 0f;
+                                this.prizeInfoList_[n] = prize;
                             }
-                            for (num7 = 0; num7 < this.prizeInfoList_.Count; num7++) {
-                                PrizeInfo info15 = this.prizeInfoList_[num7];
-                                info15.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_blank");
-                                info15.chestBtnInfo.btnCtrl.SetOffAnimNo("open_blank");
-                                info15.chestBtnInfo.btnCtrl.SetOnAnimNo("open_blank");
-                                info15.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_blank");
-                                info15.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(false);
-                                info15.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
+                            for (prizeIndex = 0; prizeIndex < this.prizeInfoList_.Count; prizeIndex++) {
+                                PrizeInfo prize = this.prizeInfoList_[prizeIndex];
+                                prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_blank");
+                                prize.chestBtnInfo.btnCtrl.SetOffAnimNo("open_blank");
+                                prize.chestBtnInfo.btnCtrl.SetOnAnimNo("open_blank");
+                                prize.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_blank");
+                                prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(false);
+                                prize.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
                             }
                         }
                         break;
                     }
                 case Step.HidingShop_GetPrizeDemo: {
-                        for (int num6 = 0; num6 < this.prizeInfoList_.Count; num6++) {
-                            PrizeInfo info20 = this.prizeInfoList_[num6];
-                            if (info20.chestBtnInfo.btnCtrl.GetSprite().IsAnimEnd()) {
-                                PrizeInfo info21 = this.prizeInfoList_[num6];
+                        for (int prizeIndex = 0; prizeIndex < this.prizeInfoList_.Count; prizeIndex++) {
+                            PrizeInfo prize = this.prizeInfoList_[prizeIndex];
+                            if (prize.chestBtnInfo.btnCtrl.GetSprite().IsAnimEnd()) {
                                 // When the animation with index 4 ends, the chest rests on a
                                 // looping blank opened frame.
-                                if (info21.chestBtnInfo.btnCtrl.GetSprite().GetAnimNo() == 4) {
-                                    PrizeInfo info22 = this.prizeInfoList_[num6];
-                                    info22.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_blank");
-                                    PrizeInfo info23 = this.prizeInfoList_[num6];
-                                    info23.chestBtnInfo.btnCtrl.SetOffAnimNo("open_blank");
-                                    PrizeInfo info24 = this.prizeInfoList_[num6];
-                                    info24.chestBtnInfo.btnCtrl.SetOnAnimNo("open_blank");
-                                    PrizeInfo info25 = this.prizeInfoList_[num6];
-                                    info25.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_blank");
-                                    PrizeInfo info26 = this.prizeInfoList_[num6];
-                                    info26.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(true);
-                                    PrizeInfo info27 = this.prizeInfoList_[num6];
-                                    info27.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
+                                if (prize.chestBtnInfo.btnCtrl.GetSprite().GetAnimNo() == 4) {
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimNo("open_blank");
+                                    prize.chestBtnInfo.btnCtrl.SetOffAnimNo("open_blank");
+                                    prize.chestBtnInfo.btnCtrl.SetOnAnimNo("open_blank");
+                                    prize.chestBtnInfo.btnCtrl.SetDisableAnimNo("open_blank");
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().SetAnimLoop(true);
+                                    prize.chestBtnInfo.btnCtrl.GetSprite().RestartAnim();
                                 }
                             }
                         }
@@ -866,14 +852,14 @@ namespace Pelrania {
                                     // Only the head of prizeInfoList_ is animated. Each prize
                                     // fades in over 40 calls, then the GET_PRIZE dialog runs, then
                                     // it fades out over 40 calls.
-                                    PrizeInfo info16 = this.prizeInfoList_[0];
-                                    info16.prizeIconAlpha = this.prizeInfoList_[0].prizeIconAlpha + 0.025f;
-                                    if (info16.prizeIconAlpha >= 1f) {
-                                        info16.prizeIconAlpha = 1f;
+                                    PrizeInfo prize = this.prizeInfoList_[0];
+                                    prize.prizeIconAlpha = this.prizeInfoList_[0].prizeIconAlpha + 0.025f;
+                                    if (prize.prizeIconAlpha >= 1f) {
+                                        prize.prizeIconAlpha = 1f;
                                         this.StartConfirmDialog(DLG_KIND.GET_PRIZE);
                                         this.ChangeSubStep(1);
                                     }
-                                    this.prizeInfoList_[0] = info16;
+                                    this.prizeInfoList_[0] = prize;
                                     break;
                                 }
                             case 1:
@@ -883,12 +869,12 @@ namespace Pelrania {
                                 break;
 
                             case 2: {
-                                    PrizeInfo info17 = this.prizeInfoList_[0];
-                                    info17.prizeIconAlpha = this.prizeInfoList_[0].prizeIconAlpha - 0.025f;
-                                    this.prizeInfoList_[0] = info17;
-                                    if (info17.prizeIconAlpha <= 0f) {
-                                        info17.prizeIconAlpha = 0f;
-                                        this.prizeInfoList_[0] = info17;
+                                    PrizeInfo prize = this.prizeInfoList_[0];
+                                    prize.prizeIconAlpha = this.prizeInfoList_[0].prizeIconAlpha - 0.025f;
+                                    this.prizeInfoList_[0] = prize;
+                                    if (prize.prizeIconAlpha <= 0f) {
+                                        prize.prizeIconAlpha = 0f;
+                                        this.prizeInfoList_[0] = prize;
                                         // prizeInfoList_, prizeIconInfo_ and selectItemIDList_ are
                                         // matched by index. All three drop their head together
                                         // here so they stay aligned for the next prize.
@@ -923,33 +909,33 @@ namespace Pelrania {
                         break;
                     }
                 case Step.HidingShop_ShopGuide: {
-                        float num4 = this.baseDispSize_.y / 640f;
-                        Vector3 vector9 = new Vector3(this.baseDispPos_.x + (this.baseDispSize_.x * 0f), this.baseDispPos_.y, this.baseDispPos_.z + (this.dispRangeZ_ * 0.7f));
-                        Vector3 vector10 = new Vector3(num4, num4, 1f);
-                        Vector2 vector11 = this.GetMessageSuitableDispSize();
-                        Vector2 vector12 = vector11 / num4;
+                        float msgScale = this.baseDispSize_.y / 640f;
+                        Vector3 pos = new Vector3(this.baseDispPos_.x + (this.baseDispSize_.x * 0f), this.baseDispPos_.y, this.baseDispPos_.z + (this.dispRangeZ_ * 0.7f));
+                        Vector3 scale = new Vector3(msgScale, msgScale, 1f);
+                        Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize();
+                        Vector2 msgCanvasSize = messageSuitableDispSize / msgScale;
                         // The guide is also redrawn on a page change, tracked by msgGuideNum_.
-                        if (!vector12.Equals(this.msgCanvasSize_) || ((this.msgGuideNum_ != this.guideNum_) || this.isMsgRefresh_)) {
-                            StringBuilder str3 = new StringBuilder();
-                            Font font2 = this.msgCtrl_.GetMessage().GetFont();
-                            font2.ClearDraw();
-                            font2.SetScale(Vector3.one);
-                            str3.Append(TextMng.GetTextObj("MES_HidingShop_ShopGuide_" + this.guideNum_).GetDispText(0));
-                            if (str3.Length > 0) {
-                                string str4 = str3.ToString();
-                                Vector2 vector13 = font2.GetStringDrawSize(str4);
-                                float num8 = vector13.x;
-                                float num9 = vector12.x * 0.85f;
-                                str4 = TimelineDataHelper.GetSizeReducedString(str4, new Vector2(num8, vector13.y), new Vector2(num9, vector12.y * 0.8f));
-                                vector13 = font2.GetStringDrawSize(str4);
-                                // num2 is (40 − 32) × 0.5 = 4. The text starts half a line pitch
+                        if (!msgCanvasSize.Equals(this.msgCanvasSize_) || ((this.msgGuideNum_ != this.guideNum_) || this.isMsgRefresh_)) {
+                            StringBuilder builder = new StringBuilder();
+                            Font font = this.msgCtrl_.GetMessage().GetFont();
+                            font.ClearDraw();
+                            font.SetScale(Vector3.one);
+                            builder.Append(TextMng.GetTextObj("MES_HidingShop_ShopGuide_" + this.guideNum_).GetDispText(0));
+                            if (builder.Length > 0) {
+                                string msg = builder.ToString();
+                                Vector2 drawSize = font.GetStringDrawSize(msg);
+                                float drawWidth = drawSize.x;
+                                float maxWidth = msgCanvasSize.x * 0.85f;
+                                msg = TimelineDataHelper.GetSizeReducedString(msg, new Vector2(drawWidth, drawSize.y), new Vector2(maxWidth, msgCanvasSize.y * 0.8f));
+                                drawSize = font.GetStringDrawSize(msg);
+                                // guideTextOfsY is (40 − 32) × 0.5 = 4. The text starts half a line pitch
                                 // (20) plus 4 below the canvas top.
-                                font2.DrawString(str4, new Vector2(-vector13.x * 0.5f, (vector12.y * -0.5f) + (this.g_msgPitch.y * 0.5f) + num2), true);
+                                font.DrawString(msg, new Vector2(-drawSize.x * 0.5f, (msgCanvasSize.y * -0.5f) + (this.g_msgPitch.y * 0.5f) + guideTextOfsY), true);
                             }
-                            this.msgCtrl_.SetPos(vector9);
-                            this.msgCtrl_.SetScale(vector10);
+                            this.msgCtrl_.SetPos(pos);
+                            this.msgCtrl_.SetScale(scale);
                             this.msgGuideNum_ = this.guideNum_;
-                            this.msgCanvasSize_ = vector12;
+                            this.msgCanvasSize_ = msgCanvasSize;
                             this.isMsgRefresh_ = false;
                         }
                         break;
