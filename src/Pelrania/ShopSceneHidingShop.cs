@@ -212,8 +212,7 @@ namespace Pelrania {
         }
 
         public override bool IsHidingShopPrizeListViewing() {
-            Step step_ = this.step_;
-            if (step_ != Step.HidingShop_PrizeList) {
+            if (this.step_ != Step.HidingShop_PrizeList) {
             }
             else {
                 return true;
@@ -242,16 +241,16 @@ namespace Pelrania {
             }
             UIMng.GetInstance().AddWindowButtonList(g_infoList);
             for (int j = 0; j < 3; j++) {
-                UIWindowButtonCtrl ctrl = (UIWindowButtonCtrl) UIMng.GetInstance().SearchControlByName(g_infoList[j].name_);
-                if (ctrl != null) {
-                    this.btnInfoes_[j].btnCtrl = ctrl;
+                UIWindowButtonCtrl btnCtrl = (UIWindowButtonCtrl) UIMng.GetInstance().SearchControlByName(g_infoList[j].name_);
+                if (btnCtrl != null) {
+                    this.btnInfoes_[j].btnCtrl = btnCtrl;
                 }
             }
             UIMng.GetInstance().AddMessageList(g_buttonMsgInfoList);
             for (int k = 0; k < 3; k++) {
-                UIMessageCtrl ctrl2 = (UIMessageCtrl) UIMng.GetInstance().SearchControlByName(g_buttonMsgInfoList[k].name_);
-                if (ctrl2 != null) {
-                    this.btnInfoes_[k].msgCtrl = ctrl2;
+                UIMessageCtrl msgCtrl = (UIMessageCtrl) UIMng.GetInstance().SearchControlByName(g_buttonMsgInfoList[k].name_);
+                if (msgCtrl != null) {
+                    this.btnInfoes_[k].msgCtrl = msgCtrl;
                     // The button caption is read once here and cached in text. SetupButtonDisp
                     // redraws only when it changes.
                     this.btnInfoes_[k].text = this.btnInfoes_[k].msgCtrl.GetMessage().GetMessageString();
@@ -270,9 +269,9 @@ namespace Pelrania {
             }
             UIMng.GetInstance().AddSpriteButtonList(g_arrowInfoList);
             for (int n = 0; n < 2; n++) {
-                UISpriteButtonCtrl ctrl3 = (UISpriteButtonCtrl) UIMng.GetInstance().SearchControlByName(g_arrowInfoList[n].name_);
-                if (ctrl3 != null) {
-                    this.arrowBtnInfoes_[n].btnCtrl = ctrl3;
+                UISpriteButtonCtrl arrowCtrl = (UISpriteButtonCtrl) UIMng.GetInstance().SearchControlByName(g_arrowInfoList[n].name_);
+                if (arrowCtrl != null) {
+                    this.arrowBtnInfoes_[n].btnCtrl = arrowCtrl;
                 }
             }
             this.bannerChestIcon_ = new Sprite(0);
@@ -285,8 +284,8 @@ namespace Pelrania {
             this.mannequinPlayer_ = new PlayerData();
             this.mannequinPlayer_.Gender = PlayerMng.GetInstance().MyPlayer.Gender;
             this.mannequin_ = new AvatarModel(this.mannequinPlayer_, null, 0);
-            string json = ((int) this.mannequinPlayer_.Gender == 0) ? maleFaceDefault_ : femaleFaceDefault_;
-            PlayerDataHelper.ParseFace(this.mannequinPlayer_.FaceData, (IDictionary) MiniJSON.Json.Deserialize(json));
+            string faceJson = (this.mannequinPlayer_.Gender == PlayerGender.Male) ? maleFaceDefault_ : femaleFaceDefault_;
+            PlayerDataHelper.ParseFace(this.mannequinPlayer_.FaceData, (IDictionary) MiniJSON.Json.Deserialize(faceJson));
             this.mannequin_.SetFaceData(this.mannequinPlayer_.FaceData);
             this.mannequin_.GetFace().SetFaceData(this.mannequin_.GetFaceData());
             this.mannequin_.StartAnim(BattleModel.AnimType.Wait);
@@ -349,11 +348,11 @@ namespace Pelrania {
             }
             if (this.arrowBtnInfoes_ != null) {
                 for (int k = 0; k < 2; k++) {
-                    UISpriteButtonCtrl ctrl2 = this.arrowBtnInfoes_[k].btnCtrl;
-                    if (ctrl2 != null) {
+                    UISpriteButtonCtrl arrowCtrl = this.arrowBtnInfoes_[k].btnCtrl;
+                    if (arrowCtrl != null) {
                         // Stage arrows show only when there is more than one stage to switch
                         // between.
-                        ctrl2.SetDisp(this.isDisp_ && this.arrowBtnInfoes_[k].isDisp && this.stages_ != null && this.stages_.Keys.Count > 1, isImmediately);
+                        arrowCtrl.SetDisp(this.isDisp_ && this.arrowBtnInfoes_[k].isDisp && this.stages_ != null && this.stages_.Keys.Count > 1, isImmediately);
                     }
                 }
             }
@@ -407,9 +406,9 @@ namespace Pelrania {
             }
             if (this.arrowBtnInfoes_ != null) {
                 for (int k = 0; k < 2; k++) {
-                    UISpriteButtonCtrl ctrl2 = this.arrowBtnInfoes_[k].btnCtrl;
-                    if (ctrl2 != null) {
-                        ctrl2.SetEnable(isUIEnable);
+                    UISpriteButtonCtrl arrowCtrl = this.arrowBtnInfoes_[k].btnCtrl;
+                    if (arrowCtrl != null) {
+                        arrowCtrl.SetEnable(isUIEnable);
                     }
                 }
             }
@@ -1053,10 +1052,10 @@ namespace Pelrania {
             base.DoHomeNaviBarButtonCommand(id);
         }
 
-        private void MenuButtonDecideProc(int num) {
-            this.btnInfoes_[num].btnCtrl.Reset();
+        private void MenuButtonDecideProc(int btnNo) {
+            this.btnInfoes_[btnNo].btnCtrl.Reset();
             SoundManager.Play("KET02", null, 0f);
-            switch (num) {
+            switch (btnNo) {
                 case 0:
                     // Opening all chests collects every chest not yet opened on the current stage.
                     // Each one gets its prize ID and a PrizeInfo at the chest's current position,
@@ -1075,8 +1074,7 @@ namespace Pelrania {
                     return;
 
                 case 1: {
-                        Step step_ = this.step_;
-                        if (step_ != Step.HidingShop_ShopGuide) {
+                        if (this.step_ != Step.HidingShop_ShopGuide) {
                         }
                         else {
                             // Guide pages use text keys MES_HidingShop_ShopGuide_1, _2, and so on.
@@ -1090,8 +1088,7 @@ namespace Pelrania {
                         break;
                     }
                 case 2: {
-                        Step step_ = this.step_;
-                        if (step_ != Step.HidingShop_ShopGuide) {
+                        if (this.step_ != Step.HidingShop_ShopGuide) {
                         }
                         else {
                             this.SetupStep(this.prevStep_);
@@ -2038,17 +2035,17 @@ namespace Pelrania {
             }
             if (this.chestBtnInfoes_ != null) {
                 for (int j = 0; j < 5; j++) {
-                    UISpriteButtonCtrl btnCtrl2 = this.chestBtnInfoes_[j].btnCtrl;
-                    if (btnCtrl2 != null) {
-                        btnCtrl2.Reset();
+                    UISpriteButtonCtrl chestCtrl = this.chestBtnInfoes_[j].btnCtrl;
+                    if (chestCtrl != null) {
+                        chestCtrl.Reset();
                     }
                 }
             }
             if (this.arrowBtnInfoes_ != null) {
                 for (int k = 0; k < 2; k++) {
-                    UISpriteButtonCtrl ctrl2 = this.arrowBtnInfoes_[k].btnCtrl;
-                    if (ctrl2 != null) {
-                        ctrl2.Reset();
+                    UISpriteButtonCtrl arrowCtrl = this.arrowBtnInfoes_[k].btnCtrl;
+                    if (arrowCtrl != null) {
+                        arrowCtrl.Reset();
                     }
                 }
             }
