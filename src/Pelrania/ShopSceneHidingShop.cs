@@ -1199,7 +1199,7 @@ namespace Pelrania {
                         // The display also requires the index to be below buttonNum_, which Init
                         // sets to all three buttons.
                         bool isDisp = (this.isDisp_ && this.btnInfoes_[i].isDisp) && ((i >= 0) && (i < this.buttonNum_));
-                        bool flag2 = (UIMng.GetInstance().GetFocusControl() == btnCtrl) || this.btnInfoes_[i].isPress;
+                        bool isHighlighted = (UIMng.GetInstance().GetFocusControl() == btnCtrl) || this.btnInfoes_[i].isPress;
                         btnCtrl.SetEnable(true);
                         btnCtrl.SetDisp(isDisp);
                         btnCtrl.SetInput(this.IsButtonOperate((BTN_ID) i));
@@ -1212,26 +1212,26 @@ namespace Pelrania {
                         }
                         Vector3 messageSuitableDispPos = this.GetMessageSuitableDispPos((BTN_ID) i);
                         Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize((BTN_ID) i);
-                        // The message resource is 64 high, so x scales it to the button height.
-                        // The canvas (size / x) is therefore always 64 high. Example: 57.6 high
-                        // gives x = 0.9, and a 220-wide area becomes a canvas of about 244.4.
-                        float x = messageSuitableDispSize.y / 64f;
-                        Vector2 vector5 = messageSuitableDispSize / x;
+                        // The message resource is 64 high, so msgScale scales it to the button height.
+                        // The canvas (size / msgScale) is therefore always 64 high. Example: 57.6 high
+                        // gives msgScale = 0.9, and a 220-wide area becomes a canvas of about 244.4.
+                        float msgScale = messageSuitableDispSize.y / 64f;
+                        Vector2 msgCanvasSize = messageSuitableDispSize / msgScale;
                         msgCtrl.SetEnable(true);
                         msgCtrl.SetDisp(isDisp);
                         msgCtrl.SetPos(messageSuitableDispPos);
-                        msgCtrl.SetScale(new Vector3(x, x, 1f));
-                        msgCtrl.SetColor(flag2 ? GameConst.HOME_MSG_COLOR_ON : GameConst.HOME_MSG_COLOR);
+                        msgCtrl.SetScale(new Vector3(msgScale, msgScale, 1f));
+                        msgCtrl.SetColor(isHighlighted ? GameConst.HOME_MSG_COLOR_ON : GameConst.HOME_MSG_COLOR);
                         // The text is re-laid only when the text or canvas changes. Otherwise
                         // StartMessage would restart every frame.
-                        if ((this.btnInfoes_[i].text != this.btnInfoes_[i].msgText) || !vector5.Equals(this.btnInfoes_[i].msgCanvasSize)) {
+                        if ((this.btnInfoes_[i].text != this.btnInfoes_[i].msgText) || !msgCanvasSize.Equals(this.btnInfoes_[i].msgCanvasSize)) {
                             Font font = msgCtrl.GetMessage().GetFont();
                             string msg = this.btnInfoes_[i].text;
                             Vector2 stringDrawSize = font.GetStringDrawSize(msg);
-                            msg = TimelineDataHelper.GetSizeReducedString(msg, stringDrawSize.x, vector5.x);
+                            msg = TimelineDataHelper.GetSizeReducedString(msg, stringDrawSize.x, msgCanvasSize.x);
                             msgCtrl.StartMessage(msg);
                             this.btnInfoes_[i].msgText = this.btnInfoes_[i].text;
-                            this.btnInfoes_[i].msgCanvasSize = vector5;
+                            this.btnInfoes_[i].msgCanvasSize = msgCanvasSize;
                         }
                     }
                 }
@@ -1303,8 +1303,8 @@ namespace Pelrania {
                             this.selectChestNum_ = i;
                             this.selectItemIDList_.Clear();
                             this.prizeInfoList_.Clear();
-                            int num2 = this.chestBtnInfoes_[this.selectChestNum_].prizeNum[stageKey_];
-                            this.selectItemIDList_.Add(prizeLists_[stageKey_][num2]);
+                            int prizeNo = this.chestBtnInfoes_[this.selectChestNum_].prizeNum[stageKey_];
+                            this.selectItemIDList_.Add(prizeLists_[stageKey_][prizeNo]);
                             this.prizeInfoList_.Add(new PrizeInfo(new Vector3(btnCtrl.GetSprite().GetPos().x, btnCtrl.GetSprite().GetPos().y, -10.515f), 0f, this.chestBtnInfoes_[i]));
                             SoundManager.Play("KET01", null, 0f);
                             this.StartConfirmDialog(DLG_KIND.OPEN_CHEST);
@@ -1332,15 +1332,15 @@ namespace Pelrania {
                     icon.SetOperate(isOperate);
                     baseIcon.SetDisp(isDisp && (this.step_ == Step.HidingShop_GetPrizeDemo));
                     if (isDisp) {
-                        Vector3 vector = this.prizeInfoList_[i].prizeIconPos;
+                        Vector3 iconPos = this.prizeInfoList_[i].prizeIconPos;
                         Vector2 prizeIconSuitableDispSize = this.GetPrizeIconSuitableDispSize();
                         icon.SetAlpha(this.prizeInfoList_[i].prizeIconAlpha);
                         baseIcon.SetVertexAlpha(this.prizeInfoList_[i].prizeIconAlpha);
-                        icon.SetPos(vector);
+                        icon.SetPos(iconPos);
                         icon.SetSize(prizeIconSuitableDispSize);
-                        icon.SetButtonPos(vector);
+                        icon.SetButtonPos(iconPos);
                         icon.SetButtonSize(prizeIconSuitableDispSize);
-                        baseIcon.SetPos(new Vector3(vector.x, vector.y, vector.z + 0.01f));
+                        baseIcon.SetPos(new Vector3(iconPos.x, iconPos.y, iconPos.z + 0.01f));
                         baseIcon.SetScale(prizeIconSuitableDispSize * 0.015f);
                     }
                     icon.Update();
@@ -1365,7 +1365,7 @@ namespace Pelrania {
 
         private void SetupBannerAcceIconDisp() {
             if (this.bannerAcceIcon_ != null) {
-                float num = 0f;
+                float tiltStep = 0f;
                 for (int i = 0; i < this.bannerAcceIcon_.Length; i++) {
                     if (this.bannerAcceIcon_[i] != null) {
                         ShopStockItemIcon icon = this.bannerAcceIcon_[i].icon;
@@ -1379,16 +1379,16 @@ namespace Pelrania {
                             if (isDisp) {
                                 Vector3 bannerAcceIconSuitableDispPos = this.GetBannerAcceIconSuitableDispPos(i);
                                 Vector3 bannerAcceIconSuitableDispSize = this.GetBannerAcceIconSuitableDispSize();
-                                // num grows 0.5 per icon present, giving tilts of 30, 15, 0, −15,
+                                // tiltStep grows 0.5 per icon present, giving tilts of 30, 15, 0, −15,
                                 // −30 degrees across the arc. Empty slots do not advance the tilt.
-                                Vector3 vector3 = new Vector3(0f, 0f, 30f - (30f * num));
+                                Vector3 rot = new Vector3(0f, 0f, 30f - (30f * tiltStep));
                                 icon.SetPos(bannerAcceIconSuitableDispPos);
-                                icon.SetRot(vector3);
+                                icon.SetRot(rot);
                                 icon.SetSize(bannerAcceIconSuitableDispSize);
                                 icon.SetButtonPos(bannerAcceIconSuitableDispPos);
                                 icon.SetButtonSize(bannerAcceIconSuitableDispSize);
                                 baseIcon.SetPos(new Vector3(bannerAcceIconSuitableDispPos.x, bannerAcceIconSuitableDispPos.y, bannerAcceIconSuitableDispPos.z + 0.01f));
-                                baseIcon.SetRot(vector3);
+                                baseIcon.SetRot(rot);
                                 baseIcon.SetScale(new Vector3(bannerAcceIconSuitableDispSize.x * 0.015f, bannerAcceIconSuitableDispSize.y * 0.015f, 1f));
                             }
                             icon.Update();
@@ -1410,7 +1410,7 @@ namespace Pelrania {
                                     this.mannequin_.RefreshAccessory(this.mannequinPlayer_);
                                 }
                             }
-                            num += 0.5f;
+                            tiltStep += 0.5f;
                         }
                     }
                 }
@@ -1422,13 +1422,13 @@ namespace Pelrania {
                 bool isDisp = this.isDisp_;
                 this.bannerChestIcon_.SetDisp(isDisp);
                 if (isDisp) {
-                    Vector2 vector = this.GetChestIconSuitableDispSize(true);
+                    Vector2 chestScale = this.GetChestIconSuitableDispSize(true);
                     // The negative x scale mirrors the banner chest horizontally.
-                    this.bannerChestIcon_.SetScale(new Vector3(-vector.x, vector.y, 1f));
+                    this.bannerChestIcon_.SetScale(new Vector3(-chestScale.x, chestScale.y, 1f));
                     // Places the chest left of the first banner icon by 0.2 of the chest's display
                     // height, and lower by half that height. Example: unlimited scale 1.203 makes
                     // it 185.3 high, giving offsets of 37.1 and 92.6.
-                    this.bannerChestIcon_.SetPos(new Vector3((this.GetBannerAcceIconSuitableDispPos(0).x - ((vector.y * 154f) * 0.2f)), (this.GetBannerAcceIconSuitableDispPos(0).y - ((vector.y * 154f) * 0.5f)), this.GetBannerChestIconSuitableDispPos().z));
+                    this.bannerChestIcon_.SetPos(new Vector3((this.GetBannerAcceIconSuitableDispPos(0).x - ((chestScale.y * 154f) * 0.2f)), (this.GetBannerAcceIconSuitableDispPos(0).y - ((chestScale.y * 154f) * 0.5f)), this.GetBannerChestIconSuitableDispPos().z));
                 }
                 this.bannerChestIcon_.Update();
             }
@@ -1455,14 +1455,14 @@ namespace Pelrania {
                         bool isDisp = (this.isDisp_ && this.arrowBtnInfoes_[i].isDisp) && ((this.stages_ != null) && (this.stages_.Keys.Count > 1));
                         bool isOperate = this.isOperate_ && this.arrowBtnInfoes_[i].isOperate;
                         // The arrow shows its "on" frame while focused, pressed or not operable.
-                        bool flag2 = (UIMng.GetInstance().GetFocusControl() == btnCtrl) || this.arrowBtnInfoes_[i].isPress || !isOperate;
+                        bool isHighlighted = (UIMng.GetInstance().GetFocusControl() == btnCtrl) || this.arrowBtnInfoes_[i].isPress || !isOperate;
                         btnCtrl.SetEnable(true);
                         btnCtrl.SetDisp(isDisp);
                         // Stage switching is blocked while a purchase is pending or prizes are
                         // shown. The net callbacks and the demo read stageKey_ to mark isOpened
                         // and look up prizes, so it must not change under them.
                         btnCtrl.SetInput((isOperate && (this.step_ != Step.HidingShop_OpenConfirm)) && ((this.step_ != Step.HidingShop_GetPrize) && !this.IsPrizeIconView()));
-                        btnCtrl.SetOffAnimNo(flag2 ? g_arrowInfoList[i].animNameOn_ : g_arrowInfoList[i].animNameOff_);
+                        btnCtrl.SetOffAnimNo(isHighlighted ? g_arrowInfoList[i].animNameOn_ : g_arrowInfoList[i].animNameOff_);
                         if (isDisp) {
                             btnCtrl.SetPos(this.GetArrowIconSuitableDispPos(i));
                             btnCtrl.SetScale(Vector3.one);
@@ -1473,7 +1473,7 @@ namespace Pelrania {
                             // stageKey_ wraps in both directions over 0..Count-1. Example: with 3
                             // stages, left from 0 gives 2 and right from 2 gives 0. The rebuild
                             // below runs only if the key actually changed.
-                            int num3 = stageKey_;
+                            int prevStageKey = stageKey_;
                             switch (i) {
                                 case 0:
                                     stageKey_--;
@@ -1489,7 +1489,7 @@ namespace Pelrania {
                                     }
                                     break;
                             }
-                            if (num3 != stageKey_) {
+                            if (prevStageKey != stageKey_) {
                                 this.CreateBannerAcceIcon();
                                 // On a stage change every accessory slot is cleared first, then
                                 // every prize of the new stage is worn. A later prize in the same
@@ -1498,9 +1498,9 @@ namespace Pelrania {
                                 foreach (PlayerAccessorySlot slot in Enum.GetValues(typeof(PlayerAccessorySlot))) {
                                     this.mannequinPlayer_.Accessories[slot] = string.Empty;
                                 }
-                                foreach (string str in prizeLists_[stageKey_]) {
-                                    PlayerAccessorySlot slot2 = (PlayerAccessorySlot) DataLoader.GetData<AccessoryItemData>(str).Type;
-                                    this.mannequinPlayer_.SetAccessory(slot2, str);
+                                foreach (string prizeID in prizeLists_[stageKey_]) {
+                                    PlayerAccessorySlot slot = (PlayerAccessorySlot) DataLoader.GetData<AccessoryItemData>(prizeID).Type;
+                                    this.mannequinPlayer_.SetAccessory(slot, prizeID);
                                 }
                                 this.mannequin_.RefreshAccessory(this.mannequinPlayer_);
                                 this.BannerChange();
@@ -1725,37 +1725,37 @@ namespace Pelrania {
         }
 
         private void StartConfirmDialog(DLG_KIND kind) {
-            DialogWindow.DlgType yesNo = DialogWindow.DlgType.OK;
+            DialogWindow.DlgType dlgType = DialogWindow.DlgType.OK;
             string text = string.Empty;
             switch (kind) {
                 case DLG_KIND.OPEN_CHEST:
-                    yesNo = DialogWindow.DlgType.YesNo;
+                    dlgType = DialogWindow.DlgType.YesNo;
                     text = "MES_HidingShop_Confirm_OpenChest";
                     break;
 
                 case DLG_KIND.OPEN_ALL_CHEST: {
-                        yesNo = DialogWindow.DlgType.YesNo;
+                        dlgType = DialogWindow.DlgType.YesNo;
                         text = "MES_HidingShop_Confirm_OpenAllChest";
                         // The count shown in the dialog is the chests still closed on this stage.
                         // It equals the size of the selection built just before.
-                        int num = this.chestBtnInfoes_.Length;
+                        int closedNum = this.chestBtnInfoes_.Length;
                         foreach (ChestBtnInfo info in this.chestBtnInfoes_) {
                             if (info.isOpened[stageKey_]) {
-                                num--;
+                                closedNum--;
                             }
                         }
-                        this.dlgWin_.SetPresetText(0, num.ToString());
+                        this.dlgWin_.SetPresetText(0, closedNum.ToString());
                         break;
                     }
                 case DLG_KIND.GET_PRIZE: {
-                        yesNo = DialogWindow.DlgType.OK;
+                        dlgType = DialogWindow.DlgType.OK;
                         text = "MES_HidingShop_GetAccessory";
                         string itemID = string.Empty;
                         // Looks up the head of the selection in the stage's prize list. The
                         // prize's display name comes from text key "MES_" plus the item ID.
-                        foreach (string str2 in prizeLists_[stageKey_]) {
-                            if (str2.Equals(this.selectItemIDList_[0])) {
-                                itemID = str2;
+                        foreach (string prizeID in prizeLists_[stageKey_]) {
+                            if (prizeID.Equals(this.selectItemIDList_[0])) {
+                                itemID = prizeID;
                             }
                         }
                         this.dlgWin_.SetPresetText(0, TextMng.GetTextObj("MES_" + itemID).GetDispText(0));
@@ -1763,7 +1763,7 @@ namespace Pelrania {
                     }
             }
             this.dlgWin_.SetFullWidth(true);
-            this.dlgWin_.StartDialog(yesNo, text, null, null, null, string.Empty, string.Empty, 0, 0, true, true);
+            this.dlgWin_.StartDialog(dlgType, text, null, null, null, string.Empty, string.Empty, 0, 0, true, true);
             this.dlgWin_.SetPos(new Vector3(0f, -400f, 0f));
             this.dlgWin_.SetTailAlign(DialogWindow.TailAlign.Bottom);
             this.dlgWin_.SetTailDisp(false);
@@ -1775,26 +1775,26 @@ namespace Pelrania {
         private void CreatePrizeIcon() {
             if (this.prizeIconInfo_ != null) {
                 this.DestroyPrizeIcon();
-                int num = 0;
-                foreach (string str in this.selectItemIDList_) {
-                    if (!string.IsNullOrEmpty(str)) {
-                        IconInfo item = new IconInfo(false);
+                int prizeNo = 0;
+                foreach (string itemID in this.selectItemIDList_) {
+                    if (!string.IsNullOrEmpty(itemID)) {
+                        IconInfo info = new IconInfo(false);
                         ShopStockItemIcon icon = new ShopStockItemIcon(null);
                         solritor.Debug.Assert(icon != null);
-                        icon.SetItemID(str);
+                        icon.SetItemID(itemID);
                         icon.SetButtonUse(true);
-                        item.isDisp = false;
-                        item.icon = icon;
-                        item.baseIcon = new Sprite(0);
-                        solritor.Debug.Assert(item.baseIcon != null);
-                        item.baseIcon.Load("shop/shop_getitem.uss", string.Empty);
-                        item.baseIcon.SetAnimNo(0);
-                        if (item.icon != null) {
-                            item.baseIcon.SetParentGameObject(item.icon.GetGameObject());
+                        info.isDisp = false;
+                        info.icon = icon;
+                        info.baseIcon = new Sprite(0);
+                        solritor.Debug.Assert(info.baseIcon != null);
+                        info.baseIcon.Load("shop/shop_getitem.uss", string.Empty);
+                        info.baseIcon.SetAnimNo(0);
+                        if (info.icon != null) {
+                            info.baseIcon.SetParentGameObject(info.icon.GetGameObject());
                         }
-                        this.prizeIconInfo_.Add(item);
+                        this.prizeIconInfo_.Add(info);
                     }
-                    num++;
+                    prizeNo++;
                 }
             }
         }
@@ -1824,13 +1824,13 @@ namespace Pelrania {
             // An empty ID leaves its slot null, and the arc positions of the other slots stay the
             // same.
             this.bannerAcceIcon_ = new IconInfo[5];
-            int num = 0;
-            foreach (string str in prizeLists_[stageKey_]) {
-                if (!string.IsNullOrEmpty(str)) {
+            int slotNo = 0;
+            foreach (string itemID in prizeLists_[stageKey_]) {
+                if (!string.IsNullOrEmpty(itemID)) {
                     IconInfo info = new IconInfo(false);
                     ShopStockItemIcon icon = new ShopStockItemIcon(null);
                     solritor.Debug.Assert(icon != null);
-                    icon.SetItemID(str);
+                    icon.SetItemID(itemID);
                     icon.SetButtonUse(true);
                     // Gives banner icons a lower input priority. This presumably lets overlapping
                     // controls take the touch first.
@@ -1843,9 +1843,9 @@ namespace Pelrania {
                     if (info.icon != null) {
                         info.baseIcon.SetParentGameObject(info.icon.GetGameObject());
                     }
-                    this.bannerAcceIcon_[num] = info;
+                    this.bannerAcceIcon_[slotNo] = info;
                 }
-                num++;
+                slotNo++;
             }
         }
 
@@ -2059,21 +2059,21 @@ namespace Pelrania {
         }
 
         private void BannerChange() {
-            bool flag = false;
-            List<AccessoryItemType> list = new List<AccessoryItemType>();
-            foreach (string str in prizeLists_[stageKey_]) {
-                AccessoryItemData data = DataLoader.GetData<AccessoryItemData>(str);
+            bool hasSharedType = false;
+            List<AccessoryItemType> types = new List<AccessoryItemType>();
+            foreach (string prizeID in prizeLists_[stageKey_]) {
+                AccessoryItemData data = DataLoader.GetData<AccessoryItemData>(prizeID);
                 // Stops at the first repeated accessory type, since one repeat is enough to pick
                 // the common banner.
-                if (!list.Contains(data.Type)) {
-                    list.Add(data.Type);
+                if (!types.Contains(data.Type)) {
+                    types.Add(data.Type);
                 }
                 else {
-                    flag = true;
+                    hasSharedType = true;
                     break;
                 }
             }
-            if (!flag) {
+            if (!hasSharedType) {
                 // The banner path uses the 1-based stage index and the stage value in two digits.
                 // Example: stageKey_ 0 with value 7 gives "..._hidingshop1_07". Stages where any
                 // two prizes share an accessory type use the common banner instead.
