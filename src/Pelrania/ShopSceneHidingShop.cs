@@ -1532,19 +1532,19 @@ namespace Pelrania {
             }
         }
 
-        private Vector3 GetChestIconSuitableDispPos(int num) {
+        private Vector3 GetChestIconSuitableDispPos(int chestNo) {
             if (this.chestBtnInfoes_ == null) {
                 return Vector3.zero;
             }
-            float num3;
-            float num4;
+            float ofsRatioX;
+            float ofsRatioY;
             // Lays out the chests as two on the top row and three below. Top row: index 0..1 with
             // totalNum 2, so x = 600 × 0.26 × (i − 0.5) = ±78. Bottom row: index 0..2 with
             // totalNum 3, so x = −156, 0, 156.
-            this.GetChestIconOffsetRatio((num < 2) ? num : (num - 2), (this.chestBtnInfoes_ != null) ? ((num < 2) ? (this.chestBtnInfoes_.Length - 3) : (this.chestBtnInfoes_.Length - 2)) : 0, out num3, out num4);
+            this.GetChestIconOffsetRatio((chestNo < 2) ? chestNo : (chestNo - 2), (this.chestBtnInfoes_ != null) ? ((chestNo < 2) ? (this.chestBtnInfoes_.Length - 3) : (this.chestBtnInfoes_.Length - 2)) : 0, out ofsRatioX, out ofsRatioY);
             // With the unlimited size, y × 128 is 154. The top row sits at −154 × 0.8 = −123.2.
             // The bottom row sits at −154 × (0.85 + 0.95) = −277.2.
-            return new Vector3(600f * num3, (num < 2) ? (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.8f) : ((-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.85f) + (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.95f)), CST_ICON_POS_Z);
+            return new Vector3(600f * ofsRatioX, (chestNo < 2) ? (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.8f) : ((-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.85f) + (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.95f)), CST_ICON_POS_Z);
         }
 
         /// <summary>
@@ -1553,22 +1553,22 @@ namespace Pelrania {
         /// a 400-wide screen gives a 120 cap, and 120/128 = 0.9375.
         /// </summary>
         private Vector3 GetChestIconSuitableDispSize(bool isLimit = false) {
-            Vector3 vector;
-            vector.x = 154f;
-            vector.y = 154f;
-            vector.z = 1f;
+            Vector3 size;
+            size.x = 154f;
+            size.y = 154f;
+            size.z = 1f;
             if (isLimit) {
-                float num = 1f;
-                float num2 = (GameConst.GetResolution().x * 0.3f) / GameConst.GetResolutionRatio();
-                if (vector.x > num2) {
-                    num = num2 / 154f;
+                float limitRatio = 1f;
+                float maxWidth = (GameConst.GetResolution().x * 0.3f) / GameConst.GetResolutionRatio();
+                if (size.x > maxWidth) {
+                    limitRatio = maxWidth / 154f;
                 }
-                vector.x *= num;
-                vector.y *= num;
+                size.x *= limitRatio;
+                size.y *= limitRatio;
             }
-            vector.x /= 128f;
-            vector.y /= 128f;
-            return vector;
+            size.x /= 128f;
+            size.y /= 128f;
+            return size;
         }
 
         /// <summary>
@@ -1582,15 +1582,15 @@ namespace Pelrania {
             else {
                 switch (totalNum) {
                     case 2:
-                        ofsRatioX = 0.26f * (((float) index) - 0.5f);
+                        ofsRatioX = 0.26f * (index - 0.5f);
                         break;
 
                     case 3:
-                        ofsRatioX = 0.26f * (((float) index) - 1f);
+                        ofsRatioX = 0.26f * (index - 1f);
                         break;
 
                     default:
-                        ofsRatioX = 0.26f * (((float) index) - 2f);
+                        ofsRatioX = 0.26f * (index - 2f);
                         break;
                 }
             }
@@ -1598,36 +1598,36 @@ namespace Pelrania {
             return true;
         }
 
-        private Vector3 GetBannerAcceIconSuitableDispPos(int num) {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = GameConst.GetResolution();
+        private Vector3 GetBannerAcceIconSuitableDispPos(int iconNo) {
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            float num3 = ((vector3.y * 0.5f) / resolutionRatio) - suitableDispSize.y;
-            Vector3 vector4 = new Vector3();
+            float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
+            Vector3 pos = new Vector3();
             // Five banner icons form an arc. They are spaced 1.3 icon widths apart from 30% left
             // of centre. Index 2 is raised 0.72 of the icon height, indices 1 and 3 are raised
             // 0.55, and 0 and 4 sit at the base.
-            vector4.x = ((vector3.x * -0.3f) / resolutionRatio) + (((float) num) * (this.GetBannerAcceIconSuitableDispSize().x * 1.3f));
-            switch (num) {
+            pos.x = ((resolution.x * -0.3f) / resolutionRatio) + (iconNo * (this.GetBannerAcceIconSuitableDispSize().x * 1.3f));
+            switch (iconNo) {
                 case 2:
-                    vector4.y = (num3 - (vector2.y * 0.6f)) + (this.GetBannerAcceIconSuitableDispSize().y * 0.72f);
+                    pos.y = (bannerTopY - (bannerSize.y * 0.6f)) + (this.GetBannerAcceIconSuitableDispSize().y * 0.72f);
                     break;
 
                 case 1:
                 case 3:
-                    vector4.y = (num3 - (vector2.y * 0.6f)) + (this.GetBannerAcceIconSuitableDispSize().y * 0.55f);
+                    pos.y = (bannerTopY - (bannerSize.y * 0.6f)) + (this.GetBannerAcceIconSuitableDispSize().y * 0.55f);
                     break;
 
                 case 0:
                 case 4:
                 default:
-                    vector4.y = num3 - (vector2.y * 0.6f);
+                    pos.y = bannerTopY - (bannerSize.y * 0.6f);
                     break;
             }
             // Each later index is 0.02 nearer in z, so overlapping icons stack in order.
-            vector4.z = -10.515f - (0.02f * num);
-            return vector4;
+            pos.z = -10.515f - (0.02f * iconNo);
+            return pos;
         }
 
         private Vector3 GetBannerAcceIconSuitableDispSize() {
@@ -1635,93 +1635,93 @@ namespace Pelrania {
             // at 20% of 60% of the screen width, then ×0.7 and capped at 60, and the result is
             // square. Example: width 720 with all ratios 1 gives 105.6, capped to 86.4, ×0.7 =
             // 60.48, then 60.
-            Vector3 vector;
+            Vector3 size;
             float resolutionRatio = GameConst.GetResolutionRatio();
             float dpiRatio = GameConst.GetDpiRatio();
-            vector.x = (GameConst.GetResolution().x * 0.6f) / resolutionRatio;
-            vector.y = (96f / resolutionRatio) * dpiRatio;
-            vector.y *= 1.1f * GameConst.scaleByScreenInch;
-            float num2 = vector.x * 0.2f;
-            if (vector.y > num2) {
-                vector.y = num2;
+            size.x = (GameConst.GetResolution().x * 0.6f) / resolutionRatio;
+            size.y = (96f / resolutionRatio) * dpiRatio;
+            size.y *= 1.1f * GameConst.scaleByScreenInch;
+            float maxHeight = size.x * 0.2f;
+            if (size.y > maxHeight) {
+                size.y = maxHeight;
             }
-            vector.x = vector.y * 0.7f;
-            vector.y = vector.y * 0.7f;
-            if (vector.x > 60f) {
-                vector.x = 60f;
+            size.x = size.y * 0.7f;
+            size.y = size.y * 0.7f;
+            if (size.x > 60f) {
+                size.x = 60f;
             }
-            if (vector.y > 60f) {
-                vector.y = 60f;
+            if (size.y > 60f) {
+                size.y = 60f;
             }
-            vector.z = 1f;
-            return vector;
+            size.z = 1f;
+            return size;
         }
 
         private Vector2 GetPrizeIconSuitableDispSize() {
-            Vector2 suitableDispSize = ShopStockItem.GetSuitableDispSize();
-            float num;
-            float num2;
+            Vector2 stockItemSize = ShopStockItem.GetSuitableDispSize();
+            float ratioX;
+            float ratioY;
             // Prizes are enlarged 1.75 times during the get-prize demo; otherwise they use 0.7 of
             // the stock item height.
             if ((((this.step_ == Step.HidingShop_OpenDemo) && (this.subStep_ == 3)) || (this.step_ == Step.HidingShop_GetPrizeDemo))) {
-                num = 1.75f;
-                num2 = 1.75f;
+                ratioX = 1.75f;
+                ratioY = 1.75f;
             }
             else {
-                num = 0.7f;
-                num2 = 0.7f;
+                ratioX = 0.7f;
+                ratioY = 0.7f;
             }
-            Vector2 vector2;
-            vector2.x = suitableDispSize.y * num;
-            vector2.y = suitableDispSize.y * num2;
-            return vector2;
+            Vector2 size;
+            size.x = stockItemSize.y * ratioX;
+            size.y = stockItemSize.y * ratioY;
+            return size;
         }
 
         private Vector3 GetBannerChestIconSuitableDispPos() {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = GameConst.GetResolution();
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            float num3 = ((vector3.y * 0.5f) / resolutionRatio) - suitableDispSize.y;
-            Vector3 vector4;
-            vector4.x = ((vector3.x * -0.5f) / resolutionRatio) + (GetMannequinSuitableDispSize().x * 4f);
-            vector4.y = num3 - vector2.y;
-            vector4.z = -10.5f;
-            return vector4;
+            float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
+            Vector3 pos;
+            pos.x = ((resolution.x * -0.5f) / resolutionRatio) + (GetMannequinSuitableDispSize().x * 4f);
+            pos.y = bannerTopY - bannerSize.y;
+            pos.z = -10.5f;
+            return pos;
         }
 
         private Vector3 GetMannequinSuitableDispPos() {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = GameConst.GetResolution();
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            float num3 = ((vector3.y * 0.5f) / resolutionRatio) - suitableDispSize.y;
-            Vector3 vector4;
-            vector4.x = ((vector3.x * 0.35f) / resolutionRatio) - (GetMannequinSuitableDispSize().x * 2f);
-            vector4.y = num3 - (vector2.y * 0.95f);
-            vector4.z = -10.52f;
-            return vector4;
+            float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
+            Vector3 pos;
+            pos.x = ((resolution.x * 0.35f) / resolutionRatio) - (GetMannequinSuitableDispSize().x * 2f);
+            pos.y = bannerTopY - (bannerSize.y * 0.95f);
+            pos.z = -10.52f;
+            return pos;
         }
 
         private Vector3 GetMannequinSuitableDispSize() {
-            Vector3 vector;
-            vector.x = 0.55f;
-            vector.y = 0.55f;
-            vector.z = 1f;
-            return vector;
+            Vector3 size;
+            size.x = 0.55f;
+            size.y = 0.55f;
+            size.z = 1f;
+            return size;
         }
 
-        private Vector3 GetArrowIconSuitableDispPos(int num) {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = GameConst.GetResolution();
+        private Vector3 GetArrowIconSuitableDispPos(int arrowNo) {
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            float num3 = ((vector3.y * 0.5f) / resolutionRatio) - suitableDispSize.y;
-            Vector3 vector4;
-            vector4.x = ((vector3.x * ((num == 0) ? -0.45f : 0.45f)) / resolutionRatio);
-            vector4.y = num3 - (vector2.y * 0.5f);
-            vector4.z = -14f;
-            return vector4;
+            float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
+            Vector3 pos;
+            pos.x = ((resolution.x * ((arrowNo == 0) ? -0.45f : 0.45f)) / resolutionRatio);
+            pos.y = bannerTopY - (bannerSize.y * 0.5f);
+            pos.z = -14f;
+            return pos;
         }
 
         private void StartConfirmDialog(DLG_KIND kind) {
@@ -1919,14 +1919,14 @@ namespace Pelrania {
         }
 
         private Vector3 GetSuitableDispPos() {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector3 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector4 = HomeTab.GetSuitableDispSize();
-            Vector3 vector5;
-            vector5.x = 0f;
-            vector5.y = ((vector4.y - suitableDispSize.y) - vector3.y) * 0.5f;
-            vector5.z = -17f;
-            return vector5;
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 tabSize = HomeTab.GetSuitableDispSize();
+            Vector3 pos;
+            pos.x = 0f;
+            pos.y = ((tabSize.y - naviBarSize.y) - bannerSize.y) * 0.5f;
+            pos.z = -17f;
+            return pos;
         }
 
         /// <summary>
@@ -1934,68 +1934,68 @@ namespace Pelrania {
         /// centres it between the tab below and the navi bar and banner above.
         /// </summary>
         private Vector2 GetSuitableDispSize() {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = HomeTab.GetSuitableDispSize();
-            Vector2 vector4 = GameConst.GetResolution();
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 tabSize = HomeTab.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            Vector2 vector5 = new Vector2();
-            vector5.x = vector4.x / resolutionRatio;
-            vector5.y = (vector4.y / resolutionRatio) - (((suitableDispSize.y + vector2.y) + vector3.y));
-            return vector5;
+            Vector2 size = new Vector2();
+            size.x = resolution.x / resolutionRatio;
+            size.y = (resolution.y / resolutionRatio) - (((naviBarSize.y + bannerSize.y) + tabSize.y));
+            return size;
         }
 
         private Vector3 GetButtonSuitableDispPos(BTN_ID id) {
-            Vector2 suitableDispSize = HomeNaviBar.GetSuitableDispSize();
-            Vector2 vector2 = ShopBanner.GetSuitableDispSize();
-            Vector2 vector3 = GameConst.GetResolution();
+            Vector2 naviBarSize = HomeNaviBar.GetSuitableDispSize();
+            Vector2 bannerSize = ShopBanner.GetSuitableDispSize();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            Vector3 vector4 = new Vector3();
-            vector4.z = -1f;
+            Vector3 pos = new Vector3();
+            pos.z = -1f;
             if (id == BTN_ID.PRIZE_ALL_GET) {
-                float num2 = ((vector3.y * 0.5f) / resolutionRatio) - suitableDispSize.y;
+                float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
                 // All Get is right-aligned to the screen edge, just below the banner.
-                vector4.x = ((vector3.x * 0.5f) / resolutionRatio) - (GetButtonSuitableDispSize(id).x * 0.5f);
-                vector4.y = num2 - (vector2.y * 1.15f);
+                pos.x = ((resolution.x * 0.5f) / resolutionRatio) - (GetButtonSuitableDispSize(id).x * 0.5f);
+                pos.y = bannerTopY - (bannerSize.y * 1.15f);
             }
             else if ((id == BTN_ID.OK) || (id == BTN_ID.NEXT)) {
-                Vector2 vector5 = HomeTab.GetSuitableDispSize();
-                // num3 is the top of the bottom tab, which is negative. OK and NEXT sit at 90% of
+                Vector2 tabSize = HomeTab.GetSuitableDispSize();
+                // tabTopY is the top of the bottom tab, which is negative. OK and NEXT sit at 90% of
                 // that distance below centre.
-                float num3 = ((vector3.y * -0.5f) / resolutionRatio) + vector5.y;
+                float tabTopY = ((resolution.y * -0.5f) / resolutionRatio) + tabSize.y;
                 if (this.step_ != Step.Board_BattleLeagueItemList) {
-                    vector4.x = 0f;
-                    vector4.y = num3 * 0.9f;
+                    pos.x = 0f;
+                    pos.y = tabTopY * 0.9f;
                 }
                 else {
-                    vector4.x = 0f;
-                    vector4.y = num3 * 0.3f;
+                    pos.x = 0f;
+                    pos.y = tabTopY * 0.3f;
                 }
             }
-            return vector4;
+            return pos;
         }
 
         private Vector2 GetButtonSuitableDispSize(BTN_ID id) {
-            Vector2 vector = GameConst.GetResolution();
+            Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
-            float num2 = this.baseDispSize_.y / 64f;
-            Vector2 vector2 = new Vector2();
+            float heightScale = this.baseDispSize_.y / 64f;
+            Vector2 size = new Vector2();
             // The height clamp's upper bound is 0.6 × baseDispSize_.y / (baseDispSize_.y / 64) =
             // 0.6 × 64 = 38.4 for any positive height. Example width: 720 logical gives min(226.8,
             // 158) = 158.
             if (id == BTN_ID.PRIZE_ALL_GET) {
-                vector2.x = Mathf.Min(((vector.x * 0.315f) / resolutionRatio), 158f);
-                vector2.y = this.baseDispSize_.y * this.g_msgPitch.y;
-                vector2.y = Mathf.Clamp(vector2.y, 0f, (this.baseDispSize_.y * 0.6f) / num2);
+                size.x = Mathf.Min(((resolution.x * 0.315f) / resolutionRatio), 158f);
+                size.y = this.baseDispSize_.y * this.g_msgPitch.y;
+                size.y = Mathf.Clamp(size.y, 0f, (this.baseDispSize_.y * 0.6f) / heightScale);
             }
             else if ((id == BTN_ID.OK) || (id == BTN_ID.NEXT)) {
                 // OK and NEXT are 35% of the logical width, capped at 287, with a fixed height of
                 // 57.6.
-                vector2.x = (vector.x * 0.35f) / resolutionRatio;
-                vector2.x = Mathf.Clamp(vector2.x, 0f, 287f);
-                vector2.y = 57.6f;
+                size.x = (resolution.x * 0.35f) / resolutionRatio;
+                size.x = Mathf.Clamp(size.x, 0f, 287f);
+                size.y = 57.6f;
             }
-            return vector2;
+            return size;
         }
 
         private Vector3 GetMessageSuitableDispPos(BTN_ID id) {
@@ -2005,20 +2005,20 @@ namespace Pelrania {
 
         private Vector2 GetMessageSuitableDispSize(BTN_ID id) {
             Vector2 buttonSuitableDispSize = this.GetButtonSuitableDispSize(id);
-            Vector2 vector2 = new Vector2();
+            Vector2 size = new Vector2();
             float resolutionRatio = GameConst.GetResolutionRatio();
             float dpiRatio = GameConst.GetDpiRatio();
-            vector2.x = buttonSuitableDispSize.x - ((BTN_INSIDE_MARGIN_X / resolutionRatio) * dpiRatio);
-            vector2.y = buttonSuitableDispSize.y;
-            return vector2;
+            size.x = buttonSuitableDispSize.x - ((BTN_INSIDE_MARGIN_X / resolutionRatio) * dpiRatio);
+            size.y = buttonSuitableDispSize.y;
+            return size;
         }
 
         private Vector2 GetMessageSuitableDispSize() {
             Vector2 suitableDispSize = this.GetSuitableDispSize();
-            Vector2 vector2 = new Vector2();
-            vector2.x = suitableDispSize.x * 0.85f;
-            vector2.y = suitableDispSize.y;
-            return vector2;
+            Vector2 size = new Vector2();
+            size.x = suitableDispSize.x * 0.85f;
+            size.y = suitableDispSize.y;
+            return size;
         }
 
         /// <summary>
