@@ -315,11 +315,11 @@ namespace Pelrania {
                     FadeMng.GetInstance().Reset();
                 }
                 else if (this.step_ == Step.HidingShop_ShopGuide) {
-                    FadeMng.GetInstance().SetPosZOffSet(18f);
+                    FadeMng.GetInstance().SetPosZOffSet(FADE_POSZ_OFFSET_GUIDE);
                     FadeMng.GetInstance().SetFadeRatio(-0.5f);
                 }
                 else if (this.step_ == Step.HidingShop_GetPrizeDemo) {
-                    FadeMng.GetInstance().SetPosZOffSet(7.7f);
+                    FadeMng.GetInstance().SetPosZOffSet(FADE_POSZ_OFFSET_PRIZEGET);
                     FadeMng.GetInstance().SetFadeRatio(-0.5f);
                 }
             }
@@ -558,7 +558,7 @@ namespace Pelrania {
                 case Step.HidingShop_ChestSelect: {
                         // The guide text resource is 640 high, so msgScale scales the 640-high canvas
                         // to the available height. Example: 480 available gives 0.75.
-                        float msgScale = this.baseDispSize_.y / 640f;
+                        float msgScale = this.baseDispSize_.y / GUIDE_MSG_RES_SIZE_Y;
                         Vector2 tabSize = HomeTab.GetSuitableDispSize();
                         Vector2 resolution = GameConst.GetResolution();
                         float resolutionRatio = GameConst.GetResolutionRatio();
@@ -736,7 +736,7 @@ namespace Pelrania {
                                     for (int i = 0; i < this.prizeInfoList_.Count; i++) {
                                         PrizeInfo prize = this.prizeInfoList_[i];
                                         prize.prizeIconPos = prize.chestBtnInfo.btnCtrl.GetSprite().FindGameObject("effect").transform.position;
-                                        prize.prizeIconPos.z = -10.515f;
+                                        prize.prizeIconPos.z = PRZ_ICON_POS_Z;
                                         // The List indexer returns a copy of the struct. Every
                                         // change has to be stored back, both here and again after
                                         // the alpha update below.
@@ -797,10 +797,10 @@ namespace Pelrania {
                                             // All prizes are stacked at one spot below the centre.
                                             // GetPrizeDemo then shows them one by one at the
                                             // enlarged 1.75 size.
-                                            prize.prizeIconPos = new Vector3(0f, -this.GetPrizeIconSuitableDispSize().y * 1.3f, -10.515f);
+                                            prize.prizeIconPos = new Vector3(0f, -this.GetPrizeIconSuitableDispSize().y * 1.3f, PRZ_ICON_POS_Z);
                                             this.prizeInfoList_[m] = prize;
                                         }
-                                        FadeMng.GetInstance().SetPosZOffSet(7.7f);
+                                        FadeMng.GetInstance().SetPosZOffSet(FADE_POSZ_OFFSET_PRIZEGET);
                                         FadeMng.GetInstance().SetFadeRatio(-0.5f);
                                         ((TownSeqObj) SequenceMng.GetInstance().GetCurrentSequence()).SetHomeOperate(false);
                                         this.SetupStep(Step.HidingShop_GetPrizeDemo);
@@ -908,7 +908,7 @@ namespace Pelrania {
                         break;
                     }
                 case Step.HidingShop_ShopGuide: {
-                        float msgScale = this.baseDispSize_.y / 640f;
+                        float msgScale = this.baseDispSize_.y / GUIDE_MSG_RES_SIZE_Y;
                         Vector3 pos = new Vector3(this.baseDispPos_.x + (this.baseDispSize_.x * 0f), this.baseDispPos_.y, this.baseDispPos_.z + (this.dispRangeZ_ * 0.7f));
                         Vector3 scale = new Vector3(msgScale, msgScale, 1f);
                         Vector2 messageSuitableDispSize = this.GetMessageSuitableDispSize();
@@ -1066,7 +1066,7 @@ namespace Pelrania {
                         if (!info.isOpened[stageKey_]) {
                             this.selectItemIDList_.Add(prizeLists_[stageKey_][info.prizeNum[stageKey_]]);
                             UISpriteButtonCtrl btnCtrl = info.btnCtrl;
-                            this.prizeInfoList_.Add(new PrizeInfo(new Vector3(btnCtrl.GetSprite().GetPos().x, btnCtrl.GetSprite().GetPos().y, -10.515f), 0f, info));
+                            this.prizeInfoList_.Add(new PrizeInfo(new Vector3(btnCtrl.GetSprite().GetPos().x, btnCtrl.GetSprite().GetPos().y, PRZ_ICON_POS_Z), 0f, info));
                         }
                     }
                     this.StartConfirmDialog(DLG_KIND.OPEN_ALL_CHEST);
@@ -1117,7 +1117,7 @@ namespace Pelrania {
                     break;
 
                 case Step.HidingShop_ShopGuide:
-                    FadeMng.GetInstance().SetPosZOffSet(18f);
+                    FadeMng.GetInstance().SetPosZOffSet(FADE_POSZ_OFFSET_GUIDE);
                     FadeMng.GetInstance().SetFadeRatio(-0.5f);
                     this.Refresh();
                     this.banner_.SetBannerMessageMode(ShopBanner.BannerMessageMode.HidingShop_ShopGuide);
@@ -1215,7 +1215,7 @@ namespace Pelrania {
                         // The message resource is 64 high, so msgScale scales it to the button height.
                         // The canvas (size / msgScale) is therefore always 64 high. Example: 57.6 high
                         // gives msgScale = 0.9, and a 220-wide area becomes a canvas of about 244.4.
-                        float msgScale = messageSuitableDispSize.y / 64f;
+                        float msgScale = messageSuitableDispSize.y / BTN_MSG_RES_SIZE_Y;
                         Vector2 msgCanvasSize = messageSuitableDispSize / msgScale;
                         msgCtrl.SetEnable(true);
                         msgCtrl.SetDisp(isDisp);
@@ -1305,7 +1305,7 @@ namespace Pelrania {
                             this.prizeInfoList_.Clear();
                             int prizeNo = this.chestBtnInfoes_[this.selectChestNum_].prizeNum[stageKey_];
                             this.selectItemIDList_.Add(prizeLists_[stageKey_][prizeNo]);
-                            this.prizeInfoList_.Add(new PrizeInfo(new Vector3(btnCtrl.GetSprite().GetPos().x, btnCtrl.GetSprite().GetPos().y, -10.515f), 0f, this.chestBtnInfoes_[i]));
+                            this.prizeInfoList_.Add(new PrizeInfo(new Vector3(btnCtrl.GetSprite().GetPos().x, btnCtrl.GetSprite().GetPos().y, PRZ_ICON_POS_Z), 0f, this.chestBtnInfoes_[i]));
                             SoundManager.Play("KET01", null, 0f);
                             this.StartConfirmDialog(DLG_KIND.OPEN_CHEST);
                             this.SetupStep(Step.HidingShop_OpenConfirm);
@@ -1544,7 +1544,7 @@ namespace Pelrania {
             this.GetChestIconOffsetRatio((chestNo < 2) ? chestNo : (chestNo - 2), (this.chestBtnInfoes_ != null) ? ((chestNo < 2) ? (this.chestBtnInfoes_.Length - 3) : (this.chestBtnInfoes_.Length - 2)) : 0, out ofsRatioX, out ofsRatioY);
             // With the unlimited size, y × 128 is 154. The top row sits at −154 × 0.8 = −123.2.
             // The bottom row sits at −154 × (0.85 + 0.95) = −277.2.
-            return new Vector3(600f * ofsRatioX, (chestNo < 2) ? (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.8f) : ((-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.85f) + (-(this.GetChestIconSuitableDispSize(false).y * 128f) * 0.95f)), CST_ICON_POS_Z);
+            return new Vector3(600f * ofsRatioX, (chestNo < 2) ? (-(this.GetChestIconSuitableDispSize(false).y * SPRITE_ICON_RES_SIZE_Y) * 0.8f) : ((-(this.GetChestIconSuitableDispSize(false).y * SPRITE_ICON_RES_SIZE_Y) * 0.85f) + (-(this.GetChestIconSuitableDispSize(false).y * SPRITE_ICON_RES_SIZE_Y) * 0.95f)), CST_ICON_POS_Z);
         }
 
         /// <summary>
@@ -1554,20 +1554,20 @@ namespace Pelrania {
         /// </summary>
         private Vector3 GetChestIconSuitableDispSize(bool isLimit = false) {
             Vector3 size;
-            size.x = 154f;
-            size.y = 154f;
+            size.x = SPRITE_ICON_DISP_SIZE_X;
+            size.y = SPRITE_ICON_DISP_SIZE_Y;
             size.z = 1f;
             if (isLimit) {
                 float limitRatio = 1f;
                 float maxWidth = (GameConst.GetResolution().x * 0.3f) / GameConst.GetResolutionRatio();
                 if (size.x > maxWidth) {
-                    limitRatio = maxWidth / 154f;
+                    limitRatio = maxWidth / SPRITE_ICON_DISP_SIZE_X;
                 }
                 size.x *= limitRatio;
                 size.y *= limitRatio;
             }
-            size.x /= 128f;
-            size.y /= 128f;
+            size.x /= SPRITE_ICON_RES_SIZE_X;
+            size.y /= SPRITE_ICON_RES_SIZE_Y;
             return size;
         }
 
@@ -1668,8 +1668,8 @@ namespace Pelrania {
                 ratioY = 1.75f;
             }
             else {
-                ratioX = 0.7f;
-                ratioY = 0.7f;
+                ratioX = PRZ_ICON_DISP_SIZE_RATIO_X;
+                ratioY = PRZ_ICON_DISP_SIZE_RATIO_Y;
             }
             Vector2 size;
             size.x = stockItemSize.y * ratioX;
@@ -1699,7 +1699,7 @@ namespace Pelrania {
             Vector3 pos;
             pos.x = ((resolution.x * 0.35f) / resolutionRatio) - (GetMannequinSuitableDispSize().x * 2f);
             pos.y = bannerTopY - (bannerSize.y * 0.95f);
-            pos.z = -10.52f;
+            pos.z = AVATER_POS_Z;
             return pos;
         }
 
@@ -1720,7 +1720,7 @@ namespace Pelrania {
             Vector3 pos;
             pos.x = ((resolution.x * ((arrowNo == 0) ? -0.45f : 0.45f)) / resolutionRatio);
             pos.y = bannerTopY - (bannerSize.y * 0.5f);
-            pos.z = -14f;
+            pos.z = ARROW_ICON_POS_Z;
             return pos;
         }
 
@@ -1951,7 +1951,7 @@ namespace Pelrania {
             Vector2 resolution = GameConst.GetResolution();
             float resolutionRatio = GameConst.GetResolutionRatio();
             Vector3 pos = new Vector3();
-            pos.z = -1f;
+            pos.z = BTN_POS_Z;
             if (id == BTN_ID.PRIZE_ALL_GET) {
                 float bannerTopY = ((resolution.y * 0.5f) / resolutionRatio) - naviBarSize.y;
                 // All Get is right-aligned to the screen edge, just below the banner.
