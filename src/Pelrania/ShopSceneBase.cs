@@ -633,11 +633,11 @@ namespace Pelrania
               break;
             case 30:
             {
-              NetRequest netRequest3 = NetRequestFactory.BuildAddInventorySlotsRequest(GameSave.PlayerID, 5);
+              NetRequest addSlotsRequest = NetRequestFactory.BuildAddInventorySlotsRequest(GameSave.PlayerID, 5);
               // Block is set on the request. Sub-step 31 then idles until a callback moves on. The
               // success callback goes to 40, and the error callback returns to prevStep_.
-              netRequest3.Block = true;
-              netRequest3.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              addSlotsRequest.Block = true;
+              addSlotsRequest.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 // Missing or null "size" or "gold" entries leave the local values as they were.
                 // Convert.ToInt32 throws on non-numeric text.
@@ -655,12 +655,12 @@ namespace Pelrania
                 townSeqObj.SetupInventoryList();
                 this.ChangeSubStep(40);
               };
-              netRequest3.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              addSlotsRequest.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 this.stockList_.ResetAllDecide();
                 this.SetupStep(this.prevStep_);
               };
-              NetServiceLocator.GetService().SendRequest(netRequest3);
+              NetServiceLocator.GetService().SendRequest(addSlotsRequest);
               this.ChangeSubStep(31);
               break;
             }
@@ -750,9 +750,9 @@ namespace Pelrania
               break;
             case 40:
             {
-              NetRequest netRequest4 = NetRequestFactory.BuildAddInventorySlotsRequest(GameSave.PlayerID, 5);
-              netRequest4.Block = true;
-              netRequest4.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              NetRequest addSlotsRequest = NetRequestFactory.BuildAddInventorySlotsRequest(GameSave.PlayerID, 5);
+              addSlotsRequest.Block = true;
+              addSlotsRequest.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 if (response.ContainsKey("size") && response["size"] != null)
                 {
@@ -766,12 +766,12 @@ namespace Pelrania
                 townSeqObj.SetupInventoryList();
                 this.ChangeSubStep(50);
               };
-              netRequest4.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              addSlotsRequest.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 this.stockList_.ResetAllDecide();
                 this.SetupStep(this.prevStep_);
               };
-              NetServiceLocator.GetService().SendRequest(netRequest4);
+              NetServiceLocator.GetService().SendRequest(addSlotsRequest);
               this.ChangeSubStep(41);
               break;
             }
@@ -864,9 +864,9 @@ namespace Pelrania
               // The slot ID is computed from shopID_, selectSynthType_ and selectSlotIndex_, and
               // recomputed in the callback. Those fields must not change while the request is
               // pending.
-              NetRequest netRequest5 = NetRequestFactory.BuildReduceSynthesisTimeRequest(GameSave.PlayerID, ShopDataHelper.GetSlotID(this.shopID_, this.selectSynthType_, this.selectSlotIndex_), 1);
-              netRequest5.Block = true;
-              netRequest5.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              NetRequest reduceTimeRequest = NetRequestFactory.BuildReduceSynthesisTimeRequest(GameSave.PlayerID, ShopDataHelper.GetSlotID(this.shopID_, this.selectSynthType_, this.selectSlotIndex_), 1);
+              reduceTimeRequest.Block = true;
+              reduceTimeRequest.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 if (response.ContainsKey("gold") && response["gold"] != null)
                 {
@@ -893,12 +893,12 @@ namespace Pelrania
                 }
                 this.ChangeSubStep(50);
               };
-              netRequest5.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+              reduceTimeRequest.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
               {
                 this.stockList_.ResetAllDecide();
                 this.SetupStep(this.prevStep_);
               };
-              NetServiceLocator.GetService().SendRequest(netRequest5);
+              NetServiceLocator.GetService().SendRequest(reduceTimeRequest);
               this.ChangeSubStep(41);
               break;
             }
@@ -970,7 +970,7 @@ namespace Pelrania
               if (this.selectPlayerForDetail_ != null && !string.IsNullOrEmpty(this.selectPlayerForDetail_.PlayerID))
               {
                 FadeMng.GetInstance().StartFade(-0.5f, 8);
-                NetRequest netRequest6;
+                NetRequest snapshotsRequest;
                 // A known snapshot key requests that exact snapshot. Otherwise the player's latest
                 // snapshot is requested by player ID.
                 if (!string.IsNullOrEmpty(this.selectSnapshotKey_))
@@ -979,7 +979,7 @@ namespace Pelrania
                   {
                     this.selectSnapshotKey_
                   };
-                  netRequest6 = NetRequestFactory.BuildGetSnapshotsRequest(keyList, null);
+                  snapshotsRequest = NetRequestFactory.BuildGetSnapshotsRequest(keyList, null);
                 }
                 else
                 {
@@ -987,55 +987,55 @@ namespace Pelrania
                   {
                     this.selectPlayerForDetail_.PlayerID
                   };
-                  netRequest6 = NetRequestFactory.BuildGetSnapshotsRequest(null, playerIdList);
+                  snapshotsRequest = NetRequestFactory.BuildGetSnapshotsRequest(null, playerIdList);
                 }
-                netRequest6.Block = true;
-                netRequest6.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+                snapshotsRequest.Block = true;
+                snapshotsRequest.Callback += delegate(System.Collections.Generic.IDictionary<string, object> response)
                 {
                   // The response maps player IDs to lists of snapshot dictionaries. Entries of any
                   // other shape are skipped.
-                  System.Collections.IDictionary dictionary = response["snapshots"] as System.Collections.IDictionary;
-                  if (dictionary != null)
+                  System.Collections.IDictionary snapshotsByPlayerID = response["snapshots"] as System.Collections.IDictionary;
+                  if (snapshotsByPlayerID != null)
                   {
-                    foreach (string key in dictionary.Keys)
+                    foreach (string playerID in snapshotsByPlayerID.Keys)
                     {
-                      System.Collections.Generic.List<object> list = dictionary[key] as System.Collections.Generic.List<object>;
-                      if (list == null)
+                      System.Collections.Generic.List<object> snapshotList = snapshotsByPlayerID[playerID] as System.Collections.Generic.List<object>;
+                      if (snapshotList == null)
                       {
                         continue;
                       }
-                      foreach (object current in list)
+                      foreach (object snapshotEntry in snapshotList)
                       {
-                        System.Collections.Generic.IDictionary<string, object> dictionary2 = current as System.Collections.Generic.IDictionary<string, object>;
-                        if (dictionary2 == null)
+                        System.Collections.Generic.IDictionary<string, object> snapshotDict = snapshotEntry as System.Collections.Generic.IDictionary<string, object>;
+                        if (snapshotDict == null)
                         {
                           continue;
                         }
-                        string text = dictionary2["key"].ToString();
+                        string snapshotKey = snapshotDict["key"].ToString();
                         if (!string.IsNullOrEmpty(this.selectSnapshotKey_))
                         {
                           // When a key was requested, the returned key must match it. A different
                           // player ID only warns, because the key may belong to older data.
-                          solritor.Debug.AssertMsg(text == this.selectSnapshotKey_, null);
-                          if (key != this.selectPlayerForDetail_.PlayerID)
+                          solritor.Debug.AssertMsg(snapshotKey == this.selectSnapshotKey_, null);
+                          if (playerID != this.selectPlayerForDetail_.PlayerID)
                           {
                             solritor.Debug.Warning(string.Concat(new string[]
                             {
                               "TimelineScene: player \"",
                               this.selectPlayerForDetail_.PlayerID,
                               "\" expected but \"",
-                              key,
+                              playerID,
                               "\" received, probably old timeline data"
                             }));
                           }
                         }
-                        PlayerData playerData = PlayerMng.GetInstance().TimelinePlayers.SearchPlayerByPlayerID(key, text, false, false);
+                        PlayerData playerData = PlayerMng.GetInstance().TimelinePlayers.SearchPlayerByPlayerID(playerID, snapshotKey, false, false);
                         if (playerData == null)
                         {
                           playerData = new PlayerData();
                         }
-                        PlayerDataHelper.ParseToPlayer(dictionary2, playerData);
-                        playerData.SnapshotKey = text;
+                        PlayerDataHelper.ParseToPlayer(snapshotDict, playerData);
+                        playerData.SnapshotKey = snapshotKey;
                         playerData.SnapshotReceived = true;
                         PlayerMng.GetInstance().TimelinePlayers.AddPlayer(playerData, false);
                         // Face data already held by the selected player is carried over so the
@@ -1048,7 +1048,7 @@ namespace Pelrania
                         // The selection is replaced with the merged player, so the snapshot view
                         // shows the stored instance.
                         this.selectPlayerForDetail_ = playerData;
-                        this.selectSnapshotKey_ = text;
+                        this.selectSnapshotKey_ = snapshotKey;
                         if (!string.IsNullOrEmpty(playerData.BestFriendID))
                         {
                           TimelineDataHelper.RegisterAndRequestPlayersForBestFriend(new System.Collections.Generic.List<string>
@@ -1063,12 +1063,12 @@ namespace Pelrania
                   // request restores the fade and returns to the step that pushed this flow.
                   this.ChangeSubStep(10);
                 };
-                netRequest6.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
+                snapshotsRequest.ErrorCallback += delegate(System.Collections.Generic.IDictionary<string, object> response)
                 {
                   FadeMng.GetInstance().StartFade(0f, 8);
                   this.SetupStep(this.prevStepsForSnapshot_.Pop());
                 };
-                NetServiceLocator.GetService().SendRequest(netRequest6);
+                NetServiceLocator.GetService().SendRequest(snapshotsRequest);
                 this.ChangeSubStep(1);
               }
               else
@@ -1091,10 +1091,10 @@ namespace Pelrania
     }
     protected virtual void SetupConfirmDialogPresetText()
     {
-      string text = string.Empty;
+      string itemName = string.Empty;
       if (this.selectItemEquip_ != null)
       {
-        text = this.selectItemEquip_.GetDispName();
+        itemName = this.selectItemEquip_.GetDispName();
       }
       else
       {
@@ -1119,10 +1119,10 @@ namespace Pelrania
         }
         if (textObj != null)
         {
-          text = textObj.GetDispText(0);
+          itemName = textObj.GetDispText(0);
         }
       }
-      this.dlgWin_.SetPresetText(0, text);
+      this.dlgWin_.SetPresetText(0, itemName);
       this.dlgWin_.SetPresetText(1, this.selectItemQuantity_.ToString());
     }
     private void ProcState()
@@ -1328,8 +1328,8 @@ namespace Pelrania
       // changes, the dialog text and the actual charge drift apart.
       this.parser_.SetPresetText(0, 5.ToString());
       this.parser_.SetPresetText(1, 100.ToString());
-      string text = this.parser_.ParseText(TextMng.GetTextObj("MES_Inventory_Item_AddSlot").GetDispText(0));
-      DialogYesNoParam dialogYesNoParam = new DialogYesNoParam(text, (string)null);
+      string confirmText = this.parser_.ParseText(TextMng.GetTextObj("MES_Inventory_Item_AddSlot").GetDispText(0));
+      DialogYesNoParam dialogYesNoParam = new DialogYesNoParam(confirmText, (string)null);
       dialogYesNoParam.yesButtonType = GameConst.CommonButtonType.Important;
       DialogWindow.DlgType dialogType = DialogWindow.DlgType.YesNo;
       string titleTextKey = (!isByButton) ? "MES_GoodsShop_Confirm_AddSlot" : "MES_Inventory_Confirm_AddSlot";
@@ -1362,12 +1362,12 @@ namespace Pelrania
     {
       // The 1 and 50 shown here match the count sent in BuildReduceSynthesisTimeRequest and the
       // gold threshold checked in Common_ReduceTimeByButton.
-      int num = 1;
-      int num2 = 50;
-      this.parser_.SetPresetText(0, num.ToString());
-      this.parser_.SetPresetText(1, num2.ToString());
-      string text = this.parser_.ParseText(TextMng.GetTextObj("MES_Blacksmith_Menu_ReduceTime").GetDispText(0));
-      DialogYesNoParam dialogYesNoParam = new DialogYesNoParam(text, (string)null);
+      int reduceCount = 1;
+      int goldCost = 50;
+      this.parser_.SetPresetText(0, reduceCount.ToString());
+      this.parser_.SetPresetText(1, goldCost.ToString());
+      string confirmText = this.parser_.ParseText(TextMng.GetTextObj("MES_Blacksmith_Menu_ReduceTime").GetDispText(0));
+      DialogYesNoParam dialogYesNoParam = new DialogYesNoParam(confirmText, (string)null);
       dialogYesNoParam.yesButtonType = GameConst.CommonButtonType.Important;
       DialogWindow.DlgType dialogType = DialogWindow.DlgType.YesNo;
       string titleTextKey = "MES_Blacksmith_Confirm_ReduceTime";
@@ -1924,15 +1924,15 @@ namespace Pelrania
       {
         // An empty selectItemID falls back to the icon item picked in the stock list. A non-empty
         // one takes precedence.
-        string text = (!string.IsNullOrEmpty(selectItemID)) ? selectItemID : this.stockList_.GetResultIconItemID();
-        if (EquipmentData.IsValidIDAsItem(text))
+        string itemID = (!string.IsNullOrEmpty(selectItemID)) ? selectItemID : this.stockList_.GetResultIconItemID();
+        if (EquipmentData.IsValidIDAsItem(itemID))
         {
-          equipmentData = new EquipmentData(text, string.Empty);
+          equipmentData = new EquipmentData(itemID, string.Empty);
           // IDs that pass IsValidIDAsItem but not IsValidID get their properties filled in by
           // CompleteProperty instead of having equipment table data attached.
-          if (EquipmentData.IsValidID(text))
+          if (EquipmentData.IsValidID(itemID))
           {
-            EquipmentItemData data = DataLoader.GetData<EquipmentItemData>(text);
+            EquipmentItemData data = DataLoader.GetData<EquipmentItemData>(itemID);
             equipmentData.EquipmentItemData = data;
           }
           else
@@ -2061,8 +2061,8 @@ namespace Pelrania
           UnityEngine.Vector2 scrollBarDraggingPosRatio = this.stockList_.GetScrollBarDraggingPosRatio();
           // The bar ratio runs from -1 to 0 and maps linearly onto the limit. For example, a ratio
           // of -0.25 with limits 0..800 gives 0 + 800 * 0.75 = 600.
-          float num = UnityEngine.Mathf.Clamp(scrollBarDraggingPosRatio.y, -1f, 0f);
-          this.scrollInfo_.SetScrollPos(new UnityEngine.Vector2(0f, scrollLimit.yMin + (scrollLimit.yMax - scrollLimit.yMin) * (num + 1f)));
+          float clampedRatio = UnityEngine.Mathf.Clamp(scrollBarDraggingPosRatio.y, -1f, 0f);
+          this.scrollInfo_.SetScrollPos(new UnityEngine.Vector2(0f, scrollLimit.yMin + (scrollLimit.yMax - scrollLimit.yMin) * (clampedRatio + 1f)));
         }
         if (this.scrollInfo_.IsScrollDone())
         {
