@@ -1715,12 +1715,12 @@ public class ShopStockList : ShopPartsBase
 				// Accessories (category 6) always get their own row. The merged row replaces the
 				// earlier one, so its other fields come from the later entry.
 				if (tItemInfo.category != 6) {
-					for (int j2 = 0; j2 < itemInfoes_.Count; ++j2) {
-						if (itemInfoes_[j2].itemID.Equals(ShopSceneGoodsShop.BundleSellItems[j].Key)) {
+					for (int tOtherIndex = 0; tOtherIndex < itemInfoes_.Count; ++tOtherIndex) {
+						if (itemInfoes_[tOtherIndex].itemID.Equals(ShopSceneGoodsShop.BundleSellItems[j].Key)) {
 							int tQuantity = tItemInfo.itemQuantity;
-							ItemInfo tOtherItemInfo = itemInfoes_[j2];
+							ItemInfo tOtherItemInfo = itemInfoes_[tOtherIndex];
 							tItemInfo.itemQuantity = tQuantity + tOtherItemInfo.itemQuantity;
-							itemInfoes_[j2] = tItemInfo;
+							itemInfoes_[tOtherIndex] = tItemInfo;
 							tIsSameExist = true;
 						}
 					}
