@@ -1204,13 +1204,13 @@ namespace Pelrania
 				if((itemIndex >= 0) && (itemIndex < itemElemNum_))
 				{
 					int counter = 0;
-					for(int i2 = 0; i2 < itemElemNum_; i2++)
+					for(int infoIndex = 0; infoIndex < itemElemNum_; infoIndex++)
 					{
-						if(titles_[itemInfoes_[i2].titleIndex].IsFold() == false)
+						if(titles_[itemInfoes_[infoIndex].titleIndex].IsFold() == false)
 						{
 							if(counter == itemIndex)
 							{
-								filterdItemIndex = i2;
+								filterdItemIndex = infoIndex;
 								break;
 							}
 							counter++;
