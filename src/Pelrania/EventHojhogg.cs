@@ -429,10 +429,10 @@ namespace Pelrania
 			myAttendant_.speedMax = 250.0f;
 			myAttendant_.AutoAttendant(false);
 
-			GameObject obj = GameObject.Find("hojhogg_bubu_pos01");
-			if (obj)
+			GameObject walkPos = GameObject.Find("hojhogg_bubu_pos01");
+			if (walkPos)
 			{
-				myAttendant_.Walk(obj.transform.localPosition, true);
+				myAttendant_.Walk(walkPos.transform.localPosition, true);
 			}
 
 			//	「新天地かぁ」
@@ -446,10 +446,10 @@ namespace Pelrania
 
 			yield return new WaitForSeconds(0.5f);
 
-			obj = GameObject.Find("hojhogg_bubu_pos02");
-			if (obj)
+			walkPos = GameObject.Find("hojhogg_bubu_pos02");
+			if (walkPos)
 			{
-				myAttendant_.Walk(obj.transform.localPosition, true);
+				myAttendant_.Walk(walkPos.transform.localPosition, true);
 			}
 
 			while (!myAttendant_.isArrived)
@@ -477,10 +477,10 @@ namespace Pelrania
 				yield return new WaitForSeconds(0.5f);
 
 				//	指定位置に達したら喋る
-				obj = GameObject.Find("hojhogg_bubu_pos01");
-				if (obj)
+				walkPos = GameObject.Find("hojhogg_bubu_pos01");
+				if (walkPos)
 				{
-					myAttendant_.Walk(obj.transform.localPosition, true);
+					myAttendant_.Walk(walkPos.transform.localPosition, true);
 				}
 
 				while (!theWoodcutter_.mw.isEnd)
@@ -557,10 +557,10 @@ namespace Pelrania
 			townScene_.FollowingCamera(false);
 			scrollBg_.MoveScrollPos((Vector2)myAvatar_.transform.localPosition, 1.0f);
 
-			obj = GameObject.Find("hojhogg_bubu_pos02");
-			if (obj)
+			walkPos = GameObject.Find("hojhogg_bubu_pos02");
+			if (walkPos)
 			{
-				myAttendant_.Walk(obj.transform.localPosition, true);
+				myAttendant_.Walk(walkPos.transform.localPosition, true);
 			}
 
 			while (!myAttendant_.isArrived)
@@ -1635,10 +1635,10 @@ namespace Pelrania
 
 				myAttendant_.AutoAttendant(false);
 
-				GameObject obj2 = GameObject.Find("hojhogg_bubu_pos_Bag");
-				if (obj2)
+				GameObject bagPos = GameObject.Find("hojhogg_bubu_pos_Bag");
+				if (bagPos)
 				{
-					myAttendant_.Walk(obj2.transform.localPosition, true);
+					myAttendant_.Walk(bagPos.transform.localPosition, true);
 				}
 
 				while (!myAttendant_.isArrived)
@@ -1717,10 +1717,10 @@ namespace Pelrania
 			}
 
 			myAttendant_.AutoAttendant(false);
-			GameObject obj = GameObject.Find("hojhogg_bubu_pos_Bag02");
-			if (obj)
+			GameObject bag02Pos = GameObject.Find("hojhogg_bubu_pos_Bag02");
+			if (bag02Pos)
 			{
-				myAttendant_.Walk(obj.transform.localPosition, true);
+				myAttendant_.Walk(bag02Pos.transform.localPosition, true);
 			}
 
 			while (!myAttendant_.isArrived)
