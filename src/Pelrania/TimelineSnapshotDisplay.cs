@@ -740,9 +740,9 @@ namespace Pelrania
 				UIWindowButtonBuildInfo btn = g_equipBtnInfoList[i].Clone();
 				btn.name_ = btnName;
 				UIMng.GetInstance().AddWindowButton( btn );
-				UIMessageBuildInfo msg2 = g_equipMsgInfoList[i].Clone();
-				msg2.name_ = msgName;
-				UIMng.GetInstance().AddMessage( msg2 );
+				UIMessageBuildInfo equipMsg = g_equipMsgInfoList[i].Clone();
+				equipMsg.name_ = msgName;
+				UIMng.GetInstance().AddMessage( equipMsg );
 
 				btnInfoes_[i] = new BtnInfo( true, true, false );
 				UIWindowButtonCtrl btnCtrl = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName( btnName );
@@ -787,31 +787,31 @@ namespace Pelrania
 
 			// ウィンドウボタン(ランク下地)制御
 			// メッセージ(ランキング閲覧)制御
-			string btnName2 = g_rankBaseInfo.name_ + "_" + index;
-			string msgName2 = g_rankBaseMsgInfo.name_ + "_" + index;
-			UIWindowButtonBuildInfo btn2 = g_rankBaseInfo.Clone();
-			btn2.name_ = btnName2;
-			UIMng.GetInstance().AddWindowButton( btn2 );
-			UIMessageBuildInfo msg3 = g_rankBaseMsgInfo.Clone();
-			msg3.name_ = msgName2;
-			UIMng.GetInstance().AddMessage( msg3 );
+			string rankBtnName = g_rankBaseInfo.name_ + "_" + index;
+			string rankMsgName = g_rankBaseMsgInfo.name_ + "_" + index;
+			UIWindowButtonBuildInfo rankBtn = g_rankBaseInfo.Clone();
+			rankBtn.name_ = rankBtnName;
+			UIMng.GetInstance().AddWindowButton( rankBtn );
+			UIMessageBuildInfo rankMsg = g_rankBaseMsgInfo.Clone();
+			rankMsg.name_ = rankMsgName;
+			UIMng.GetInstance().AddMessage( rankMsg );
 			rankBaseInfo_ = new BtnInfo( true, true, false );
-			UIWindowButtonCtrl btnCtrl2 = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName( btnName2 );
-			UIMessageCtrl msgCtrl2 = (UIMessageCtrl)UIMng.GetInstance().SearchControlByName( msgName2 );
-			rankBaseInfo_.btnCtrl = btnCtrl2;
-			rankBaseInfo_.msgCtrl = msgCtrl2;
-			if( btnCtrl2 != null )
+			UIWindowButtonCtrl rankBtnCtrl = (UIWindowButtonCtrl)UIMng.GetInstance().SearchControlByName( rankBtnName );
+			UIMessageCtrl rankMsgCtrl = (UIMessageCtrl)UIMng.GetInstance().SearchControlByName( rankMsgName );
+			rankBaseInfo_.btnCtrl = rankBtnCtrl;
+			rankBaseInfo_.msgCtrl = rankMsgCtrl;
+			if( rankBtnCtrl != null )
 			{
 				if( base_ != null ){
-					btnCtrl2.SetParentGameObject( base_ );
+					rankBtnCtrl.SetParentGameObject( base_ );
 				}
 			}
-			if( msgCtrl2 != null )
+			if( rankMsgCtrl != null )
 			{
 				// メッセージ(ランキング閲覧)は右アライン・垂直センターにしておく
-				msgCtrl2.GetMessage().SetAlign( Message.AlignH.Right, Message.AlignV.Center );
+				rankMsgCtrl.GetMessage().SetAlign( Message.AlignH.Right, Message.AlignV.Center );
 				if( base_ != null ){
-					msgCtrl2.SetParentGameObject( base_ );
+					rankMsgCtrl.SetParentGameObject( base_ );
 				}
 			}
 
@@ -1576,12 +1576,12 @@ namespace Pelrania
 									// lower.
 									int col = effectIndex % 2;
 									int row = effectIndex / 2;
-									string text2 = buffer.ToString();
+									string dispSkillName = buffer.ToString();
 									Vector2 pos;
 									pos.x = canvasSize.x * -0.5f + equipSectionHeadSize_.x / dispRatio + ( canvasSize.x - equipSectionHeadSize_.x / dispRatio ) * ( 0.025f + 0.5f * col );
 									pos.y = canvasSize.y * 0.5f + g_msgPitch.y * ( -7.4f + 2.625f * index + 0.7f * row ) + gaugeOfs;
-									strSize = font.GetStringDrawSize( text2 );
-									font.DrawString( text2, pos, true );
+									strSize = font.GetStringDrawSize( dispSkillName );
+									font.DrawString( dispSkillName, pos, true );
 
 									// 手動取得矩形情報収集
 									AtariInfo info;
@@ -1722,12 +1722,12 @@ namespace Pelrania
 					}
 					buffer.Append( text );
 					if( buffer.Length > 0 ){
-						string text2 = buffer.ToString();
+						string dispEquipName = buffer.ToString();
 						// StartMessage runs again only when the shown name changes, so the message
 						// is not restarted every frame.
-						if( text2 != btnInfoes_[i].msgEquipName ){
-							msg.StartMessage( text2 );
-							btnInfoes_[i].msgEquipName = text2; //次の更新で、ややこしい計算をして文字列を取得しない様にキャッシュしておく
+						if( dispEquipName != btnInfoes_[i].msgEquipName ){
+							msg.StartMessage( dispEquipName );
+							btnInfoes_[i].msgEquipName = dispEquipName; //次の更新で、ややこしい計算をして文字列を取得しない様にキャッシュしておく
 						}
 					}
 				}
