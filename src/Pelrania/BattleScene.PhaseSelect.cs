@@ -286,7 +286,7 @@ namespace Pelrania
                 }
 
                 int wNum, wIndex;
-                bool flag = false;
+                bool isInputHandled = false;
 
                 ScrollBg scrollBg = GetScrollBg();
 
@@ -327,7 +327,7 @@ namespace Pelrania
                             skillWin_.SetTailPosY(pos.y);
 
                             // 決定フラグを立てる
-                            flag = true;
+                            isInputHandled = true;
 
                             // スクロールと同期しない
                             if (scrollBg != null)
@@ -339,7 +339,7 @@ namespace Pelrania
                     }
                 }
 
-                if (flag)
+                if (isInputHandled)
                 {
                 }
                 else
@@ -380,7 +380,7 @@ namespace Pelrania
                                 skillWin_.SetTailPosY(pos.y);
 
                                 // 決定フラグを立てる
-                                flag = true;
+                                isInputHandled = true;
 
                                 // スクロールと同期しない
                                 if (scrollBg != null)
@@ -392,7 +392,7 @@ namespace Pelrania
                         }
                     }
 
-                    if (flag)
+                    if (isInputHandled)
                     {
                     }
                     else
@@ -432,7 +432,7 @@ namespace Pelrania
                                             if (decidingSkill == null || decidingSkill(GetSkillSelectingCharacterIndex(), skillWin_.GetSkillItemButtonSkillID(wIndex)) == true)
                                             {
                                                 SetupAllyActionStatus(GetSkillSelectingCharacterIndex(), skillWin_.GetSkillItemButtonSkillIndex(wIndex), null, null, true);
-                                                flag = true;
+                                                isInputHandled = true;
                                             }
                                         }
                                     }
@@ -459,7 +459,7 @@ namespace Pelrania
                             }
 
                             // 決定?
-                            if (flag)
+                            if (isInputHandled)
                             {
                                 ChangePhaseStep(2);
                             }
@@ -477,12 +477,12 @@ namespace Pelrania
                                     // スキル選択終了
                                     SetSkillSelecting(false);
 
-                                    flag = true;
+                                    isInputHandled = true;
                                 }
                             }
                         }
 
-                        if (flag)
+                        if (isInputHandled)
                         {
                         }
                         else
@@ -501,12 +501,12 @@ namespace Pelrania
                                         if (decidingSkill == null || decidingSkill(GetSkillSelectingCharacterIndex(), dlgManualSkillID_) == true)
                                         {
                                             SetupAllyActionStatus(GetSkillSelectingCharacterIndex(), dlgManualSkillIndex_, null, null, true);
-                                            flag = true;
+                                            isInputHandled = true;
                                         }
                                     }
                                     isDlgManual_ = false;
                                 }
-                                if (flag)
+                                if (isInputHandled)
                                 {
                                     ChangePhaseStep(2);
                                 }
@@ -520,12 +520,12 @@ namespace Pelrania
 
                                         isDlgManual_ = false;
 
-                                        flag = true;
+                                        isInputHandled = true;
                                     }
                                 }
                             }
 
-                            if (flag)
+                            if (isInputHandled)
                             {
                             }
                             else
@@ -561,11 +561,11 @@ namespace Pelrania
                                         }
                                         ChangePhaseStep(4);
 
-                                        flag = true;
+                                        isInputHandled = true;
                                     }
                                 }
 
-                                if (flag)
+                                if (isInputHandled)
                                 {
                                 }
                                 else
@@ -588,8 +588,8 @@ namespace Pelrania
                                             // defeated before the battle is closed as a loss.
                                             for (int j = 0; j < 2; j++)
                                             {
-                                                int num = ((j == 0) ? avatarNum_ : enemyNum_);
-                                                for (int k = 0; k < num; k++)
+                                                int actorNum = ((j == 0) ? avatarNum_ : enemyNum_);
+                                                for (int k = 0; k < actorNum; k++)
                                                 {
                                                     IBattleActor actor = GetActorByIndex(j, k);
                                                     bool bIsFellow = (j == 0);
@@ -613,7 +613,7 @@ namespace Pelrania
                                         // ダイアログ終了
                                         SetDialogSelecting(false);
 
-                                        flag = true;
+                                        isInputHandled = true;
                                     }
                                 }
                             }
@@ -663,7 +663,7 @@ namespace Pelrania
                 }
 
                 ScrollBg bg = GetScrollBg();
-                bool flag2 = false;
+                bool isTargetInputHandled = false;
 
 
                 // 自分
@@ -685,14 +685,14 @@ namespace Pelrania
 
                             PlaySound("KET02", false);
 
-                            IBattleActor actor3 = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
-                            actor3.GetActionStatus().ActionTargetCharacterIndex = i;
-                            actor3.GetActionStatus().SetupActionTargetCharacterCandidates(0, i);
+                            IBattleActor selectingActor = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
+                            selectingActor.GetActionStatus().ActionTargetCharacterIndex = i;
+                            selectingActor.GetActionStatus().SetupActionTargetCharacterCandidates(0, i);
                             SetMarkedPartyIndex(0);
                             SetMarkedCharacterIndex(i);
 
                             // 決定
-                            flag2 = true;
+                            isTargetInputHandled = true;
 
                             // スクロールと同期しない
                             if (bg != null)
@@ -704,13 +704,13 @@ namespace Pelrania
                     }
 
                     // 決定?
-                    if (flag2)
+                    if (isTargetInputHandled)
                     {
                         ChangePhaseStep(4);
                     }
                 }
 
-                if (flag2)
+                if (isTargetInputHandled)
                 {
                 }
                 else
@@ -733,14 +733,14 @@ namespace Pelrania
 
                                 PlaySound("KET02", false);
 
-                                IBattleActor actor3 = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
-                                actor3.GetActionStatus().ActionTargetCharacterIndex = i;
-                                actor3.GetActionStatus().SetupActionTargetCharacterCandidates(1, i);
+                                IBattleActor selectingActor = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
+                                selectingActor.GetActionStatus().ActionTargetCharacterIndex = i;
+                                selectingActor.GetActionStatus().SetupActionTargetCharacterCandidates(1, i);
                                 SetMarkedPartyIndex(1);
                                 SetMarkedCharacterIndex(i);
 
                                 // 決定
-                                flag2 = true;
+                                isTargetInputHandled = true;
 
                                 // スクロールと同期しない
                                 if (bg != null)
@@ -752,13 +752,13 @@ namespace Pelrania
                         }
 
                         // 決定?
-                        if (flag2)
+                        if (isTargetInputHandled)
                         {
                             ChangePhaseStep(4);
                         }
                     }
 
-                    if (flag2)
+                    if (isTargetInputHandled)
                     {
                     }
                     else
@@ -769,13 +769,13 @@ namespace Pelrania
                         {
                             PlaySound("CANCEL01", false);
 
-                            IBattleActor actor3 = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
-                            actor3.GetActionStatus().ResetActionSelect();
-                            actor3.GetStatusDisplay().ResetSkillInfo(0);
+                            IBattleActor selectingActor = avatarInfoes_[GetSkillSelectingCharacterIndex()].actor;
+                            selectingActor.GetActionStatus().ResetActionSelect();
+                            selectingActor.GetStatusDisplay().ResetSkillInfo(0);
                             actionInfo_.matchedCharaCandidates.Clear();
                             ChangePhaseStep(1);
                             
-                            flag2 = true;
+                            isTargetInputHandled = true;
                         }
                     }
                 }
