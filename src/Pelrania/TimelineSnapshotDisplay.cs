@@ -449,7 +449,7 @@ namespace Pelrania
 					if( equipResistIcons_[i] != null ){
 						for( int j = 0; j < 4; j++ ){
 							if( equipResistIcons_[i][j] != null ){
-								equipResistIcons_[i][j].SetDisp( isDisp_ && IsSnapshotViewing() && IsEquipResistanceIconValid( (PlayerEquipSlot)i, (int)j ), isImmediately );
+								equipResistIcons_[i][j].SetDisp( isDisp_ && IsSnapshotViewing() && IsEquipResistanceIconValid( (PlayerEquipSlot)i, j ), isImmediately );
 							}
 						}
 					}
@@ -1245,9 +1245,9 @@ namespace Pelrania
 					buffer.Append( TextMng.GetTextObj( "MES_Prop_HP" ).GetDispText( 0 ) );
 					buffer.Append( ":<size=25> </size>" );
 					// A negative current HP is shown as 0.
-					buffer.Append( (int)Mathf.Max( (int)totalBattlePower.Hp, 0 ) );
+					buffer.Append( Mathf.Max( totalBattlePower.Hp, 0 ) );
 					buffer.Append( "/" );
-					buffer.Append( GetParamWithUpDownString( (int)totalBattlePower.MaxHp, (int)baseBattlePower.MaxHp ) );
+					buffer.Append( GetParamWithUpDownString( totalBattlePower.MaxHp, baseBattlePower.MaxHp ) );
 					buffer.Append( "</size>" );
 					// The width is measured before any size reduction. It is later multiplied by
 					// the reduce ratio so the green bonus text lines up with the right end of the
@@ -1290,7 +1290,7 @@ namespace Pelrania
 					buffer.Append( "<size=80>" );
 					buffer.Append( TextMng.GetTextObj( "MES_Prop_Attack_S" ).GetDispText( 0 ) );
 					buffer.Append( ":<size=25> </size>" );
-					buffer.Append( GetParamWithUpDownString( (int)totalBattlePower.Attack, (int)baseBattlePower.Attack ) );
+					buffer.Append( GetParamWithUpDownString( totalBattlePower.Attack, baseBattlePower.Attack ) );
 					buffer.Append( "</size>" );
 					atkLxWidth = font.GetStringDrawSize( buffer.ToString() ).x;
 					if( buffer.Length > 0 )
@@ -1308,7 +1308,7 @@ namespace Pelrania
 					buffer.Append( "<size=80>" );
 					buffer.Append( TextMng.GetTextObj( "MES_Prop_Defense_S" ).GetDispText( 0 ) );
 					buffer.Append( ":<size=25> </size>" );
-					buffer.Append( GetParamWithUpDownString( (int)totalBattlePower.Defense, (int)baseBattlePower.Defense ) );
+					buffer.Append( GetParamWithUpDownString( totalBattlePower.Defense, baseBattlePower.Defense ) );
 					buffer.Append( "</size>" );
 					defLxWidth = font.GetStringDrawSize( buffer.ToString() ).x;
 					if( buffer.Length > 0 )
@@ -1326,7 +1326,7 @@ namespace Pelrania
 					buffer.Append( "<size=80>" );
 					buffer.Append( TextMng.GetTextObj( "MES_Prop_Magic_S" ).GetDispText( 0 ) );
 					buffer.Append( ":<size=25> </size>" );
-					buffer.Append( GetParamWithUpDownString( (int)totalBattlePower.Magic, (int)baseBattlePower.Magic ) );
+					buffer.Append( GetParamWithUpDownString( totalBattlePower.Magic, baseBattlePower.Magic ) );
 					buffer.Append( "</size>" );
 					magLxWidth = font.GetStringDrawSize( buffer.ToString() ).x;
 					if( buffer.Length > 0 )
@@ -1344,7 +1344,7 @@ namespace Pelrania
 					buffer.Append( "<size=80>" );
 					buffer.Append( TextMng.GetTextObj( "MES_Prop_Agility_S" ).GetDispText( 0 ) );
 					buffer.Append( ":<size=25> </size>" );
-					buffer.Append( GetParamWithUpDownString( (int)totalBattlePower.Agility, (int)baseBattlePower.Agility ) );
+					buffer.Append( GetParamWithUpDownString( totalBattlePower.Agility, baseBattlePower.Agility ) );
 					buffer.Append( "</size>" );
 					agiLxWidth = font.GetStringDrawSize( buffer.ToString() ).x;
 					if( buffer.Length > 0 )
@@ -1914,7 +1914,7 @@ namespace Pelrania
 						for( int j = 0; j < 4; j++ ){
 							if( equipResistIcons_[i][j] != null )
 							{
-								bool isDisp = isDisp_ && IsSnapshotViewing() && IsEquipResistanceIconValid( equipSlot, (int)j );
+								bool isDisp = isDisp_ && IsSnapshotViewing() && IsEquipResistanceIconValid( equipSlot, j );
 								// ※1列4段登録数固定
 								int col = j % 4;
 								int row = j / 4;
@@ -1923,11 +1923,11 @@ namespace Pelrania
 								if( isDisp ){
 									equipResistIcons_[i][j].SetPos( pos );
 									equipResistIcons_[i][j].SetScale( new Vector3( 0.5f * iconRatio, 0.5f * iconRatio, 1f ) );
-									equipResistIcons_[i][j].SetAnimNo( "ResistUp_" + GetEquipResistanceElement( equipSlot, (int)j ).ToString() );
+									equipResistIcons_[i][j].SetAnimNo( "ResistUp_" + GetEquipResistanceElement( equipSlot, j ).ToString() );
 								}
 								equipResistIcons_[i][j].Update(); // 更新
 		
-								if( isIconAtariRefresh_ && IsEquipResistanceIconValid( equipSlot, (int)j ) )
+								if( isIconAtariRefresh_ && IsEquipResistanceIconValid( equipSlot, j ) )
 								{
 									// 手動取得矩形情報収集
 									AtariInfo info;
@@ -1936,7 +1936,7 @@ namespace Pelrania
 									info.pos.y = pos.y;
 									info.size.x = EQUIP_RESIST_ICON_DISP_SIZE_X * iconRatio;
 									info.size.y = EQUIP_RESIST_ICON_DISP_SIZE_Y * iconRatio;
-									info.itemID = "Status_ResistUp_" + GetEquipResistanceElement( equipSlot, (int)j ).ToString();
+									info.itemID = "Status_ResistUp_" + GetEquipResistanceElement( equipSlot, j ).ToString();
 									atariInfoes_.Add( info );
 								}
 							}
