@@ -150,10 +150,9 @@ namespace Pelrania
             // The key is the current session token, so a request signed before a token refresh
             // carries a hash made with the old token.
             HMACSHA256 hmac = new HMACSHA256(key);
-            byte[] boxedString = hmac.ComputeHash(Encoding.UTF8.GetBytes(BuildFullRequestString(false)));
+            byte[] hashBytes = hmac.ComputeHash(Encoding.UTF8.GetBytes(BuildFullRequestString(false)));
             // Base64 output can contain '+', '/' and '=', which are escaped here.
-            string gbarr = WWW.EscapeURL(System.Convert.ToBase64String(boxedString));
-            return gbarr;
+            return WWW.EscapeURL(System.Convert.ToBase64String(hashBytes));
         }
         #endregion
 
@@ -185,15 +184,13 @@ namespace Pelrania
             switch (Type)
             {
                 case NetRequestType.GET:
-                    WWW wwwg = new WWW(BuildUrlString() + "?" + BuildParamString(), null, header);
-                    return wwwg;
+                    return new WWW(BuildUrlString() + "?" + BuildParamString(), null, header);
 
                 case NetRequestType.POST:
                     // The escaped parameter string is made only of ASCII characters, so ASCII
                     // encoding loses nothing.
                     byte[] byteparam = Encoding.ASCII.GetBytes(BuildParamString());
-                    WWW wwwp = new WWW(BuildUrlString(), byteparam, header);
-                    return wwwp;
+                    return new WWW(BuildUrlString(), byteparam, header);
             }
             // Types other than GET and POST return null.
             return null;
