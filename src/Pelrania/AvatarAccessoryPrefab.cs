@@ -303,7 +303,7 @@ namespace Pelrania {
 			// The gender-suffixed name in sbMF is built here, but for head parts only sbPath feeds
 			// into the load path.
 			if(!DataLoader.GetData<AccessoryItemData>(headRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
+				sbMF.Append(player.Gender == PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -311,7 +311,7 @@ namespace Pelrania {
 			System.Text.StringBuilder sbPath = new System.Text.StringBuilder().Append(headRes);
 			// Face-line types 0-1, 2-3 and 4-5 map to round, oval and square variants; any other
 			// value leaves the name unchanged.
-			switch((int)player.FaceData.FacelineType) {
+			switch(player.FaceData.FacelineType) {
 				case 0:
 				case 1:
 					sbPath = sbPath.Replace("accessory_", "accessory_round_");
@@ -352,8 +352,8 @@ namespace Pelrania {
 			sbPath.Replace("accessory_", string.Empty);
 			// HEAD and HEAD_B get different z offsets (5.8 and 2.0), so the front and back halves
 			// of headwear layer around the face.
-			ApplyAccePart(root, AvatarAccessoryPrefab.BodyParts.Head, headAttr, (string)(sbPath + "_F"), g_partsOfs[(int)PARTS_TYPE.HEAD]);
-			ApplyAccePart(root, AvatarAccessoryPrefab.BodyParts.Head_B, headAttr, (string)(sbPath + "_B"), g_partsOfs[(int)PARTS_TYPE.HEAD_B]); /* 帽子を2重表示する為 */
+			ApplyAccePart(root, AvatarAccessoryPrefab.BodyParts.Head, headAttr, sbPath + "_F", g_partsOfs[(int)PARTS_TYPE.HEAD]);
+			ApplyAccePart(root, AvatarAccessoryPrefab.BodyParts.Head_B, headAttr, sbPath + "_B", g_partsOfs[(int)PARTS_TYPE.HEAD_B]); /* 帽子を2重表示する為 */
 
 			//アクセサリのプレファブはもう不要なので削除しておく
 			if(headPrefab)
@@ -374,13 +374,13 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(faceRes);
 			if(!DataLoader.GetData<AccessoryItemData>(faceRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
+				sbMF.Append(player.Gender == PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
 			#region 顔の形状で振り分け
 			System.Text.StringBuilder sbPath = new System.Text.StringBuilder().Append(faceRes);
-			switch((int)player.FaceData.FacelineType) {
+			switch(player.FaceData.FacelineType) {
 				case 0:
 				case 1:
 					sbPath = sbPath.Replace("accessory_", "accessory_round_");
@@ -434,7 +434,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(backRes);
 			if(!DataLoader.GetData<AccessoryItemData>(backRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
+				sbMF.Append(player.Gender == PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -476,7 +476,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(neckRes);
 			if(!DataLoader.GetData<AccessoryItemData>(neckRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
+				sbMF.Append(player.Gender == PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
@@ -517,7 +517,7 @@ namespace Pelrania {
 			#region 性別で振り分け
 			System.Text.StringBuilder sbMF = new System.Text.StringBuilder().Append(innerRes);
 			if(!DataLoader.GetData<AccessoryItemData>(innerRes).IsUnisex) {
-				sbMF.Append((int)player.Gender == (int)PlayerGender.Male ? "_Male" : "_Female");
+				sbMF.Append(player.Gender == PlayerGender.Male ? "_Male" : "_Female");
 			}
 			#endregion
 
