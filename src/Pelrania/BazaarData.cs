@@ -268,7 +268,7 @@ namespace Pelrania
                 }
 
                 // ソート順の調整
-                return ((int)SortSetting.SortOrderType == (int)BazaarSortOrderType.Descending) ? -ans : ans;
+                return (SortSetting.SortOrderType == BazaarSortOrderType.Descending) ? -ans : ans;
             });
 
             // 再度連想配列に変換
