@@ -59,8 +59,8 @@ namespace Pelrania
             // title sequence starts.
             if (UnityEngine.Debug.isDebugBuild)
             {
-                var dcfg = DebugConfigService.GetConfig();
-				dcfg.TownType = debugStartTown_;
+                var debugConfig = DebugConfigService.GetConfig();
+				debugConfig.TownType = debugStartTown_;
             }
 
 			eeafPlugin.ADINIT();
