@@ -210,10 +210,8 @@ namespace Pelrania
 		// 戻り値：メッセージ描画サイズ
 		Vector2 GetMessageSuitableDispSize()
 		{
-			Vector2 bnrSize = HomeNaviBar.GetSuitableDispSize();			
 			// The message area is exactly the home nav bar size.
-			Vector2 size = bnrSize;
-			return size;
+			return HomeNaviBar.GetSuitableDispSize();
 		}
 		
 		// テキストタグ解析クラスを作る
