@@ -655,9 +655,7 @@ namespace Pelrania
 		//
 		private Vector2 GetMessageSuitableDispSize( BTN_ID id )
 		{
-			Vector2		suitableDispSize = GetButtonSuitableDispSize( id );
-
-			return suitableDispSize;
+			return GetButtonSuitableDispSize( id );
 		}
 
 		//
