@@ -348,8 +348,7 @@ namespace Pelrania
             }
             // Text key example: id "enemy_a" with plural gives "MES_enemy_a_Plural". Only text
             // index 0 is used.
-            string dispName = TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : string.Empty)).GetDispText(0);
-            return dispName;
+            return TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : string.Empty)).GetDispText(0);
         }
 
 
