@@ -20,8 +20,7 @@ namespace Pelrania
     private static NetRequest newRequest(NetRequestURL url)
     {
       NetRequestBuilder builder  = new NetRequestBuilder((string)url);
-      NetRequest        request  = new NetRequest() { Url = url, Builder = builder };
-      return request;
+      return new NetRequest() { Url = url, Builder = builder };
     }
     #endregion //Local functions
 
