@@ -72,8 +72,7 @@ namespace Pelrania {
 		}
 
 		public static string GetDispName(string id, bool plural=false) {
-			string name = TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
-			return name;
+			return TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
 		}
 
 		public static string GetDispManual(string id) {
