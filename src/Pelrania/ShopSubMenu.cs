@@ -501,17 +501,13 @@ namespace Pelrania
 		public int GetSynthesizeFee(string itemID, string itemKey, string itemID2, string itemKey2)
 		{
 			// The fee is the sum of both prices, and a missing item adds 0.
-			int addPrice = GetItemPrice(itemID, itemKey) + GetItemPrice(itemID2, itemKey2);
-
-			return addPrice;
+			return GetItemPrice(itemID, itemKey) + GetItemPrice(itemID2, itemKey2);
 		}
 
 		public int GetSynthesizeHours(string itemID, string itemKey, string itemID2, string itemKey2)
 		{
 			// The hours equal the summed rarity, so rarities 3 and 4 take 7 hours.
-			int addRarity = GetItemRarity(itemID, itemKey) + GetItemRarity(itemID2, itemKey2);
-
-			return addRarity;
+			return GetItemRarity(itemID, itemKey) + GetItemRarity(itemID2, itemKey2);
 		}
 
 		private int GetItemRarity(string itemID, string itemKey)
