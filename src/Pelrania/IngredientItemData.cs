@@ -77,8 +77,7 @@ namespace Pelrania {
 		public static string GetDispName(string id, bool plural=false) {
 			// Same "MES_" key scheme as the other item kinds, so an ID must have matching text
 			// entries for its name and manual.
-			string name = TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
-			return name;
+			return TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
 		}
 
 		public static string GetDispManual(string id) {
