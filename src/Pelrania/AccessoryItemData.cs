@@ -88,8 +88,7 @@ namespace Pelrania {
 		public static string GetDispName(string id, bool plural=false) {
 			// Text key is "MES_" plus the ID, with "_Plural" appended when plural is requested,
 			// e.g. "MES_accessory_x_Plural".
-			string name = TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
-			return name;
+			return TextMng.GetTextObj("MES_" + id + (plural ? "_Plural" : String.Empty)).GetDispText(0);
 		}
 	}
 }
