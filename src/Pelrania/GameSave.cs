@@ -671,9 +671,7 @@ namespace Pelrania{
 				
 				// Each piece is complete UTF-8, so decoding the joined bytes gives the same text
 				// as joining the strings.
-				string jsonStr = Encoding.UTF8.GetString(writeBytes);
-				
-				return jsonStr;
+				return Encoding.UTF8.GetString(writeBytes);
 			}
 
 			// Only reached when the event list is null.
@@ -1010,8 +1008,7 @@ namespace Pelrania{
 			
 			Debug.Log("Unzipped length: " + rawString.Length);
 
-			var ret = Json.Deserialize(rawString);
-			return ret;
+			return Json.Deserialize(rawString);
 		}
 
 		//----------------------------------------------------------------------
