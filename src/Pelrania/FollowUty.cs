@@ -666,7 +666,7 @@ namespace Pelrania
         /// 対人戦招待ポイント通知ダイアログの前準備処理
         /// </summary>
         public static void StartInvitedToBattleLeagueNotifyDialog(DialogWindow dlgWin,
-            int invitedPlayers, int invitedBattles, int invitedBattlePoint, BattleLeagueData.Rank rank, bool isRankUp, int bpTNR)
+            int invitedPlayers, int invitedBattles, int invitedBattlePoint, BattleLeagueData.Rank rank, bool isRankUp, int bpToNextRank)
         {
             if (dlgWin == null) { return; }
 
@@ -679,7 +679,7 @@ namespace Pelrania
             parser.SetPresetText(0, invitedPlayers.ToString());
             parser.SetPresetText(1, invitedBattles.ToString());
             parser.SetPresetText(2, TextMng.GetTextObj("MES_Rank_" + rank.ToString()).GetDispText(0));
-            parser.SetPresetText(3, bpTNR.ToString());
+            parser.SetPresetText(3, bpToNextRank.ToString());
             parser.SetPresetText(4, invitedBattlePoint.ToString());
 
             StringBuilder message = new StringBuilder();
@@ -690,7 +690,7 @@ namespace Pelrania
             message.Append("\n");
 
             // 戦功ポイントを稼いだ、もしくは次の戦功ランクまでのポイントがある場合に表示
-            if (invitedBattlePoint > 0 || bpTNR > 0)
+            if (invitedBattlePoint > 0 || bpToNextRank > 0)
             {
                 message.Append("\n");
                 // 戦功ポイント
@@ -711,7 +711,7 @@ namespace Pelrania
                     message.Append("\n");
                 }
                 // 次の戦功ランクへ
-                if (bpTNR > 0)
+                if (bpToNextRank > 0)
                 {
                     message.Append(TextMng.GetTextObj("MES_Title_Notify_InvitedToBattleLeague_BpToNextRank").GetDispText(0));
                     message.Append("\n");
