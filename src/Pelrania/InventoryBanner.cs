@@ -588,13 +588,13 @@ namespace Pelrania
 							parser_.SetPresetText(0, TextMng.GetTextObj( "MES_Job_" + job.ToString() ).GetDispText( 0 ) );
 							parser_.SetPresetText(1, jobLevel.ToString());
 							strBuilder.Append( parser_.ParseText( TextMng.GetTextObj( "MES_Prop_JobAndLevel" ).GetDispText( 0 ) ) );
-							string str0 = strBuilder.ToString();
+							string jobAndLevelText = strBuilder.ToString();
 							strBuilder.Length = 0;
 							parser_.SetPresetText(0, gold.ToString() );
 							strBuilder.Append( parser_.ParseText( TextMng.GetTextObj( "MES_Shop_Item_Price" ).GetDispText(0) ) );
-							string str1 = strBuilder.ToString();
+							string goldText = strBuilder.ToString();
 							Vector2 size;
-							float strTotalWith = font.GetStringDrawLength( str0 ) + SUB_BAR_MSG_DISP_PADD + font.GetStringDrawLength( str1 );
+							float strTotalWith = font.GetStringDrawLength( jobAndLevelText ) + SUB_BAR_MSG_DISP_PADD + font.GetStringDrawLength( goldText );
 							// Text may use 80% of the canvas width. On overflow the limit rises to
 							// 85% and the narrower 0.075 margins are used. Example: canvas 400
 							// with a total of 360 exceeds 320, so the limit becomes 340 and both
@@ -616,31 +616,31 @@ namespace Pelrania
 								strBuilder.Append( "<size=" );
 								strBuilder.Append( sizePercent );
 								strBuilder.Append( ",100>" );
-								strBuilder.Append( str0 );
+								strBuilder.Append( jobAndLevelText );
 								strBuilder.Append( "</size>" );
-								str0 = strBuilder.ToString();
+								jobAndLevelText = strBuilder.ToString();
 								strBuilder.Length = 0;
 								strBuilder.Append( "<size=" );
 								strBuilder.Append( sizePercent );
 								strBuilder.Append( ",100>" );
-								strBuilder.Append( str1 );
+								strBuilder.Append( goldText );
 								strBuilder.Append( "</size>" );
-								str1 = strBuilder.ToString();
+								goldText = strBuilder.ToString();
 							}
 
 							font.ClearDraw();
 							
-							size = font.GetStringDrawSize( str0 );
+							size = font.GetStringDrawSize( jobAndLevelText );
 							// The left string starts at -0.4 of the canvas width (-0.5 plus a 0.1
 							// margin, or -0.425 with short margins). The minus-half-height y
 							// offset centres it vertically.
-							font.DrawString( str0
+							font.DrawString( jobAndLevelText
 										, new Vector2( msgCanvasSize.x * ( -0.5f + ( ( isUseShortMargin ) ? SUB_BAR_MSG_DISP_MARGIN_RATIO_SHORT_LX : SUB_BAR_MSG_DISP_MARGIN_RATIO_LX ) )
 										, 		 	   size.y * -0.5f ), true );
-							size = font.GetStringDrawSize( str1 );
+							size = font.GetStringDrawSize( goldText );
 							// The right string is shifted left by its own width, so its right edge
 							// ends at 0.4 of the canvas width (0.425 with short margins).
-							font.DrawString( str1
+							font.DrawString( goldText
 										, new Vector2( msgCanvasSize.x * ( 0.5f + -( ( isUseShortMargin ) ? SUB_BAR_MSG_DISP_MARGIN_RATIO_SHORT_RX  : SUB_BAR_MSG_DISP_MARGIN_RATIO_RX ) ) + size.x * -1,
 														size.y * -0.5f ), true );
 
