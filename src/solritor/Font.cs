@@ -1075,10 +1075,10 @@ namespace solritor
                   if (pos >= 0)
                   {
                     // 「x,y」
-                    string str1 = tagParam.Substring(0, pos);
-                    string str2 = tagParam.Substring(pos + 1);
-                    scalePrim.x = Convert.ToSingle(str1) / 100.0f;
-                    scalePrim.y = Convert.ToSingle(str2) / 100.0f;
+                    string scaleXStr = tagParam.Substring(0, pos);
+                    string scaleYStr = tagParam.Substring(pos + 1);
+                    scalePrim.x = Convert.ToSingle(scaleXStr) / 100.0f;
+                    scalePrim.y = Convert.ToSingle(scaleYStr) / 100.0f;
                   }
                   else
                   {
