@@ -931,11 +931,10 @@ namespace Pelrania
 			lastDate_ = now;
 
 			// 記録を作成
-			var dic = new Dictionary<string, object>() {
+			return new Dictionary<string, object>() {
 				{ "type", type.ToString() },
 				{ "date", TimelineDataHelper.GetDateTimeNetString(now) },
 			};
-			return dic;
 		}
 
 		
