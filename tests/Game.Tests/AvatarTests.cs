@@ -236,17 +236,25 @@ public class AvatarTests
 			Regex.Matches(w.ToString(), "OpenURL: (.*)").Cast<Match>().Select(m => m.Groups[1].Value.Trim()));
 	}
 
-	[Fact]
-	public void ForbiddenNamesMatchAnyCaseAnywhere()
+	// A new player's profile, with the name typed in its form and the keyboard closed.
+	static AvatarProfileScene TypeName(string name, out AvatarEditSeqObj s)
 	{
 		GameRun.Start();
 		Tap("WinTMSta");
-		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
+		s = Editor(AvatarEditSeqObj.MODE.PROFILE);
 		AvatarProfileScene prof = (AvatarProfileScene)GameRun.Field(s, "profScene_");
 		Tap("BtnNFrm");
 		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
-		GameRun.Run("type MrIDIOT", "key Return");	// the shipped list's "idiot", in another case, inside the name
+		GameRun.Run("type " + name, "key Return");
 		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
+		return prof;
+	}
+
+	[Fact]
+	public void ForbiddenNamesMatchAnyCaseAnywhere()
+	{
+		AvatarEditSeqObj s;
+		AvatarProfileScene prof = TypeName("MrIDIOT", out s);	// the shipped list's "idiot", in another case, inside the name
 		Tap("WinNNex");
 		DialogWindow dlg = (DialogWindow)GameRun.Field(prof, "dlgWin_");
 		Assert.True(GameRun.Until(() => !dlg.IsDialogEnd()));
@@ -259,14 +267,8 @@ public class AvatarTests
 	[Fact]
 	public void ANameWithAnUnclosedAngleBracketIsTypedAndShown()
 	{
-		GameRun.Start();
-		Tap("WinTMSta");
-		AvatarEditSeqObj s = Editor(AvatarEditSeqObj.MODE.PROFILE);
-		AvatarProfileScene prof = (AvatarProfileScene)GameRun.Field(s, "profScene_");
-		Tap("BtnNFrm");
-		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") != null));
-		GameRun.Run("type Al<ice", "key Return");	// a '<' that no '>' closes, shown as it is typed
-		Assert.True(GameRun.Until(() => GameRun.Field(prof, "keyboard_") == null));
+		AvatarEditSeqObj s;
+		AvatarProfileScene prof = TypeName("Al<ice", out s);	// a '<' that no '>' closes, shown as it is typed
 		Assert.Equal("Al<ice", GameRun.Get<AvatarProfileName>(prof, "name_").GetPlayerName());
 	}
 

@@ -218,10 +218,9 @@ public class TownTests
 	}
 
 	// "townsman Sailor" and "send EventNappar UseShip" stand for the scene's sailor and its script's Send (Unity data, not written).
-	[Fact]
-	public void TheSailorShipsThePlayerToAnotherTownForItsFare()
+	// The sailor's two talks, Canah picked and its fare accepted; with a path given, the server answers it an error (400) once.
+	static TownSeqObj ShipToCanah(string id, string failingPath = null)
 	{
-		const string id = "1000000000000612";
 		TownSeqObj t = StartInTown(id, "townsman Sailor");
 		MessageWindow mw = UnityEngine.GameObject.Find("Townsman_Sailor").GetComponent<Townsman>().mw;
 		for (int talk = 0; talk < 2; talk++) {	// the first talk opens the ship, the second offers it
@@ -235,29 +234,19 @@ public class TownTests
 		Assert.False(Tappable(DlgButton(d, 1)));	// Canah alone: the other towns are not welcomed yet (town.json)
 		Choose(d, 0);
 		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
+		if (failingPath != null) GameRun.Answer(failingPath, 400, "error_Unknown");
 		Choose(d, 0);
+		return t;
+	}
+
+	[Fact]
+	public void TheSailorShipsThePlayerToAnotherTownForItsFare()
+	{
+		const string id = "1000000000000612";
+		TownSeqObj t = ShipToCanah(id);
 		Assert.True(GameRun.Until(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && GameRun.Get<DialogWindow>(t.GetTownScene(), "dlg_") != null, 3000));
 		Assert.Equal(450, InventoryData.Inventory.Gold);	// 500 less Canah's fare (town.json)
 		Assert.Contains("\"currentLocation\":\"town_Canah\"", GameRun.Server("player/getplayerdata?id=" + id));
-	}
-
-	// As above, up to the fare's question for Canah, with the server answering the path given an error (400) once.
-	static TownSeqObj ShipToCanahFailing(string id, string path)
-	{
-		TownSeqObj t = StartInTown(id, "townsman Sailor");
-		MessageWindow mw = UnityEngine.GameObject.Find("Townsman_Sailor").GetComponent<Townsman>().mw;
-		for (int talk = 0; talk < 2; talk++) {
-			GameRun.Run("send EventNappar UseShip");
-			Assert.True(GameRun.Until(() => mw.isDisp && !mw.isEnd));
-			Read(mw);
-		}
-		DialogWindow d = t.GetTownScene().GetDlgWin();
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.Selector && Tappable(DlgButton(d, 0))));
-		Choose(d, 0);
-		Assert.True(GameRun.Until(() => d.GetDialogType() == DialogWindow.DlgType.YesNo && Tappable(DlgButton(d, 0))));
-		GameRun.Answer(path, 400, "error_Unknown");
-		Choose(d, 0);
-		return t;
 	}
 
 	// Until the condition holds, the error's OK is tapped when shown.
@@ -273,7 +262,7 @@ public class TownTests
 	[Fact]
 	public void AFailedPlayerListAfterThePaidShipMoveStillBringsThePlayerToTheTown()
 	{
-		TownSeqObj t = ShipToCanahFailing("1000000000000615", "world/getplayersinlocation");
+		TownSeqObj t = ShipToCanah("1000000000000615", "world/getplayersinlocation");
 		Assert.True(UntilPastError(() => t.IsInTown() && TownData.Town.CurrentLocation == "town_Canah" && GameRun.Get<DialogWindow>(t.GetTownScene(), "dlg_") != null));
 		Assert.Equal(450, InventoryData.Inventory.Gold);
 	}
@@ -281,7 +270,7 @@ public class TownTests
 	[Fact]
 	public void AFailedTownRequestAfterTheShipMoveGivesBackTheScreenAndControl()
 	{
-		TownSeqObj t = ShipToCanahFailing("1000000000000616", "world/gettown");
+		TownSeqObj t = ShipToCanah("1000000000000616", "world/gettown");
 		Assert.True(UntilPastError(() => TownData.Town.CurrentLocation == "town_Canah" && (string)GameRun.World["status"]["world/gettown"]["times"] == "0"
 			&& !GameRun.Get<bool>(t.GetTownScene(), "isForbidOperate_") && FadeMng.GetInstance().GetFadeRatio() == 0));
 	}
