@@ -767,8 +767,8 @@ namespace Pelrania
             if (state_ == State.Main) {
                 // 商店の売却だけを行っていて、売却するアイテムがなければ、戻るしかない
                 if (isGoodsShopOnlyForSell_) {
-                    // In a sell-only shop, the item sell list with nothing left to sell hides the
-                    // commands, so the player can only go back.
+                    // In a sell-only shop, the commands stay hidden while the bag
+                    // is still over its limit, so the player sells first.
                     if (step_ == Step.GoodsShop_ItemSellSelect && InventoryData.Inventory.IsUsedSlotOver()) {
                         return false;
                     }

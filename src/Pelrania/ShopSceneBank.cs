@@ -115,7 +115,7 @@ public class ShopSceneBank : ShopSceneBase
 	/// </summary>
 	public override void DoHomeNaviBarButtonCommand( HomeNaviBar.BTN_ID id )
 	{
-		// Only the back button is handled here; other buttons go straight to the base class.
+		// Only the back button is handled here, as in the base class; the bank takes no other button.
 		if( id != HomeNaviBar.BTN_ID.RETURN )
 		{
 			return;
