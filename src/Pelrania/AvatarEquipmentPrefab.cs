@@ -298,6 +298,7 @@ namespace Pelrania
         public AvatarEquipmentPrefab(Pelrania.PlayerData player, GameObject parentObj)
         {
             //メモリの確保や初期化
+            this.SetRootObject(parentObj);
             this.Init(player, null, null, null);
         }
 
@@ -310,6 +311,7 @@ namespace Pelrania
         public AvatarEquipmentPrefab(Pelrania.PlayerData player, GameObject parentObj, AvatarEquipmentPrefab shareEquip)
         {
             //メモリの確保や初期化
+            this.SetRootObject(parentObj);
             this.Init(player, null, shareEquip, null);
         }
 
@@ -322,7 +324,21 @@ namespace Pelrania
         public AvatarEquipmentPrefab(Pelrania.PlayerData player, GameObject parentObj, solritor.Sprite shareSpr)
         {
             //メモリの確保や初期化
+            this.SetRootObject(parentObj);
             this.Init(player, null, null, shareSpr);
+        }
+
+        /// <summary>
+        /// The parent object stands in for the sprite's "root" object.
+        /// </summary>
+        private void SetRootObject(GameObject parentObj)
+        {
+            if (parentObj != null)
+            {
+                this.spriteRootTransform_ = parentObj.transform;
+                this.parentRootTransform_ = this.spriteRootTransform_.parent;
+                this.layer_ = parentObj.layer;
+            }
         }
 
         /// <summary>
@@ -476,17 +492,15 @@ namespace Pelrania
         /// <param name="parentSpr">親のスプライトオブジェクト.</param>
         private void CreateParts(PlayerData player, solritor.Sprite parentSpr)
         {
-            // The layer stays 0 unless a sprite root is found. Every created piece copies this
-            // layer.
-            this.layer_ = 0;
-
-            this.spriteRootTransform_ = null;
-            this.parentRootTransform_ = null;
-            // Without a parent sprite, or when it has no "root" object, both transforms stay null
-            // and the layer stays 0. InstantiateEquips then receives a null root, and Update
-            // dereferences parentRootTransform_.
+            // With a parent sprite, the layer stays 0 unless its root is found. Every created
+            // piece copies this layer.
             if (parentSpr != null)
             {
+                this.layer_ = 0;
+                this.spriteRootTransform_ = null;
+                this.parentRootTransform_ = null;
+                // When the sprite has no "root" object, both transforms stay null. InstantiateEquips
+                // then receives a null root, and Update dereferences parentRootTransform_.
                 var spriteRoot = parentSpr.FindGameObject("root");
                 if (spriteRoot != null)
                 {
