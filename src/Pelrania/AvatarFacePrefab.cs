@@ -473,6 +473,8 @@ namespace Pelrania
 			// The face is created before the accessories because CreateFaceAcce and later setup
 			// rely on face_ and faceTransform_.
 			InstantiateFaceManual(parentObj ? parentObj.transform : null);
+			// The face starts hidden to match isDisp_ being false, so the first SetDisp applies.
+			face_.SetActive(false);
 
 			if( createFace )
 			{
